@@ -1,0 +1,23 @@
+namespace Fendalia.Nop.Shipping.Core.Enums
+{
+    /// <summary>
+    /// Universal carrier shipment status shared by Fendalia shipping plugins.
+    /// </summary>
+    public enum PickupStatus
+    {
+        /// <summary>
+        /// The numeric values are fixed explicitly, so they can be stored as integers. Reordering
+        /// or renumbering them would change the meaning of existing records.
+        /// </summary>
+        Created = 0,
+        LinkedToNopOrder = 1,
+        OrderCreatedByCarrier = 2,
+        PackageSentToCarrier = 3,
+        AcceptedByCarrier = 4,
+        BeingDelivered = 5,
+        InPickupPoint = 6,
+        PickedUpByCustomer = 7,
+        Delivered = 8,
+        Unknown = 9
+    }
+}

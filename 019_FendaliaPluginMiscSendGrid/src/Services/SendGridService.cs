@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Nop.Core;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Infrastructure;
+using Nop.Services.Configuration;
+using Nop.Services.Logging;
+using Nop.Services.Media;
+using Nop.Services.Messages;
+using SendGrid;
+using SendGrid.Helpers.Mail;
+
+namespace Fendalia.Plugin.Misc.SendGrid.Services;
+
+/// <summary>
+/// Replaces the platform's SMTP sender; every outgoing message goes through the hosted service. Cc,
+/// bcc, reply-to, attachments and headers are accepted but not passed on.
+/// </summary>
+public class SendGridService : EmailSender
+{
+    private readonly IWorkContext _workContext;
+    private readonly IStoreContext _storeContext;
+    private readonly ISettingService _settingService;
+    private readonly IQueuedEmailService _queuedEmailService;
+    private readonly ILogger _logger;
+    public SendGridService(
+        IDownloadService downloadService, 
+        INopFileProvider fileProvider, 
+        ISmtpBuilder smtpBuilder,
+        IWorkContext workContext, 
+        IStoreContext storeContext, 
+        ISettingService settingService, 
+        IQueuedEmailService queuedEmailService, 
+        ILogger logger
+    ) : base(downloadService, fileProvider, smtpBuilder)
+    {
+        _workContext = workContext;
+        _storeContext = storeContext;
+        _settingService = settingService;
+        _queuedEmailService = queuedEmailService;
+        _logger = logger;
+    }
+
+    public override async Task SendEmailAsync(EmailAccount emailAccount,
+        string subject, string body,
+        string fromAddress, string fromName, string toAddress, string toName,
+        string replyTo  = null,
+        string replyToName = null,
+        IEnumerable<string> bcc = null,
+        IEnumerable<string> cc = null,
+        string attachmentFilePath = null,
+        string attachmentFileName = null,
+        int attachedDownloadId = 0,
+        IDictionary<string, string> headers = null)
+    {
+        // No exception escapes; failures are only logged, so callers cannot tell a failed send
+        // from a successful one.
+        try
+        {
+            // Settings follow the admin store scope, not the store that queued the message.
+            var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+            var sendGridSettings = await _settingService.LoadSettingAsync<SendGridSettings>(storeScope);
+            var apiKey = sendGridSettings.ApiKey;
+            var client = new SendGridClient(apiKey);
+       
+            var from  = new EmailAddress(fromAddress, fromName);
+            var subject1 = subject;
+            var to = new EmailAddress(toAddress, toName);
+
+            var storeName = _storeContext.GetCurrentStore().Name;
+
+            var body1 = body;
+            
+            var msg  =  new SendGridMessage();
+            // Test mode ignores the real recipient and subject and sends one message to every
+            // address in TestEmail. If TestEmail is null, Split throws and the catch logs it.
+            if (sendGridSettings.IsTest)
+            {
+                var recipientList = sendGridSettings.TestEmail
+                    .Split(';', StringSplitOptions.RemoveEmptyEntries)
+                    .Select(email => email.Trim())
+                    .ToList();
+                var tos = new List<EmailAddress>();
+                foreach (var recipient in recipientList)
+                {
+                    var recipientAddress = new EmailAddress(recipient, fromName);
+                    tos.Add(recipientAddress);
+                }
+                // The same body goes in as both plain-text and HTML content.
+                msg = MailHelper.CreateSingleEmailToMultipleRecipients(from, tos, "Testovací e-mail", body, body1);
+            }
+            else
+            {
+                msg = MailHelper.CreateSingleEmail(from, to, subject1, body, body1);
+            }
+
+            var response = await client.SendEmailAsync(msg);
+            // The service answers 202 Accepted when it queues a message; any other code counts as
+            // failure.
+            if (response.StatusCode != HttpStatusCode.Accepted)
+            {
+                var bodyContent =  response.Body.ReadAsStringAsync().Result;
+                
+                // Failures are logged only when error logging is on; otherwise the message
+                // vanishes with no trace.
+                if (sendGridSettings.ErrorLogEnabled)
+                {
+                    await _logger.ErrorAsync($"Unsuccessful attempt to send email to {toAddress}\n" +
+                                             $"Response Details.\n" +
+                                             $"DateTime: {DateTime.Now}\n" +
+                                             $"Status code: {response.StatusCode}\n" +
+                                             $"Headers: {response.Headers}\n" +
+                                             $"Body: {bodyContent}");
+                }
+
+                return;
+            }
+            
+            // The success entry logs the e-mail body, not the response body.
+            if (sendGridSettings.SuccessLogEnabled)
+            {
+                await _logger.InformationAsync($"E-mail sent successfully to {toAddress}\n" +
+                                               $"Response Details.\n" +
+                                               $"DateTime: {DateTime.Now}\n" +
+                                               $"Status code: {response.StatusCode}\n" +
+                                               $"Headers: {response.Headers}\n" +
+                                               $"Body: {body}");
+            }
+        }
+        catch (Exception e)
+        {
+            // Exceptions are always logged, whatever ErrorLogEnabled says.
+            await _logger.ErrorAsync($"Unsuccessful attempt to send email to {toAddress}\n" +
+                                     $"Response Details.\n" +
+                                     $"DateTime: {DateTime.Now}\n" +
+                                     $"Error message:{e}");
+        }
+    }
+}

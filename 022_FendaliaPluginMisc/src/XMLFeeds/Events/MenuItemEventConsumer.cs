@@ -1,0 +1,23 @@
+using Fendalia.Nop.MenuTemplate.Templates;
+using Nop.Services.Localization;
+
+namespace Fendalia.Plugin.Misc.XMLFeeds.Events;
+
+public class MenuItemEventConsumer : BaseFendaliaMenuConsumer
+{
+    private readonly ILocalizationService _localizationService;
+
+    public MenuItemEventConsumer(ILocalizationService localizationService)
+    {
+        _localizationService = localizationService;
+    }
+
+    protected override string PluginSystemName => XMLFeedsDefaults.PluginSystemName;
+    /// <summary>
+    /// Blocks on the async lookup because the overridden property is synchronous.
+    /// </summary>
+    protected override string PluginTitle => _localizationService.GetResourceAsync("Plugins.Misc.XMLFeeds.Menu.Title").Result;
+    protected override string ConfigureController => "XMLFeeds";
+    protected override string ConfigureAction => "Configure";
+    protected override string IconClassName => "fas fa-file-export";
+}

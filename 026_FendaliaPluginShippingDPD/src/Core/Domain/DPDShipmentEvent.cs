@@ -1,0 +1,11 @@
+using Fendalia.Nop.Shipping.Core.Domain;
+
+namespace Fendalia.Plugin.Shipping.DPD.Core.Domain;
+
+/// <summary>
+/// DPD shipment event
+/// </summary>
+public class DPDShipmentEvent : BaseShipmentEvent
+{
+    
+}

@@ -1,0 +1,20 @@
+using FluentMigrator.Builders.Create.Table;
+using Fendalia.Plugin.Shipping.PPL.Core.Domain;
+using Nop.Data.Mapping.Builders;
+
+namespace Fendalia.Plugin.Shipping.PPL.Infrastructure.Data.Mapping
+{
+    /// <summary>
+    /// Represents a plugin entity builder
+    /// </summary>
+    public class PPLShippingOptionBuilder : NopEntityBuilder<PPLShippingOption>
+    {
+        /// <summary>
+        /// Apply entity configuration
+        /// </summary>
+        /// <param name="table">Create table expression builder</param>
+        public override void MapEntity(CreateTableExpressionBuilder table)
+        {
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using FluentMigrator.Builders.Create.Table;
+using Fendalia.Plugin.Widget.Invoice.Domain;
+using Nop.Data.Mapping.Builders;
+
+namespace Fendalia.Plugin.Widget.Invoice.Data;
+
+/// <summary>
+/// Represents an invoice entity builder
+/// </summary>
+public class InvoiceBuilder : NopEntityBuilder<InvoiceEntity>
+{
+    #region Methods
+
+    /// <summary>
+    /// Apply entity configuration
+    /// </summary>
+    /// <param name="table">Create table expression builder</param>
+    public override void MapEntity(CreateTableExpressionBuilder table)
+    {
+    }
+
+    #endregion
+}

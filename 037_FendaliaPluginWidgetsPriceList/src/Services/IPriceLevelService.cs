@@ -1,0 +1,13 @@
+using Fendalia.Plugin.Widgets.PriceList.DTOs;
+using System.Threading.Tasks;
+
+namespace Fendalia.Plugin.Widgets.PriceList.Services
+{
+    /// <summary>
+    /// Returns a text result that the controller writes to the log.
+    /// </summary>
+    public interface IPriceLevelService
+    {
+        Task<string> ProcessPriceLevels(PriceListEnvelopeDTO envelope);
+    }
+}
