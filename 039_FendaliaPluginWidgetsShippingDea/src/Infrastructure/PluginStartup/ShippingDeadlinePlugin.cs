@@ -1,5 +1,4 @@
 using Fendalia.Nop.Utils;
-using Fendalia.Nop.Utils.PluginStartup;
 using Fendalia.Plugin.Widgets.ShippingDeadline.Infrastructure.Settings;
 using Fendalia.Plugin.Widgets.ShippingDeadline.Presentation.ViewComponents;
 using Microsoft.AspNetCore.Http;

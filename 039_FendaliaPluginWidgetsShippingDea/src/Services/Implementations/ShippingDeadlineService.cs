@@ -43,7 +43,7 @@ public class ShippingDeadlineService : IShippingDeadlineService
     /// </summary>
     public async Task<TimeSpan> ResolveCutoffTimeAsync(int? productId = null)
     {
-        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var storeScope = (await _storeContext.GetCurrentStoreAsync()).Id;
         var settings = await _settingService.LoadSettingAsync<ShippingDeadlineSettings>(storeScope);
         var productSettings = await _settingService.LoadSettingAsync<ProductEditorSettings>(storeScope);
         // An unset DefaultDeadline (default DateTime) falls back to 16:00; only its time of day is

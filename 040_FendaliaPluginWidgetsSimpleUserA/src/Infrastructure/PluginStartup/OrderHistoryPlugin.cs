@@ -59,13 +59,12 @@ public class OrderHistoryPlugin : BasePlugin, IWidgetPlugin
 
     public Type GetWidgetViewComponent(string widgetZone)
     {
-        // The order list goes to CustomerInfoTop and the account panel to MainColumnAfter, crossed
-        // against the component names.
+        // The account panel goes to CustomerInfoTop and the order list to MainColumnAfter.
         if (widgetZone == PublicWidgetZones.CustomerInfoTop)
-            return typeof(OrderHistoryViewComponent);
+            return typeof(CustomerInfoViewComponent);
 
         if (widgetZone == PublicWidgetZones.MainColumnAfter)
-            return typeof(CustomerInfoViewComponent);
+            return typeof(OrderHistoryViewComponent);
 
         // Any other zone gets no component.
         return null;

@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Mvc.ViewComponents;
 namespace Fendalia.Plugin.Widgets.SimpleUserAccount.Presentation.ViewComponents;
 
 /// <summary>
-/// Renders the account panel for the current customer into the shop's main column.
+/// Renders the account panel for the current customer at the top of the customer info page.
 /// </summary>
 public class CustomerInfoViewComponent : NopViewComponent
 {

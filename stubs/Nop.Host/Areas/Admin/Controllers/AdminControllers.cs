@@ -1,0 +1,111 @@
+// The admin pages the parts are reached from: dashboard with the menu, plugin list, scheduled
+// tasks, warehouses, and the access-denied page.
+using Microsoft.AspNetCore.Mvc;
+using Nop.Core.Domain.Shipping;
+using Nop.Data;
+using Nop.Services.Messages;
+using Nop.Services.Plugins;
+using Nop.Services.ScheduleTasks;
+using Nop.Web.Framework;
+using Nop.Web.Framework.Mvc.Filters;
+
+namespace Nop.Host.Areas.Admin.Controllers;
+
+[Area(AreaNames.ADMIN)]
+[AuthorizeAdmin]
+[AutoValidateAntiforgeryToken]
+public abstract class BaseAdminController : Controller
+{
+}
+
+public class HomeController : BaseAdminController
+{
+    public IActionResult Index() => View();
+}
+
+public class PluginController : BaseAdminController
+{
+    private readonly IPluginService _pluginService;
+
+    public PluginController(IPluginService pluginService)
+    {
+        _pluginService = pluginService;
+    }
+
+    public async Task<IActionResult> List()
+    {
+        var plugins = (await _pluginService.GetPluginDescriptorsAsync<IPlugin>(LoadPluginsMode.All))
+            .Select(d => (Descriptor: d, ConfigurationUrl: d.Installed ? d.Instance<IPlugin>(HttpContext.RequestServices).GetConfigurationPageUrl() : null))
+            .ToList();
+        return View(plugins);
+    }
+
+    private async Task<PluginDescriptor?> FindAsync(string systemName) =>
+        (await _pluginService.GetPluginDescriptorsAsync<IPlugin>(LoadPluginsMode.All)).FirstOrDefault(d => d.SystemName == systemName);
+
+    [HttpPost]
+    public async Task<IActionResult> Install(string systemName)
+    {
+        if (await FindAsync(systemName) is { } descriptor)
+            await _pluginService.InstallPluginAsync(descriptor);
+        return RedirectToAction(nameof(List));
+    }
+
+    [HttpPost]
+    public async Task<IActionResult> Uninstall(string systemName)
+    {
+        if (await FindAsync(systemName) is { } descriptor)
+            await _pluginService.UninstallPluginAsync(descriptor);
+        return RedirectToAction(nameof(List));
+    }
+}
+
+public class ScheduleTaskController : BaseAdminController
+{
+    private readonly IScheduleTaskService _scheduleTaskService;
+    private readonly INotificationService _notificationService;
+
+    public ScheduleTaskController(IScheduleTaskService scheduleTaskService, INotificationService notificationService)
+    {
+        _scheduleTaskService = scheduleTaskService;
+        _notificationService = notificationService;
+    }
+
+    public async Task<IActionResult> List() => View(await _scheduleTaskService.GetAllTasksAsync(true));
+
+    [HttpPost]
+    public async Task<IActionResult> RunNow(int id)
+    {
+        var task = await _scheduleTaskService.GetTaskByIdAsync(id);
+        if (task == null)
+            return RedirectToAction(nameof(List));
+
+        // The task's Type names its class as "Namespace.Class, Assembly".
+        var type = Type.GetType(task.Type) ?? throw new InvalidOperationException($"Task type {task.Type} was not found");
+        task.LastStartUtc = DateTime.UtcNow;
+        var instance = (IScheduleTask)ActivatorUtilities.GetServiceOrCreateInstance(HttpContext.RequestServices, type);
+        await instance.ExecuteAsync();
+        task.LastEndUtc = task.LastSuccessUtc = DateTime.UtcNow;
+        await _scheduleTaskService.UpdateTaskAsync(task);
+        _notificationService.SuccessNotification($"{task.Name}: done");
+        return RedirectToAction(nameof(List));
+    }
+}
+
+public class ShippingController : BaseAdminController
+{
+    private readonly IRepository<Warehouse> _warehouseRepository;
+
+    public ShippingController(IRepository<Warehouse> warehouseRepository)
+    {
+        _warehouseRepository = warehouseRepository;
+    }
+
+    public IActionResult Warehouses() => View(_warehouseRepository.Table.OrderBy(w => w.Name).ToList());
+}
+
+[Area(AreaNames.ADMIN)]
+public class SecurityController : Controller
+{
+    public IActionResult AccessDenied() => View();
+}

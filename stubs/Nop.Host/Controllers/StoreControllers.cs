@@ -1,0 +1,159 @@
+// The storefront pages the parts' widgets are reached from, each in its plainest form.
+using System.Security.Claims;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Seo;
+using Nop.Data;
+using Nop.Services.Customers;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+using Nop.Web.Models.Catalog;
+
+namespace Nop.Host.Controllers;
+
+public class HomeController : Controller
+{
+    private readonly IRepository<Product> _productRepository;
+    private readonly IRepository<UrlRecord> _urlRecordRepository;
+
+    public HomeController(IRepository<Product> productRepository, IRepository<UrlRecord> urlRecordRepository)
+    {
+        _productRepository = productRepository;
+        _urlRecordRepository = urlRecordRepository;
+    }
+
+    public IActionResult Index()
+    {
+        var slugs = _urlRecordRepository.Table.Where(u => u.EntityName == nameof(Product) && u.IsActive).ToList();
+        var products = _productRepository.Table.Where(p => p.Published && !p.Deleted).ToList()
+            .Select(p => (p.Name, Slug: slugs.FirstOrDefault(u => u.EntityId == p.Id)?.Slug)).ToList();
+        return View(products);
+    }
+}
+
+public class CatalogController : Controller
+{
+    private readonly IRepository<Product> _productRepository;
+    private readonly IRepository<UrlRecord> _urlRecordRepository;
+
+    public CatalogController(IRepository<Product> productRepository, IRepository<UrlRecord> urlRecordRepository)
+    {
+        _productRepository = productRepository;
+        _urlRecordRepository = urlRecordRepository;
+    }
+
+    public async Task<IActionResult> Slug(string seName)
+    {
+        var urlRecord = _urlRecordRepository.Table.FirstOrDefault(u => u.IsActive &&
+            string.Equals(u.Slug, seName, StringComparison.InvariantCultureIgnoreCase));
+        if (urlRecord?.EntityName != nameof(Product))
+            return NotFound();
+        var product = await _productRepository.GetByIdAsync(urlRecord.EntityId);
+        if (product == null || product.Deleted || !product.Published)
+            return NotFound();
+        return View("ProductDetails", new ProductDetailsModel
+        {
+            Id = product.Id,
+            Name = product.Name,
+            ShortDescription = product.ShortDescription,
+            FullDescription = product.FullDescription,
+            Price = product.Price.ToString("0.00")
+        });
+    }
+}
+
+public class LoginModel
+{
+    public string Email { get; set; }
+    public string Password { get; set; }
+    public string? ReturnUrl { get; set; }
+}
+
+public class CustomerController : Controller
+{
+    private readonly ICustomerService _customerService;
+    private readonly IRepository<CustomerPassword> _passwordRepository;
+    private readonly IWorkContext _workContext;
+    private readonly ILanguageService _languageService;
+
+    public CustomerController(ICustomerService customerService, IRepository<CustomerPassword> passwordRepository,
+        IWorkContext workContext, ILanguageService languageService)
+    {
+        _customerService = customerService;
+        _passwordRepository = passwordRepository;
+        _workContext = workContext;
+        _languageService = languageService;
+    }
+
+    [HttpGet("login")]
+    public IActionResult Login(string? returnUrl) => View(new LoginModel { ReturnUrl = returnUrl });
+
+    [HttpPost("login")]
+    [ValidateAntiForgeryToken]
+    public async Task<IActionResult> Login(LoginModel model)
+    {
+        var customer = await _customerService.GetCustomerByEmailAsync(model.Email);
+        var password = customer == null ? null : _passwordRepository.Table.Where(p => p.CustomerId == customer.Id).OrderByDescending(p => p.Id).FirstOrDefault();
+        if (customer == null || !customer.Active || password?.Password != model.Password || !await _customerService.IsRegisteredAsync(customer))
+        {
+            ModelState.AddModelError(string.Empty, "Wrong e-mail or password.");
+            return View(model);
+        }
+
+        var identity = new ClaimsIdentity(new[]
+        {
+            new Claim(ClaimTypes.NameIdentifier, customer.CustomerGuid.ToString()),
+            new Claim(ClaimTypes.Email, customer.Email)
+        }, CookieAuthenticationDefaults.AuthenticationScheme);
+        await HttpContext.SignInAsync(new ClaimsPrincipal(identity));
+        return LocalRedirect(Url.IsLocalUrl(model.ReturnUrl) ? model.ReturnUrl : "/");
+    }
+
+    [HttpGet("logout")]
+    public async Task<IActionResult> Logout()
+    {
+        await HttpContext.SignOutAsync();
+        return Redirect("/");
+    }
+
+    [Authorize]
+    [HttpGet("customer/info")]
+    public async Task<IActionResult> Info() => View(await _workContext.GetCurrentCustomerAsync());
+
+    [HttpGet("changelanguage/{langid:int}")]
+    public async Task<IActionResult> SetLanguage(int langid, string? returnUrl)
+    {
+        var language = await _languageService.GetLanguageByIdAsync(langid);
+        if (language is { Published: true })
+            await _workContext.SetWorkingLanguageAsync(language);
+        return LocalRedirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
+    }
+}
+
+public class OrderController : Controller
+{
+    private readonly IOrderService _orderService;
+    private readonly IWorkContext _workContext;
+
+    public OrderController(IOrderService orderService, IWorkContext workContext)
+    {
+        _orderService = orderService;
+        _workContext = workContext;
+    }
+
+    [Authorize]
+    [HttpGet("orderdetails/{orderId:int}")]
+    public async Task<IActionResult> Details(int orderId)
+    {
+        var order = await _orderService.GetOrderByIdAsync(orderId);
+        var customer = await _workContext.GetCurrentCustomerAsync();
+        if (order == null || order.Deleted || order.CustomerId != customer.Id)
+            return NotFound();
+        return View(order);
+    }
+}

@@ -1,0 +1,87 @@
+// Registers the host's services, then what the parts bring: consumers, scheduled tasks,
+// settings classes, plugin descriptors and the parts' own startups.
+using System.Reflection;
+using Nop.Core;
+using Nop.Core.Configuration;
+using Nop.Core.Infrastructure;
+using Nop.Data;
+using Nop.Services.Cms;
+using Nop.Services.Common;
+using Nop.Services.Configuration;
+using Nop.Services.Customers;
+using Nop.Services.Events;
+using Nop.Services.Localization;
+using Nop.Services.Messages;
+using Nop.Services.Orders;
+using Nop.Services.Plugins;
+using Nop.Services.ScheduleTasks;
+using Nop.Web.Framework;
+using Nop.Web.Framework.Menu;
+
+namespace Nop.Host.Infrastructure;
+
+public static class HostServices
+{
+    public static void AddHostServices(this IServiceCollection services)
+    {
+        services.AddHttpContextAccessor();
+        services.AddSingleton<InMemoryDataStore>();
+        services.AddScoped(typeof(IRepository<>), typeof(EntityRepository<>));
+        services.AddScoped<IEventPublisher, EventPublisher>();
+        services.AddScoped<IWebHelper, WebHelper>();
+        services.AddScoped<IStoreContext, WebStoreContext>();
+        services.AddScoped<IWorkContext, WebWorkContext>();
+        services.AddScoped<ISettingService, SettingService>();
+        services.AddScoped<ILanguageService, LanguageService>();
+        services.AddScoped<ILocalizationService, LocalizationService>();
+        services.AddScoped<IGenericAttributeService, GenericAttributeService>();
+        services.AddScoped<INotificationService, NotificationService>();
+        services.AddScoped<IScheduleTaskService, ScheduleTaskService>();
+        services.AddScoped<ICustomerService, CustomerService>();
+        services.AddScoped<IOrderService, OrderService>();
+        services.AddScoped<IPluginService, PluginService>();
+        services.AddScoped<IWidgetPluginManager, WidgetPluginManager>();
+        services.AddScoped<IAdminMenu, AdminMenu>();
+    }
+
+    private static readonly MethodInfo LoadSetting = typeof(HostServices).GetMethod(nameof(LoadSettingOfStore), BindingFlags.NonPublic | BindingFlags.Static)!;
+
+    private static object LoadSettingOfStore<T>(IServiceProvider provider) where T : ISettings, new()
+    {
+        var store = provider.GetRequiredService<IStoreContext>().GetCurrentStore();
+        return provider.GetRequiredService<ISettingService>().LoadSettingAsync<T>(store?.Id ?? 0).Result;
+    }
+
+    /// <returns>The parts' startups, in their order</returns>
+    public static IList<INopStartup> AddParts(this IServiceCollection services, IReadOnlyList<Part> parts, IConfiguration configuration)
+    {
+        var types = parts.TypesOf().ToList();
+        foreach (var type in types)
+        {
+            foreach (var consumer in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
+                services.AddScoped(consumer, type);
+            if (typeof(IScheduleTask).IsAssignableFrom(type))
+                services.AddScoped(type);
+        }
+
+        // A settings class can be asked for directly; it holds the current store's values.
+        foreach (var settings in types.Concat(typeof(ISettings).Assembly.GetTypes())
+                     .Where(t => t is { IsClass: true, IsAbstract: false } && typeof(ISettings).IsAssignableFrom(t)).Distinct())
+        {
+            var load = LoadSetting.MakeGenericMethod(settings);
+            services.AddScoped(settings, provider => load.Invoke(null, new object[] { provider })!);
+        }
+
+        var pluginsInfo = new PluginsInfo();
+        pluginsInfo.PluginDescriptors.AddRange(parts.Select(p => p.Descriptor()).OfType<PluginDescriptor>());
+        services.AddSingleton(pluginsInfo);
+
+        // A part's own registrations come last, so they replace the host's.
+        var startups = types.Where(t => typeof(INopStartup).IsAssignableFrom(t))
+            .Select(t => (INopStartup)Activator.CreateInstance(t)!)
+            .OrderBy(s => s.Order).ToList();
+        foreach (var startup in startups)
+            startup.ConfigureServices(services, configuration);
+        return startups;
+    }
+}

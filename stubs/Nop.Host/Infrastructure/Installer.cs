@@ -1,0 +1,53 @@
+// The first start: fills the data store from App_Data/seed.json, then installs every plugin and
+// turns each widget on, as an administrator would in the plugin and widget lists.
+using System.Text.Json;
+using Nop.Core;
+using Nop.Core.Domain.Cms;
+using Nop.Data;
+using Nop.Services.Cms;
+using Nop.Services.Configuration;
+using Nop.Services.Plugins;
+
+namespace Nop.Host.Infrastructure;
+
+public static class Installer
+{
+    public static async Task InstallAsync(IServiceProvider services, string seedFile)
+    {
+        using var scope = services.CreateScope();
+        var provider = scope.ServiceProvider;
+        var logger = provider.GetRequiredService<ILogger<Program>>();
+
+        using (var seed = JsonDocument.Parse(await File.ReadAllTextAsync(seedFile)))
+        {
+            var entityTypes = typeof(BaseEntity).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseEntity))).ToList();
+            foreach (var table in seed.RootElement.EnumerateObject())
+            {
+                var type = entityTypes.Single(t => t.Name == table.Name);
+                var repository = provider.GetRequiredService(typeof(IRepository<>).MakeGenericType(type));
+                var insert = repository.GetType().GetMethod(nameof(IRepository<BaseEntity>.InsertAsync), new[] { type, typeof(bool) })!;
+                foreach (var row in table.Value.EnumerateArray())
+                    await (Task)insert.Invoke(repository, new[] { row.Deserialize(type)!, false })!;
+            }
+        }
+
+        var pluginService = provider.GetRequiredService<IPluginService>();
+        var settingService = provider.GetRequiredService<ISettingService>();
+        foreach (var descriptor in await pluginService.GetPluginDescriptorsAsync<IPlugin>(LoadPluginsMode.NotInstalledOnly))
+        {
+            try
+            {
+                await pluginService.InstallPluginAsync(descriptor);
+                if (!typeof(IWidgetPlugin).IsAssignableFrom(descriptor.PluginType))
+                    continue;
+                var widgetSettings = await settingService.LoadSettingAsync<WidgetSettings>();
+                widgetSettings.ActiveWidgetSystemNames.Add(descriptor.SystemName);
+                await settingService.SaveSettingAsync(widgetSettings);
+            }
+            catch (Exception exception)
+            {
+                logger.LogError(exception, "Plugin {SystemName} failed to install", descriptor.SystemName);
+            }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+// The shop stand-in: an MVC app that joins every part as the shop host joins its plugins.
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Mvc.ApplicationParts;
+using System.Text.Encodings.Web;
+using System.Text.Unicode;
+using Microsoft.Extensions.WebEncoders;
+using Nop.Host.Infrastructure;
+using Nop.Web.Framework.Mvc.Routing;
+
+var builder = WebApplication.CreateBuilder(args);
+var parts = PartLoader.Load(builder.Configuration);
+var pluginFiles = new PluginsFileProvider(parts);
+
+// The parts' models were written without nullable annotations: a non-nullable property is not
+// implicitly required.
+var mvc = builder.Services.AddControllersWithViews(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true)
+    .AddRazorRuntimeCompilation(options => options.FileProviders.Add(pluginFiles));
+foreach (var part in parts)
+    mvc.PartManager.ApplicationParts.Add(new AssemblyPart(part.Assembly));
+
+builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
+    .AddCookie(options =>
+    {
+        options.LoginPath = "/login";
+        options.LogoutPath = "/logout";
+    });
+builder.Services.Configure<WebEncoderOptions>(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
+builder.Services.AddHostServices();
+var startups = builder.Services.AddParts(parts, builder.Configuration);
+
+var app = builder.Build();
+
+app.UseStaticFiles(new StaticFileOptions { FileProvider = pluginFiles });
+app.UseRouting();
+app.UseAuthentication();
+app.UseAuthorization();
+foreach (var startup in startups)
+    startup.Configure(app);
+
+foreach (var routeProvider in parts.TypesOf().Where(t => typeof(IRouteProvider).IsAssignableFrom(t))
+             .Select(t => (IRouteProvider)Activator.CreateInstance(t)!).OrderByDescending(r => r.Priority))
+    routeProvider.RegisterRoutes(app);
+app.MapControllerRoute("areas", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
+app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+// A product (or other entity) page is found by its search-engine-friendly name.
+app.MapControllerRoute("slug", "{SeName}", new { controller = "Catalog", action = "Slug" });
+
+await Installer.InstallAsync(app.Services, Path.Combine(app.Environment.ContentRootPath, "App_Data", "seed.json"));
+app.Run();
+
+public partial class Program
+{
+}

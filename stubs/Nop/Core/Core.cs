@@ -1,0 +1,76 @@
+// Stand-in for the shop host's core API (Nop.Core): the members the parts call.
+using Microsoft.AspNetCore.Http;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Stores;
+
+namespace Nop.Core;
+
+public abstract partial class BaseEntity
+{
+    public int Id { get; set; }
+}
+
+public interface IPagedList<T> : IList<T>
+{
+    int PageIndex { get; }
+    int PageSize { get; }
+    int TotalCount { get; }
+    int TotalPages { get; }
+}
+
+public class PagedList<T> : List<T>, IPagedList<T>
+{
+    public PagedList(IList<T> source, int pageIndex, int pageSize)
+    {
+        pageSize = Math.Max(pageSize, 1);
+        TotalCount = source.Count;
+        TotalPages = (TotalCount + pageSize - 1) / pageSize;
+        PageIndex = pageIndex;
+        PageSize = pageSize;
+        AddRange(source.Skip(pageIndex * pageSize).Take(pageSize));
+    }
+
+    public int PageIndex { get; }
+    public int PageSize { get; }
+    public int TotalCount { get; }
+    public int TotalPages { get; }
+}
+
+public interface IWebHelper
+{
+    string GetStoreLocation(bool? useSsl = null);
+}
+
+public interface IStoreContext
+{
+    Task<Store> GetCurrentStoreAsync();
+    Store GetCurrentStore();
+    Task<int> GetActiveStoreScopeConfigurationAsync();
+}
+
+public interface IWorkContext
+{
+    Task<Customer> GetCurrentCustomerAsync();
+    Task<Language> GetWorkingLanguageAsync();
+    Task SetWorkingLanguageAsync(Language language);
+}
+
+public class WebHelper : IWebHelper
+{
+    private readonly IHttpContextAccessor _httpContextAccessor;
+
+    public WebHelper(IHttpContextAccessor httpContextAccessor)
+    {
+        _httpContextAccessor = httpContextAccessor;
+    }
+
+    public virtual string GetStoreLocation(bool? useSsl = null)
+    {
+        var request = _httpContextAccessor.HttpContext?.Request;
+        if (request == null)
+            return "/";
+        var scheme = useSsl == true ? "https" : request.Scheme;
+        return $"{scheme}://{request.Host}{request.PathBase}/";
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the shop host's settings entity.
+namespace Nop.Core.Domain.Configuration;
+
+public partial class Setting : BaseEntity
+{
+    public string Name { get; set; }
+    public string Value { get; set; }
+    public int StoreId { get; set; }
+}

@@ -1,0 +1,49 @@
+// Stand-in for the shop host's customer entities.
+namespace Nop.Core.Domain.Customers;
+
+public partial class Customer : BaseEntity
+{
+    public Guid CustomerGuid { get; set; }
+    public string Username { get; set; }
+    public string Email { get; set; }
+    public string FirstName { get; set; }
+    public string LastName { get; set; }
+    public int? LanguageId { get; set; }
+    public bool Active { get; set; }
+    public bool Deleted { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+}
+
+public partial class CustomerRole : BaseEntity
+{
+    public string Name { get; set; }
+    public string SystemName { get; set; }
+    public bool Active { get; set; }
+}
+
+public partial class CustomerCustomerRoleMapping : BaseEntity
+{
+    public int CustomerId { get; set; }
+    public int CustomerRoleId { get; set; }
+}
+
+public partial class CustomerPassword : BaseEntity
+{
+    public int CustomerId { get; set; }
+    public string Password { get; set; }
+}
+
+public partial class CustomerAttribute : BaseEntity
+{
+    public string Name { get; set; }
+    public bool IsRequired { get; set; }
+    public int AttributeControlTypeId { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+public static partial class NopCustomerDefaults
+{
+    public static string AdministratorsRoleName => "Administrators";
+    public static string RegisteredRoleName => "Registered";
+    public static string GuestsRoleName => "Guests";
+}

@@ -1,0 +1,128 @@
+// Stand-in for the shop host's data layer: every entity type is kept in memory, and inserts,
+// updates and deletes publish the entity events as the host's repository does.
+using System.Collections.Concurrent;
+using System.Linq.Expressions;
+using Nop.Core;
+using Nop.Core.Events;
+using Nop.Services.Events;
+
+namespace Nop.Data
+{
+    public interface IRepository<TEntity> where TEntity : BaseEntity
+    {
+        IQueryable<TEntity> Table { get; }
+        Task<TEntity> GetByIdAsync(int? id, bool includeDeleted = true, bool useShortTermCache = false);
+        Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, bool includeDeleted = true);
+        Task InsertAsync(TEntity entity, bool publishEvent = true);
+        Task InsertAsync(IList<TEntity> entities, bool publishEvent = true);
+        Task UpdateAsync(TEntity entity, bool publishEvent = true);
+        Task DeleteAsync(TEntity entity, bool publishEvent = true);
+    }
+
+    /// <summary>
+    /// The rows of every entity type, shared by all repositories of one running shop.
+    /// </summary>
+    public class InMemoryDataStore
+    {
+        private readonly ConcurrentDictionary<Type, Table> _tables = new();
+
+        public Table For(Type entityType) => _tables.GetOrAdd(entityType, _ => new Table());
+
+        public class Table
+        {
+            public List<BaseEntity> Rows { get; } = new();
+            public int NextId { get; set; } = 1;
+        }
+    }
+
+    public class EntityRepository<TEntity> : IRepository<TEntity> where TEntity : BaseEntity
+    {
+        private readonly InMemoryDataStore.Table _table;
+        private readonly IEventPublisher _eventPublisher;
+
+        public EntityRepository(InMemoryDataStore store, IEventPublisher eventPublisher)
+        {
+            _table = store.For(typeof(TEntity));
+            _eventPublisher = eventPublisher;
+        }
+
+        public IQueryable<TEntity> Table
+        {
+            get
+            {
+                lock (_table)
+                    return _table.Rows.Cast<TEntity>().ToList().AsQueryable();
+            }
+        }
+
+        public Task<TEntity> GetByIdAsync(int? id, bool includeDeleted = true, bool useShortTermCache = false)
+        {
+            return Task.FromResult(Table.FirstOrDefault(e => e.Id == id)!);
+        }
+
+        public Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, bool includeDeleted = true)
+        {
+            var query = func == null ? Table : func(Table);
+            return Task.FromResult<IList<TEntity>>(query.ToList());
+        }
+
+        public async Task InsertAsync(TEntity entity, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+            lock (_table)
+            {
+                if (entity.Id <= 0)
+                    entity.Id = _table.NextId;
+                _table.NextId = Math.Max(_table.NextId, entity.Id + 1);
+                _table.Rows.Add(entity);
+            }
+            if (publishEvent)
+                await _eventPublisher.PublishAsync(new EntityInsertedEvent<TEntity>(entity));
+        }
+
+        public async Task InsertAsync(IList<TEntity> entities, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entities);
+            foreach (var entity in entities)
+                await InsertAsync(entity, publishEvent);
+        }
+
+        public async Task UpdateAsync(TEntity entity, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+            lock (_table)
+            {
+                var index = _table.Rows.FindIndex(e => e.Id == entity.Id);
+                if (index < 0)
+                    throw new InvalidOperationException($"{typeof(TEntity).Name} {entity.Id} does not exist");
+                _table.Rows[index] = entity;
+            }
+            if (publishEvent)
+                await _eventPublisher.PublishAsync(new EntityUpdatedEvent<TEntity>(entity));
+        }
+
+        public async Task DeleteAsync(TEntity entity, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+            lock (_table)
+                _table.Rows.RemoveAll(e => e.Id == entity.Id);
+            if (publishEvent)
+                await _eventPublisher.PublishAsync(new EntityDeletedEvent<TEntity>(entity));
+        }
+    }
+}
+
+namespace System.Linq
+{
+    /// <summary>
+    /// The asynchronous query methods the host offers on IQueryable.
+    /// </summary>
+    public static class AsyncIQueryableExtensions
+    {
+        public static Task<TSource> FirstOrDefaultAsync<TSource>(this IQueryable<TSource> source,
+            Expression<Func<TSource, bool>>? predicate = null)
+        {
+            return Task.FromResult(predicate == null ? source.FirstOrDefault()! : source.FirstOrDefault(predicate)!);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+// Stand-in for the shop host's generic attributes: values stored against any entity.
+using Nop.Core;
+using Nop.Core.Domain.Common;
+using Nop.Data;
+
+namespace Nop.Services.Common;
+
+public interface IGenericAttributeService
+{
+    Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default!);
+    Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0);
+}
+
+public partial class GenericAttributeService : IGenericAttributeService
+{
+    private readonly IRepository<GenericAttribute> _genericAttributeRepository;
+
+    public GenericAttributeService(IRepository<GenericAttribute> genericAttributeRepository)
+    {
+        _genericAttributeRepository = genericAttributeRepository;
+    }
+
+    private GenericAttribute? Find(BaseEntity entity, string key, int storeId)
+    {
+        var keyGroup = entity.GetType().Name;
+        return _genericAttributeRepository.Table.FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == keyGroup &&
+            a.StoreId == storeId && string.Equals(a.Key, key, StringComparison.InvariantCultureIgnoreCase));
+    }
+
+    public virtual Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default!)
+    {
+        var attribute = Find(entity, key, storeId);
+        return Task.FromResult(attribute == null || string.IsNullOrEmpty(attribute.Value)
+            ? defaultValue
+            : CommonHelper.To<TPropType>(attribute.Value));
+    }
+
+    public virtual async Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0)
+    {
+        var valueStr = CommonHelper.ConvertToString(value);
+        var attribute = Find(entity, key, storeId);
+        if (attribute != null)
+        {
+            // A blank value removes the attribute.
+            if (string.IsNullOrWhiteSpace(valueStr))
+                await _genericAttributeRepository.DeleteAsync(attribute);
+            else
+            {
+                attribute.Value = valueStr;
+                attribute.CreatedOrUpdatedDateUTC = DateTime.UtcNow;
+                await _genericAttributeRepository.UpdateAsync(attribute);
+            }
+        }
+        else if (!string.IsNullOrWhiteSpace(valueStr))
+        {
+            await _genericAttributeRepository.InsertAsync(new GenericAttribute
+            {
+                EntityId = entity.Id,
+                KeyGroup = entity.GetType().Name,
+                Key = key,
+                Value = valueStr,
+                StoreId = storeId,
+                CreatedOrUpdatedDateUTC = DateTime.UtcNow
+            });
+        }
+    }
+}

@@ -1,0 +1,78 @@
+// Stand-in for the shop host's customer service: customers and their roles.
+using Nop.Core.Domain.Customers;
+using Nop.Data;
+
+namespace Nop.Services.Customers;
+
+public interface ICustomerService
+{
+    Task<Customer> GetCustomerByIdAsync(int customerId);
+    Task<Customer> GetCustomerByGuidAsync(Guid customerGuid);
+    Task<Customer> GetCustomerByEmailAsync(string email);
+    Task InsertCustomerAsync(Customer customer);
+    Task UpdateCustomerAsync(Customer customer);
+    Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName);
+    Task<IList<CustomerRole>> GetCustomerRolesAsync(Customer customer, bool showHidden = false);
+    Task AddCustomerRoleMappingAsync(CustomerCustomerRoleMapping roleMapping);
+    Task<bool> IsAdminAsync(Customer customer, bool onlyActiveCustomerRoles = true);
+    Task<bool> IsRegisteredAsync(Customer customer, bool onlyActiveCustomerRoles = true);
+}
+
+public partial class CustomerService : ICustomerService
+{
+    private readonly IRepository<Customer> _customerRepository;
+    private readonly IRepository<CustomerRole> _customerRoleRepository;
+    private readonly IRepository<CustomerCustomerRoleMapping> _customerCustomerRoleMappingRepository;
+
+    public CustomerService(IRepository<Customer> customerRepository,
+        IRepository<CustomerRole> customerRoleRepository,
+        IRepository<CustomerCustomerRoleMapping> customerCustomerRoleMappingRepository)
+    {
+        _customerRepository = customerRepository;
+        _customerRoleRepository = customerRoleRepository;
+        _customerCustomerRoleMappingRepository = customerCustomerRoleMappingRepository;
+    }
+
+    public virtual Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
+
+    public virtual Task<Customer> GetCustomerByGuidAsync(Guid customerGuid) =>
+        Task.FromResult(_customerRepository.Table.FirstOrDefault(c => c.CustomerGuid == customerGuid)!);
+
+    public virtual Task<Customer> GetCustomerByEmailAsync(string email)
+    {
+        email = email?.Trim() ?? string.Empty;
+        return Task.FromResult(_customerRepository.Table.FirstOrDefault(c => !c.Deleted &&
+            string.Equals(c.Email, email, StringComparison.InvariantCultureIgnoreCase))!);
+    }
+
+    public virtual Task InsertCustomerAsync(Customer customer) => _customerRepository.InsertAsync(customer);
+
+    public virtual Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
+
+    public virtual Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName) =>
+        Task.FromResult(_customerRoleRepository.Table.FirstOrDefault(r => r.SystemName == systemName)!);
+
+    public virtual Task<IList<CustomerRole>> GetCustomerRolesAsync(Customer customer, bool showHidden = false)
+    {
+        var roleIds = _customerCustomerRoleMappingRepository.Table
+            .Where(m => m.CustomerId == customer.Id).Select(m => m.CustomerRoleId).ToList();
+        return _customerRoleRepository.GetAllAsync(query => query.Where(r => roleIds.Contains(r.Id) && (showHidden || r.Active)));
+    }
+
+    public virtual Task AddCustomerRoleMappingAsync(CustomerCustomerRoleMapping roleMapping) =>
+        _customerCustomerRoleMappingRepository.InsertAsync(roleMapping);
+
+    protected virtual async Task<bool> IsInCustomerRoleAsync(Customer customer, string roleSystemName, bool onlyActiveCustomerRoles = true)
+    {
+        if (customer == null)
+            return false;
+        var roles = await GetCustomerRolesAsync(customer, !onlyActiveCustomerRoles);
+        return roles.Any(r => r.SystemName == roleSystemName);
+    }
+
+    public virtual Task<bool> IsAdminAsync(Customer customer, bool onlyActiveCustomerRoles = true) =>
+        IsInCustomerRoleAsync(customer, NopCustomerDefaults.AdministratorsRoleName, onlyActiveCustomerRoles);
+
+    public virtual Task<bool> IsRegisteredAsync(Customer customer, bool onlyActiveCustomerRoles = true) =>
+        IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName, onlyActiveCustomerRoles);
+}

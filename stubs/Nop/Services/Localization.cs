@@ -1,0 +1,101 @@
+// Stand-in for the shop host's languages and locale string resources.
+using Nop.Core;
+using Nop.Core.Domain.Localization;
+using Nop.Data;
+
+namespace Nop.Services.Localization;
+
+public interface ILanguageService
+{
+    Task<IList<Language>> GetAllLanguagesAsync(bool showHidden = false, int storeId = 0);
+    Task<Language> GetLanguageByIdAsync(int languageId);
+}
+
+public interface ILocalizationService
+{
+    Task<string> GetResourceAsync(string resourceKey);
+    Task<string> GetResourceAsync(string resourceKey, int languageId, bool logIfNotFound = true, string defaultValue = "", bool returnEmptyIfNotFound = false);
+    Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null);
+    Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null);
+}
+
+public partial class LanguageService : ILanguageService
+{
+    private readonly IRepository<Language> _languageRepository;
+
+    public LanguageService(IRepository<Language> languageRepository)
+    {
+        _languageRepository = languageRepository;
+    }
+
+    public virtual Task<IList<Language>> GetAllLanguagesAsync(bool showHidden = false, int storeId = 0)
+    {
+        return _languageRepository.GetAllAsync(query =>
+            query.Where(l => showHidden || l.Published).OrderBy(l => l.DisplayOrder).ThenBy(l => l.Id));
+    }
+
+    public virtual Task<Language> GetLanguageByIdAsync(int languageId) => _languageRepository.GetByIdAsync(languageId);
+}
+
+public partial class LocalizationService : ILocalizationService
+{
+    private readonly IRepository<LocaleStringResource> _lsrRepository;
+    private readonly ILanguageService _languageService;
+    private readonly IWorkContext _workContext;
+
+    public LocalizationService(IRepository<LocaleStringResource> lsrRepository, ILanguageService languageService, IWorkContext workContext)
+    {
+        _lsrRepository = lsrRepository;
+        _languageService = languageService;
+        _workContext = workContext;
+    }
+
+    private LocaleStringResource? Find(string resourceName, int languageId) =>
+        _lsrRepository.Table.FirstOrDefault(r => r.LanguageId == languageId &&
+            string.Equals(r.ResourceName, resourceName, StringComparison.InvariantCultureIgnoreCase));
+
+    public virtual async Task<string> GetResourceAsync(string resourceKey)
+    {
+        var language = await _workContext.GetWorkingLanguageAsync();
+        return language == null ? resourceKey : await GetResourceAsync(resourceKey, language.Id);
+    }
+
+    public virtual Task<string> GetResourceAsync(string resourceKey, int languageId, bool logIfNotFound = true, string defaultValue = "", bool returnEmptyIfNotFound = false)
+    {
+        var resource = Find(resourceKey.Trim(), languageId);
+        if (resource != null)
+            return Task.FromResult(resource.ResourceValue);
+        if (!string.IsNullOrEmpty(defaultValue))
+            return Task.FromResult(defaultValue);
+        // Without a text the key itself is shown, unless the caller asked for an empty string.
+        return Task.FromResult(returnEmptyIfNotFound ? string.Empty : resourceKey);
+    }
+
+    public virtual async Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null)
+    {
+        var languageIds = languageId.HasValue
+            ? new List<int> { languageId.Value }
+            : (await _languageService.GetAllLanguagesAsync(true)).Select(l => l.Id).ToList();
+
+        foreach (var id in languageIds)
+        foreach (var (name, value) in resources)
+        {
+            var resource = Find(name, id);
+            if (resource == null)
+                await _lsrRepository.InsertAsync(new LocaleStringResource { LanguageId = id, ResourceName = name, ResourceValue = value });
+            else
+            {
+                resource.ResourceValue = value;
+                await _lsrRepository.UpdateAsync(resource);
+            }
+        }
+    }
+
+    public virtual async Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null)
+    {
+        var resources = _lsrRepository.Table.Where(r => (!languageId.HasValue || r.LanguageId == languageId) &&
+            r.ResourceName.StartsWith(resourceNamePrefix, StringComparison.InvariantCultureIgnoreCase)).ToList();
+        foreach (var resource in resources)
+            await _lsrRepository.DeleteAsync(resource);
+    }
+}

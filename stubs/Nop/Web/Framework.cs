@@ -1,0 +1,129 @@
+// Stand-in for the shop host's web framework: controller and view component bases, models,
+// widget zones, admin access filter and route providers.
+using System.ComponentModel;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Routing;
+using Nop.Core;
+using Nop.Services.Customers;
+
+namespace Nop.Web.Framework
+{
+    public static partial class AreaNames
+    {
+        public const string ADMIN = "Admin";
+    }
+}
+
+namespace Nop.Web.Framework.Controllers
+{
+    public abstract partial class BaseController : Controller
+    {
+    }
+
+    public abstract partial class BasePluginController : BaseController
+    {
+    }
+}
+
+namespace Nop.Web.Framework.Components
+{
+    public abstract partial class NopViewComponent : ViewComponent
+    {
+    }
+}
+
+namespace Nop.Web.Framework.Models
+{
+    public partial record BaseNopModel
+    {
+        public Dictionary<string, string> CustomProperties { get; set; } = new();
+    }
+
+    public partial record BaseNopEntityModel : BaseNopModel
+    {
+        public virtual int Id { get; set; }
+    }
+}
+
+namespace Nop.Web.Framework.Mvc.ModelBinding
+{
+    /// <summary>
+    /// Names a model property by a locale resource key.
+    /// </summary>
+    public sealed class NopResourceDisplayNameAttribute : DisplayNameAttribute
+    {
+        public NopResourceDisplayNameAttribute(string resourceKey) : base(resourceKey)
+        {
+            ResourceKey = resourceKey;
+        }
+
+        public string ResourceKey { get; }
+    }
+}
+
+namespace Nop.Web.Framework.Mvc.Filters
+{
+    /// <summary>
+    /// Admits administrators only: a visitor who is not signed in is sent to sign in, a signed-in
+    /// customer without the administrator role gets the access-denied page.
+    /// </summary>
+    public sealed class AuthorizeAdminAttribute : TypeFilterAttribute
+    {
+        public AuthorizeAdminAttribute() : base(typeof(AuthorizeAdminFilter))
+        {
+        }
+
+        private class AuthorizeAdminFilter : IAsyncAuthorizationFilter
+        {
+            private readonly IWorkContext _workContext;
+            private readonly ICustomerService _customerService;
+
+            public AuthorizeAdminFilter(IWorkContext workContext, ICustomerService customerService)
+            {
+                _workContext = workContext;
+                _customerService = customerService;
+            }
+
+            public async Task OnAuthorizationAsync(AuthorizationFilterContext context)
+            {
+                var customer = await _workContext.GetCurrentCustomerAsync();
+                if (await _customerService.IsAdminAsync(customer))
+                    return;
+                context.Result = await _customerService.IsRegisteredAsync(customer)
+                    ? new RedirectToActionResult("AccessDenied", "Security", new { area = AreaNames.ADMIN })
+                    : new ChallengeResult();
+            }
+        }
+    }
+}
+
+namespace Nop.Web.Framework.Mvc.Routing
+{
+    public interface IRouteProvider
+    {
+        void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder);
+        int Priority { get; }
+    }
+}
+
+namespace Nop.Web.Framework.Infrastructure
+{
+    public static partial class PublicWidgetZones
+    {
+        public static string CustomerInfoTop => "customer_info_top";
+        public static string MainColumnAfter => "main_column_after";
+        public static string ProductDetailsTop => "productdetails_top";
+    }
+}
+
+namespace Nop.Web.Models.Catalog
+{
+    public partial record ProductDetailsModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string ShortDescription { get; set; }
+        public string FullDescription { get; set; }
+        public string Price { get; set; }
+    }
+}

@@ -1,0 +1,63 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Fendalia.Tests;
+
+/// <summary>
+/// The program (stubs/Nop.Host) started in-process with every part joined, as after its first start.
+/// </summary>
+public class Shop : WebApplicationFactory<Program>
+{
+    public const string AdminEmail = "admin@fendalia.local";
+    public const string AdminPassword = "admin";
+    public const string CustomerEmail = "jan.novak@example.cz";
+    public const string CustomerPassword = "novak123";
+
+    public Browser Browse() => new(CreateClient());
+
+    public async Task<Browser> SignInAsync(string email, string password)
+    {
+        var browser = Browse();
+        var response = await browser.PostFormAsync("/login", new() { ["Email"] = email, ["Password"] = password });
+        Assert.Equal("/", response.RequestMessage!.RequestUri!.AbsolutePath);
+        return browser;
+    }
+
+    /// <summary>
+    /// Runs a step against the shop's own services, in a scope of its own.
+    /// </summary>
+    public async Task WithServicesAsync(Func<IServiceProvider, Task> step)
+    {
+        using var scope = Services.CreateScope();
+        await step(scope.ServiceProvider);
+    }
+}
+
+/// <summary>
+/// A visitor with cookies, following redirects.
+/// </summary>
+public class Browser(HttpClient client)
+{
+    public async Task<HttpResponseMessage> GetAsync(string url) => await client.GetAsync(url);
+
+    public async Task<string> GetPageAsync(string url)
+    {
+        var response = await client.GetAsync(url);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return await response.Content.ReadAsStringAsync();
+    }
+
+    /// <summary>
+    /// Fills in the form of the page at formUrl (taking its antiforgery token) and posts it to
+    /// postUrl, which is formUrl unless given.
+    /// </summary>
+    public async Task<HttpResponseMessage> PostFormAsync(string formUrl, Dictionary<string, string> fields, string? postUrl = null)
+    {
+        var page = await GetPageAsync(formUrl);
+        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        fields["__RequestVerificationToken"] = token;
+        return await client.PostAsync(postUrl ?? formUrl, new FormUrlEncodedContent(fields));
+    }
+}
