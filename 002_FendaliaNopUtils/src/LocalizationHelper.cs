@@ -11,7 +11,7 @@ namespace Fendalia.Nop.Utils
         /// Loads translations for each installed language from JSON files named after its culture,
         /// found anywhere under the folder of TPlugin's assembly.
         /// </summary>
-        public static async Task AddOrUpdateLocalizationAsync<TPlugin>(ILocalizationService localizationService, ILanguageService languageService)
+        public static async Task AddOrUpdateLocalizationAsync<TPlugin>(this ILocalizationService localizationService, ILanguageService languageService)
         {
             var languages = await languageService.GetAllLanguagesAsync();
 
@@ -50,6 +50,12 @@ namespace Fendalia.Nop.Utils
                 }
             }
         }
+
+        /// <summary>
+        /// The same, called on the plugin itself.
+        /// </summary>
+        public static Task AddOrUpdateLocalizationAsync<TPlugin>(this TPlugin plugin, ILocalizationService localizationService, ILanguageService languageService) =>
+            localizationService.AddOrUpdateLocalizationAsync<TPlugin>(languageService);
 
         public static async Task DeleteLocalizationAsync(ILocalizationService localizationService, string prefix)
         {

@@ -26,6 +26,7 @@ builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationSc
     });
 builder.Services.Configure<WebEncoderOptions>(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
 builder.Services.AddHostServices();
+OutgoingAddressHandler.AddOutgoingAddresses(builder.Services, builder.Configuration);
 var startups = builder.Services.AddParts(parts, builder.Configuration);
 
 var app = builder.Build();

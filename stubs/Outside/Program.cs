@@ -1,0 +1,35 @@
+// The outside servers the parts call, each replaced by a small working stand-in (one file per
+// server, each saying at its top what it replaces), served together on 127.0.0.1.
+namespace Outside;
+
+/// <summary>
+/// The replacement of one outside server: maps its endpoints into the app.
+/// </summary>
+public interface IOutsideServer
+{
+    void Map(WebApplication app);
+}
+
+public static class Program
+{
+    public static void Main(string[] args) => Create(args).Run();
+
+    public static WebApplication Create(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+        // Browsers call some of them from the shop's pages.
+        builder.Services.AddCors(options => options.AddDefaultPolicy(policy => policy.AllowAnyOrigin().AllowAnyHeader().AllowAnyMethod()));
+        var app = builder.Build();
+        app.UseCors();
+        foreach (var server in typeof(Program).Assembly.GetTypes()
+                     .Where(t => t is { IsClass: true, IsAbstract: false } && typeof(IOutsideServer).IsAssignableFrom(t))
+                     .Select(t => (IOutsideServer)Activator.CreateInstance(t)!))
+            server.Map(app);
+        return app;
+    }
+
+    /// <summary>
+    /// A data file of a stand-in, from the Data folder.
+    /// </summary>
+    public static string DataFile(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
+}
