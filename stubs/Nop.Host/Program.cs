@@ -31,6 +31,7 @@ var startups = builder.Services.AddParts(parts, builder.Configuration);
 
 var app = builder.Build();
 
+app.UseStaticFiles();
 app.UseStaticFiles(new StaticFileOptions { FileProvider = pluginFiles });
 app.UseRouting();
 app.UseAuthentication();

@@ -1,9 +1,3 @@
-using Microsoft.Extensions.DependencyInjection;
-using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Stores;
-using Nop.Data;
-using Nop.Services.Common;
-
 namespace Fendalia.Tests;
 
 /// <summary>
@@ -53,12 +47,7 @@ public class ShippingDeadlineTests
     public async Task The_product_page_uses_the_cutoffs_saved_for_its_own_store()
     {
         await using var shop = new Shop();
-        await shop.WithServicesAsync(async services =>
-        {
-            await services.GetRequiredService<IRepository<Store>>().InsertAsync(new Store { Name = "Second", Url = "http://second.local/", DefaultLanguageId = 1, DisplayOrder = 2 });
-            var admin = await services.GetRequiredService<IRepository<Customer>>().GetByIdAsync(1);
-            await services.GetRequiredService<IGenericAttributeService>().SaveAttributeAsync(admin, "AdminAreaStoreScopeConfiguration", 1);
-        });
+        await shop.UseStoreScopeOfFirstStoreAsync();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         await admin.PostFormAsync(Configure, new()
         {

@@ -2,6 +2,10 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Stores;
+using Nop.Data;
+using Nop.Services.Common;
 
 namespace Fendalia.Tests;
 
@@ -26,6 +30,17 @@ public class Shop : WebApplicationFactory<Program>
     }
 
     /// <summary>
+    /// Adds a second store, so settings can differ per store, and sets the administrator's
+    /// store scope to the first store (the one the tests' requests reach).
+    /// </summary>
+    public Task UseStoreScopeOfFirstStoreAsync() => WithServicesAsync(async services =>
+    {
+        await services.GetRequiredService<IRepository<Store>>().InsertAsync(new Store { Name = "Second", Url = "http://second.local/", DefaultLanguageId = 1, DisplayOrder = 2 });
+        var admin = await services.GetRequiredService<IRepository<Customer>>().GetByIdAsync(1);
+        await services.GetRequiredService<IGenericAttributeService>().SaveAttributeAsync(admin, "AdminAreaStoreScopeConfiguration", 1);
+    });
+
+    /// <summary>
     /// Runs a step against the shop's own services, in a scope of its own.
     /// </summary>
     public async Task WithServicesAsync(Func<IServiceProvider, Task> step)
@@ -41,6 +56,15 @@ public class Shop : WebApplicationFactory<Program>
 public class Browser(HttpClient client)
 {
     public async Task<HttpResponseMessage> GetAsync(string url) => await client.GetAsync(url);
+
+    /// <summary>
+    /// Adds the product shown at the page to the wishlist (2) or the cart (1), as its button does.
+    /// </summary>
+    public async Task AddToCartAsync(string productPage, int productId, int shoppingCartTypeId)
+    {
+        var response = await PostFormAsync(productPage, new(), $"/addproducttocart/details/{productId}/{shoppingCartTypeId}");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
 
     public async Task<string> GetPageAsync(string url)
     {

@@ -7,10 +7,14 @@ using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Media;
+using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Data;
+using Nop.Services.Catalog;
 using Nop.Services.Customers;
 using Nop.Services.Localization;
+using Nop.Services.Media;
 using Nop.Services.Orders;
 using Nop.Web.Models.Catalog;
 
@@ -64,6 +68,72 @@ public class CatalogController : Controller
             FullDescription = product.FullDescription,
             Price = product.Price.ToString("0.00")
         });
+    }
+}
+
+public class ShoppingCartController : Controller
+{
+    private readonly IShoppingCartService _shoppingCartService;
+    private readonly IProductService _productService;
+    private readonly IWorkContext _workContext;
+    private readonly IStoreContext _storeContext;
+
+    public ShoppingCartController(IShoppingCartService shoppingCartService, IProductService productService,
+        IWorkContext workContext, IStoreContext storeContext)
+    {
+        _shoppingCartService = shoppingCartService;
+        _productService = productService;
+        _workContext = workContext;
+        _storeContext = storeContext;
+    }
+
+    [HttpPost("addproducttocart/details/{productId:int}/{shoppingCartTypeId:int}")]
+    [ValidateAntiForgeryToken]
+    public async Task<IActionResult> AddProductToCart(int productId, int shoppingCartTypeId, int quantity = 1)
+    {
+        var product = await _productService.GetProductByIdAsync(productId);
+        var store = await _storeContext.GetCurrentStoreAsync();
+        var warnings = await _shoppingCartService.AddToCartAsync(await _workContext.GetCurrentCustomerAsync(), product,
+            (ShoppingCartType)shoppingCartTypeId, store.Id, Math.Max(quantity, 1));
+        if (warnings.Any())
+            return BadRequest(string.Join(" ", warnings));
+        return Redirect((ShoppingCartType)shoppingCartTypeId == ShoppingCartType.Wishlist ? "/wishlist" : "/cart");
+    }
+
+    [HttpGet("wishlist")]
+    public async Task<IActionResult> Wishlist()
+    {
+        var store = await _storeContext.GetCurrentStoreAsync();
+        var items = await _shoppingCartService.GetShoppingCartAsync(await _workContext.GetCurrentCustomerAsync(), ShoppingCartType.Wishlist, store.Id);
+        var products = new List<Product>();
+        foreach (var item in items)
+            products.Add(await _productService.GetProductByIdAsync(item.ProductId));
+        return View(products);
+    }
+}
+
+public class PictureController : Controller
+{
+    private readonly IPictureService _pictureService;
+    private readonly IRepository<Picture> _pictureRepository;
+
+    public PictureController(IPictureService pictureService, IRepository<Picture> pictureRepository)
+    {
+        _pictureService = pictureService;
+        _pictureRepository = pictureRepository;
+    }
+
+    /// <summary>
+    /// A picture at the address the picture service gives it ({id}_{size}.{extension}), as stored.
+    /// </summary>
+    [HttpGet("images/thumbs/{pictureId:int}_{size:int}.{extension}")]
+    public async Task<IActionResult> Thumb(int pictureId)
+    {
+        var picture = await _pictureRepository.GetByIdAsync(pictureId);
+        var binary = picture == null ? null : await _pictureService.GetPictureBinaryByPictureIdAsync(pictureId);
+        if (binary?.BinaryData == null)
+            return NotFound();
+        return File(binary.BinaryData, picture!.MimeType);
     }
 }
 

@@ -5,6 +5,13 @@ using Nop.Data;
 
 namespace Nop.Services.Common;
 
+/// <summary>
+/// A plugin of the miscellaneous kind.
+/// </summary>
+public partial interface IMiscPlugin : Nop.Services.Plugins.IPlugin
+{
+}
+
 public interface IGenericAttributeService
 {
     Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default!);

@@ -31,3 +31,53 @@ public partial class OrderService : IOrderService
         return Task.FromResult<IPagedList<Order>>(new PagedList<Order>(orders, pageIndex, pageSize));
     }
 }
+
+public interface IShoppingCartService
+{
+    Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Nop.Core.Domain.Customers.Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0, int? productId = null);
+    Task<IList<string>> AddToCartAsync(Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Catalog.Product product, ShoppingCartType shoppingCartType, int storeId, int quantity = 1);
+}
+
+public partial class ShoppingCartService : IShoppingCartService
+{
+    private readonly IRepository<ShoppingCartItem> _sciRepository;
+
+    public ShoppingCartService(IRepository<ShoppingCartItem> sciRepository)
+    {
+        _sciRepository = sciRepository;
+    }
+
+    public virtual Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Nop.Core.Domain.Customers.Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0, int? productId = null)
+    {
+        return _sciRepository.GetAllAsync(query => query.Where(i => i.CustomerId == customer.Id &&
+            (shoppingCartType == null || i.ShoppingCartTypeId == (int)shoppingCartType) &&
+            (storeId == 0 || i.StoreId == storeId) && (productId == null || i.ProductId == productId)).OrderBy(i => i.Id));
+    }
+
+    /// <summary>
+    /// Adds the product, or raises the quantity of the item that holds it already.
+    /// </summary>
+    public virtual async Task<IList<string>> AddToCartAsync(Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Catalog.Product product, ShoppingCartType shoppingCartType, int storeId, int quantity = 1)
+    {
+        var warnings = new List<string>();
+        if (product == null || product.Deleted || !product.Published)
+        {
+            warnings.Add("The product is not available.");
+            return warnings;
+        }
+        var item = (await GetShoppingCartAsync(customer, shoppingCartType, storeId, product.Id)).FirstOrDefault();
+        if (item != null)
+        {
+            item.Quantity += quantity;
+            item.UpdatedOnUtc = DateTime.UtcNow;
+            await _sciRepository.UpdateAsync(item);
+        }
+        else
+            await _sciRepository.InsertAsync(new ShoppingCartItem
+            {
+                CustomerId = customer.Id, ProductId = product.Id, StoreId = storeId, ShoppingCartType = shoppingCartType,
+                Quantity = quantity, CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow
+            });
+        return warnings;
+    }
+}

@@ -19,6 +19,11 @@ namespace Nop.Web.Framework.Controllers
 {
     public abstract partial class BaseController : Controller
     {
+        /// <summary>
+        /// The admin area's access-denied page.
+        /// </summary>
+        protected virtual IActionResult AccessDeniedView() =>
+            RedirectToAction("AccessDenied", "Security", new { area = AreaNames.ADMIN });
     }
 
     public abstract partial class BasePluginController : BaseController
@@ -112,6 +117,7 @@ namespace Nop.Web.Framework.Infrastructure
     public static partial class PublicWidgetZones
     {
         public static string CustomerInfoTop => "customer_info_top";
+        public static string HomepageBeforeCategories => "home_page_before_categories";
         public static string MainColumnAfter => "main_column_after";
         public static string ProductDetailsTop => "productdetails_top";
     }

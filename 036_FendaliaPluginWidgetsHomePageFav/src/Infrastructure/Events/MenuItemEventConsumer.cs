@@ -1,4 +1,3 @@
-using Fendalia.Nop.MenuTemplate.Models;
 using Fendalia.Nop.MenuTemplate.Templates;
 using Fendalia.Plugin.Widgets.HomePageFavorites.Presentation.Controllers;
 using Nop.Core;

@@ -63,10 +63,8 @@ public class HomePageFavoritesViewComponent : NopViewComponent
     /// <returns>A task that represents the asynchronous operation; the result contains the view component result</returns>
     public async Task<IViewComponentResult> InvokeAsync()
     {
-        // Settings are read for the active store scope, not the current store, so the value shown
-        // depends on the scope chosen in the admin area.
-        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-        var favoritesSettings = await _settingService.LoadSettingAsync<HomePageFavoritesSettings>(storeScope);
+        // Settings are read for the current store.
+        var favoritesSettings = await _settingService.LoadSettingAsync<HomePageFavoritesSettings>((await _storeContext.GetCurrentStoreAsync()).Id);
 
         // When the widget is disabled it renders empty content rather than a view, so the home
         // page zone stays blank.
@@ -92,7 +90,7 @@ public class HomePageFavoritesViewComponent : NopViewComponent
             // shorter than the wish list.
             if (product != null)
             {
-                var seName = await _urlRecordService.GetSeNameAsync(product.Name, true, true);
+                var seName = await _urlRecordService.GetSeNameAsync(product);
                 var pictures = await _pictureService.GetPicturesByProductIdAsync(product.Id);
                 // Only the first picture is used; a product with no pictures falls back to a fixed
                 // default thumbnail path.

@@ -3,7 +3,7 @@ using Nop.Core.Configuration;
 
 namespace Nop.Core.Domain.Catalog;
 
-public partial class Product : BaseEntity
+public partial class Product : BaseEntity, Nop.Core.Domain.Seo.ISlugSupported
 {
     public string Name { get; set; }
     public string ShortDescription { get; set; }
@@ -12,6 +12,31 @@ public partial class Product : BaseEntity
     public decimal Price { get; set; }
     public bool Published { get; set; }
     public bool Deleted { get; set; }
+}
+
+public partial class Category : BaseEntity, Nop.Core.Domain.Seo.ISlugSupported
+{
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public int ParentCategoryId { get; set; }
+    public int PictureId { get; set; }
+    public bool Published { get; set; }
+    public bool Deleted { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+public partial class ProductCategory : BaseEntity
+{
+    public int ProductId { get; set; }
+    public int CategoryId { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+public partial class ProductPicture : BaseEntity
+{
+    public int ProductId { get; set; }
+    public int PictureId { get; set; }
+    public int DisplayOrder { get; set; }
 }
 
 public partial class ProductWarehouseInventory : BaseEntity

@@ -10,3 +10,26 @@ public partial class Order : BaseEntity
     public bool Deleted { get; set; }
     public DateTime CreatedOnUtc { get; set; }
 }
+
+public enum ShoppingCartType
+{
+    ShoppingCart = 1,
+    Wishlist = 2
+}
+
+public partial class ShoppingCartItem : BaseEntity
+{
+    public int StoreId { get; set; }
+    public int ShoppingCartTypeId { get; set; }
+    public int CustomerId { get; set; }
+    public int ProductId { get; set; }
+    public int Quantity { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+    public DateTime UpdatedOnUtc { get; set; }
+
+    public ShoppingCartType ShoppingCartType
+    {
+        get => (ShoppingCartType)ShoppingCartTypeId;
+        set => ShoppingCartTypeId = (int)value;
+    }
+}

@@ -1,6 +1,13 @@
 // Stand-in for the shop host's search-engine-friendly name entity.
 namespace Nop.Core.Domain.Seo;
 
+/// <summary>
+/// An entity reached by a search-engine-friendly name.
+/// </summary>
+public partial interface ISlugSupported
+{
+}
+
 public partial class UrlRecord : BaseEntity
 {
     public int EntityId { get; set; }

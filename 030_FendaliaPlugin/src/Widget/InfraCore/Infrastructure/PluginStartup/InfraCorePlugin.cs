@@ -52,7 +52,7 @@ public class InfraCorePlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
     public override async Task UninstallAsync()
     {
         // Removes every resource whose name starts with this prefix.
-        await _localizationService.DeleteLocaleResourcesAsync("Plugins.Widget.InfraCore");
+        await _localizationService.DeleteLocaleResourcesAsync("Plugins.Misc.InfraCore");
 
         await base.UninstallAsync();
     }

@@ -1,0 +1,55 @@
+// Stand-in for the shop host's picture service. Pictures are served by the host at
+// images/thumbs/{id}_{size}.{extension}, as stored (no resizing).
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Media;
+using Nop.Data;
+
+namespace Nop.Services.Media;
+
+public interface IPictureService
+{
+    Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
+    Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true, string? storeLocation = null);
+    Task<PictureBinary> GetPictureBinaryByPictureIdAsync(int pictureId);
+}
+
+public partial class PictureService : IPictureService
+{
+    private readonly IRepository<Picture> _pictureRepository;
+    private readonly IRepository<PictureBinary> _pictureBinaryRepository;
+    private readonly IRepository<ProductPicture> _productPictureRepository;
+    private readonly IWebHelper _webHelper;
+
+    public PictureService(IRepository<Picture> pictureRepository, IRepository<PictureBinary> pictureBinaryRepository,
+        IRepository<ProductPicture> productPictureRepository, IWebHelper webHelper)
+    {
+        _pictureRepository = pictureRepository;
+        _pictureBinaryRepository = pictureBinaryRepository;
+        _productPictureRepository = productPictureRepository;
+        _webHelper = webHelper;
+    }
+
+    public virtual Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0)
+    {
+        var ids = _productPictureRepository.Table.Where(pp => pp.ProductId == productId)
+            .OrderBy(pp => pp.DisplayOrder).ThenBy(pp => pp.Id).Select(pp => pp.PictureId).ToList();
+        if (recordsToReturn > 0)
+            ids = ids.Take(recordsToReturn).ToList();
+        var pictures = _pictureRepository.Table.Where(p => ids.Contains(p.Id)).ToList();
+        return Task.FromResult<IList<Picture>>(ids.Select(id => pictures.First(p => p.Id == id)).ToList());
+    }
+
+    public virtual async Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true, string? storeLocation = null)
+    {
+        var picture = await _pictureRepository.GetByIdAsync(pictureId);
+        storeLocation ??= _webHelper.GetStoreLocation();
+        if (picture == null)
+            return showDefaultPicture ? $"{storeLocation}images/thumbs/default-image_{targetSize}.png" : string.Empty;
+        var extension = picture.MimeType?.Split('/').Last() switch { "jpeg" => "jpg", null => "png", var other => other };
+        return $"{storeLocation}images/thumbs/{picture.Id:0000000}_{targetSize}.{extension}";
+    }
+
+    public virtual Task<PictureBinary> GetPictureBinaryByPictureIdAsync(int pictureId) =>
+        Task.FromResult(_pictureBinaryRepository.Table.FirstOrDefault(b => b.PictureId == pictureId)!);
+}

@@ -1,0 +1,59 @@
+// Stand-in for the shop host's search-engine-friendly names (slugs).
+using System.Globalization;
+using System.Text;
+using Nop.Core;
+using Nop.Core.Domain.Seo;
+using Nop.Data;
+
+namespace Nop.Services.Seo;
+
+public interface IUrlRecordService
+{
+    Task<string> GetSeNameAsync<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity, ISlugSupported;
+    Task<string> GetSeNameAsync(string name, bool convertNonWesternChars, bool allowUnicodeCharsInUrls);
+}
+
+public partial class UrlRecordService : IUrlRecordService
+{
+    private readonly IRepository<UrlRecord> _urlRecordRepository;
+
+    public UrlRecordService(IRepository<UrlRecord> urlRecordRepository)
+    {
+        _urlRecordRepository = urlRecordRepository;
+    }
+
+    /// <summary>
+    /// The entity's active slug (its language's, else the one for all languages); empty when none.
+    /// </summary>
+    public virtual Task<string> GetSeNameAsync<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity, ISlugSupported
+    {
+        var records = _urlRecordRepository.Table
+            .Where(u => u.IsActive && u.EntityId == entity.Id && u.EntityName == typeof(T).Name).ToList();
+        var slug = records.FirstOrDefault(u => languageId.HasValue && u.LanguageId == languageId)?.Slug
+                   ?? (returnDefaultValue ? records.FirstOrDefault(u => u.LanguageId == 0)?.Slug : null);
+        return Task.FromResult(slug ?? string.Empty);
+    }
+
+    /// <summary>
+    /// Makes a slug of a name: lower case, spaces to dashes, only letters, digits, '-' and '_'.
+    /// </summary>
+    public virtual Task<string> GetSeNameAsync(string name, bool convertNonWesternChars, bool allowUnicodeCharsInUrls)
+    {
+        var text = (name ?? string.Empty).Trim().ToLowerInvariant();
+        if (convertNonWesternChars)
+            text = new string(text.Normalize(NormalizationForm.FormD)
+                .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray());
+        var slug = new StringBuilder();
+        foreach (var c in text)
+        {
+            if (c is >= 'a' and <= 'z' or >= '0' and <= '9' or '-' or '_' || (allowUnicodeCharsInUrls && char.IsLetterOrDigit(c)))
+                slug.Append(c);
+            else if (char.IsWhiteSpace(c))
+                slug.Append('-');
+        }
+        var result = slug.ToString();
+        while (result.Contains("--"))
+            result = result.Replace("--", "-");
+        return Task.FromResult(result);
+    }
+}
