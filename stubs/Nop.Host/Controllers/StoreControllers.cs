@@ -191,10 +191,6 @@ public class CustomerController : Controller
         return Redirect("/");
     }
 
-    [Authorize]
-    [HttpGet("customer/info")]
-    public async Task<IActionResult> Info() => View(await _workContext.GetCurrentCustomerAsync());
-
     [HttpGet("changelanguage/{langid:int}")]
     public async Task<IActionResult> SetLanguage(int langid, string? returnUrl)
     {

@@ -20,6 +20,11 @@ using Nop.Services.ScheduleTasks;
 using Nop.Services.Seo;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Menu;
+using Nop.Web.Framework.UI;
+using Nop.Services.Directory;
+using Nop.Services.Logging;
+using Nop.Services.Security;
+using Nop.Services.Stores;
 
 namespace Nop.Host.Infrastructure;
 
@@ -50,6 +55,13 @@ public static class HostServices
         services.AddScoped<IPluginService, PluginService>();
         services.AddScoped<IWidgetPluginManager, WidgetPluginManager>();
         services.AddScoped<IAdminMenu, AdminMenu>();
+        services.AddScoped<INopHtmlHelper, NopHtmlHelper>();
+        services.AddScoped<IStoreService, StoreService>();
+        services.AddScoped<IPermissionService, PermissionService>();
+        services.AddScoped<ICountryService, CountryService>();
+        services.AddScoped<IStateProvinceService, StateProvinceService>();
+        services.AddScoped<IAddressService, AddressService>();
+        services.AddScoped<Nop.Services.Logging.ILogger, DefaultLogger>();
     }
 
     private static readonly MethodInfo LoadSetting = typeof(HostServices).GetMethod(nameof(LoadSettingOfStore), BindingFlags.NonPublic | BindingFlags.Static)!;

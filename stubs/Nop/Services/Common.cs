@@ -72,3 +72,31 @@ public partial class GenericAttributeService : IGenericAttributeService
         }
     }
 }
+
+public interface IAddressService
+{
+    Task<Address> GetAddressByIdAsync(int addressId);
+    Task InsertAddressAsync(Address address);
+    Task UpdateAddressAsync(Address address);
+}
+
+public partial class AddressService : IAddressService
+{
+    private readonly IRepository<Address> _addressRepository;
+
+    public AddressService(IRepository<Address> addressRepository)
+    {
+        _addressRepository = addressRepository;
+    }
+
+    public virtual Task<Address> GetAddressByIdAsync(int addressId) => _addressRepository.GetByIdAsync(addressId);
+
+    public virtual Task InsertAddressAsync(Address address)
+    {
+        if (address.CreatedOnUtc == default)
+            address.CreatedOnUtc = DateTime.UtcNow;
+        return _addressRepository.InsertAsync(address);
+    }
+
+    public virtual Task UpdateAddressAsync(Address address) => _addressRepository.UpdateAsync(address);
+}

@@ -14,6 +14,8 @@ public interface ICustomerService
     Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName);
     Task<IList<CustomerRole>> GetCustomerRolesAsync(Customer customer, bool showHidden = false);
     Task AddCustomerRoleMappingAsync(CustomerCustomerRoleMapping roleMapping);
+    Task<IList<Nop.Core.Domain.Common.Address>> GetAddressesByCustomerIdAsync(int customerId);
+    Task InsertCustomerAddressAsync(Customer customer, Nop.Core.Domain.Common.Address address);
     Task<bool> IsAdminAsync(Customer customer, bool onlyActiveCustomerRoles = true);
     Task<bool> IsRegisteredAsync(Customer customer, bool onlyActiveCustomerRoles = true);
 }
@@ -23,11 +25,17 @@ public partial class CustomerService : ICustomerService
     private readonly IRepository<Customer> _customerRepository;
     private readonly IRepository<CustomerRole> _customerRoleRepository;
     private readonly IRepository<CustomerCustomerRoleMapping> _customerCustomerRoleMappingRepository;
+    private readonly IRepository<CustomerAddressMapping> _customerAddressMappingRepository;
+    private readonly IRepository<Nop.Core.Domain.Common.Address> _addressRepository;
 
     public CustomerService(IRepository<Customer> customerRepository,
         IRepository<CustomerRole> customerRoleRepository,
-        IRepository<CustomerCustomerRoleMapping> customerCustomerRoleMappingRepository)
+        IRepository<CustomerCustomerRoleMapping> customerCustomerRoleMappingRepository,
+        IRepository<CustomerAddressMapping> customerAddressMappingRepository,
+        IRepository<Nop.Core.Domain.Common.Address> addressRepository)
     {
+        _customerAddressMappingRepository = customerAddressMappingRepository;
+        _addressRepository = addressRepository;
         _customerRepository = customerRepository;
         _customerRoleRepository = customerRoleRepository;
         _customerCustomerRoleMappingRepository = customerCustomerRoleMappingRepository;
@@ -61,6 +69,18 @@ public partial class CustomerService : ICustomerService
 
     public virtual Task AddCustomerRoleMappingAsync(CustomerCustomerRoleMapping roleMapping) =>
         _customerCustomerRoleMappingRepository.InsertAsync(roleMapping);
+
+    public virtual Task<IList<Nop.Core.Domain.Common.Address>> GetAddressesByCustomerIdAsync(int customerId)
+    {
+        var ids = _customerAddressMappingRepository.Table.Where(m => m.CustomerId == customerId).Select(m => m.AddressId).ToList();
+        return _addressRepository.GetAllAsync(query => query.Where(a => ids.Contains(a.Id)).OrderBy(a => a.Id));
+    }
+
+    public virtual async Task InsertCustomerAddressAsync(Customer customer, Nop.Core.Domain.Common.Address address)
+    {
+        if (!_customerAddressMappingRepository.Table.Any(m => m.CustomerId == customer.Id && m.AddressId == address.Id))
+            await _customerAddressMappingRepository.InsertAsync(new CustomerAddressMapping { CustomerId = customer.Id, AddressId = address.Id });
+    }
 
     protected virtual async Task<bool> IsInCustomerRoleAsync(Customer customer, string roleSystemName, bool onlyActiveCustomerRoles = true)
     {

@@ -1,6 +1,27 @@
 // Stand-in for the shop host's common entities.
 namespace Nop.Core.Domain.Common;
 
+public partial class Address : BaseEntity
+{
+    public string FirstName { get; set; }
+    public string LastName { get; set; }
+    public string Email { get; set; }
+    public string Company { get; set; }
+    public int? CountryId { get; set; }
+    public int? StateProvinceId { get; set; }
+    public string City { get; set; }
+    public string Address1 { get; set; }
+    public string Address2 { get; set; }
+    public string ZipPostalCode { get; set; }
+    public string PhoneNumber { get; set; }
+
+    /// <summary>
+    /// The values of the address attributes, as XML.
+    /// </summary>
+    public string CustomAttributes { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+}
+
 public partial class AddressAttribute : BaseEntity
 {
     public string Name { get; set; }

@@ -8,6 +8,10 @@ public partial class Customer : BaseEntity
     public string Email { get; set; }
     public string FirstName { get; set; }
     public string LastName { get; set; }
+    public string Company { get; set; }
+    public string Phone { get; set; }
+    public int? BillingAddressId { get; set; }
+    public int? ShippingAddressId { get; set; }
     public int? LanguageId { get; set; }
     public bool Active { get; set; }
     public bool Deleted { get; set; }
@@ -25,6 +29,12 @@ public partial class CustomerCustomerRoleMapping : BaseEntity
 {
     public int CustomerId { get; set; }
     public int CustomerRoleId { get; set; }
+}
+
+public partial class CustomerAddressMapping : BaseEntity
+{
+    public int CustomerId { get; set; }
+    public int AddressId { get; set; }
 }
 
 public partial class CustomerPassword : BaseEntity

@@ -1,0 +1,20 @@
+// Stand-in for the shop host's directory entities.
+namespace Nop.Core.Domain.Directory;
+
+public partial class Country : BaseEntity
+{
+    public string Name { get; set; }
+    public string TwoLetterIsoCode { get; set; }
+    public string ThreeLetterIsoCode { get; set; }
+    public bool Published { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+public partial class StateProvince : BaseEntity
+{
+    public int CountryId { get; set; }
+    public string Name { get; set; }
+    public string Abbreviation { get; set; }
+    public bool Published { get; set; }
+    public int DisplayOrder { get; set; }
+}

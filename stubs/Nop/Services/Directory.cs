@@ -1,0 +1,53 @@
+// Stand-in for the shop host's directory services.
+using Nop.Core.Domain.Directory;
+using Nop.Data;
+
+namespace Nop.Services.Directory;
+
+public interface ICountryService
+{
+    Task<Country> GetCountryByIdAsync(int countryId);
+    Task<Country> GetCountryByTwoLetterIsoCodeAsync(string twoLetterIsoCode);
+    Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false);
+}
+
+public interface IStateProvinceService
+{
+    Task<StateProvince> GetStateProvinceByIdAsync(int stateProvinceId);
+    Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false);
+}
+
+public partial class StateProvinceService : IStateProvinceService
+{
+    private readonly IRepository<StateProvince> _stateProvinceRepository;
+
+    public StateProvinceService(IRepository<StateProvince> stateProvinceRepository)
+    {
+        _stateProvinceRepository = stateProvinceRepository;
+    }
+
+    public virtual Task<StateProvince> GetStateProvinceByIdAsync(int stateProvinceId) => _stateProvinceRepository.GetByIdAsync(stateProvinceId);
+
+    public virtual Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false) =>
+        _stateProvinceRepository.GetAllAsync(query => query.Where(s => s.CountryId == countryId && (showHidden || s.Published))
+            .OrderBy(s => s.DisplayOrder).ThenBy(s => s.Name));
+}
+
+public partial class CountryService : ICountryService
+{
+    private readonly IRepository<Country> _countryRepository;
+
+    public CountryService(IRepository<Country> countryRepository)
+    {
+        _countryRepository = countryRepository;
+    }
+
+    public virtual Task<Country> GetCountryByIdAsync(int countryId) => _countryRepository.GetByIdAsync(countryId);
+
+    public virtual Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false) =>
+        _countryRepository.GetAllAsync(query => query.Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Name));
+
+    public virtual Task<Country> GetCountryByTwoLetterIsoCodeAsync(string twoLetterIsoCode) =>
+        Task.FromResult(_countryRepository.Table.FirstOrDefault(c =>
+            string.Equals(c.TwoLetterIsoCode, twoLetterIsoCode, StringComparison.InvariantCultureIgnoreCase))!);
+}
