@@ -59,6 +59,9 @@ public static class HostServices
         services.AddScoped<IStoreService, StoreService>();
         services.AddScoped<IPermissionService, PermissionService>();
         services.AddScoped<ICountryService, CountryService>();
+        services.AddScoped<ICurrencyService, CurrencyService>();
+        services.AddScoped<IPriceCalculationService, PriceCalculationService>();
+        services.AddScoped<IPriceFormatter, PriceFormatter>();
         services.AddScoped<IStateProvinceService, StateProvinceService>();
         services.AddScoped<IAddressService, AddressService>();
         services.AddScoped<Nop.Services.Logging.ILogger, DefaultLogger>();

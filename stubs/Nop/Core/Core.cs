@@ -21,14 +21,17 @@ public interface IPagedList<T> : IList<T>
 
 public class PagedList<T> : List<T>, IPagedList<T>
 {
-    public PagedList(IList<T> source, int pageIndex, int pageSize)
+    /// <summary>
+    /// Takes the page out of the whole source; with totalCount given, the source is the page already.
+    /// </summary>
+    public PagedList(IList<T> source, int pageIndex, int pageSize, int? totalCount = null)
     {
         pageSize = Math.Max(pageSize, 1);
-        TotalCount = source.Count;
-        TotalPages = (TotalCount + pageSize - 1) / pageSize;
+        TotalCount = totalCount ?? source.Count;
+        TotalPages = (int)((TotalCount + (long)pageSize - 1) / pageSize);
         PageIndex = pageIndex;
         PageSize = pageSize;
-        AddRange(source.Skip(pageIndex * pageSize).Take(pageSize));
+        AddRange(totalCount != null ? source : source.Skip(pageIndex * pageSize).Take(pageSize));
     }
 
     public int PageIndex { get; }

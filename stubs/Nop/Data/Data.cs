@@ -3,6 +3,7 @@
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using Nop.Core;
+using Nop.Core.Caching;
 using Nop.Core.Events;
 using Nop.Services.Events;
 
@@ -11,8 +12,8 @@ namespace Nop.Data
     public interface IRepository<TEntity> where TEntity : BaseEntity
     {
         IQueryable<TEntity> Table { get; }
-        Task<TEntity> GetByIdAsync(int? id, bool includeDeleted = true, bool useShortTermCache = false);
-        Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, bool includeDeleted = true);
+        Task<TEntity> GetByIdAsync(int? id, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true, bool useShortTermCache = false);
+        Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true);
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task InsertAsync(IList<TEntity> entities, bool publishEvent = true);
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
@@ -55,12 +56,12 @@ namespace Nop.Data
             }
         }
 
-        public Task<TEntity> GetByIdAsync(int? id, bool includeDeleted = true, bool useShortTermCache = false)
+        public Task<TEntity> GetByIdAsync(int? id, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true, bool useShortTermCache = false)
         {
             return Task.FromResult(Table.FirstOrDefault(e => e.Id == id)!);
         }
 
-        public Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, bool includeDeleted = true)
+        public Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true)
         {
             var query = func == null ? Table : func(Table);
             return Task.FromResult<IList<TEntity>>(query.ToList());
@@ -124,5 +125,7 @@ namespace System.Linq
         {
             return Task.FromResult(predicate == null ? source.FirstOrDefault()! : source.FirstOrDefault(predicate)!);
         }
+
+        public static Task<List<TSource>> ToListAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.ToList());
     }
 }

@@ -62,3 +62,22 @@ public partial class CategoryService : ICategoryService
         return Task.FromResult<IList<Category>>(result);
     }
 }
+
+public interface IPriceCalculationService
+{
+    Task<decimal> RoundPriceAsync(decimal value, Nop.Core.Domain.Directory.Currency? currency = null);
+}
+
+public partial class PriceCalculationService : IPriceCalculationService
+{
+    public virtual Task<decimal> RoundPriceAsync(decimal value, Nop.Core.Domain.Directory.Currency? currency = null) =>
+        Task.FromResult(Math.Round(value, 2, MidpointRounding.AwayFromZero));
+}
+
+public interface IPriceFormatter
+{
+}
+
+public partial class PriceFormatter : IPriceFormatter
+{
+}

@@ -51,3 +51,36 @@ public partial class CountryService : ICountryService
         Task.FromResult(_countryRepository.Table.FirstOrDefault(c =>
             string.Equals(c.TwoLetterIsoCode, twoLetterIsoCode, StringComparison.InvariantCultureIgnoreCase))!);
 }
+
+public interface ICurrencyService
+{
+    Task<Currency> GetCurrencyByCodeAsync(string currencyCode);
+    Task<decimal> ConvertCurrencyAsync(decimal amount, Currency sourceCurrencyCode, Currency targetCurrencyCode);
+    decimal ConvertCurrency(decimal amount, decimal exchangeRate);
+}
+
+public partial class CurrencyService : ICurrencyService
+{
+    private readonly IRepository<Currency> _currencyRepository;
+
+    public CurrencyService(IRepository<Currency> currencyRepository)
+    {
+        _currencyRepository = currencyRepository;
+    }
+
+    public virtual Task<Currency> GetCurrencyByCodeAsync(string currencyCode) =>
+        Task.FromResult(_currencyRepository.Table.FirstOrDefault(c =>
+            string.Equals(c.CurrencyCode, currencyCode, StringComparison.InvariantCultureIgnoreCase))!);
+
+    /// <summary>
+    /// Through the primary exchange currency: amount / source rate * target rate.
+    /// </summary>
+    public virtual Task<decimal> ConvertCurrencyAsync(decimal amount, Currency sourceCurrencyCode, Currency targetCurrencyCode)
+    {
+        if (sourceCurrencyCode.Id == targetCurrencyCode.Id)
+            return Task.FromResult(amount);
+        return Task.FromResult(amount / sourceCurrencyCode.Rate * targetCurrencyCode.Rate);
+    }
+
+    public virtual decimal ConvertCurrency(decimal amount, decimal exchangeRate) => amount * exchangeRate;
+}

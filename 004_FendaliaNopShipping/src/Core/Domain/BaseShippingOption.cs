@@ -6,7 +6,7 @@ namespace Fendalia.Nop.Shipping.Core.Domain
     /// These are shared settings for a carrier shipping option. The public text can be localized
     /// through ILocalizedEntity.
     /// </summary>
-    public class BaseShippingOption : Nop.Core.BaseEntity, ILocalizedEntity
+    public class BaseShippingOption : global::Nop.Core.BaseEntity, ILocalizedEntity
     {
         /// <summary>
         /// Gets or sets the internal name.

@@ -56,4 +56,6 @@ public static partial class NopCustomerDefaults
     public static string AdministratorsRoleName => "Administrators";
     public static string RegisteredRoleName => "Registered";
     public static string GuestsRoleName => "Guests";
+    public static string SelectedShippingOptionAttribute => "SelectedShippingOption";
+    public static string SelectedPickupPointAttribute => "SelectedPickupPoint";
 }

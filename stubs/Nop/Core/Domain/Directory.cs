@@ -18,3 +18,18 @@ public partial class StateProvince : BaseEntity
     public bool Published { get; set; }
     public int DisplayOrder { get; set; }
 }
+
+public partial class Currency : BaseEntity
+{
+    public string Name { get; set; }
+    public string CurrencyCode { get; set; }
+
+    /// <summary>
+    /// Units of this currency for one unit of the primary exchange currency.
+    /// </summary>
+    public decimal Rate { get; set; }
+    public string DisplayLocale { get; set; }
+    public string CustomFormatting { get; set; }
+    public bool Published { get; set; }
+    public int DisplayOrder { get; set; }
+}

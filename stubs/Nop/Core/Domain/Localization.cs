@@ -1,6 +1,13 @@
 // Stand-in for the shop host's localization entities.
 namespace Nop.Core.Domain.Localization;
 
+/// <summary>
+/// An entity whose properties can have texts per language.
+/// </summary>
+public partial interface ILocalizedEntity
+{
+}
+
 public partial class Language : BaseEntity
 {
     public string Name { get; set; }

@@ -6,6 +6,11 @@ public partial class Order : BaseEntity
     public Guid OrderGuid { get; set; }
     public int StoreId { get; set; }
     public int CustomerId { get; set; }
+    public int BillingAddressId { get; set; }
+    public int? ShippingAddressId { get; set; }
+    public int? PickupAddressId { get; set; }
+    public string CustomerCurrencyCode { get; set; }
+    public decimal CurrencyRate { get; set; }
     public decimal OrderTotal { get; set; }
     public bool Deleted { get; set; }
     public DateTime CreatedOnUtc { get; set; }

@@ -7,3 +7,31 @@ public partial class Warehouse : BaseEntity
     public string AdminComment { get; set; }
     public int AddressId { get; set; }
 }
+
+/// <summary>
+/// A way to ship offered at checkout by a shipping plugin.
+/// </summary>
+public partial class ShippingOption
+{
+    public string ShippingRateComputationMethodSystemName { get; set; }
+    public decimal Rate { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public bool IsPickupInStore { get; set; }
+}
+
+/// <summary>
+/// A place where the customer collects the order, offered by a pickup point provider.
+/// </summary>
+public partial class PickupPoint
+{
+    public string Id { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public string ProviderSystemName { get; set; }
+    public string Address { get; set; }
+    public string City { get; set; }
+    public string ZipPostalCode { get; set; }
+    public string CountryCode { get; set; }
+    public decimal PickupFee { get; set; }
+}

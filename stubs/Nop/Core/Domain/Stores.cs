@@ -5,6 +5,7 @@ public partial class Store : BaseEntity
 {
     public string Name { get; set; }
     public string Url { get; set; }
+    public string CompanyName { get; set; }
     public int DefaultLanguageId { get; set; }
     public int DisplayOrder { get; set; }
 }

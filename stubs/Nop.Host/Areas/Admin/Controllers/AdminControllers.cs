@@ -7,16 +7,9 @@ using Nop.Services.Messages;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
 using Nop.Web.Framework;
-using Nop.Web.Framework.Mvc.Filters;
+using Nop.Web.Areas.Admin.Controllers;
 
 namespace Nop.Host.Areas.Admin.Controllers;
-
-[Area(AreaNames.ADMIN)]
-[AuthorizeAdmin]
-[AutoValidateAntiforgeryToken]
-public abstract class BaseAdminController : Controller
-{
-}
 
 public class HomeController : BaseAdminController
 {

@@ -1,0 +1,16 @@
+// Stand-in for the shop host's cache keys: the data stand-in keeps no cache, so keys only name.
+namespace Nop.Core.Caching;
+
+public partial class CacheKey
+{
+    public CacheKey(string key)
+    {
+        Key = key;
+    }
+
+    public string Key { get; protected set; }
+}
+
+public partial interface ICacheKeyService
+{
+}
