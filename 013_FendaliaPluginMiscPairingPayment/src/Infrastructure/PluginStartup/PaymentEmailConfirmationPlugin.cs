@@ -1,3 +1,4 @@
+using Fendalia.Nop.Utils;
 using Nop.Services.Common;
 using Nop.Services.Plugins;
 using Nop.Services.Configuration;
@@ -67,6 +68,8 @@ namespace Fendalia.Plugin.Misc.PairingPaymentsCeskaSporitelna.Infrastructure.Plu
             await _settingService.SaveSettingAsync(settings);
 
             await _messageTemplateManager.InsertOrUpdateTemplateAsync();
+
+            await LocalizationHelper.AddOrUpdateLocalizationAsync<PaymentEmailConfirmationPlugin>(_localizationService, _languageService);
 
             await base.InstallAsync();
         }

@@ -39,9 +39,7 @@ public class MessageTemplateManager
             return;
         }
         
-        // Updating rewrites the subject without the store-name prefix, so an installed template's
-        // subject differs from a freshly inserted one.
-        template.Subject = "Order payment mismatch for order %OrderNumber%";
+        template.Subject = "%Store.Name%  Order payment mismatch for order %OrderNumber%";
         template.Body = "There was a mismatch between the expected order total and the received payment.<br/>Order: %OrderNumber%<br/>Expected: %ExpectedAmount%<br/>Received: %ActualAmount%";
         // Any staff edits to the subject or body are overwritten each time this runs.
         await _messageTemplateService.UpdateMessageTemplateAsync(template);

@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Puts e-mail messages into the maildir that stubs/Mailbox/start.sh serves over POP3, as a mail
+# delivery agent would (written to tmp/, then moved into new/ under a unique name).
+# Usage: stubs/Mailbox/deliver.sh [-d FOLDER] [MESSAGE_FILE...]   (reads one message from stdin
+# when no file is given; FOLDER defaults to $MAILBOX_DIR or /tmp/fendalia-mailbox)
+set -euo pipefail
+dir="${MAILBOX_DIR:-/tmp/fendalia-mailbox}"
+if [ "${1:-}" = "-d" ]; then dir="$2"; shift 2; fi
+maildir="$dir/Maildir"
+[ -d "$maildir/new" ] || { echo "no maildir at $maildir: run stubs/Mailbox/start.sh first" >&2; exit 1; }
+
+deliver() {
+  local name="$(date +%s).M$(date +%N)P$$R$RANDOM.$(hostname)"
+  cat > "$maildir/tmp/$name"
+  chown --reference="$maildir" "$maildir/tmp/$name"
+  mv "$maildir/tmp/$name" "$maildir/new/$name"
+  echo "$maildir/new/$name"
+}
+if [ $# -eq 0 ]; then deliver; else for file in "$@"; do deliver < "$file"; done; fi
