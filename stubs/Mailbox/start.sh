@@ -53,7 +53,7 @@ service pop3-login {
 }
 CONF
 
-dovecot -c "$dir/dovecot.conf"
+dovecot -c "$dir/dovecot.conf" </dev/null >/dev/null 2>&1
 for _ in $(seq 50); do
   if answers; then echo "mailbox answers on 127.0.0.1:$port (maildir $dir/Maildir)"; exit 0; fi
   sleep 0.2

@@ -1,9 +1,11 @@
 // The shop stand-in: an MVC app that joins every part as the shop host joins its plugins.
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
+using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using Microsoft.Extensions.WebEncoders;
+using Nop.Core;
 using Nop.Host.Infrastructure;
 using Nop.Web.Framework.Mvc.Routing;
 
@@ -36,6 +38,14 @@ app.UseStaticFiles(new StaticFileOptions { FileProvider = pluginFiles });
 app.UseRouting();
 app.UseAuthentication();
 app.UseAuthorization();
+// As the host does, a request runs in the culture of the visitor's working language.
+app.Use(async (context, next) =>
+{
+    var language = await context.RequestServices.GetRequiredService<IWorkContext>().GetWorkingLanguageAsync();
+    if (!string.IsNullOrEmpty(language?.LanguageCulture))
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(language.LanguageCulture);
+    await next();
+});
 foreach (var startup in startups)
     startup.Configure(app);
 

@@ -21,6 +21,34 @@ public class Shop : WebApplicationFactory<Program>
 
     public Browser Browse() => new(CreateClient());
 
+    /// <summary>
+    /// The folder that holds Fendalia.sln.
+    /// </summary>
+    public static string SolutionDirectory { get; } = FindSolutionDirectory();
+
+    private static string FindSolutionDirectory()
+    {
+        var directory = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(directory!.FullName, "Fendalia.sln")))
+            directory = directory.Parent;
+        return directory.FullName;
+    }
+
+    /// <summary>
+    /// The id of the scheduled task whose type name ends with the given class name.
+    /// </summary>
+    public async Task<string> TaskIdAsync(string className)
+    {
+        var id = 0;
+        await WithServicesAsync(services =>
+        {
+            id = services.GetRequiredService<IRepository<Nop.Core.Domain.ScheduleTasks.ScheduleTask>>().Table
+                .Single(t => t.Type.Split(',')[0].EndsWith("." + className)).Id;
+            return Task.CompletedTask;
+        });
+        return id.ToString();
+    }
+
     public async Task<Browser> SignInAsync(string email, string password)
     {
         var browser = Browse();

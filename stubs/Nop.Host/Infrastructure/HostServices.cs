@@ -64,6 +64,9 @@ public static class HostServices
         services.AddScoped<IPriceFormatter, PriceFormatter>();
         services.AddScoped<IStateProvinceService, StateProvinceService>();
         services.AddScoped<IAddressService, AddressService>();
+        services.AddScoped<IMessageTemplateService, MessageTemplateService>();
+        services.AddScoped<IEmailAccountService, EmailAccountService>();
+        services.AddScoped<IWorkflowMessageService, WorkflowMessageService>();
         services.AddScoped<Nop.Services.Logging.ILogger, DefaultLogger>();
     }
 

@@ -10,6 +10,7 @@ public interface ICustomerService
     Task<Customer> GetCustomerByGuidAsync(Guid customerGuid);
     Task<Customer> GetCustomerByEmailAsync(string email);
     Task InsertCustomerAsync(Customer customer);
+    Task<Customer> GetOrCreateBackgroundTaskUserAsync();
     Task UpdateCustomerAsync(Customer customer);
     Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName);
     Task<IList<CustomerRole>> GetCustomerRolesAsync(Customer customer, bool showHidden = false);
@@ -54,6 +55,20 @@ public partial class CustomerService : ICustomerService
     }
 
     public virtual Task InsertCustomerAsync(Customer customer) => _customerRepository.InsertAsync(customer);
+
+    public virtual async Task<Customer> GetOrCreateBackgroundTaskUserAsync()
+    {
+        var customer = _customerRepository.Table.FirstOrDefault(c => c.IsSystemAccount && c.SystemName == NopCustomerDefaults.BackgroundTaskCustomerName);
+        if (customer != null)
+            return customer;
+        customer = new Customer
+        {
+            CustomerGuid = Guid.NewGuid(), Email = "builtin@background-task-record.com", Active = true, IsSystemAccount = true,
+            SystemName = NopCustomerDefaults.BackgroundTaskCustomerName, CreatedOnUtc = DateTime.UtcNow
+        };
+        await _customerRepository.InsertAsync(customer);
+        return customer;
+    }
 
     public virtual Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
 

@@ -2,6 +2,8 @@
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
+using Nop.Core.Domain.Messages;
+using Nop.Data;
 
 namespace Nop.Services.Messages;
 
@@ -16,12 +18,13 @@ public class NotifyData
 {
     public NotifyType Type { get; set; }
     public string Message { get; set; }
-    public bool Encode { get; set; } = true;
 }
 
 public interface INotificationService
 {
-    void SuccessNotification(string message, bool encode = true);
+    void SuccessNotification(string message, bool logged = true);
+    void WarningNotification(string message, bool logged = true);
+    void ErrorNotification(string message, bool logged = true);
 }
 
 public partial class NotificationService : INotificationService
@@ -37,7 +40,7 @@ public partial class NotificationService : INotificationService
         _tempDataDictionaryFactory = tempDataDictionaryFactory;
     }
 
-    protected virtual void PrepareTempData(NotifyType type, string message, bool encode = true)
+    protected virtual void PrepareTempData(NotifyType type, string message)
     {
         var context = _httpContextAccessor.HttpContext;
         if (context == null)
@@ -46,9 +49,134 @@ public partial class NotificationService : INotificationService
         var messages = tempData.TryGetValue(TempDataKey, out var stored) && stored is string json
             ? JsonSerializer.Deserialize<List<NotifyData>>(json)!
             : new List<NotifyData>();
-        messages.Add(new NotifyData { Type = type, Message = message, Encode = encode });
+        messages.Add(new NotifyData { Type = type, Message = message });
         tempData[TempDataKey] = JsonSerializer.Serialize(messages);
     }
 
-    public virtual void SuccessNotification(string message, bool encode = true) => PrepareTempData(NotifyType.Success, message, encode);
+    public virtual void SuccessNotification(string message, bool logged = true) => PrepareTempData(NotifyType.Success, message);
+
+    public virtual void WarningNotification(string message, bool logged = true) => PrepareTempData(NotifyType.Warning, message);
+
+    public virtual void ErrorNotification(string message, bool logged = true) => PrepareTempData(NotifyType.Error, message);
+}
+
+/// <summary>
+/// A value that replaces %Key% in a message template.
+/// </summary>
+public partial class Token
+{
+    public Token(string key, object value, bool neverHtmlEncoded = false)
+    {
+        Key = key;
+        Value = value;
+        NeverHtmlEncoded = neverHtmlEncoded;
+    }
+
+    public string Key { get; }
+    public object Value { get; }
+    public bool NeverHtmlEncoded { get; }
+
+    public override string ToString() => $"{Key}: {Value}";
+}
+
+public interface IMessageTemplateService
+{
+    Task<IList<MessageTemplate>> GetMessageTemplatesByNameAsync(string messageTemplateName, int? storeId = null);
+    Task InsertMessageTemplateAsync(MessageTemplate messageTemplate);
+    Task UpdateMessageTemplateAsync(MessageTemplate messageTemplate);
+    Task DeleteMessageTemplateAsync(MessageTemplate messageTemplate);
+}
+
+public partial class MessageTemplateService : IMessageTemplateService
+{
+    private readonly IRepository<MessageTemplate> _messageTemplateRepository;
+
+    public MessageTemplateService(IRepository<MessageTemplate> messageTemplateRepository)
+    {
+        _messageTemplateRepository = messageTemplateRepository;
+    }
+
+    public virtual Task<IList<MessageTemplate>> GetMessageTemplatesByNameAsync(string messageTemplateName, int? storeId = null) =>
+        _messageTemplateRepository.GetAllAsync(query => query.Where(t => t.Name == messageTemplateName).OrderBy(t => t.Id));
+
+    public virtual Task InsertMessageTemplateAsync(MessageTemplate messageTemplate) => _messageTemplateRepository.InsertAsync(messageTemplate);
+
+    public virtual Task UpdateMessageTemplateAsync(MessageTemplate messageTemplate) => _messageTemplateRepository.UpdateAsync(messageTemplate);
+
+    public virtual Task DeleteMessageTemplateAsync(MessageTemplate messageTemplate) => _messageTemplateRepository.DeleteAsync(messageTemplate);
+}
+
+public interface IEmailAccountService
+{
+    Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId);
+    Task<IList<EmailAccount>> GetAllEmailAccountsAsync();
+}
+
+public partial class EmailAccountService : IEmailAccountService
+{
+    private readonly IRepository<EmailAccount> _emailAccountRepository;
+
+    public EmailAccountService(IRepository<EmailAccount> emailAccountRepository)
+    {
+        _emailAccountRepository = emailAccountRepository;
+    }
+
+    public virtual Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId) => _emailAccountRepository.GetByIdAsync(emailAccountId);
+
+    public virtual Task<IList<EmailAccount>> GetAllEmailAccountsAsync() => _emailAccountRepository.GetAllAsync(query => query.OrderBy(a => a.Id));
+}
+
+public interface IWorkflowMessageService
+{
+    Task<int> SendNotificationAsync(MessageTemplate messageTemplate, EmailAccount emailAccount, int languageId, IList<Token> tokens,
+        string toEmailAddress, string toName, string? attachmentFilePath = null, string? attachmentFileName = null,
+        string? replyToEmailAddress = null, string? replyToName = null, string? fromEmail = null, string? fromName = null, string? subject = null);
+}
+
+/// <summary>
+/// Fills a template's subject and body with the tokens and queues the e-mail; the queue is sent
+/// by the host's send task.
+/// </summary>
+public partial class WorkflowMessageService : IWorkflowMessageService
+{
+    private readonly IRepository<QueuedEmail> _queuedEmailRepository;
+
+    public WorkflowMessageService(IRepository<QueuedEmail> queuedEmailRepository)
+    {
+        _queuedEmailRepository = queuedEmailRepository;
+    }
+
+    protected virtual string Replace(string template, IEnumerable<Token> tokens, bool htmlEncode)
+    {
+        var text = template ?? string.Empty;
+        foreach (var token in tokens)
+        {
+            var value = Convert.ToString(token.Value, System.Globalization.CultureInfo.CurrentCulture) ?? string.Empty;
+            text = text.Replace($"%{token.Key}%", htmlEncode && !token.NeverHtmlEncoded ? System.Net.WebUtility.HtmlEncode(value) : value);
+        }
+        return text;
+    }
+
+    public virtual async Task<int> SendNotificationAsync(MessageTemplate messageTemplate, EmailAccount emailAccount, int languageId, IList<Token> tokens,
+        string toEmailAddress, string toName, string? attachmentFilePath = null, string? attachmentFileName = null,
+        string? replyToEmailAddress = null, string? replyToName = null, string? fromEmail = null, string? fromName = null, string? subject = null)
+    {
+        var email = new QueuedEmail
+        {
+            From = !string.IsNullOrEmpty(fromEmail) ? fromEmail : emailAccount.Email,
+            FromName = !string.IsNullOrEmpty(fromName) ? fromName : emailAccount.DisplayName,
+            To = toEmailAddress,
+            ToName = toName,
+            ReplyTo = replyToEmailAddress!,
+            ReplyToName = replyToName!,
+            Subject = Replace(string.IsNullOrEmpty(subject) ? messageTemplate.Subject : subject, tokens, false),
+            Body = Replace(messageTemplate.Body, tokens, true),
+            AttachmentFilePath = attachmentFilePath!,
+            AttachmentFileName = attachmentFileName!,
+            EmailAccountId = emailAccount.Id,
+            CreatedOnUtc = DateTime.UtcNow
+        };
+        await _queuedEmailRepository.InsertAsync(email);
+        return email.Id;
+    }
 }

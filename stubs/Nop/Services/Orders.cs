@@ -8,28 +8,62 @@ namespace Nop.Services.Orders;
 public interface IOrderService
 {
     Task<Order> GetOrderByIdAsync(int orderId);
-    Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+    Task<Order> GetOrderByCustomOrderNumberAsync(string customOrderNumber);
+    Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int vendorId = 0, int customerId = 0, int productId = 0, int affiliateId = 0,
+        int warehouseId = 0, int billingCountryId = 0, string? paymentMethodSystemName = null, DateTime? createdFromUtc = null,
+        DateTime? createdToUtc = null, List<int>? osIds = null, List<int>? psIds = null, List<int>? ssIds = null, string? billingPhone = null,
+        string? billingEmail = null, string? billingLastName = "", string? orderNotes = null, int pageIndex = 0, int pageSize = int.MaxValue,
+        bool getOnlyTotalCount = false);
+    Task UpdateOrderAsync(Order order);
+    Task<IList<OrderItem>> GetOrderItemsAsync(int orderId, bool? isNotReturnable = null, bool? isShipEnabled = null, int vendorId = 0);
 }
 
 public partial class OrderService : IOrderService
 {
     private readonly IRepository<Order> _orderRepository;
+    private readonly IRepository<OrderItem> _orderItemRepository;
 
-    public OrderService(IRepository<Order> orderRepository)
+    public OrderService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository)
     {
         _orderRepository = orderRepository;
+        _orderItemRepository = orderItemRepository;
     }
 
     public virtual Task<Order> GetOrderByIdAsync(int orderId) => _orderRepository.GetByIdAsync(orderId);
 
-    public virtual Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+    public virtual Task<Order> GetOrderByCustomOrderNumberAsync(string customOrderNumber)
     {
+        if (string.IsNullOrEmpty(customOrderNumber))
+            return Task.FromResult<Order>(null!);
+        return Task.FromResult(_orderRepository.Table.FirstOrDefault(o => o.CustomOrderNumber == customOrderNumber)!);
+    }
+
+    public virtual Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int vendorId = 0, int customerId = 0, int productId = 0, int affiliateId = 0,
+        int warehouseId = 0, int billingCountryId = 0, string? paymentMethodSystemName = null, DateTime? createdFromUtc = null,
+        DateTime? createdToUtc = null, List<int>? osIds = null, List<int>? psIds = null, List<int>? ssIds = null, string? billingPhone = null,
+        string? billingEmail = null, string? billingLastName = "", string? orderNotes = null, int pageIndex = 0, int pageSize = int.MaxValue,
+        bool getOnlyTotalCount = false)
+    {
+        var withProduct = productId > 0
+            ? _orderItemRepository.Table.Where(i => i.ProductId == productId).Select(i => i.OrderId).ToHashSet()
+            : null;
         var orders = _orderRepository.Table
-            .Where(o => !o.Deleted && (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId))
+            .Where(o => !o.Deleted && (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId) &&
+                        (withProduct == null || withProduct.Contains(o.Id)) &&
+                        (string.IsNullOrEmpty(paymentMethodSystemName) || o.PaymentMethodSystemName == paymentMethodSystemName) &&
+                        (createdFromUtc == null || o.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || o.CreatedOnUtc <= createdToUtc) &&
+                        (osIds == null || !osIds.Any() || osIds.Contains(o.OrderStatusId)) &&
+                        (psIds == null || !psIds.Any() || psIds.Contains(o.PaymentStatusId)) &&
+                        (ssIds == null || !ssIds.Any() || ssIds.Contains(o.ShippingStatusId)))
             .OrderByDescending(o => o.CreatedOnUtc)
             .ToList();
         return Task.FromResult<IPagedList<Order>>(new PagedList<Order>(orders, pageIndex, pageSize));
     }
+
+    public virtual Task UpdateOrderAsync(Order order) => _orderRepository.UpdateAsync(order);
+
+    public virtual Task<IList<OrderItem>> GetOrderItemsAsync(int orderId, bool? isNotReturnable = null, bool? isShipEnabled = null, int vendorId = 0) =>
+        _orderItemRepository.GetAllAsync(query => query.Where(i => i.OrderId == orderId).OrderBy(i => i.Id));
 }
 
 public interface IShoppingCartService

@@ -17,6 +17,7 @@ public interface IScheduleTaskService
     Task<ScheduleTask> GetTaskByIdAsync(int taskId);
     Task<ScheduleTask> GetTaskByTypeAsync(string type);
     Task<IList<ScheduleTask>> GetAllTasksAsync(bool showHidden = false);
+    Task InsertTaskAsync(ScheduleTask task);
     Task UpdateTaskAsync(ScheduleTask task);
     Task DeleteTaskAsync(ScheduleTask task);
 }
@@ -41,6 +42,8 @@ public partial class ScheduleTaskService : IScheduleTaskService
 
     public virtual Task<IList<ScheduleTask>> GetAllTasksAsync(bool showHidden = false) =>
         _taskRepository.GetAllAsync(query => query.Where(t => showHidden || t.Enabled).OrderByDescending(t => t.Seconds));
+
+    public virtual Task InsertTaskAsync(ScheduleTask task) => _taskRepository.InsertAsync(task, false);
 
     public virtual Task UpdateTaskAsync(ScheduleTask task) => _taskRepository.UpdateAsync(task, false);
 

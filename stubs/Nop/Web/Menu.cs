@@ -67,6 +67,7 @@ namespace Nop.Web.Framework.Menu
             root.ChildNodes.Add(configuration);
             var system = Item("System", "System", "fas fa-cube");
             system.ChildNodes.Add(Item("Schedule tasks", "Schedule tasks", "far fa-dot-circle", "ScheduleTask", "List"));
+            system.ChildNodes.Add(Item("Message queue", "Message queue", "far fa-dot-circle", "QueuedEmail", "List"));
             root.ChildNodes.Add(system);
             root.ChildNodes.Add(Item("Third party plugins", "Plugins", "fas fa-bars"));
 

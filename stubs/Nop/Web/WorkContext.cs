@@ -40,6 +40,10 @@ public partial class WebWorkContext : IWorkContext
         var context = _httpContextAccessor.HttpContext;
         Customer? customer = null;
 
+        // Without a request (a scheduled task) the work is done as the background task account.
+        if (context == null)
+            return _cachedCustomer = await _customerService.GetOrCreateBackgroundTaskUserAsync();
+
         // A signed-in customer is named by the sign-in cookie; a guest by the customer cookie.
         var signedIn = context?.User.Identity?.IsAuthenticated == true
             ? context.User.FindFirst(System.Security.Claims.ClaimTypes.NameIdentifier)?.Value

@@ -15,6 +15,8 @@ public partial class Customer : BaseEntity
     public int? LanguageId { get; set; }
     public bool Active { get; set; }
     public bool Deleted { get; set; }
+    public bool IsSystemAccount { get; set; }
+    public string SystemName { get; set; }
     public DateTime CreatedOnUtc { get; set; }
 }
 
@@ -56,6 +58,7 @@ public static partial class NopCustomerDefaults
     public static string AdministratorsRoleName => "Administrators";
     public static string RegisteredRoleName => "Registered";
     public static string GuestsRoleName => "Guests";
+    public static string BackgroundTaskCustomerName => "BackgroundTask";
     public static string SelectedShippingOptionAttribute => "SelectedShippingOption";
     public static string SelectedPickupPointAttribute => "SelectedPickupPoint";
 }

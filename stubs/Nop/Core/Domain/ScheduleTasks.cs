@@ -11,4 +11,5 @@ public partial class ScheduleTask : BaseEntity
     public DateTime? LastStartUtc { get; set; }
     public DateTime? LastEndUtc { get; set; }
     public DateTime? LastSuccessUtc { get; set; }
+    public DateTime? LastEnabledUtc { get; set; }
 }

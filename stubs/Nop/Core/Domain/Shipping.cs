@@ -1,6 +1,15 @@
 // Stand-in for the shop host's shipping entities.
 namespace Nop.Core.Domain.Shipping;
 
+public enum ShippingStatus
+{
+    ShippingNotRequired = 10,
+    NotYetShipped = 20,
+    PartiallyShipped = 25,
+    Shipped = 30,
+    Delivered = 40
+}
+
 public partial class Warehouse : BaseEntity
 {
     public string Name { get; set; }

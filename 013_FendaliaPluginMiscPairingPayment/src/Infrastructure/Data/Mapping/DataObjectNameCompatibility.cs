@@ -16,6 +16,6 @@ namespace Fendalia.Plugin.Misc.PairingPaymentsCeskaSporitelna.Infrastructure.Dat
         /// <summary>
         /// Empty because no column names are overridden.
         /// </summary>
-        public Dictionary<(Type entityType, string columnName), string> ColumnName => new();
+        public Dictionary<(Type, string), string> ColumnName => new();
     }
 }

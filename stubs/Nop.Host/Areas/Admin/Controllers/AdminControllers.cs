@@ -1,6 +1,7 @@
 // The admin pages the parts are reached from: dashboard with the menu, plugin list, scheduled
 // tasks, warehouses, and the access-denied page.
 using Microsoft.AspNetCore.Mvc;
+using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Services.Messages;
@@ -73,14 +74,25 @@ public class ScheduleTaskController : BaseAdminController
         if (task == null)
             return RedirectToAction(nameof(List));
 
-        // The task's Type names its class as "Namespace.Class, Assembly".
-        var type = Type.GetType(task.Type) ?? throw new InvalidOperationException($"Task type {task.Type} was not found");
+        // The task's Type names its class, with or without its assembly.
+        var type = Type.GetType(task.Type) ?? AppDomain.CurrentDomain.GetAssemblies()
+            .Select(assembly => assembly.GetType(task.Type)).FirstOrDefault(t => t != null);
         task.LastStartUtc = DateTime.UtcNow;
-        var instance = (IScheduleTask)ActivatorUtilities.GetServiceOrCreateInstance(HttpContext.RequestServices, type);
-        await instance.ExecuteAsync();
-        task.LastEndUtc = task.LastSuccessUtc = DateTime.UtcNow;
+        try
+        {
+            if (type == null)
+                throw new InvalidOperationException($"Task type {task.Type} was not found");
+            var instance = (IScheduleTask)ActivatorUtilities.GetServiceOrCreateInstance(HttpContext.RequestServices, type);
+            await instance.ExecuteAsync();
+            task.LastSuccessUtc = DateTime.UtcNow;
+            _notificationService.SuccessNotification($"{task.Name}: done");
+        }
+        catch (Exception exception)
+        {
+            _notificationService.ErrorNotification($"{task.Name}: {exception.Message}");
+        }
+        task.LastEndUtc = DateTime.UtcNow;
         await _scheduleTaskService.UpdateTaskAsync(task);
-        _notificationService.SuccessNotification($"{task.Name}: done");
         return RedirectToAction(nameof(List));
     }
 }
@@ -95,6 +107,18 @@ public class ShippingController : BaseAdminController
     }
 
     public IActionResult Warehouses() => View(_warehouseRepository.Table.OrderBy(w => w.Name).ToList());
+}
+
+public class QueuedEmailController : BaseAdminController
+{
+    private readonly IRepository<QueuedEmail> _queuedEmailRepository;
+
+    public QueuedEmailController(IRepository<QueuedEmail> queuedEmailRepository)
+    {
+        _queuedEmailRepository = queuedEmailRepository;
+    }
+
+    public IActionResult List() => View(_queuedEmailRepository.Table.OrderByDescending(e => e.Id).ToList());
 }
 
 [Area(AreaNames.ADMIN)]
