@@ -4,6 +4,8 @@ using Nop.Services.ScheduleTasks;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Settings;
 
+namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Tasks;
+
 /// <summary>
 /// Periodic full reindex of every product, skipped while immediate updates are enabled.
 /// </summary>

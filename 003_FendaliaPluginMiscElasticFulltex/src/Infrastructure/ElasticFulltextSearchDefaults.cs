@@ -6,7 +6,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure
 {
      public static class ElasticFulltextSearchDefaults
      {
-          public const string PluginPath = "/Plugins/Fendalia.Plugin.Misc.ElasticFulltextSearch/";
+          public const string PluginPath = "/Plugins/Fendalia.Plugin.Misc.ElasticFulltextSearch";
           /// <summary>
           /// Must equal the scheduled task class's full type name; install and uninstall look the
           /// task up by this string.

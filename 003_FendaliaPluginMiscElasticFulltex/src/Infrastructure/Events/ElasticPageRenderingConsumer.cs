@@ -75,8 +75,6 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Events
         </script>";
 
                 eventMessage.Helper.AppendInlineScriptParts(ResourceLocation.Footer, inlineScript);
-                // PluginPath already ends with a slash, so the resulting URL contains a double
-                // slash.
                 eventMessage.Helper.AppendScriptParts(ResourceLocation.Footer, $"{ElasticFulltextSearchDefaults.PluginPath}/Presentation/Scripts/ElasticSearch-marker.js");
                 eventMessage.Helper.AppendCssFileParts($"{ElasticFulltextSearchDefaults.PluginPath}/Presentation/Style/elastic-highlight.css");
             }

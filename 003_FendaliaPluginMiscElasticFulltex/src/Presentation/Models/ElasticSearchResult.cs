@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Models;
+namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Presentation.Models;
 
 /// <summary>
 /// Model zachycující výsledek vyhledávání v Elasticsearch:
@@ -12,10 +12,20 @@ public class ElasticSearchResult
     /// <summary>
     /// Seznam ProductId nalezených v indexu podle klíčových slov.
     /// </summary>
-    public List<int> ProductIds { get; set; }
+    public List<ElasticSearchProductItem> ProductIds { get; set; }
 
     /// <summary>
     /// Celkový počet nalezených dokumentů pro daný dotaz.
     /// </summary>
     public int TotalCount { get; set; }
+}
+
+/// <summary>
+/// One hit: the product id and its relevance score.
+/// </summary>
+public class ElasticSearchProductItem
+{
+    public int ProductId { get; set; }
+
+    public double Score { get; set; }
 }

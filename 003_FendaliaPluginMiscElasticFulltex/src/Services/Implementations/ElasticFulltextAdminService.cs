@@ -110,11 +110,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
                     foreach (var store in stores)
                     {
                         var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id, null);
-                        // storeScope is 0 here, not store.Id, so the lookup runs with the
-                        // default-scope connection settings rather than each store's own.
-                        if (await _elasticUtilsService.IndexExistsAsync(indexName, storeScope))
+                        if (await _elasticUtilsService.IndexExistsAsync(indexName, store.Id))
                         {
-                            var docCount = await _elasticUtilsService.GetDocumentCountAsync(indexName, storeScope);
+                            var docCount = await _elasticUtilsService.GetDocumentCountAsync(indexName, store.Id);
                             if (docCount.HasValue) totalDocs += docCount.Value;
                         }
                     }
@@ -244,7 +242,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
         /// are sent. Any exception is returned as its message instead of thrown, so a failure in
         /// either step reports the same way and leaves indexing partly done if creation succeeded.
         /// </summary>
-        public async Task<(bool Success, string ErrorMessage)> CreateAndIndexAsync()
+        public async Task<(bool success, string message)> CreateAndIndexAsync()
         {
             try
             {

@@ -54,7 +54,7 @@ public class ElasticIndexCreationService
 
                 // Every store gets one index with no language part, so all languages of a store
                 // share the same analyzer and documents.
-                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id, language: null);
+                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
 
                 // Ping is turned off, so the first real request is the one that finds out whether
                 // the server is reachable.

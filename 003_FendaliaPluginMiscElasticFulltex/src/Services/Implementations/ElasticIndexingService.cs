@@ -77,7 +77,7 @@ public class ElasticIndexingService
 
                 // The name must come from the same helper and arguments as in index creation, or
                 // documents would land in an index that has no custom mapping.
-                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id, language: null);
+                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
 
                 var bulkDescriptor = new BulkDescriptor();
                 var count = 0;
@@ -175,7 +175,7 @@ public class ElasticIndexingService
                 var client = new ElasticClient(
                     new ConnectionSettings(new Uri(settings.ServerAddress)));
 
-                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id, language: null);
+                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
                 // The delete result is not checked; deleting a document that does not exist is
                 // expected here.
                 await client.DeleteAsync<ProductIndexModel>(product.Id, d => d.Index(indexName));
@@ -203,7 +203,7 @@ public class ElasticIndexingService
                     var client = new ElasticClient(
                         new ConnectionSettings(new Uri(settings.ServerAddress)));
 
-                    var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id, language: null);
+                    var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
 
                     // Only index if the product is supposed to be in this store and is Published
                     if (!await _storeMappingService.AuthorizeAsync(dbProduct, store.Id) || !dbProduct.Published)
@@ -273,7 +273,7 @@ public class ElasticIndexingService
 
                 var client = new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)));
 
-                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id, language: null);
+                var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
                 // Delete by document Id
                 await client.DeleteAsync<ProductIndexModel>(productId, d => d.Index(indexName));
             }

@@ -25,10 +25,10 @@ using Microsoft.Extensions.Logging;
 using Nop.Services.Common;
 using Nop.Core.Domain.Caching;
 using Nop.Services.Configuration;
-using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services;
+using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Settings;
 
 
-namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services;
+namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations;
 
 /// <summary>
 /// Replaces the core product service so keyword searches run against Elasticsearch and other
@@ -197,8 +197,8 @@ public class ElasticProductService : ProductService
 
         // Paging is done by Elasticsearch, so category, price, vendor and sorting arguments are
         // ignored on this path.
-        var searchResult = await _elasticUtilsService.SearchProductIdsAsync(keywords, pageIndex, pageSize);
-        var productIds = searchResult.ProductIds;
+        var searchResult = await _elasticUtilsService.SearchProductIdsAsync(keywords, pageIndex, pageSize, storeId, !searchDescriptions);
+        var productIds = searchResult.ProductIds.Select(item => item.ProductId).ToList();
         var totalCount = searchResult.TotalCount;
 
         // The total from Elasticsearch is kept even for an empty page, so paging past the end
