@@ -1,0 +1,552 @@
+// Replaces Elasticsearch (the 7.x REST API, as the NEST client calls it for the full-text search
+// part) under /elasticsearch: index exists, create with analysis settings and mappings, _count,
+// _stats, _bulk, index and delete one document, and _search with the bool, match, multi_match
+// (with fuzziness) and wildcard queries. Documents stay in memory; text is analysed as the index
+// settings say (standard tokenizer, lowercase, stop words, a light stemmer, ASCII folding) and hits
+// are scored with BM25. The stop word lists are in Data/elasticsearch-stopwords.json.
+using System.Globalization;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace Outside;
+
+public class Elasticsearch : IOutsideServer
+{
+    private readonly Dictionary<string, EsIndex> _indices = new();
+    private readonly object _lock = new();
+
+    public void Map(WebApplication app)
+    {
+        var es = app.MapGroup("/elasticsearch");
+        es.MapGet("/", (HttpContext http) => Reply(http, () => new JsonObject
+        {
+            ["name"] = "outside",
+            ["cluster_name"] = "outside",
+            ["version"] = new JsonObject { ["number"] = "7.17.5", ["build_flavor"] = "default", ["lucene_version"] = "8.11.1" },
+            ["tagline"] = "You Know, for Search"
+        }));
+        es.MapMethods("/{index}", ["HEAD"], (HttpContext http, string index) =>
+        {
+            Headers(http);
+            lock (_lock)
+                return Results.StatusCode(_indices.ContainsKey(index) ? 200 : 404);
+        });
+        es.MapPut("/{index}", async (HttpContext http, string index) =>
+        {
+            var text = await ReadAsync(http.Request);
+            return Reply(http, () =>
+            {
+                var body = Parse(text);
+                if (_indices.ContainsKey(index))
+                    throw new EsError(400, "resource_already_exists_exception", $"index [{index}] already exists", index);
+                _indices[index] = new EsIndex(index, body);
+                return new JsonObject { ["acknowledged"] = true, ["shards_acknowledged"] = true, ["index"] = index };
+            });
+        });
+        es.MapMethods("/{index}/_count", ["GET", "POST"], async (HttpContext http, string index) =>
+        {
+            var text = await ReadAsync(http.Request);
+            return Reply(http, () =>
+            {
+                var body = Parse(text);
+                var esIndex = Get(index);
+                var count = body?["query"] is JsonObject query ? esIndex.Run(query).Count : esIndex.Docs.Count;
+                return new JsonObject { ["count"] = count, ["_shards"] = Shards() };
+            });
+        });
+        es.MapGet("/{index}/_stats", (HttpContext http, string index) => Reply(http, () =>
+        {
+            var esIndex = Get(index);
+            JsonObject Figures() => new()
+            {
+                ["docs"] = new JsonObject { ["count"] = esIndex.Docs.Count, ["deleted"] = 0 },
+                ["store"] = new JsonObject { ["size_in_bytes"] = esIndex.Docs.Values.Sum(d => (long)Encoding.UTF8.GetByteCount(d.Source.ToJsonString())) }
+            };
+            return new JsonObject
+            {
+                ["_shards"] = Shards(),
+                ["_all"] = new JsonObject { ["primaries"] = Figures(), ["total"] = Figures() },
+                ["indices"] = new JsonObject { [index] = new JsonObject { ["uuid"] = esIndex.Uuid, ["primaries"] = Figures(), ["total"] = Figures() } }
+            };
+        }));
+        es.MapMethods("/{index}/_search", ["GET", "POST"], async (HttpContext http, string index) =>
+        {
+            var text = await ReadAsync(http.Request);
+            return Reply(http, () => Get(index).Search(Parse(text) ?? new JsonObject()));
+        });
+        es.MapMethods("/_bulk", ["POST", "PUT"], async (HttpContext http) =>
+        {
+            var text = await ReadAsync(http.Request);
+            return Reply(http, () => Bulk(text.Split('\n', StringSplitOptions.RemoveEmptyEntries)));
+        });
+        es.MapMethods("/{index}/_doc/{id}", ["PUT", "POST"], async (HttpContext http, string index, string id) =>
+        {
+            var text = await ReadAsync(http.Request);
+            return Reply(http, () =>
+            {
+                var body = Parse(text);
+                if (body is not JsonObject source)
+                    throw new EsError(400, "parse_exception", "request body is required");
+                var (result, created) = IndexDocument(index, id, source);
+                http.Response.StatusCode = created ? 201 : 200;
+                return result;
+            });
+        });
+        es.MapDelete("/{index}/_doc/{id}", (HttpContext http, string index, string id) => Reply(http, () =>
+        {
+            var esIndex = Get(index);
+            var found = esIndex.Docs.Remove(id);
+            http.Response.StatusCode = found ? 200 : 404;
+            return DocResult(esIndex, id, found ? "deleted" : "not_found", esIndex.NextVersion(id));
+        }));
+    }
+
+    private JsonObject Bulk(string[] lines)
+    {
+        var items = new JsonArray();
+        var errors = false;
+        for (var i = 0; i < lines.Length; i++)
+        {
+            var (action, meta) = JsonNode.Parse(lines[i])!.AsObject().Single();
+            if (action != "index")
+                throw new EsError(400, "illegal_argument_exception", $"Malformed action/metadata line [{i + 1}], expected index but found [{action}]");
+            var index = (string?)meta?["_index"] ?? throw new EsError(400, "action_request_validation_exception", "index is missing");
+            var id = meta!["_id"]?.ToString() ?? Guid.NewGuid().ToString("N");
+            var source = JsonNode.Parse(lines[++i])!.AsObject();
+            try
+            {
+                var (result, created) = IndexDocument(index, id, source);
+                result["status"] = created ? 201 : 200;
+                items.Add(new JsonObject { ["index"] = result });
+            }
+            catch (EsError error)
+            {
+                errors = true;
+                items.Add(new JsonObject { ["index"] = new JsonObject { ["_index"] = index, ["_type"] = "_doc", ["_id"] = id, ["status"] = error.Status, ["error"] = error.Body() } });
+            }
+        }
+        return new JsonObject { ["took"] = 1, ["errors"] = errors, ["items"] = items };
+    }
+
+    private (JsonObject Result, bool Created) IndexDocument(string index, string id, JsonObject source)
+    {
+        // As Elasticsearch does, writing to a missing index creates it with dynamic mappings.
+        if (!_indices.TryGetValue(index, out var esIndex))
+            _indices[index] = esIndex = new EsIndex(index, null);
+        var created = !esIndex.Docs.ContainsKey(id);
+        esIndex.Docs[id] = esIndex.Analyse(id, source);
+        return (DocResult(esIndex, id, created ? "created" : "updated", esIndex.NextVersion(id)), created);
+    }
+
+    private static JsonObject DocResult(EsIndex index, string id, string result, long version) => new()
+    {
+        ["_index"] = index.Name,
+        ["_type"] = "_doc",
+        ["_id"] = id,
+        ["_version"] = version,
+        ["result"] = result,
+        ["_shards"] = new JsonObject { ["total"] = 1, ["successful"] = 1, ["failed"] = 0 },
+        ["_seq_no"] = index.SeqNo++,
+        ["_primary_term"] = 1
+    };
+
+    private EsIndex Get(string index) =>
+        _indices.TryGetValue(index, out var esIndex) ? esIndex : throw new EsError(404, "index_not_found_exception", $"no such index [{index}]", index);
+
+    private static JsonObject Shards() => new() { ["total"] = 1, ["successful"] = 1, ["skipped"] = 0, ["failed"] = 0 };
+
+    private static void Headers(HttpContext http) => http.Response.Headers["X-Elastic-Product"] = "Elasticsearch";
+
+    private IResult Reply(HttpContext http, Func<JsonNode> answer)
+    {
+        Headers(http);
+        JsonNode body;
+        lock (_lock)
+        {
+            try
+            {
+                body = answer();
+            }
+            catch (EsError error)
+            {
+                http.Response.StatusCode = error.Status;
+                body = new JsonObject { ["error"] = error.Body(), ["status"] = error.Status };
+            }
+            catch (Exception exception) when (exception is JsonException or InvalidOperationException or FormatException)
+            {
+                http.Response.StatusCode = 400;
+                body = new JsonObject { ["error"] = new EsError(400, "parsing_exception", exception.Message).Body(), ["status"] = 400 };
+            }
+        }
+        return Results.Text(body.ToJsonString(), "application/json; charset=UTF-8", Encoding.UTF8, http.Response.StatusCode);
+    }
+
+    private static Task<string> ReadAsync(HttpRequest request) => new StreamReader(request.Body).ReadToEndAsync();
+
+    private static JsonNode? Parse(string text) => string.IsNullOrWhiteSpace(text) ? null : JsonNode.Parse(text);
+}
+
+/// <summary>
+/// An error as Elasticsearch reports it: the HTTP status, its type and reason.
+/// </summary>
+public class EsError(int status, string type, string reason, string? index = null) : Exception(reason)
+{
+    public int Status { get; } = status;
+
+    public JsonObject Body()
+    {
+        JsonObject Cause() => new() { ["type"] = type, ["reason"] = Message, ["index"] = index };
+        var body = Cause();
+        body["root_cause"] = new JsonArray(Cause());
+        return body;
+    }
+}
+
+/// <summary>
+/// One stored document: its source and, per searchable field, the terms its text gives.
+/// </summary>
+public record EsDoc(string Id, int Order, JsonObject Source, Dictionary<string, List<string>> Terms);
+
+/// <summary>
+/// How a field is indexed: text-like fields through their analyzer, keyword fields as one whole
+/// term, other types not searched by text.
+/// </summary>
+public record EsField(string Type, Func<string, List<string>>? Analyzer);
+
+/// <summary>
+/// One index: its analyzers and field mappings from the create request, its documents, and the
+/// queries run against them.
+/// </summary>
+public class EsIndex
+{
+    private const double K1 = 1.2, B = 0.75;
+    private static readonly Lazy<Dictionary<string, HashSet<string>>> StopLists = new(() =>
+        JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(Program.DataFile("elasticsearch-stopwords.json")))!
+            .ToDictionary(p => p.Key, p => p.Value.ToHashSet()));
+
+    private readonly Dictionary<string, Func<string, List<string>>> _analyzers = new() { ["standard"] = text => Tokenize(text).Select(t => t.ToLowerInvariant()).ToList() };
+    private readonly Dictionary<string, EsField> _fields = new();
+    private readonly Dictionary<string, long> _versions = new();
+    private int _order;
+
+    public EsIndex(string name, JsonNode? body)
+    {
+        Name = name;
+        var analysis = body?["settings"]?["analysis"] ?? body?["settings"]?["index"]?["analysis"];
+        var filters = new Dictionary<string, Func<List<string>, List<string>>>
+        {
+            ["lowercase"] = tokens => tokens.Select(t => t.ToLowerInvariant()).ToList(),
+            ["asciifolding"] = tokens => tokens.Select(Fold).ToList(),
+            ["stop"] = Stop("_english_")
+        };
+        foreach (var (filterName, definition) in analysis?["filter"]?.AsObject() ?? [])
+        {
+            filters[filterName] = (string?)definition?["type"] switch
+            {
+                "stop" => Stop(definition!["stopwords"]),
+                "stemmer" => Stemmer((string?)definition!["language"] ?? (string?)definition["name"] ?? "english"),
+                "lowercase" => filters["lowercase"],
+                "asciifolding" => filters["asciifolding"],
+                var type => throw new EsError(400, "illegal_argument_exception", $"Unknown filter type [{type}] for [{filterName}]")
+            };
+        }
+        foreach (var (analyzerName, definition) in analysis?["analyzer"]?.AsObject() ?? [])
+        {
+            var tokenizer = (string?)definition?["tokenizer"] ?? "standard";
+            var chain = (definition?["filter"]?.AsArray() ?? []).Select(f => (string)f!).Select(f =>
+                filters.TryGetValue(f, out var filter) ? filter : throw new EsError(400, "illegal_argument_exception", $"failed to find filter under name [{f}]")).ToList();
+            _analyzers[analyzerName] = text =>
+            {
+                var tokens = tokenizer switch
+                {
+                    "standard" => Tokenize(text),
+                    "whitespace" => text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries).ToList(),
+                    "keyword" => [text],
+                    _ => throw new EsError(400, "illegal_argument_exception", $"failed to find tokenizer under name [{tokenizer}]")
+                };
+                return chain.Aggregate(tokens, (current, filter) => filter(current));
+            };
+        }
+        foreach (var (fieldName, definition) in body?["mappings"]?["properties"]?.AsObject() ?? [])
+            _fields[fieldName] = Field((string?)definition?["type"] ?? "object", (string?)definition?["analyzer"]);
+    }
+
+    public string Name { get; }
+    public string Uuid { get; } = Guid.NewGuid().ToString("N")[..22];
+    public long SeqNo { get; set; }
+    public Dictionary<string, EsDoc> Docs { get; } = new();
+
+    public long NextVersion(string id) => _versions[id] = _versions.GetValueOrDefault(id) + 1;
+
+    public EsDoc Analyse(string id, JsonObject source)
+    {
+        var terms = new Dictionary<string, List<string>>();
+        foreach (var (fieldName, value) in source)
+        {
+            if (value is null)
+                continue;
+            if (!_fields.TryGetValue(fieldName, out var field))
+            {
+                // Dynamic mapping: strings become text fields, numbers and booleans are kept as they are.
+                var kind = value.GetValueKind();
+                _fields[fieldName] = field = Field(kind == JsonValueKind.String ? "text" : kind == JsonValueKind.Number ? "long" : "object", null);
+            }
+            if (field.Type == "keyword")
+                terms[fieldName] = [value.ToString()];
+            else if (field.Analyzer != null)
+                terms[fieldName] = field.Analyzer(value.ToString());
+        }
+        return new EsDoc(id, _order++, source, terms);
+    }
+
+    public JsonObject Search(JsonNode body)
+    {
+        var from = (int?)body["from"] ?? 0;
+        var size = (int?)body["size"] ?? 10;
+        var matches = body["query"] is JsonObject query ? Run(query) : Docs.Values.ToDictionary(d => d, _ => 1.0);
+        var hits = matches.OrderByDescending(m => m.Value).ThenBy(m => m.Key.Order).ToList();
+        return new JsonObject
+        {
+            ["took"] = 1,
+            ["timed_out"] = false,
+            ["_shards"] = new JsonObject { ["total"] = 1, ["successful"] = 1, ["skipped"] = 0, ["failed"] = 0 },
+            ["hits"] = new JsonObject
+            {
+                ["total"] = new JsonObject { ["value"] = hits.Count, ["relation"] = "eq" },
+                ["max_score"] = hits.Count > 0 ? hits[0].Value : (double?)null,
+                ["hits"] = new JsonArray(hits.Skip(from).Take(size).Select(h => (JsonNode)new JsonObject
+                {
+                    ["_index"] = Name,
+                    ["_type"] = "_doc",
+                    ["_id"] = h.Key.Id,
+                    ["_score"] = h.Value,
+                    ["_source"] = h.Key.Source.DeepClone()
+                }).ToArray())
+            }
+        };
+    }
+
+    /// <summary>
+    /// The documents a query matches, with their scores.
+    /// </summary>
+    public Dictionary<EsDoc, double> Run(JsonObject query)
+    {
+        var (kind, spec) = query.Single();
+        switch (kind)
+        {
+            case "match_all":
+                return Docs.Values.ToDictionary(d => d, _ => (double?)spec?["boost"] ?? 1.0);
+            case "match":
+            {
+                var (field, options) = spec!.AsObject().Single();
+                return options is JsonObject o
+                    ? Match(field, (string)o["query"]!, (string?)o["operator"], o["fuzziness"]?.ToString(), (double?)o["boost"] ?? 1)
+                    : Match(field, options!.ToString(), null, null, 1);
+            }
+            case "multi_match":
+            {
+                // best_fields: each document scores by its best field.
+                var result = new Dictionary<EsDoc, double>();
+                foreach (var fieldSpec in spec!["fields"]!.AsArray().Select(f => (string)f!))
+                {
+                    var parts = fieldSpec.Split('^');
+                    var boost = parts.Length > 1 ? double.Parse(parts[1], CultureInfo.InvariantCulture) : 1;
+                    foreach (var (doc, score) in Match(parts[0], (string)spec["query"]!, (string?)spec["operator"], spec["fuzziness"]?.ToString(), boost))
+                        result[doc] = Math.Max(result.GetValueOrDefault(doc), score);
+                }
+                return Scale(result, (double?)spec["boost"] ?? 1);
+            }
+            case "wildcard":
+            {
+                var (field, options) = spec!.AsObject().Single();
+                var pattern = options is JsonObject o ? (string)(o["value"] ?? o["wildcard"])! : options!.ToString();
+                var boost = options is JsonObject b ? (double?)b["boost"] ?? 1 : 1;
+                var regex = new Regex("^" + string.Concat(pattern.Select(c => c == '*' ? ".*" : c == '?' ? "." : Regex.Escape(c.ToString()))) + "$", RegexOptions.Singleline);
+                return Docs.Values.Where(d => d.Terms.TryGetValue(field, out var terms) && terms.Any(regex.IsMatch)).ToDictionary(d => d, _ => boost);
+            }
+            case "bool":
+                return Bool(spec!.AsObject());
+            default:
+                throw new EsError(400, "parsing_exception", $"unknown query [{kind}]");
+        }
+    }
+
+    private Dictionary<EsDoc, double> Bool(JsonObject spec)
+    {
+        List<Dictionary<EsDoc, double>> Clauses(string occur) => spec[occur] switch
+        {
+            JsonArray array => array.Select(q => Run(q!.AsObject())).ToList(),
+            JsonObject single => [Run(single)],
+            _ => []
+        };
+        var must = Clauses("must");
+        var filter = Clauses("filter");
+        var should = Clauses("should");
+        var mustNot = Clauses("must_not");
+        var minimumShould = spec["minimum_should_match"] is JsonNode m ? int.Parse(m.ToString(), CultureInfo.InvariantCulture) : must.Count + filter.Count == 0 && should.Count > 0 ? 1 : 0;
+
+        IEnumerable<EsDoc> candidates = Docs.Values;
+        foreach (var clause in must.Concat(filter))
+            candidates = candidates.Where(clause.ContainsKey);
+        var result = new Dictionary<EsDoc, double>();
+        foreach (var doc in candidates.Where(d => !mustNot.Any(c => c.ContainsKey(d))))
+        {
+            var matchedShould = should.Where(c => c.ContainsKey(doc)).ToList();
+            if (matchedShould.Count < minimumShould)
+                continue;
+            result[doc] = must.Sum(c => c[doc]) + matchedShould.Sum(c => c[doc]);
+        }
+        return Scale(result, (double?)spec["boost"] ?? 1);
+    }
+
+    /// <summary>
+    /// A match query on one field: the text is analysed as the field is, each term (or, with
+    /// fuzziness, the indexed terms within its edit distance) is scored with BM25, "and" requires
+    /// every term.
+    /// </summary>
+    private Dictionary<EsDoc, double> Match(string fieldName, string text, string? @operator, string? fuzziness, double boost)
+    {
+        var result = new Dictionary<EsDoc, double>();
+        if (!_fields.TryGetValue(fieldName, out var field) || (field.Type != "keyword" && field.Analyzer == null))
+            return result;
+        var queryTerms = field.Type == "keyword" ? new List<string> { text } : field.Analyzer!(text);
+        if (queryTerms.Count == 0)
+            return result;
+
+        var docs = Docs.Values.Where(d => d.Terms.ContainsKey(fieldName)).ToList();
+        var averageLength = docs.Count == 0 ? 1 : docs.Average(d => Math.Max(d.Terms[fieldName].Count, 1));
+        var indexedTerms = docs.SelectMany(d => d.Terms[fieldName]).ToHashSet();
+        var b = field.Type == "keyword" ? 0 : B;
+        var requireAll = string.Equals(@operator, "and", StringComparison.OrdinalIgnoreCase);
+
+        // Each query term is expanded to the indexed terms it matches, with a weight below 1 for
+        // the ones reached by edits.
+        var expansions = queryTerms.Select(term =>
+        {
+            var maxEdits = MaxEdits(fuzziness, term);
+            return maxEdits == 0
+                ? new Dictionary<string, double> { [term] = 1 }
+                : indexedTerms.Select(t => (Term: t, Edits: Distance(term, t, maxEdits)))
+                    .Where(x => x.Edits <= maxEdits)
+                    .ToDictionary(x => x.Term, x => 1 - (double)x.Edits / Math.Min(term.Length, x.Term.Length));
+        }).ToList();
+        var documentFrequency = expansions.SelectMany(e => e.Keys).Distinct().ToDictionary(t => t, t => docs.Count(d => d.Terms[fieldName].Contains(t)));
+
+        foreach (var doc in docs)
+        {
+            var terms = doc.Terms[fieldName];
+            double score = 0;
+            var matched = 0;
+            foreach (var expansion in expansions)
+            {
+                double best = 0;
+                foreach (var (term, weight) in expansion)
+                {
+                    var frequency = terms.Count(t => t == term);
+                    if (frequency == 0)
+                        continue;
+                    var n = documentFrequency[term];
+                    var idf = Math.Log(1 + (docs.Count - n + 0.5) / (n + 0.5));
+                    var tf = frequency / (frequency + K1 * (1 - b + b * terms.Count / averageLength));
+                    best = Math.Max(best, weight * idf * tf);
+                }
+                if (best > 0)
+                {
+                    matched++;
+                    score += best;
+                }
+            }
+            if (matched > 0 && (!requireAll || matched == expansions.Count))
+                result[doc] = boost * score;
+        }
+        return result;
+    }
+
+    private static Dictionary<EsDoc, double> Scale(Dictionary<EsDoc, double> scores, double boost) =>
+        boost == 1 ? scores : scores.ToDictionary(p => p.Key, p => p.Value * boost);
+
+    private EsField Field(string type, string? analyzer) => type switch
+    {
+        "text" or "search_as_you_type" => new EsField(type, _analyzers.TryGetValue(analyzer ?? "standard", out var a) ? a
+            : throw new EsError(400, "mapper_parsing_exception", $"analyzer [{analyzer}] has not been configured in mappings")),
+        _ => new EsField(type, null)
+    };
+
+    /// <summary>
+    /// The edits a fuzzy term may take: AUTO gives none up to 2 characters, one up to 5, then two.
+    /// </summary>
+    private static int MaxEdits(string? fuzziness, string term)
+    {
+        if (string.IsNullOrEmpty(fuzziness))
+            return 0;
+        if (fuzziness.StartsWith("AUTO", StringComparison.OrdinalIgnoreCase))
+        {
+            var bounds = fuzziness.Length > 5 ? fuzziness[5..].Split(',').Select(int.Parse).ToArray() : [3, 6];
+            return term.Length < bounds[0] ? 0 : term.Length < bounds[1] ? 1 : 2;
+        }
+        return Math.Min(2, (int)double.Parse(fuzziness, CultureInfo.InvariantCulture));
+    }
+
+    /// <summary>
+    /// Edit distance with transpositions; anything past the limit comes back as limit + 1.
+    /// </summary>
+    private static int Distance(string a, string b, int limit)
+    {
+        if (Math.Abs(a.Length - b.Length) > limit)
+            return limit + 1;
+        var d = new int[a.Length + 1, b.Length + 1];
+        for (var i = 0; i <= a.Length; i++) d[i, 0] = i;
+        for (var j = 0; j <= b.Length; j++) d[0, j] = j;
+        for (var i = 1; i <= a.Length; i++)
+            for (var j = 1; j <= b.Length; j++)
+            {
+                var cost = a[i - 1] == b[j - 1] ? 0 : 1;
+                d[i, j] = Math.Min(Math.Min(d[i - 1, j] + 1, d[i, j - 1] + 1), d[i - 1, j - 1] + cost);
+                if (i > 1 && j > 1 && a[i - 1] == b[j - 2] && a[i - 2] == b[j - 1])
+                    d[i, j] = Math.Min(d[i, j], d[i - 2, j - 2] + 1);
+            }
+        return Math.Min(d[a.Length, b.Length], limit + 1);
+    }
+
+    /// <summary>
+    /// Words are runs of letters and digits (with their combining marks).
+    /// </summary>
+    private static List<string> Tokenize(string text) =>
+        Regex.Matches(text, @"[\p{L}\p{N}][\p{L}\p{N}\p{M}]*").Select(m => m.Value).ToList();
+
+    private static string Fold(string token) =>
+        new string(token.Normalize(NormalizationForm.FormD).Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).Normalize(NormalizationForm.FormC);
+
+    private static Func<List<string>, List<string>> Stop(JsonNode? stopwords)
+    {
+        // A list name such as "_czech_", alone or inside the array, stands for that language's list.
+        var words = (stopwords is JsonArray list ? list.Select(w => (string)w!) : [(string?)stopwords ?? "_english_"])
+            .SelectMany(w => w == "_none_" ? [] : w.StartsWith('_') && w.EndsWith('_') ? StopLists.Value.TryGetValue(w.Trim('_'), out var known) ? known
+                : throw new EsError(400, "illegal_argument_exception", $"unknown stopwords [{w}]") : [w])
+            .ToHashSet();
+        return tokens => tokens.Where(t => !words.Contains(t)).ToList();
+    }
+
+    /// <summary>
+    /// A light stemmer: Czech loses its case and possessive endings, English its plural and verb
+    /// endings; a stem keeps at least three letters. Other languages are left unstemmed.
+    /// </summary>
+    private static Func<List<string>, List<string>> Stemmer(string language)
+    {
+        string[] endings = language.ToLowerInvariant() switch
+        {
+            "czech" => ["atech", "ětem", "etem", "atům", "ech", "ich", "ích", "ého", "ěmi", "emi", "ému", "ete", "eti", "iho", "ího", "ími", "imu",
+                "ách", "ata", "aty", "ých", "ama", "ami", "ové", "ovi", "ými", "ům", "em", "es", "ém", "ím", "at", "ám", "os", "us", "ým", "mi", "ou",
+                "ův", "a", "e", "i", "o", "u", "y", "á", "é", "í", "ý", "ě", "ů"],
+            "english" or "light_english" => ["ies", "ing", "ed", "es", "s"],
+            _ => []
+        };
+        return tokens => tokens.Select(token =>
+        {
+            var ending = endings.FirstOrDefault(e => token.EndsWith(e, StringComparison.Ordinal) && token.Length - e.Length >= 3 && !(e == "s" && token.EndsWith("ss")));
+            return ending == null ? token : token[..^ending.Length] + (ending == "ies" ? "y" : "");
+        }).ToList();
+    }
+}
