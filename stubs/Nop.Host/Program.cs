@@ -6,6 +6,7 @@ using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using Microsoft.Extensions.WebEncoders;
 using Nop.Core;
+using Nop.Core.Infrastructure;
 using Nop.Host.Infrastructure;
 using Nop.Web.Framework.Mvc.Routing;
 
@@ -32,6 +33,7 @@ OutgoingAddressHandler.AddOutgoingAddresses(builder.Services, builder.Configurat
 var startups = builder.Services.AddParts(parts, builder.Configuration);
 
 var app = builder.Build();
+EngineContext.Create(app.Services);
 
 app.UseStaticFiles();
 app.UseStaticFiles(new StaticFileOptions { FileProvider = pluginFiles });

@@ -15,49 +15,99 @@ using Nop.Services.Catalog;
 using Nop.Services.Customers;
 using Nop.Services.Localization;
 using Nop.Services.Media;
+using Nop.Services.Seo;
 using Nop.Services.Orders;
 using Nop.Web.Models.Catalog;
 
 namespace Nop.Host.Controllers;
 
+/// <summary>
+/// A product in a list: its name links to its page.
+/// </summary>
+public record ProductBoxModel(int Id, string Name, string Slug, decimal Price);
+
 public class HomeController : Controller
 {
-    private readonly IRepository<Product> _productRepository;
-    private readonly IRepository<UrlRecord> _urlRecordRepository;
+    private readonly IProductService _productService;
+    private readonly IUrlRecordService _urlRecordService;
+    private readonly IStoreContext _storeContext;
 
-    public HomeController(IRepository<Product> productRepository, IRepository<UrlRecord> urlRecordRepository)
+    public HomeController(IProductService productService, IUrlRecordService urlRecordService, IStoreContext storeContext)
     {
-        _productRepository = productRepository;
-        _urlRecordRepository = urlRecordRepository;
+        _productService = productService;
+        _urlRecordService = urlRecordService;
+        _storeContext = storeContext;
     }
 
-    public IActionResult Index()
+    public async Task<IActionResult> Index()
     {
-        var slugs = _urlRecordRepository.Table.Where(u => u.EntityName == nameof(Product) && u.IsActive).ToList();
-        var products = _productRepository.Table.Where(p => p.Published && !p.Deleted).ToList()
-            .Select(p => (p.Name, Slug: slugs.FirstOrDefault(u => u.EntityId == p.Id)?.Slug)).ToList();
-        return View(products);
+        var store = await _storeContext.GetCurrentStoreAsync();
+        var products = await _productService.SearchProductsAsync(storeId: store.Id, visibleIndividuallyOnly: true);
+        return View(await CatalogController.BoxesAsync(products, _urlRecordService));
     }
 }
 
 public class CatalogController : Controller
 {
-    private readonly IRepository<Product> _productRepository;
+    private readonly IProductService _productService;
+    private readonly ICategoryService _categoryService;
+    private readonly IUrlRecordService _urlRecordService;
     private readonly IRepository<UrlRecord> _urlRecordRepository;
+    private readonly IStoreContext _storeContext;
+    private readonly IWorkContext _workContext;
 
-    public CatalogController(IRepository<Product> productRepository, IRepository<UrlRecord> urlRecordRepository)
+    public CatalogController(IProductService productService, ICategoryService categoryService, IUrlRecordService urlRecordService,
+        IRepository<UrlRecord> urlRecordRepository, IStoreContext storeContext, IWorkContext workContext)
     {
-        _productRepository = productRepository;
+        _productService = productService;
+        _categoryService = categoryService;
+        _urlRecordService = urlRecordService;
         _urlRecordRepository = urlRecordRepository;
+        _storeContext = storeContext;
+        _workContext = workContext;
+    }
+
+    public static async Task<List<ProductBoxModel>> BoxesAsync(IEnumerable<Product> products, IUrlRecordService urlRecordService)
+    {
+        var boxes = new List<ProductBoxModel>();
+        foreach (var product in products)
+            boxes.Add(new ProductBoxModel(product.Id, product.Name, await urlRecordService.GetSeNameAsync(product), product.Price));
+        return boxes;
+    }
+
+    /// <summary>
+    /// The storefront search: the products the product service finds for the keywords.
+    /// </summary>
+    [HttpGet("search")]
+    public async Task<IActionResult> Search(string? q, bool sid = false)
+    {
+        ViewData["q"] = q;
+        if (string.IsNullOrWhiteSpace(q))
+            return View(new List<ProductBoxModel>());
+        var store = await _storeContext.GetCurrentStoreAsync();
+        var language = await _workContext.GetWorkingLanguageAsync();
+        var products = await _productService.SearchProductsAsync(storeId: store.Id, visibleIndividuallyOnly: true, keywords: q,
+            searchDescriptions: sid, languageId: language.Id);
+        return View(await BoxesAsync(products, _urlRecordService));
     }
 
     public async Task<IActionResult> Slug(string seName)
     {
         var urlRecord = _urlRecordRepository.Table.FirstOrDefault(u => u.IsActive &&
             string.Equals(u.Slug, seName, StringComparison.InvariantCultureIgnoreCase));
+        if (urlRecord?.EntityName == nameof(Category))
+        {
+            var category = await _categoryService.GetCategoryByIdAsync(urlRecord.EntityId);
+            if (category == null || category.Deleted || !category.Published)
+                return NotFound();
+            var store = await _storeContext.GetCurrentStoreAsync();
+            ViewData["Title"] = category.Name;
+            var products = await _productService.SearchProductsAsync(categoryIds: new[] { category.Id }, storeId: store.Id, visibleIndividuallyOnly: true);
+            return View("Category", await BoxesAsync(products, _urlRecordService));
+        }
         if (urlRecord?.EntityName != nameof(Product))
             return NotFound();
-        var product = await _productRepository.GetByIdAsync(urlRecord.EntityId);
+        var product = await _productService.GetProductByIdAsync(urlRecord.EntityId);
         if (product == null || product.Deleted || !product.Published)
             return NotFound();
         return View("ProductDetails", new ProductDetailsModel

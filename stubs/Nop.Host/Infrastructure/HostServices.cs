@@ -2,6 +2,9 @@
 // settings classes, plugin descriptors and the parts' own startups.
 using System.Reflection;
 using Nop.Core;
+using Nop.Core.Caching;
+using Nop.Services.Shipping.Date;
+using Nop.Services.Vendors;
 using Nop.Core.Configuration;
 using Nop.Core.Infrastructure;
 using Nop.Data;
@@ -64,6 +67,14 @@ public static class HostServices
         services.AddScoped<IPriceFormatter, PriceFormatter>();
         services.AddScoped<IStateProvinceService, StateProvinceService>();
         services.AddScoped<IAddressService, AddressService>();
+        services.AddScoped<IAclService, AclService>();
+        services.AddScoped<IStoreMappingService, StoreMappingService>();
+        services.AddScoped<IDateRangeService, DateRangeService>();
+        services.AddScoped<IVendorService, VendorService>();
+        services.AddScoped<IProductAttributeParser, ProductAttributeParser>();
+        services.AddScoped<IProductAttributeService, ProductAttributeService>();
+        services.AddScoped<ISearchPluginManager, SearchPluginManager>();
+        services.AddSingleton<IStaticCacheManager, MemoryCacheManager>();
         services.AddScoped<IMessageTemplateService, MessageTemplateService>();
         services.AddScoped<IEmailAccountService, EmailAccountService>();
         services.AddScoped<IWorkflowMessageService, WorkflowMessageService>();
@@ -108,6 +119,12 @@ public static class HostServices
             .OrderBy(s => s.Order).ToList();
         foreach (var startup in startups)
             startup.ConfigureServices(services, configuration);
+
+        // A consumer that a part's startup registers itself is still run once per event.
+        var consumers = services.Where(d => d.ServiceType.IsGenericType && d.ServiceType.GetGenericTypeDefinition() == typeof(IConsumer<>)).ToList();
+        foreach (var repeat in consumers.Where(d => d.ImplementationType != null)
+                     .GroupBy(d => (d.ServiceType, d.ImplementationType)).SelectMany(g => g.Skip(1)))
+            services.Remove(repeat);
         return startups;
     }
 }

@@ -18,16 +18,22 @@ public static class Installer
         var provider = scope.ServiceProvider;
         var logger = provider.GetRequiredService<ILogger<Program>>();
 
+        var store = provider.GetRequiredService<InMemoryDataStore>();
         using (var seed = JsonDocument.Parse(await File.ReadAllTextAsync(seedFile)))
         {
             var entityTypes = typeof(BaseEntity).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseEntity))).ToList();
             foreach (var table in seed.RootElement.EnumerateObject())
             {
                 var type = entityTypes.Single(t => t.Name == table.Name);
-                var repository = provider.GetRequiredService(typeof(IRepository<>).MakeGenericType(type));
-                var insert = repository.GetType().GetMethod(nameof(IRepository<BaseEntity>.InsertAsync), new[] { type, typeof(bool) })!;
+                var nextId = 1;
                 foreach (var row in table.Value.EnumerateArray())
-                    await (Task)insert.Invoke(repository, new[] { row.Deserialize(type)!, false })!;
+                {
+                    var entity = (BaseEntity)row.Deserialize(type)!;
+                    if (entity.Id <= 0)
+                        entity.Id = nextId;
+                    nextId = entity.Id + 1;
+                    store.Load(entity);
+                }
             }
         }
 

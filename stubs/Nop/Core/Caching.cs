@@ -14,3 +14,14 @@ public partial class CacheKey
 public partial interface ICacheKeyService
 {
 }
+
+/// <summary>
+/// The host's cache; the data stand-in caches nothing, so it is only handed on.
+/// </summary>
+public partial interface IStaticCacheManager
+{
+}
+
+public partial class MemoryCacheManager : IStaticCacheManager
+{
+}

@@ -24,6 +24,33 @@ namespace Nop.Core.Infrastructure
         void Configure(IApplicationBuilder application);
         int Order { get; }
     }
+
+    public partial interface IEngine
+    {
+        T Resolve<T>(IServiceScope? scope = null) where T : class;
+        object Resolve(Type type, IServiceScope? scope = null);
+    }
+
+    /// <summary>
+    /// The running engine: resolves services from the current request's scope, else from the
+    /// given scope or the application's services.
+    /// </summary>
+    public static partial class EngineContext
+    {
+        public static IEngine Current { get; private set; }
+
+        public static void Create(IServiceProvider services) => Current = new NopEngine(services);
+
+        private sealed class NopEngine(IServiceProvider services) : IEngine
+        {
+            private IServiceProvider Provider(IServiceScope? scope) =>
+                scope?.ServiceProvider ?? services.GetService<Microsoft.AspNetCore.Http.IHttpContextAccessor>()?.HttpContext?.RequestServices ?? services;
+
+            public T Resolve<T>(IServiceScope? scope = null) where T : class => (T)Resolve(typeof(T), scope);
+
+            public object Resolve(Type type, IServiceScope? scope = null) => Provider(scope).GetRequiredService(type);
+        }
+    }
 }
 
 namespace Nop.Core.Events

@@ -29,6 +29,19 @@ namespace Nop.Data
 
         public Table For(Type entityType) => _tables.GetOrAdd(entityType, _ => new Table());
 
+        /// <summary>
+        /// Loads a row with the id it already has (the shop's stored data at start).
+        /// </summary>
+        public void Load(BaseEntity entity)
+        {
+            var table = For(entity.GetType());
+            lock (table)
+            {
+                table.Rows.Add(entity);
+                table.NextId = Math.Max(table.NextId, entity.Id + 1);
+            }
+        }
+
         public class Table
         {
             public List<BaseEntity> Rows { get; } = new();
@@ -70,11 +83,10 @@ namespace Nop.Data
         public async Task InsertAsync(TEntity entity, bool publishEvent = true)
         {
             ArgumentNullException.ThrowIfNull(entity);
+            // As the database's identity column does, every inserted row gets a new id.
             lock (_table)
             {
-                if (entity.Id <= 0)
-                    entity.Id = _table.NextId;
-                _table.NextId = Math.Max(_table.NextId, entity.Id + 1);
+                entity.Id = _table.NextId++;
                 _table.Rows.Add(entity);
             }
             if (publishEvent)
@@ -105,8 +117,12 @@ namespace Nop.Data
         public async Task DeleteAsync(TEntity entity, bool publishEvent = true)
         {
             ArgumentNullException.ThrowIfNull(entity);
-            lock (_table)
-                _table.Rows.RemoveAll(e => e.Id == entity.Id);
+            // A soft-deleted entity stays, marked deleted.
+            if (entity is Nop.Core.Domain.Common.ISoftDeletedEntity softDeleted)
+                softDeleted.Deleted = true;
+            else
+                lock (_table)
+                    _table.Rows.RemoveAll(e => e.Id == entity.Id);
             if (publishEvent)
                 await _eventPublisher.PublishAsync(new EntityDeletedEvent<TEntity>(entity));
         }

@@ -1,29 +1,200 @@
 // Stand-in for the shop host's catalog services: products and categories.
+using Nop.Core;
+using Nop.Core.Caching;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Discounts;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Shipping;
 using Nop.Data;
+using Nop.Services.Customers;
+using Nop.Services.Localization;
+using Nop.Services.Security;
+using Nop.Services.Shipping.Date;
+using Nop.Services.Stores;
+using Nop.Services.Vendors;
 
 namespace Nop.Services.Catalog;
 
 public interface IProductService
 {
     Task<Product> GetProductByIdAsync(int productId);
+    Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
+    Task InsertProductAsync(Product product);
+    Task UpdateProductAsync(Product product);
+    Task DeleteProductAsync(Product product);
+    Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int>? categoryIds = null,
+        IList<int>? manufacturerIds = null, int storeId = 0, int vendorId = 0, int warehouseId = 0, ProductType? productType = null,
+        bool visibleIndividuallyOnly = false, bool excludeFeaturedProducts = false, decimal? priceMin = null, decimal? priceMax = null,
+        int productTagId = 0, string? keywords = null, bool searchDescriptions = false, bool searchManufacturerPartNumber = true,
+        bool searchSku = true, bool searchProductTags = false, int languageId = 0, IList<SpecificationAttributeOption>? filteredSpecOptions = null,
+        ProductSortingEnum orderBy = ProductSortingEnum.Position, bool showHidden = false, bool? overridePublished = null);
 }
 
 public partial class ProductService : IProductService
 {
+    protected readonly CatalogSettings _catalogSettings;
+    protected readonly IAclService _aclService;
     protected readonly IRepository<Product> _productRepository;
+    protected readonly IRepository<ProductCategory> _productCategoryRepository;
+    protected readonly IStoreMappingService _storeMappingService;
+    protected readonly IWorkContext _workContext;
 
-    public ProductService(IRepository<Product> productRepository)
+    public ProductService(CatalogSettings catalogSettings,
+        CommonSettings commonSettings,
+        IAclService aclService,
+        ICustomerService customerService,
+        IDateRangeService dateRangeService,
+        ILanguageService languageService,
+        ILocalizationService localizationService,
+        IProductAttributeParser productAttributeParser,
+        IProductAttributeService productAttributeService,
+        IRepository<Category> categoryRepository,
+        IRepository<CrossSellProduct> crossSellProductRepository,
+        IRepository<DiscountProductMapping> discountProductMappingRepository,
+        IRepository<LocalizedProperty> localizedPropertyRepository,
+        IRepository<Manufacturer> manufacturerRepository,
+        IRepository<Product> productRepository,
+        IRepository<ProductAttributeCombination> productAttributeCombinationRepository,
+        IRepository<ProductAttributeMapping> productAttributeMappingRepository,
+        IRepository<ProductCategory> productCategoryRepository,
+        IRepository<ProductManufacturer> productManufacturerRepository,
+        IRepository<ProductPicture> productPictureRepository,
+        IRepository<ProductProductTagMapping> productProductTagMappingRepository,
+        IRepository<ProductReview> productReviewRepository,
+        IRepository<ProductReviewHelpfulness> productReviewHelpfulnessRepository,
+        IRepository<ProductSpecificationAttribute> productSpecificationAttributeRepository,
+        IRepository<ProductTag> productTagRepository,
+        IRepository<ProductVideo> productVideoRepository,
+        IRepository<ProductWarehouseInventory> productWarehouseInventoryRepository,
+        IRepository<RelatedProduct> relatedProductRepository,
+        IRepository<Shipment> shipmentRepository,
+        IRepository<StockQuantityHistory> stockQuantityHistoryRepository,
+        IRepository<TierPrice> tierPriceRepository,
+        ISearchPluginManager searchPluginManager,
+        IStaticCacheManager staticCacheManager,
+        IStoreService storeService,
+        IVendorService vendorService,
+        IStoreMappingService storeMappingService,
+        IWorkContext workContext,
+        LocalizationSettings localizationSettings)
     {
+        _catalogSettings = catalogSettings;
+        _aclService = aclService;
         _productRepository = productRepository;
+        _productCategoryRepository = productCategoryRepository;
+        _storeMappingService = storeMappingService;
+        _workContext = workContext;
     }
 
     public virtual Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+    public virtual Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
+        _productRepository.GetAllAsync(query => query.Where(p => productIds.Contains(p.Id)));
+
+    public virtual Task InsertProductAsync(Product product) => _productRepository.InsertAsync(product);
+
+    public virtual Task UpdateProductAsync(Product product) => _productRepository.UpdateAsync(product);
+
+    public virtual Task DeleteProductAsync(Product product) => _productRepository.DeleteAsync(product);
+
+    /// <summary>
+    /// The host's own search: the keywords are looked for in the name (and the descriptions and
+    /// SKU when asked), among the products the store and the customer may see.
+    /// </summary>
+    public virtual async Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int>? categoryIds = null,
+        IList<int>? manufacturerIds = null, int storeId = 0, int vendorId = 0, int warehouseId = 0, ProductType? productType = null,
+        bool visibleIndividuallyOnly = false, bool excludeFeaturedProducts = false, decimal? priceMin = null, decimal? priceMax = null,
+        int productTagId = 0, string? keywords = null, bool searchDescriptions = false, bool searchManufacturerPartNumber = true,
+        bool searchSku = true, bool searchProductTags = false, int languageId = 0, IList<SpecificationAttributeOption>? filteredSpecOptions = null,
+        ProductSortingEnum orderBy = ProductSortingEnum.Position, bool showHidden = false, bool? overridePublished = null)
+    {
+        var inCategories = categoryIds?.Any(id => id > 0) == true
+            ? _productCategoryRepository.Table.Where(pc => categoryIds.Contains(pc.CategoryId)).Select(pc => pc.ProductId).ToHashSet()
+            : null;
+        bool Contains(string? text) => text?.Contains(keywords!, StringComparison.InvariantCultureIgnoreCase) == true;
+        var published = overridePublished ?? (showHidden ? null : true);
+        var candidates = _productRepository.Table.AsEnumerable().Where(p => !p.Deleted && (published == null || p.Published == published))
+            .Where(p => !visibleIndividuallyOnly || p.VisibleIndividually)
+            .Where(p => productType == null || p.ProductType == productType)
+            .Where(p => inCategories == null || inCategories.Contains(p.Id))
+            .Where(p => (priceMin == null || p.Price >= priceMin) && (priceMax == null || p.Price <= priceMax))
+            .Where(p => string.IsNullOrWhiteSpace(keywords) || Contains(p.Name) || (searchSku && Contains(p.Sku)) ||
+                        (searchDescriptions && (Contains(p.ShortDescription) || Contains(p.FullDescription))))
+            .ToList();
+        var products = new List<Product>();
+        foreach (var product in candidates)
+            if ((storeId == 0 || await _storeMappingService.AuthorizeAsync(product, storeId)) && (showHidden || await _aclService.AuthorizeAsync(product)))
+                products.Add(product);
+        IEnumerable<Product> sorted = orderBy switch
+        {
+            ProductSortingEnum.NameAsc => products.OrderBy(p => p.Name),
+            ProductSortingEnum.NameDesc => products.OrderByDescending(p => p.Name),
+            ProductSortingEnum.PriceAsc => products.OrderBy(p => p.Price),
+            ProductSortingEnum.PriceDesc => products.OrderByDescending(p => p.Price),
+            ProductSortingEnum.CreatedOn => products.OrderByDescending(p => p.CreatedOnUtc),
+            _ => products.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id)
+        };
+        return new PagedList<Product>(sorted.ToList(), pageIndex, pageSize);
+    }
+}
+
+public interface IProductAttributeParser
+{
+}
+
+public partial class ProductAttributeParser : IProductAttributeParser
+{
+}
+
+public interface IProductAttributeService
+{
+    Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
+    Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId);
+    Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
+}
+
+public partial class ProductAttributeService : IProductAttributeService
+{
+    private readonly IRepository<ProductAttribute> _productAttributeRepository;
+    private readonly IRepository<ProductAttributeMapping> _productAttributeMappingRepository;
+    private readonly IRepository<ProductAttributeValue> _productAttributeValueRepository;
+
+    public ProductAttributeService(IRepository<ProductAttribute> productAttributeRepository,
+        IRepository<ProductAttributeMapping> productAttributeMappingRepository, IRepository<ProductAttributeValue> productAttributeValueRepository)
+    {
+        _productAttributeRepository = productAttributeRepository;
+        _productAttributeMappingRepository = productAttributeMappingRepository;
+        _productAttributeValueRepository = productAttributeValueRepository;
+    }
+
+    public virtual Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => _productAttributeRepository.GetByIdAsync(productAttributeId);
+
+    public virtual Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
+        _productAttributeMappingRepository.GetAllAsync(query => query.Where(m => m.ProductId == productId).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id));
+
+    public virtual Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
+        _productAttributeValueRepository.GetAllAsync(query => query.Where(v => v.ProductAttributeMappingId == productAttributeMappingId).OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id));
+}
+
+/// <summary>
+/// Search plugins of the host; the parts name it in the product service's constructor only.
+/// </summary>
+public interface ISearchPluginManager
+{
+}
+
+public partial class SearchPluginManager : ISearchPluginManager
+{
 }
 
 public interface ICategoryService
 {
     Task<Category> GetCategoryByIdAsync(int categoryId);
+    Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
+    Task InsertCategoryAsync(Category category);
+    Task UpdateCategoryAsync(Category category);
+    Task DeleteCategoryAsync(Category category);
     Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     Task<IList<Category>> GetCategoryBreadCrumbAsync(Category category, IList<Category>? allCategories = null, bool showHidden = false);
 }
@@ -40,6 +211,16 @@ public partial class CategoryService : ICategoryService
     }
 
     public virtual Task<Category> GetCategoryByIdAsync(int categoryId) => _categoryRepository.GetByIdAsync(categoryId);
+
+    public virtual Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
+        _categoryRepository.GetAllAsync(query => query.Where(c => !c.Deleted && (showHidden || c.Published))
+            .OrderBy(c => c.ParentCategoryId).ThenBy(c => c.DisplayOrder).ThenBy(c => c.Id));
+
+    public virtual Task InsertCategoryAsync(Category category) => _categoryRepository.InsertAsync(category);
+
+    public virtual Task UpdateCategoryAsync(Category category) => _categoryRepository.UpdateAsync(category);
+
+    public virtual Task DeleteCategoryAsync(Category category) => _categoryRepository.DeleteAsync(category);
 
     public virtual Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false)
     {

@@ -1,6 +1,7 @@
 // Stand-in for the shop host's permissions: administrators hold every permission.
 using Nop.Core;
 using Nop.Services.Customers;
+using Nop.Data;
 
 namespace Nop.Services.Security;
 
@@ -30,4 +31,37 @@ public partial class PermissionService : IPermissionService
 
     public virtual async Task<bool> AuthorizeAsync(string permissionSystemName) =>
         await _customerService.IsAdminAsync(await _workContext.GetCurrentCustomerAsync());
+}
+
+public interface IAclService
+{
+    Task<bool> AuthorizeAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, Nop.Core.Domain.Security.IAclSupported;
+}
+
+/// <summary>
+/// An entity limited to roles is shown to customers in one of those roles only.
+/// </summary>
+public partial class AclService : IAclService
+{
+    private readonly IRepository<Nop.Core.Domain.Security.AclRecord> _aclRecordRepository;
+    private readonly IWorkContext _workContext;
+    private readonly ICustomerService _customerService;
+
+    public AclService(IRepository<Nop.Core.Domain.Security.AclRecord> aclRecordRepository, IWorkContext workContext, ICustomerService customerService)
+    {
+        _aclRecordRepository = aclRecordRepository;
+        _workContext = workContext;
+        _customerService = customerService;
+    }
+
+    public virtual async Task<bool> AuthorizeAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, Nop.Core.Domain.Security.IAclSupported
+    {
+        if (entity == null)
+            return false;
+        if (!entity.SubjectToAcl)
+            return true;
+        var roleIds = (await _customerService.GetCustomerRolesAsync(await _workContext.GetCurrentCustomerAsync())).Select(r => r.Id).ToList();
+        var entityName = entity.GetType().Name;
+        return _aclRecordRepository.Table.Any(r => r.EntityId == entity.Id && r.EntityName == entityName && roleIds.Contains(r.CustomerRoleId));
+    }
 }

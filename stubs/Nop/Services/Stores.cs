@@ -24,3 +24,44 @@ public partial class StoreService : IStoreService
 
     public virtual Task<Store> GetStoreByIdAsync(int storeId) => _storeRepository.GetByIdAsync(storeId);
 }
+
+public interface IStoreMappingService
+{
+    Task<bool> AuthorizeAsync<TEntity>(TEntity entity, int storeId) where TEntity : Nop.Core.BaseEntity, IStoreMappingSupported;
+    Task<IList<StoreMapping>> GetStoreMappingsAsync<TEntity>(TEntity entity) where TEntity : Nop.Core.BaseEntity, IStoreMappingSupported;
+    Task InsertStoreMappingAsync<TEntity>(TEntity entity, int storeId) where TEntity : Nop.Core.BaseEntity, IStoreMappingSupported;
+    Task DeleteStoreMappingAsync(StoreMapping storeMapping);
+}
+
+/// <summary>
+/// An entity limited to stores is shown in those stores only.
+/// </summary>
+public partial class StoreMappingService : IStoreMappingService
+{
+    private readonly IRepository<StoreMapping> _storeMappingRepository;
+
+    public StoreMappingService(IRepository<StoreMapping> storeMappingRepository)
+    {
+        _storeMappingRepository = storeMappingRepository;
+    }
+
+    public virtual async Task<bool> AuthorizeAsync<TEntity>(TEntity entity, int storeId) where TEntity : Nop.Core.BaseEntity, IStoreMappingSupported
+    {
+        if (entity == null)
+            return false;
+        if (storeId == 0 || !entity.LimitedToStores)
+            return true;
+        return (await GetStoreMappingsAsync(entity)).Any(m => m.StoreId == storeId);
+    }
+
+    public virtual Task<IList<StoreMapping>> GetStoreMappingsAsync<TEntity>(TEntity entity) where TEntity : Nop.Core.BaseEntity, IStoreMappingSupported
+    {
+        var entityName = entity.GetType().Name;
+        return _storeMappingRepository.GetAllAsync(query => query.Where(m => m.EntityId == entity.Id && m.EntityName == entityName));
+    }
+
+    public virtual Task InsertStoreMappingAsync<TEntity>(TEntity entity, int storeId) where TEntity : Nop.Core.BaseEntity, IStoreMappingSupported =>
+        _storeMappingRepository.InsertAsync(new StoreMapping { EntityId = entity.Id, EntityName = entity.GetType().Name, StoreId = storeId });
+
+    public virtual Task DeleteStoreMappingAsync(StoreMapping storeMapping) => _storeMappingRepository.DeleteAsync(storeMapping);
+}

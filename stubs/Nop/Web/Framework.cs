@@ -114,12 +114,22 @@ namespace Nop.Web.Framework.Mvc.Routing
 
 namespace Nop.Web.Framework.Infrastructure
 {
+    public static partial class AdminWidgetZones
+    {
+        public static string ProductDetailsBlock => "admin_product_details_block";
+        public static string ProductDetailsButtons => "admin_product_details_buttons";
+        public static string CategoryDetailsBlock => "admin_category_details_block";
+        public static string CategoryDetailsButtons => "admin_category_details_buttons";
+        public static string CategoryListButtons => "admin_category_list_buttons";
+    }
+
     public static partial class PublicWidgetZones
     {
         public static string CustomerInfoTop => "customer_info_top";
         public static string HomepageBeforeCategories => "home_page_before_categories";
         public static string MainColumnAfter => "main_column_after";
         public static string ProductDetailsTop => "productdetails_top";
+        public static string ProductDetailsBottom => "productdetails_bottom";
     }
 }
 
@@ -131,5 +141,12 @@ namespace Nop.Web.Models.Catalog
         public string ShortDescription { get; set; }
         public string FullDescription { get; set; }
         public string Price { get; set; }
+    }
+}
+
+namespace Nop.Web.Controllers
+{
+    public abstract partial class BasePublicController : Nop.Web.Framework.Controllers.BaseController
+    {
     }
 }

@@ -61,6 +61,10 @@ namespace Nop.Web.Framework.Menu
         {
             var root = Item("Home", "Home", "fas fa-home");
             root.ChildNodes.Add(Item("Dashboard", "Dashboard", "fas fa-desktop", "Home", "Index"));
+            var catalog = Item("Catalog", "Catalog", "fas fa-book");
+            catalog.ChildNodes.Add(Item("Products", "Products", "far fa-dot-circle", "Product", "List"));
+            catalog.ChildNodes.Add(Item("Categories", "Categories", "far fa-dot-circle", "Category", "List"));
+            root.ChildNodes.Add(catalog);
             var configuration = Item("Configuration", "Configuration", "fas fa-cogs");
             configuration.ChildNodes.Add(Item("Local plugins", "Local plugins", "far fa-dot-circle", "Plugin", "List"));
             configuration.ChildNodes.Add(Item("Warehouses", "Warehouses", "far fa-dot-circle", "Shipping", "Warehouses"));

@@ -1,7 +1,6 @@
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Enums;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Nest;
-using Nop.Data.Configuration;
 using Nop.Web.Framework.Models;
 
 namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Presentation.Models

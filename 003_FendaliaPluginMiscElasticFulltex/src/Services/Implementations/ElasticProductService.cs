@@ -23,7 +23,6 @@ using Nop.Core.Infrastructure;
 using Nop.Services.Vendors;
 using Microsoft.Extensions.Logging;
 using Nop.Services.Common;
-using Nop.Core.Domain.Caching;
 using Nop.Services.Configuration;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Settings;
 

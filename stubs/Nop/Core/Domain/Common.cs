@@ -1,6 +1,14 @@
 // Stand-in for the shop host's common entities.
 namespace Nop.Core.Domain.Common;
 
+/// <summary>
+/// An entity that is marked deleted instead of removed.
+/// </summary>
+public partial interface ISoftDeletedEntity
+{
+    bool Deleted { get; set; }
+}
+
 public partial class Address : BaseEntity
 {
     public string FirstName { get; set; }
@@ -47,4 +55,9 @@ public partial class GenericAttribute : BaseEntity
     public string Value { get; set; }
     public int StoreId { get; set; }
     public DateTime? CreatedOrUpdatedDateUTC { get; set; }
+}
+
+public partial class CommonSettings : Nop.Core.Configuration.ISettings
+{
+    public bool UseStoredProcedureForLoadingCategories { get; set; }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the shop host's customer entities.
 namespace Nop.Core.Domain.Customers;
 
-public partial class Customer : BaseEntity
+public partial class Customer : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedEntity
 {
     public Guid CustomerGuid { get; set; }
     public string Username { get; set; }

@@ -23,3 +23,20 @@ public partial class LocaleStringResource : BaseEntity
     public string ResourceName { get; set; }
     public string ResourceValue { get; set; }
 }
+
+/// <summary>
+/// A property text of an entity in one language.
+/// </summary>
+public partial class LocalizedProperty : BaseEntity
+{
+    public int EntityId { get; set; }
+    public int LanguageId { get; set; }
+    public string LocaleKeyGroup { get; set; }
+    public string LocaleKey { get; set; }
+    public string LocaleValue { get; set; }
+}
+
+public partial class LocalizationSettings : Nop.Core.Configuration.ISettings
+{
+    public bool SeoFriendlyUrlsForLanguagesEnabled { get; set; }
+}

@@ -1,7 +1,7 @@
 // Stand-in for the shop host's order entities.
 namespace Nop.Core.Domain.Orders;
 
-public partial class Order : BaseEntity
+public partial class Order : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedEntity
 {
     public Guid OrderGuid { get; set; }
     public string CustomOrderNumber { get; set; }

@@ -44,3 +44,21 @@ public partial class PickupPoint
     public string CountryCode { get; set; }
     public decimal PickupFee { get; set; }
 }
+
+public partial class Shipment : BaseEntity
+{
+    public int OrderId { get; set; }
+    public string TrackingNumber { get; set; }
+    public decimal? TotalWeight { get; set; }
+    public DateTime? ShippedDateUtc { get; set; }
+    public DateTime? DeliveryDateUtc { get; set; }
+    public DateTime? ReadyForPickupDateUtc { get; set; }
+    public string AdminComment { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+}
+
+public partial class DeliveryDate : BaseEntity
+{
+    public string Name { get; set; }
+    public int DisplayOrder { get; set; }
+}

@@ -9,3 +9,18 @@ public partial class Store : BaseEntity
     public int DefaultLanguageId { get; set; }
     public int DisplayOrder { get; set; }
 }
+
+/// <summary>
+/// An entity that can be limited to some stores.
+/// </summary>
+public partial interface IStoreMappingSupported
+{
+    bool LimitedToStores { get; set; }
+}
+
+public partial class StoreMapping : BaseEntity
+{
+    public int EntityId { get; set; }
+    public string EntityName { get; set; }
+    public int StoreId { get; set; }
+}

@@ -4,14 +4,43 @@ using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
-namespace Nop.Web.Areas.Admin.Controllers;
-
-/// <summary>
-/// Every admin page: the Admin area, administrators only, antiforgery checked on posts.
-/// </summary>
-[Area(AreaNames.ADMIN)]
-[AuthorizeAdmin]
-[AutoValidateAntiforgeryToken]
-public abstract partial class BaseAdminController : BaseController
+namespace Nop.Web.Areas.Admin.Controllers
 {
+    /// <summary>
+    /// Every admin page: the Admin area, administrators only, antiforgery checked on posts.
+    /// </summary>
+    [Area(AreaNames.ADMIN)]
+    [AuthorizeAdmin]
+    [AutoValidateAntiforgeryToken]
+    public abstract partial class BaseAdminController : BaseController
+    {
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Models.Catalog
+{
+    /// <summary>
+    /// The product on the admin product edit page; admin widgets of that page receive it.
+    /// </summary>
+    public partial record ProductModel : global::Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string ShortDescription { get; set; }
+        public string FullDescription { get; set; }
+        public string Sku { get; set; }
+        public decimal Price { get; set; }
+        public bool Published { get; set; }
+    }
+
+    /// <summary>
+    /// The category on the admin category edit page; admin widgets of that page receive it.
+    /// </summary>
+    public partial record CategoryModel : global::Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public int ParentCategoryId { get; set; }
+        public int PictureId { get; set; }
+        public bool Published { get; set; }
+    }
 }

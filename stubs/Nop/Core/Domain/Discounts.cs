@@ -1,0 +1,8 @@
+// Stand-in for the shop host's discount mappings (named by the product service's constructor).
+namespace Nop.Core.Domain.Discounts;
+
+public partial class DiscountProductMapping : BaseEntity
+{
+    public int DiscountId { get; set; }
+    public int EntityId { get; set; }
+}
