@@ -17,7 +17,7 @@ public class OrderCompletedConsumer : IConsumer<OrderStatusChangedEvent>
     private readonly ILogger<OrderCompletedConsumer> _logger;
 
     public OrderCompletedConsumer(
-        Nop.Services.Configuration.ISettingService settingService,
+        global::Nop.Services.Configuration.ISettingService settingService,
         IInvoiceService invoiceService,
         ILogger<OrderCompletedConsumer> logger)
     {
@@ -57,7 +57,7 @@ public class OrderCompletedConsumer : IConsumer<OrderStatusChangedEvent>
                 return;
 
             // A null issuer id marks system-issued invoices; the label is what records the origin.
-            await _invoiceService.CreateForOrderIdAsync(order.Id, issuedByCustomerId: null, issuedBy: "System (auto)");
+            await _invoiceService.CreateForOrderIdAsync(order.Id, issuedByCustomerId: null, issuedByName: "System (auto)");
             _logger.LogInformation("Invoice auto-created for OrderId={OrderId}", order.Id);
         }
         catch (Exception ex)

@@ -11,7 +11,7 @@ namespace Fendalia.Plugin.Widget.Invoice.Infrastructure.PluginStartup;
 /// <summary>
 /// Registers the plugin services in the container when the application starts.
 /// </summary>
-public class InvoiceStartup : Nop.Core.Infrastructure.INopStartup
+public class InvoiceStartup : global::Nop.Core.Infrastructure.INopStartup
 {
     public void Configure(IApplicationBuilder application) { }
 

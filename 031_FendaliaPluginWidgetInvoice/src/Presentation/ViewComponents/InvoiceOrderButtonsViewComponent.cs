@@ -8,10 +8,10 @@ using Fendalia.Plugin.Widget.Invoice.Services.Interfaces;
 
 using Microsoft.AspNetCore.Mvc;
 
-using Nop.Core;
-using Nop.Services.Configuration;
-using Nop.Services.Security;
-using Nop.Web.Framework.Components;
+using global::Nop.Core;
+using global::Nop.Services.Configuration;
+using global::Nop.Services.Security;
+using global::Nop.Web.Framework.Components;
 
 using System.Threading.Tasks;
 

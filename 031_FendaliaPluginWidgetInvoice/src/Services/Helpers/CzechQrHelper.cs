@@ -1,4 +1,5 @@
 using Fendalia.Plugin.Widget.Invoice.Core.Domain;
+using Nop.Core.Infrastructure;
 
 namespace Fendalia.Plugin.Widget.Invoice.Services.Helpers;
 
@@ -40,7 +41,8 @@ public static class CzechQrHelper
         {
             // The 6-second timeout limits how long invoice rendering can wait on the external
             // image service.
-            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(6) };
+            using var http = EngineContext.Current.Resolve<IHttpClientFactory>().CreateClient();
+            http.Timeout = TimeSpan.FromSeconds(6);
             return await http.GetByteArrayAsync(url, ct) ?? Array.Empty<byte>();
         }
         catch

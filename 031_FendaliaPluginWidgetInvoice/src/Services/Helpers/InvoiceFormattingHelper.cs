@@ -18,7 +18,7 @@ public static class InvoiceFormattingHelper
     /// <param name="x">Invoice entity containing numbering information.</param>
     /// <returns>The formatted document number.</returns>
 
-    public static string BuildDocumentNumber(InvoiceEntity x) =>
+    public static string BuildDocumentNumber(this InvoiceEntity x) =>
         string.IsNullOrWhiteSpace(x.CustomDocumentNumber)
             ? $"{x.DocumentSeries}{x.DocumentNumber:D0}"
             : x.CustomDocumentNumber;
@@ -30,7 +30,7 @@ public static class InvoiceFormattingHelper
     /// <param name="currencyCode">Currency code appended to the formatted amount.</param>
     /// <param name="culture">Culture used for number formatting.</param>
     /// <returns>The formatted money string.</returns>
-    public static string FormatMoney(decimal value, string currencyCode, CultureInfo culture) =>
+    public static string FormatMoney(this decimal value, string currencyCode, CultureInfo culture) =>
         $"{value.ToString("N2", culture).Replace('\u00A0', ' ').Replace('\u202F', ' ')} {currencyCode}";
 
     /// <summary>
@@ -48,7 +48,7 @@ public static class InvoiceFormattingHelper
     /// <param name="primary">Preferred text value.</param>
     /// <param name="fallback">Fallback text value.</param>
     /// <returns>The preferred text value when available; otherwise the fallback value.</returns>
-    public static string DisplayOr(string primary, string fallback) =>
+    public static string DisplayOr(this string primary, string fallback) =>
         !string.IsNullOrWhiteSpace(primary) ? primary : fallback;
 
 }

@@ -5,7 +5,7 @@ using Fendalia.Plugin.Widget.Invoice.Infrastructure;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using Nop.Core.Infrastructure;
+using global::Nop.Core.Infrastructure;
 
 using QuestPDF.Drawing;
 

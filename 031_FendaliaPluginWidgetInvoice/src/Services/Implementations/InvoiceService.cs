@@ -178,7 +178,7 @@ public class InvoiceService : IInvoiceService
             LanguageCulture = orderLang?.LanguageCulture ?? "cs-CZ",
             DocumentSeries = series,
             DocumentNumber = number,
-            CustomDocumentNumber = null,
+            CustomDocumentNumber = display,
             OrderNumber = order.CustomOrderNumber,
             VariableSymbol = order.CustomOrderNumber,
             ConstantSymbol = null,

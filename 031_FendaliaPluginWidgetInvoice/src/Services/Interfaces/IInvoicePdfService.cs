@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widget.Invoice.Domain;
+using Fendalia.Plugin.Widget.Invoice.Core.Domain;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widget.Invoice.Domain;
+using Fendalia.Plugin.Widget.Invoice.Core.Domain;
 using Nop.Core.Domain.Orders;
 using System;
 using System.Threading.Tasks;
@@ -14,7 +14,7 @@ namespace Fendalia.Plugin.Widget.Invoice.Services.Interfaces
         Task<InvoiceEntity> CreateForOrderIdAsync(int orderId, int? issuedByCustomerId = null, string? issuedByName = null);
         Task<InvoiceEntity> CreateForOrderAsync(Order order, int? issuedByCustomerId = null, string? issuedByName = null);
         // --- Numbering
-        Task<(string Series, int Sequence, string Display)> ReserveNextNumberAsync(int storeId);
+        Task<(string Series, int Number, string Display)> ReserveNextNumberAsync(int storeId);
         /// <summary>
         /// When regenerateIfMissing is left at its default of true, a missing stored PDF may be
         /// rendered again rather than returned as absent.

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Mvc.ModelBinding;
 
-namespace Fendalia.Plugin.Widget.Invoice.Models;
+namespace Fendalia.Plugin.Widget.Invoice.Presentation.Models;
 
 /// <summary>
 /// View model for the invoice plugin's configuration page; each setting is paired with an
