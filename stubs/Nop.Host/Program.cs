@@ -29,6 +29,8 @@ builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationSc
     });
 builder.Services.Configure<WebEncoderOptions>(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
 builder.Services.AddHostServices();
+builder.Services.AddSingleton(parts);
+builder.Services.AddSingleton<INopFileProvider, NopFileProvider>();
 OutgoingAddressHandler.AddOutgoingAddresses(builder.Services, builder.Configuration);
 var startups = builder.Services.AddParts(parts, builder.Configuration);
 

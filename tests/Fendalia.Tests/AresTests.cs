@@ -55,6 +55,7 @@ public class AresTests
         await using var shop = new Shop();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+        await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
         Assert.DoesNotContain("ares-lookup.css", await customer.GetPageAsync("/customer/info"));
 
         await admin.PostFormAsync("/Admin/Ares/Configure", new() { ["Enabled"] = "true" });

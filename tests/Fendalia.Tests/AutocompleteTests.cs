@@ -49,6 +49,7 @@ public class AutocompleteTests
         await using var shop = new Shop();
         await ConfigureAsync(shop, "AddressAutocomplete", true, Token);
         var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+        await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
 
         Assert.DoesNotContain("/api/address/suggest", await customer.GetPageAsync("/"));
         Assert.Contains("/api/address/suggest", await customer.GetPageAsync("/customer/addressadd"));
@@ -83,6 +84,7 @@ public class AutocompleteTests
         await ConfigureAsync(shop, "AddressAutocomplete", false, Token);
         await ConfigureAsync(shop, "CompanyAutocomplete", true, "");
         var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+        await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
 
         var page = await customer.GetPageAsync("/checkout/billingaddress");
         Assert.DoesNotContain("/api/address/suggest", page);

@@ -14,35 +14,10 @@ using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Orders;
+using Nop.Web.Factories;
+using Nop.Web.Models.Common;
 
 namespace Nop.Host.Controllers;
-
-public class AddressModel
-{
-    public string FirstName { get; set; }
-    public string LastName { get; set; }
-    public string Email { get; set; }
-    public string Company { get; set; }
-    public int? CountryId { get; set; }
-    public int? StateProvinceId { get; set; }
-    public string City { get; set; }
-    public string Address1 { get; set; }
-    public string ZipPostalCode { get; set; }
-    public string PhoneNumber { get; set; }
-
-    public Address ToEntity(string? customAttributes) => new()
-    {
-        FirstName = FirstName, LastName = LastName, Email = Email, Company = Company, CountryId = CountryId,
-        StateProvinceId = StateProvinceId, City = City, Address1 = Address1, ZipPostalCode = ZipPostalCode,
-        PhoneNumber = PhoneNumber, CustomAttributes = customAttributes!, CreatedOnUtc = DateTime.UtcNow
-    };
-}
-
-/// <summary>
-/// One address form on a page: its field prefix and what its lists offer.
-/// </summary>
-public record AddressFormModel(string Prefix, AddressModel Address, IList<Nop.Core.Domain.Directory.Country> Countries,
-    IList<Nop.Core.Domain.Directory.StateProvince> States, IList<AddressAttribute> Attributes, IList<AddressAttributeValue> Values);
 
 public class RegisterModel
 {
@@ -63,8 +38,7 @@ public class AddressController : Controller
     private readonly IWorkContext _workContext;
     private readonly ICustomerService _customerService;
     private readonly IAddressService _addressService;
-    private readonly ICountryService _countryService;
-    private readonly IStateProvinceService _stateProvinceService;
+    private readonly IAddressModelFactory _addressModelFactory;
     private readonly IRepository<AddressAttribute> _addressAttributeRepository;
     private readonly IRepository<AddressAttributeValue> _addressAttributeValueRepository;
     private readonly IRepository<CustomerAttribute> _customerAttributeRepository;
@@ -75,7 +49,7 @@ public class AddressController : Controller
     private readonly IStoreContext _storeContext;
 
     public AddressController(IWorkContext workContext, ICustomerService customerService, IAddressService addressService,
-        ICountryService countryService, IStateProvinceService stateProvinceService,
+        IAddressModelFactory addressModelFactory,
         IRepository<AddressAttribute> addressAttributeRepository, IRepository<AddressAttributeValue> addressAttributeValueRepository,
         IRepository<CustomerAttribute> customerAttributeRepository,
         IRepository<CustomerPassword> passwordRepository, IGenericAttributeService genericAttributeService,
@@ -84,8 +58,7 @@ public class AddressController : Controller
         _workContext = workContext;
         _customerService = customerService;
         _addressService = addressService;
-        _countryService = countryService;
-        _stateProvinceService = stateProvinceService;
+        _addressModelFactory = addressModelFactory;
         _addressAttributeRepository = addressAttributeRepository;
         _addressAttributeValueRepository = addressAttributeValueRepository;
         _customerAttributeRepository = customerAttributeRepository;
@@ -96,15 +69,6 @@ public class AddressController : Controller
         _storeContext = storeContext;
     }
 
-    private async Task<AddressFormModel> FormAsync(string prefix, AddressModel? address = null)
-    {
-        var countries = await _countryService.GetAllCountriesAsync();
-        var states = new List<Nop.Core.Domain.Directory.StateProvince>();
-        foreach (var country in countries)
-            states.AddRange(await _stateProvinceService.GetStateProvincesByCountryIdAsync(country.Id));
-        return new AddressFormModel(prefix, address ?? new AddressModel { CountryId = countries.FirstOrDefault()?.Id }, countries, states,
-            _addressAttributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList(), _addressAttributeValueRepository.Table.ToList());
-    }
 
     /// <summary>
     /// The posted values of the attributes named {kind}_attribute_{id}, as the shop's attribute XML.
@@ -200,7 +164,12 @@ public class AddressController : Controller
 
     [Authorize]
     [HttpGet("customer/addressadd")]
-    public async Task<IActionResult> AddressAdd() => View("AddressForm", await FormAsync("Address"));
+    public async Task<IActionResult> AddressAdd()
+    {
+        var model = new AddressModel();
+        await _addressModelFactory.PrepareAddressModelAsync(model, null!, false, new AddressSettings());
+        return View("AddressForm", model);
+    }
 
     [Authorize]
     [HttpPost("customer/addressadd")]
@@ -208,7 +177,12 @@ public class AddressController : Controller
     public async Task<IActionResult> AddressAdd([Bind(Prefix = "Address")] AddressModel model)
     {
         var customer = await _workContext.GetCurrentCustomerAsync();
-        var address = model.ToEntity(PostedAddressAttributes());
+        var address = new Address
+        {
+            FirstName = model.FirstName, LastName = model.LastName, Email = model.Email, Company = model.Company, CountryId = model.CountryId,
+            StateProvinceId = model.StateProvinceId, City = model.City, Address1 = model.Address1, ZipPostalCode = model.ZipPostalCode,
+            PhoneNumber = model.PhoneNumber, CustomAttributes = PostedAddressAttributes()!, CreatedOnUtc = DateTime.UtcNow
+        };
         await _addressService.InsertAddressAsync(address);
         await _customerService.InsertCustomerAddressAsync(customer, address);
         return Redirect("/customer/addresses");
@@ -223,41 +197,5 @@ public class AddressController : Controller
         foreach (var item in items)
             lines.Add((item, await _productService.GetProductByIdAsync(item.ProductId)));
         return View(lines);
-    }
-
-    [Authorize]
-    [HttpGet("checkout/billingaddress")]
-    public async Task<IActionResult> BillingAddress() => View("AddressForm", await FormAsync("BillingNewAddress"));
-
-    [Authorize]
-    [HttpPost("checkout/billingaddress")]
-    [ValidateAntiForgeryToken]
-    public async Task<IActionResult> BillingAddress([Bind(Prefix = "BillingNewAddress")] AddressModel model)
-    {
-        var customer = await _workContext.GetCurrentCustomerAsync();
-        var address = model.ToEntity(PostedAddressAttributes());
-        await _addressService.InsertAddressAsync(address);
-        await _customerService.InsertCustomerAddressAsync(customer, address);
-        customer.BillingAddressId = address.Id;
-        await _customerService.UpdateCustomerAsync(customer);
-        return Redirect("/checkout/shippingaddress");
-    }
-
-    [Authorize]
-    [HttpGet("checkout/shippingaddress")]
-    public async Task<IActionResult> ShippingAddress() => View("AddressForm", await FormAsync("ShippingNewAddress"));
-
-    [Authorize]
-    [HttpPost("checkout/shippingaddress")]
-    [ValidateAntiForgeryToken]
-    public async Task<IActionResult> ShippingAddress([Bind(Prefix = "ShippingNewAddress")] AddressModel model)
-    {
-        var customer = await _workContext.GetCurrentCustomerAsync();
-        var address = model.ToEntity(PostedAddressAttributes());
-        await _addressService.InsertAddressAsync(address);
-        await _customerService.InsertCustomerAddressAsync(customer, address);
-        customer.ShippingAddressId = address.Id;
-        await _customerService.UpdateCustomerAsync(customer);
-        return Redirect("/checkout/shippingmethod");
     }
 }

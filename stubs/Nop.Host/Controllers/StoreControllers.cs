@@ -255,11 +255,13 @@ public class OrderController : Controller
 {
     private readonly IOrderService _orderService;
     private readonly IWorkContext _workContext;
+    private readonly Nop.Services.Shipping.IShipmentService _shipmentService;
 
-    public OrderController(IOrderService orderService, IWorkContext workContext)
+    public OrderController(IOrderService orderService, IWorkContext workContext, Nop.Services.Shipping.IShipmentService shipmentService)
     {
         _orderService = orderService;
         _workContext = workContext;
+        _shipmentService = shipmentService;
     }
 
     [Authorize]
@@ -270,6 +272,12 @@ public class OrderController : Controller
         var customer = await _workContext.GetCurrentCustomerAsync();
         if (order == null || order.Deleted || order.CustomerId != customer.Id)
             return NotFound();
-        return View(order);
+        ViewData["Shipments"] = await _shipmentService.GetShipmentsByOrderIdAsync(order.Id);
+        return View(new Nop.Web.Models.Order.OrderDetailsModel
+        {
+            Id = order.Id, CustomOrderNumber = order.CustomOrderNumber, CreatedOn = order.CreatedOnUtc, OrderStatus = order.OrderStatus.ToString(),
+            PaymentMethod = order.PaymentMethodSystemName, PaymentMethodStatus = order.PaymentStatus.ToString(), ShippingMethod = order.ShippingMethod,
+            OrderTotal = order.OrderTotal.ToString("0.00")
+        });
     }
 }

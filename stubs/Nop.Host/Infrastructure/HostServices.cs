@@ -2,6 +2,11 @@
 // settings classes, plugin descriptors and the parts' own startups.
 using System.Reflection;
 using Nop.Core;
+using Nop.Services.Payments;
+using Nop.Services.Shipping;
+using Nop.Services.Shipping.Pickup;
+using Nop.Services.Tax;
+using Nop.Web.Factories;
 using Nop.Core.Caching;
 using Nop.Services.Shipping.Date;
 using Nop.Services.Vendors;
@@ -76,6 +81,19 @@ public static class HostServices
         services.AddScoped<ISearchPluginManager, SearchPluginManager>();
         services.AddSingleton<IStaticCacheManager, MemoryCacheManager>();
         services.AddScoped<IMessageTemplateService, MessageTemplateService>();
+        services.AddScoped<ILocalizedEntityService, LocalizedEntityService>();
+        services.AddScoped<IShipmentService, ShipmentService>();
+        services.AddScoped<IShippingService, ShippingService>();
+        services.AddScoped<IShippingPluginManager, ShippingPluginManager>();
+        services.AddScoped<IPickupPluginManager, PickupPluginManager>();
+        services.AddScoped<IPaymentPluginManager, PaymentPluginManager>();
+        services.AddScoped<IPaymentService, PaymentService>();
+        services.AddScoped<IOrderProcessingService, OrderProcessingService>();
+        services.AddScoped<IOrderTotalCalculationService, OrderTotalCalculationService>();
+        services.AddScoped<IRewardPointService, RewardPointService>();
+        services.AddScoped<ITaxService, TaxService>();
+        services.AddScoped<IAddressModelFactory, AddressModelFactory>();
+        services.AddScoped<ICheckoutModelFactory, CheckoutModelFactory>();
         services.AddScoped<IEmailAccountService, EmailAccountService>();
         services.AddScoped<IWorkflowMessageService, WorkflowMessageService>();
         services.AddScoped<Nop.Services.Logging.ILogger, DefaultLogger>();

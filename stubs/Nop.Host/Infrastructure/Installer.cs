@@ -7,6 +7,11 @@ using Nop.Data;
 using Nop.Services.Cms;
 using Nop.Services.Configuration;
 using Nop.Services.Plugins;
+using Nop.Core.Domain.Payments;
+using Nop.Core.Domain.Shipping;
+using Nop.Services.Payments;
+using Nop.Services.Shipping;
+using Nop.Services.Shipping.Pickup;
 
 namespace Nop.Host.Infrastructure;
 
@@ -44,11 +49,25 @@ public static class Installer
             try
             {
                 await pluginService.InstallPluginAsync(descriptor);
-                if (!typeof(IWidgetPlugin).IsAssignableFrom(descriptor.PluginType))
-                    continue;
-                var widgetSettings = await settingService.LoadSettingAsync<WidgetSettings>();
-                widgetSettings.ActiveWidgetSystemNames.Add(descriptor.SystemName);
-                await settingService.SaveSettingAsync(widgetSettings);
+                // Widgets, payment and shipping methods are turned on, as an administrator would.
+                if (typeof(IWidgetPlugin).IsAssignableFrom(descriptor.PluginType))
+                {
+                    var widgetSettings = await settingService.LoadSettingAsync<WidgetSettings>();
+                    widgetSettings.ActiveWidgetSystemNames.Add(descriptor.SystemName);
+                    await settingService.SaveSettingAsync(widgetSettings);
+                }
+                if (typeof(IPaymentMethod).IsAssignableFrom(descriptor.PluginType))
+                {
+                    var paymentSettings = await settingService.LoadSettingAsync<PaymentSettings>();
+                    paymentSettings.ActivePaymentMethodSystemNames.Add(descriptor.SystemName);
+                    await settingService.SaveSettingAsync(paymentSettings);
+                }
+                var shippingSettings = await settingService.LoadSettingAsync<ShippingSettings>();
+                if (typeof(IShippingRateComputationMethod).IsAssignableFrom(descriptor.PluginType))
+                    shippingSettings.ActiveShippingRateComputationMethodSystemNames.Add(descriptor.SystemName);
+                if (typeof(IPickupPointProvider).IsAssignableFrom(descriptor.PluginType))
+                    shippingSettings.ActivePickupPointProviderSystemNames.Add(descriptor.SystemName);
+                await settingService.SaveSettingAsync(shippingSettings);
             }
             catch (Exception exception)
             {

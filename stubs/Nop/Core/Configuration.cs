@@ -25,6 +25,14 @@ namespace Nop.Core.Infrastructure
         int Order { get; }
     }
 
+    /// <summary>
+    /// The host's file access: MapPath turns a virtual path (~/...) into a physical one.
+    /// </summary>
+    public partial interface INopFileProvider
+    {
+        string MapPath(string path);
+    }
+
     public partial interface IEngine
     {
         T Resolve<T>(IServiceScope? scope = null) where T : class;
@@ -44,7 +52,7 @@ namespace Nop.Core.Infrastructure
         private sealed class NopEngine(IServiceProvider services) : IEngine
         {
             private IServiceProvider Provider(IServiceScope? scope) =>
-                scope?.ServiceProvider ?? services.GetService<Microsoft.AspNetCore.Http.IHttpContextAccessor>()?.HttpContext?.RequestServices ?? services;
+                scope?.ServiceProvider ?? new Microsoft.AspNetCore.Http.HttpContextAccessor().HttpContext?.RequestServices ?? services;
 
             public T Resolve<T>(IServiceScope? scope = null) where T : class => (T)Resolve(typeof(T), scope);
 

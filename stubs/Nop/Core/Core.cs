@@ -57,6 +57,8 @@ public interface IWorkContext
     Task<Customer> GetCurrentCustomerAsync();
     Task<Language> GetWorkingLanguageAsync();
     Task SetWorkingLanguageAsync(Language language);
+    Task<Nop.Core.Domain.Directory.Currency> GetWorkingCurrencyAsync();
+    Task SetWorkingCurrencyAsync(Nop.Core.Domain.Directory.Currency currency);
 }
 
 public class WebHelper : IWebHelper
@@ -76,4 +78,23 @@ public class WebHelper : IWebHelper
         var scheme = useSsl == true ? "https" : request.Scheme;
         return $"{scheme}://{request.Host}{request.PathBase}/";
     }
+}
+
+/// <summary>
+/// An error the host raises for a broken rule.
+/// </summary>
+public partial class NopException : Exception
+{
+    public NopException(string message) : base(message)
+    {
+    }
+
+    public NopException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
+}
+
+public static partial class MimeTypes
+{
+    public const string ApplicationPdf = "application/pdf";
 }

@@ -143,5 +143,12 @@ namespace System.Linq
         }
 
         public static Task<List<TSource>> ToListAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.ToList());
+
+        public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>>? predicate = null) =>
+            Task.FromResult(predicate == null ? source.Any() : source.Any(predicate));
+
+        public static Task<Nop.Core.IPagedList<TSource>> ToPagedListAsync<TSource>(this IQueryable<TSource> source, int pageIndex, int pageSize, bool getOnlyTotalCount = false) =>
+            Task.FromResult<Nop.Core.IPagedList<TSource>>(new Nop.Core.PagedList<TSource>(getOnlyTotalCount ? new List<TSource>() : source.ToList(), pageIndex, pageSize,
+                getOnlyTotalCount ? source.Count() : null));
     }
 }

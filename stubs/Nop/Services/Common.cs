@@ -78,6 +78,7 @@ public interface IAddressService
     Task<Address> GetAddressByIdAsync(int addressId);
     Task InsertAddressAsync(Address address);
     Task UpdateAddressAsync(Address address);
+    Task<bool> IsAddressValidAsync(Address address);
 }
 
 public partial class AddressService : IAddressService
@@ -99,4 +100,12 @@ public partial class AddressService : IAddressService
     }
 
     public virtual Task UpdateAddressAsync(Address address) => _addressRepository.UpdateAsync(address);
+
+    /// <summary>
+    /// An address can be shipped to when it has a name, street, city, postal code and country.
+    /// </summary>
+    public virtual Task<bool> IsAddressValidAsync(Address address) => Task.FromResult(address != null &&
+        !string.IsNullOrWhiteSpace(address.FirstName) && !string.IsNullOrWhiteSpace(address.LastName) &&
+        !string.IsNullOrWhiteSpace(address.Address1) && !string.IsNullOrWhiteSpace(address.City) &&
+        !string.IsNullOrWhiteSpace(address.ZipPostalCode) && address.CountryId > 0);
 }

@@ -1,4 +1,5 @@
 // Stand-in for the shop host's languages and locale string resources.
+using System.Linq.Expressions;
 using Nop.Core;
 using Nop.Core.Domain.Localization;
 using Nop.Data;
@@ -17,6 +18,50 @@ public interface ILocalizationService
     Task<string> GetResourceAsync(string resourceKey, int languageId, bool logIfNotFound = true, string defaultValue = "", bool returnEmptyIfNotFound = false);
     Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null);
     Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null);
+    Task<TPropType> GetLocalizedAsync<TEntity, TPropType>(TEntity entity, Expression<Func<TEntity, TPropType>> keySelector, int? languageId = null,
+        bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where TEntity : BaseEntity, ILocalizedEntity;
+}
+
+public interface ILocalizedEntityService
+{
+    Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity;
+}
+
+/// <summary>
+/// Texts of entity properties per language, kept as LocalizedProperty rows.
+/// </summary>
+public partial class LocalizedEntityService : ILocalizedEntityService
+{
+    private readonly IRepository<LocalizedProperty> _localizedPropertyRepository;
+
+    public LocalizedEntityService(IRepository<LocalizedProperty> localizedPropertyRepository)
+    {
+        _localizedPropertyRepository = localizedPropertyRepository;
+    }
+
+    public virtual async Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity
+    {
+        var key = ((MemberExpression)keySelector.Body).Member.Name;
+        var group = entity.GetType().Name;
+        var property = _localizedPropertyRepository.Table.FirstOrDefault(p =>
+            p.EntityId == entity.Id && p.LocaleKeyGroup == group && p.LocaleKey == key && p.LanguageId == languageId);
+        if (property != null)
+        {
+            // A blank text removes the translation.
+            if (string.IsNullOrWhiteSpace(localeValue))
+                await _localizedPropertyRepository.DeleteAsync(property);
+            else
+            {
+                property.LocaleValue = localeValue;
+                await _localizedPropertyRepository.UpdateAsync(property);
+            }
+        }
+        else if (!string.IsNullOrWhiteSpace(localeValue))
+            await _localizedPropertyRepository.InsertAsync(new LocalizedProperty
+            {
+                EntityId = entity.Id, LocaleKeyGroup = group, LocaleKey = key, LanguageId = languageId, LocaleValue = localeValue
+            });
+    }
 }
 
 public partial class LanguageService : ILanguageService
@@ -40,11 +85,14 @@ public partial class LanguageService : ILanguageService
 public partial class LocalizationService : ILocalizationService
 {
     private readonly IRepository<LocaleStringResource> _lsrRepository;
+    private readonly IRepository<LocalizedProperty> _localizedPropertyRepository;
     private readonly ILanguageService _languageService;
     private readonly IWorkContext _workContext;
 
-    public LocalizationService(IRepository<LocaleStringResource> lsrRepository, ILanguageService languageService, IWorkContext workContext)
+    public LocalizationService(IRepository<LocaleStringResource> lsrRepository, IRepository<LocalizedProperty> localizedPropertyRepository,
+        ILanguageService languageService, IWorkContext workContext)
     {
+        _localizedPropertyRepository = localizedPropertyRepository;
         _lsrRepository = lsrRepository;
         _languageService = languageService;
         _workContext = workContext;
@@ -89,6 +137,22 @@ public partial class LocalizationService : ILocalizationService
                 await _lsrRepository.UpdateAsync(resource);
             }
         }
+    }
+
+    /// <summary>
+    /// The property's text in the language, else (when asked) the entity's own value.
+    /// </summary>
+    public virtual async Task<TPropType> GetLocalizedAsync<TEntity, TPropType>(TEntity entity, Expression<Func<TEntity, TPropType>> keySelector,
+        int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where TEntity : BaseEntity, ILocalizedEntity
+    {
+        var id = languageId ?? (await _workContext.GetWorkingLanguageAsync())?.Id ?? 0;
+        var key = ((MemberExpression)keySelector.Body).Member.Name;
+        var group = entity.GetType().Name;
+        var text = _localizedPropertyRepository.Table.FirstOrDefault(p =>
+            p.EntityId == entity.Id && p.LocaleKeyGroup == group && p.LocaleKey == key && p.LanguageId == id)?.LocaleValue;
+        if (!string.IsNullOrEmpty(text))
+            return CommonHelper.To<TPropType>(text);
+        return returnDefaultValue ? keySelector.Compile()(entity) : default!;
     }
 
     public virtual async Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null)

@@ -16,17 +16,21 @@ public interface IOrderService
         bool getOnlyTotalCount = false);
     Task UpdateOrderAsync(Order order);
     Task<IList<OrderItem>> GetOrderItemsAsync(int orderId, bool? isNotReturnable = null, bool? isShipEnabled = null, int vendorId = 0);
+    Task<Nop.Core.Domain.Catalog.Product> GetProductByOrderItemIdAsync(int orderItemId);
 }
 
 public partial class OrderService : IOrderService
 {
     private readonly IRepository<Order> _orderRepository;
     private readonly IRepository<OrderItem> _orderItemRepository;
+    private readonly IRepository<Nop.Core.Domain.Catalog.Product> _productRepository;
 
-    public OrderService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository)
+    public OrderService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository,
+        IRepository<Nop.Core.Domain.Catalog.Product> productRepository)
     {
         _orderRepository = orderRepository;
         _orderItemRepository = orderItemRepository;
+        _productRepository = productRepository;
     }
 
     public virtual Task<Order> GetOrderByIdAsync(int orderId) => _orderRepository.GetByIdAsync(orderId);
@@ -64,6 +68,12 @@ public partial class OrderService : IOrderService
 
     public virtual Task<IList<OrderItem>> GetOrderItemsAsync(int orderId, bool? isNotReturnable = null, bool? isShipEnabled = null, int vendorId = 0) =>
         _orderItemRepository.GetAllAsync(query => query.Where(i => i.OrderId == orderId).OrderBy(i => i.Id));
+
+    public virtual async Task<Nop.Core.Domain.Catalog.Product> GetProductByOrderItemIdAsync(int orderItemId)
+    {
+        var item = await _orderItemRepository.GetByIdAsync(orderItemId);
+        return item == null ? null! : await _productRepository.GetByIdAsync(item.ProductId);
+    }
 }
 
 public interface IShoppingCartService
@@ -114,4 +124,209 @@ public partial class ShoppingCartService : IShoppingCartService
             });
         return warnings;
     }
+}
+
+public partial class PlaceOrderResult
+{
+    public IList<string> Errors { get; set; } = new List<string>();
+    public bool Success => !Errors.Any();
+    public Order PlacedOrder { get; set; }
+
+    public void AddError(string error) => Errors.Add(error);
+}
+
+public interface IOrderProcessingService
+{
+    Task<PlaceOrderResult> PlaceOrderAsync(Nop.Services.Payments.ProcessPaymentRequest processPaymentRequest);
+    Task MarkOrderAsPaidAsync(Order order);
+}
+
+/// <summary>
+/// Places an order from the customer's cart and the choices made at checkout, and marks orders paid.
+/// </summary>
+public partial class OrderProcessingService : IOrderProcessingService
+{
+    private readonly IRepository<Order> _orderRepository;
+    private readonly IRepository<OrderItem> _orderItemRepository;
+    private readonly IRepository<ShoppingCartItem> _sciRepository;
+    private readonly IRepository<Nop.Core.Domain.Catalog.Product> _productRepository;
+    private readonly IRepository<Nop.Core.Domain.Common.Address> _addressRepository;
+    private readonly IRepository<Nop.Core.Domain.Directory.Country> _countryRepository;
+    private readonly Nop.Services.Customers.ICustomerService _customerService;
+    private readonly Nop.Services.Common.IGenericAttributeService _genericAttributeService;
+    private readonly Nop.Services.Payments.IPaymentPluginManager _paymentPluginManager;
+    private readonly Nop.Services.Payments.IPaymentService _paymentService;
+    private readonly Nop.Services.Events.IEventPublisher _eventPublisher;
+    private readonly IWorkContext _workContext;
+
+    public OrderProcessingService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository,
+        IRepository<ShoppingCartItem> sciRepository, IRepository<Nop.Core.Domain.Catalog.Product> productRepository,
+        IRepository<Nop.Core.Domain.Common.Address> addressRepository, IRepository<Nop.Core.Domain.Directory.Country> countryRepository,
+        Nop.Services.Customers.ICustomerService customerService, Nop.Services.Common.IGenericAttributeService genericAttributeService,
+        Nop.Services.Payments.IPaymentPluginManager paymentPluginManager, Nop.Services.Payments.IPaymentService paymentService,
+        Nop.Services.Events.IEventPublisher eventPublisher, IWorkContext workContext)
+    {
+        _orderRepository = orderRepository;
+        _orderItemRepository = orderItemRepository;
+        _sciRepository = sciRepository;
+        _productRepository = productRepository;
+        _addressRepository = addressRepository;
+        _countryRepository = countryRepository;
+        _customerService = customerService;
+        _genericAttributeService = genericAttributeService;
+        _paymentPluginManager = paymentPluginManager;
+        _paymentService = paymentService;
+        _eventPublisher = eventPublisher;
+        _workContext = workContext;
+    }
+
+    public virtual async Task<PlaceOrderResult> PlaceOrderAsync(Nop.Services.Payments.ProcessPaymentRequest processPaymentRequest)
+    {
+        var result = new PlaceOrderResult();
+        var customer = await _customerService.GetCustomerByIdAsync(processPaymentRequest.CustomerId);
+        var cart = _sciRepository.Table.Where(i => i.CustomerId == customer.Id && i.StoreId == processPaymentRequest.StoreId &&
+            i.ShoppingCartTypeId == (int)ShoppingCartType.ShoppingCart).ToList();
+        if (!cart.Any())
+        {
+            result.AddError("Your cart is empty.");
+            return result;
+        }
+        if (customer.BillingAddressId == null)
+        {
+            result.AddError("Billing address is not provided.");
+            return result;
+        }
+        var shippingOption = await _genericAttributeService.GetAttributeAsync<Nop.Core.Domain.Shipping.ShippingOption>(customer,
+            Nop.Core.Domain.Customers.NopCustomerDefaults.SelectedShippingOptionAttribute, processPaymentRequest.StoreId);
+        if (shippingOption == null)
+        {
+            result.AddError("Shipping method is not selected.");
+            return result;
+        }
+        var paymentMethod = await _paymentPluginManager.LoadPluginBySystemNameAsync(processPaymentRequest.PaymentMethodSystemName);
+        if (paymentMethod == null)
+        {
+            result.AddError("Payment method is not selected.");
+            return result;
+        }
+
+        // Prices include 21 % VAT.
+        const decimal vat = 1.21m;
+        var products = cart.Select(i => _productRepository.Table.First(p => p.Id == i.ProductId)).ToList();
+        var subtotal = cart.Zip(products).Sum(x => x.Second.Price * x.First.Quantity);
+        var paymentFee = await paymentMethod.GetAdditionalHandlingFeeAsync(cart);
+        processPaymentRequest.OrderTotal = subtotal + shippingOption.Rate + paymentFee;
+        if (processPaymentRequest.OrderGuid == Guid.Empty)
+            processPaymentRequest.OrderGuid = Guid.NewGuid();
+        var payment = await paymentMethod.ProcessPaymentAsync(processPaymentRequest);
+        if (!payment.Success)
+        {
+            foreach (var error in payment.Errors)
+                result.AddError(error);
+            return result;
+        }
+
+        int? pickupAddressId = null;
+        var pickupPoint = shippingOption.IsPickupInStore
+            ? await _genericAttributeService.GetAttributeAsync<Nop.Core.Domain.Shipping.PickupPoint>(customer,
+                Nop.Core.Domain.Customers.NopCustomerDefaults.SelectedPickupPointAttribute, processPaymentRequest.StoreId)
+            : null;
+        if (pickupPoint != null)
+        {
+            var pickupAddress = new Nop.Core.Domain.Common.Address
+            {
+                Address1 = pickupPoint.Address, City = pickupPoint.City, ZipPostalCode = pickupPoint.ZipPostalCode,
+                CountryId = _countryRepository.Table.FirstOrDefault(c => c.TwoLetterIsoCode == pickupPoint.CountryCode)?.Id,
+                CreatedOnUtc = DateTime.UtcNow
+            };
+            await _addressRepository.InsertAsync(pickupAddress);
+            pickupAddressId = pickupAddress.Id;
+        }
+
+        var language = await _workContext.GetWorkingLanguageAsync();
+        var currency = await _workContext.GetWorkingCurrencyAsync();
+        var order = new Order
+        {
+            OrderGuid = processPaymentRequest.OrderGuid,
+            StoreId = processPaymentRequest.StoreId,
+            CustomerId = customer.Id,
+            BillingAddressId = customer.BillingAddressId.Value,
+            ShippingAddressId = pickupPoint == null ? customer.ShippingAddressId : null,
+            PickupAddressId = pickupAddressId,
+            PickupInStore = pickupPoint != null,
+            OrderStatus = OrderStatus.Pending,
+            PaymentStatus = payment.NewPaymentStatus,
+            ShippingStatus = Nop.Core.Domain.Shipping.ShippingStatus.NotYetShipped,
+            PaymentMethodSystemName = processPaymentRequest.PaymentMethodSystemName,
+            CustomerCurrencyCode = currency?.CurrencyCode ?? "CZK",
+            CurrencyRate = currency?.Rate ?? 1,
+            CustomerLanguageId = language?.Id ?? 0,
+            OrderSubtotalInclTax = subtotal,
+            OrderSubtotalExclTax = Math.Round(subtotal / vat, 2),
+            OrderShippingInclTax = shippingOption.Rate,
+            OrderShippingExclTax = Math.Round(shippingOption.Rate / vat, 2),
+            PaymentMethodAdditionalFeeInclTax = paymentFee,
+            PaymentMethodAdditionalFeeExclTax = Math.Round(paymentFee / vat, 2),
+            OrderTotal = processPaymentRequest.OrderTotal,
+            OrderTax = processPaymentRequest.OrderTotal - Math.Round(processPaymentRequest.OrderTotal / vat, 2),
+            ShippingMethod = shippingOption.Name,
+            ShippingRateComputationMethodSystemName = shippingOption.ShippingRateComputationMethodSystemName,
+            CustomValuesXml = _paymentService.SerializeCustomValues(processPaymentRequest),
+            PaidDateUtc = payment.NewPaymentStatus == Nop.Core.Domain.Payments.PaymentStatus.Paid ? DateTime.UtcNow : null,
+            CreatedOnUtc = DateTime.UtcNow
+        };
+        await _orderRepository.InsertAsync(order, false);
+        order.CustomOrderNumber = order.Id.ToString();
+        await _orderRepository.UpdateAsync(order, false);
+
+        foreach (var (item, product) in cart.Zip(products))
+        {
+            await _orderItemRepository.InsertAsync(new OrderItem
+            {
+                OrderItemGuid = Guid.NewGuid(), OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
+                UnitPriceInclTax = product.Price, UnitPriceExclTax = Math.Round(product.Price / vat, 2),
+                PriceInclTax = product.Price * item.Quantity, PriceExclTax = Math.Round(product.Price * item.Quantity / vat, 2),
+                ItemWeight = product.Weight * item.Quantity
+            });
+            await _sciRepository.DeleteAsync(item);
+        }
+
+        await _eventPublisher.PublishAsync(new OrderPlacedEvent(order));
+        result.PlacedOrder = order;
+        return result;
+    }
+
+    public virtual async Task MarkOrderAsPaidAsync(Order order)
+    {
+        order.PaymentStatus = Nop.Core.Domain.Payments.PaymentStatus.Paid;
+        order.PaidDateUtc = DateTime.UtcNow;
+        var previous = order.OrderStatus;
+        if (order.OrderStatus == OrderStatus.Pending)
+            order.OrderStatus = OrderStatus.Processing;
+        await _orderRepository.UpdateAsync(order);
+        if (previous != order.OrderStatus)
+            await _eventPublisher.PublishAsync(new OrderStatusChangedEvent(order, previous));
+    }
+}
+
+/// <summary>
+/// Order totals of the host; the parts name it in constructors only.
+/// </summary>
+public interface IOrderTotalCalculationService
+{
+}
+
+public partial class OrderTotalCalculationService : IOrderTotalCalculationService
+{
+}
+
+/// <summary>
+/// Reward points of the host; the parts name it in constructors only.
+/// </summary>
+public interface IRewardPointService
+{
+}
+
+public partial class RewardPointService : IRewardPointService
+{
 }

@@ -49,6 +49,23 @@ namespace Nop.Web.Framework.Models
     {
         public virtual int Id { get; set; }
     }
+
+    public partial interface ILocalizedModel
+    {
+    }
+
+    /// <summary>
+    /// A model with texts per language in Locales.
+    /// </summary>
+    public partial interface ILocalizedModel<TLocalizedModel> : ILocalizedModel
+    {
+        IList<TLocalizedModel> Locales { get; set; }
+    }
+
+    public partial interface ILocalizedLocaleModel
+    {
+        int LanguageId { get; set; }
+    }
 }
 
 namespace Nop.Web.Framework.Mvc.ModelBinding
@@ -75,23 +92,35 @@ namespace Nop.Web.Framework.Mvc.Filters
     /// </summary>
     public sealed class AuthorizeAdminAttribute : TypeFilterAttribute
     {
-        public AuthorizeAdminAttribute() : base(typeof(AuthorizeAdminFilter))
+        /// <param name="ignore">True where an action lets everyone in (it overrides the controller's filter)</param>
+        public AuthorizeAdminAttribute(bool ignore = false) : base(typeof(AuthorizeAdminFilter))
         {
+            IgnoreFilter = ignore;
+            Arguments = new object[] { ignore };
         }
+
+        public bool IgnoreFilter { get; }
 
         private class AuthorizeAdminFilter : IAsyncAuthorizationFilter
         {
+            private readonly bool _ignoreFilter;
             private readonly IWorkContext _workContext;
             private readonly ICustomerService _customerService;
 
-            public AuthorizeAdminFilter(IWorkContext workContext, ICustomerService customerService)
+            public AuthorizeAdminFilter(bool ignoreFilter, IWorkContext workContext, ICustomerService customerService)
             {
+                _ignoreFilter = ignoreFilter;
                 _workContext = workContext;
                 _customerService = customerService;
             }
 
             public async Task OnAuthorizationAsync(AuthorizationFilterContext context)
             {
+                // The attribute nearest the action decides.
+                var nearest = context.ActionDescriptor.FilterDescriptors
+                    .Where(f => f.Filter is AuthorizeAdminAttribute).OrderByDescending(f => f.Scope).FirstOrDefault();
+                if ((nearest?.Filter as AuthorizeAdminAttribute)?.IgnoreFilter ?? _ignoreFilter)
+                    return;
                 var customer = await _workContext.GetCurrentCustomerAsync();
                 if (await _customerService.IsAdminAsync(customer))
                     return;
@@ -121,6 +150,10 @@ namespace Nop.Web.Framework.Infrastructure
         public static string CategoryDetailsBlock => "admin_category_details_block";
         public static string CategoryDetailsButtons => "admin_category_details_buttons";
         public static string CategoryListButtons => "admin_category_list_buttons";
+        public static string OrderDetailsButtons => "admin_order_details_buttons";
+        public static string OrderShipmentDetailsButtons => "admin_order_shipment_details_buttons";
+        public static string CustomerDetailsBlock => "admin_customer_details_block";
+        public static string StoreDetailsBottom => "admin_store_details_bottom";
     }
 
     public static partial class PublicWidgetZones
@@ -130,6 +163,15 @@ namespace Nop.Web.Framework.Infrastructure
         public static string MainColumnAfter => "main_column_after";
         public static string ProductDetailsTop => "productdetails_top";
         public static string ProductDetailsBottom => "productdetails_bottom";
+        public static string ProductDetailsAfterBreadcrumb => "productdetails_after_breadcrumb";
+        public static string OrderDetailsPageTop => "orderdetails_page_top";
+        public static string OrderDetailsPageBottom => "orderdetails_page_bottom";
+        public static string OrderDetailsBillingAddress => "orderdetails_billing_address";
+        public static string CheckoutCompletedTop => "checkout_completed_top";
+        public static string CheckoutCompletedBottom => "checkout_completed_bottom";
+        public static string HeaderLinksBefore => "header_links_before";
+        public static string HeaderSelectors => "header_selectors";
+        public static string Footer => "footer";
     }
 }
 

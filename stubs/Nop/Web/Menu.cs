@@ -65,6 +65,9 @@ namespace Nop.Web.Framework.Menu
             catalog.ChildNodes.Add(Item("Products", "Products", "far fa-dot-circle", "Product", "List"));
             catalog.ChildNodes.Add(Item("Categories", "Categories", "far fa-dot-circle", "Category", "List"));
             root.ChildNodes.Add(catalog);
+            var sales = Item("Sales", "Sales", "fas fa-shopping-cart");
+            sales.ChildNodes.Add(Item("Orders", "Orders", "far fa-dot-circle", "Order", "List"));
+            root.ChildNodes.Add(sales);
             var configuration = Item("Configuration", "Configuration", "fas fa-cogs");
             configuration.ChildNodes.Add(Item("Local plugins", "Local plugins", "far fa-dot-circle", "Plugin", "List"));
             configuration.ChildNodes.Add(Item("Warehouses", "Warehouses", "far fa-dot-circle", "Shipping", "Warehouses"));

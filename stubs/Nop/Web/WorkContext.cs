@@ -22,10 +22,16 @@ public partial class WebWorkContext : IWorkContext
     private readonly IStoreContext _storeContext;
     private Customer? _cachedCustomer;
     private Language? _cachedLanguage;
+    private Nop.Core.Domain.Directory.Currency? _cachedCurrency;
+    private readonly IRepository<Nop.Core.Domain.Directory.Currency> _currencyRepository;
+    private readonly Nop.Services.Configuration.ISettingService _settingService;
 
     public WebWorkContext(IHttpContextAccessor httpContextAccessor, ICustomerService customerService,
-        ILanguageService languageService, IStoreContext storeContext)
+        ILanguageService languageService, IStoreContext storeContext, IRepository<Nop.Core.Domain.Directory.Currency> currencyRepository,
+        Nop.Services.Configuration.ISettingService settingService)
     {
+        _currencyRepository = currencyRepository;
+        _settingService = settingService;
         _httpContextAccessor = httpContextAccessor;
         _customerService = customerService;
         _languageService = languageService;
@@ -86,6 +92,30 @@ public partial class WebWorkContext : IWorkContext
             ?? languages.FirstOrDefault(l => l.Id == store?.DefaultLanguageId)
             ?? languages.FirstOrDefault();
         return _cachedLanguage!;
+    }
+
+    /// <summary>
+    /// The customer's currency, else the store's primary currency.
+    /// </summary>
+    public virtual async Task<Nop.Core.Domain.Directory.Currency> GetWorkingCurrencyAsync()
+    {
+        if (_cachedCurrency != null)
+            return _cachedCurrency;
+        var currencies = _currencyRepository.Table.Where(c => c.Published).OrderBy(c => c.DisplayOrder).ToList();
+        var customer = await GetCurrentCustomerAsync();
+        var primaryId = (await _settingService.LoadSettingAsync<Nop.Core.Domain.Directory.CurrencySettings>()).PrimaryStoreCurrencyId;
+        _cachedCurrency = currencies.FirstOrDefault(c => c.Id == customer.CurrencyId)
+            ?? currencies.FirstOrDefault(c => c.Id == primaryId)
+            ?? currencies.FirstOrDefault();
+        return _cachedCurrency!;
+    }
+
+    public virtual async Task SetWorkingCurrencyAsync(Nop.Core.Domain.Directory.Currency currency)
+    {
+        var customer = await GetCurrentCustomerAsync();
+        customer.CurrencyId = currency?.Id;
+        await _customerService.UpdateCustomerAsync(customer);
+        _cachedCurrency = null;
     }
 
     public virtual async Task SetWorkingLanguageAsync(Language language)

@@ -61,3 +61,8 @@ public partial class CommonSettings : Nop.Core.Configuration.ISettings
 {
     public bool UseStoredProcedureForLoadingCategories { get; set; }
 }
+
+public partial class AddressSettings : Nop.Core.Configuration.ISettings
+{
+    public bool CompanyEnabled { get; set; } = true;
+}

@@ -13,6 +13,7 @@ public partial class Customer : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedE
     public int? BillingAddressId { get; set; }
     public int? ShippingAddressId { get; set; }
     public int? LanguageId { get; set; }
+    public int? CurrencyId { get; set; }
     public bool Active { get; set; }
     public bool Deleted { get; set; }
     public bool IsSystemAccount { get; set; }
@@ -61,4 +62,5 @@ public static partial class NopCustomerDefaults
     public static string BackgroundTaskCustomerName => "BackgroundTask";
     public static string SelectedShippingOptionAttribute => "SelectedShippingOption";
     public static string SelectedPickupPointAttribute => "SelectedPickupPoint";
+    public static string SelectedPaymentMethodAttribute => "SelectedPaymentMethod";
 }

@@ -33,3 +33,9 @@ public partial class Currency : BaseEntity
     public bool Published { get; set; }
     public int DisplayOrder { get; set; }
 }
+
+public partial class CurrencySettings : Nop.Core.Configuration.ISettings
+{
+    public int PrimaryStoreCurrencyId { get; set; }
+    public int PrimaryExchangeRateCurrencyId { get; set; }
+}

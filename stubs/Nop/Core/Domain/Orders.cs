@@ -122,3 +122,26 @@ public partial class ShoppingCartItem : BaseEntity
         set => ShoppingCartTypeId = (int)value;
     }
 }
+
+/// <summary>
+/// Published by the host once an order has been placed.
+/// </summary>
+public partial class OrderPlacedEvent
+{
+    public OrderPlacedEvent(Order order)
+    {
+        Order = order;
+    }
+
+    public Order Order { get; }
+}
+
+public partial class OrderSettings : Nop.Core.Configuration.ISettings
+{
+    public bool AnonymousCheckoutAllowed { get; set; }
+}
+
+public partial class RewardPointsSettings : Nop.Core.Configuration.ISettings
+{
+    public bool Enabled { get; set; }
+}

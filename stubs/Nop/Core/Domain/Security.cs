@@ -15,3 +15,8 @@ public partial class AclRecord : BaseEntity
     public string EntityName { get; set; }
     public int CustomerRoleId { get; set; }
 }
+
+public partial class CaptchaSettings : Nop.Core.Configuration.ISettings
+{
+    public bool Enabled { get; set; }
+}

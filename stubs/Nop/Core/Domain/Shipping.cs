@@ -27,6 +27,7 @@ public partial class ShippingOption
     public string Name { get; set; }
     public string Description { get; set; }
     public bool IsPickupInStore { get; set; }
+    public int? DisplayOrder { get; set; }
 }
 
 /// <summary>
@@ -43,6 +44,7 @@ public partial class PickupPoint
     public string ZipPostalCode { get; set; }
     public string CountryCode { get; set; }
     public decimal PickupFee { get; set; }
+    public int DisplayOrder { get; set; }
 }
 
 public partial class Shipment : BaseEntity
@@ -61,4 +63,22 @@ public partial class DeliveryDate : BaseEntity
 {
     public string Name { get; set; }
     public int DisplayOrder { get; set; }
+}
+
+public partial class ShippingMethod : BaseEntity
+{
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+public partial class ShippingSettings : Nop.Core.Configuration.ISettings
+{
+    public List<string> ActiveShippingRateComputationMethodSystemNames { get; set; } = new();
+    public List<string> ActivePickupPointProviderSystemNames { get; set; } = new();
+
+    /// <summary>
+    /// The address goods are shipped from.
+    /// </summary>
+    public int ShippingOriginAddressId { get; set; }
 }

@@ -6,6 +6,8 @@ public partial class Store : BaseEntity
     public string Name { get; set; }
     public string Url { get; set; }
     public string CompanyName { get; set; }
+    public string CompanyAddress { get; set; }
+    public string CompanyPhoneNumber { get; set; }
     public int DefaultLanguageId { get; set; }
     public int DisplayOrder { get; set; }
 }

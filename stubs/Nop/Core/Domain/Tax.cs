@@ -6,3 +6,8 @@ public enum TaxDisplayType
     IncludingTax = 0,
     ExcludingTax = 10
 }
+
+public partial class TaxSettings : Nop.Core.Configuration.ISettings
+{
+    public TaxDisplayType TaxDisplayType { get; set; } = TaxDisplayType.IncludingTax;
+}

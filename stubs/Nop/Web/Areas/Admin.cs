@@ -44,3 +44,24 @@ namespace Nop.Web.Areas.Admin.Models.Catalog
         public bool Published { get; set; }
     }
 }
+
+namespace Nop.Web.Areas.Admin.Models.Orders
+{
+    /// <summary>
+    /// The order on the admin order page; admin widgets of that page receive it.
+    /// </summary>
+    public partial record OrderModel : global::Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string CustomOrderNumber { get; set; }
+        public int CustomerId { get; set; }
+    }
+
+    /// <summary>
+    /// A shipment on the admin shipment pages; admin widgets of those pages receive it.
+    /// </summary>
+    public partial record ShipmentModel : global::Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public int OrderId { get; set; }
+        public string TrackingNumber { get; set; }
+    }
+}
