@@ -1,0 +1,70 @@
+namespace Fendalia.Tests;
+
+/// <summary>
+/// 031: invoices for orders, created by hand or when the order is completed, downloaded as PDF by
+/// the administrator and by the order's own customer.
+/// </summary>
+public class InvoiceTests
+{
+    private static string Number(int sequence) => $"{DateTime.UtcNow.Year}{sequence:D4}";
+
+    private static async Task<Browser> ConfigureAsync(Shop shop)
+    {
+        await OutsideServers.EnsureStartedAsync();
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var saved = await admin.PostFormAsync("/Admin/Invoice/Configure", new()
+        {
+            ["Enabled"] = "true", ["AllowManualCreation"] = "true", ["AutoCreateOnOrderCompleted"] = "true",
+            ["InvoiceNumberFormatMask"] = "{yyyy}{0:D4}", ["NextInvoiceNumber"] = "42", ["SupplierCompanyName"] = "Fendalia s.r.o.",
+            ["SupplierStreetAddress"] = "Vodičkova 681/14", ["SupplierCity"] = "Praha", ["SupplierZipPostalCode"] = "11000",
+            ["SupplierCountryId"] = "1", ["SupplierTaxId"] = "27604977", ["SupplierVatId"] = "CZ27604977", ["SupplierIsVatPayer"] = "true",
+            ["SupplierBankAccount"] = "19-2000145399/0800"
+        });
+        Assert.Contains($"<span class=\"next-invoice-preview\">{Number(42)}</span>", await saved.Content.ReadAsStringAsync());
+        return admin;
+    }
+
+    [Fact]
+    public async Task The_admin_creates_an_invoice_on_the_order_page_and_downloads_its_pdf()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop);
+        Assert.Contains("<a href=\"/Admin/Invoice/Configure\" class=\"fas fa-cog\">Konfigurace</a>", await admin.GetPageAsync("/Admin"));
+
+        var created = await admin.PostFormAsync("/Admin/Order/Edit/1", new(), "/Admin/InvoiceOrder/CreateForOrder?orderId=1");
+        Assert.Contains("/Admin/InvoiceOrder/DownloadByOrder?orderId=1", await created.Content.ReadAsStringAsync());
+
+        var pdf = await admin.GetAsync("/Admin/InvoiceOrder/DownloadByOrder?orderId=1");
+        Assert.Equal("application/pdf", pdf.Content.Headers.ContentType!.MediaType);
+        Assert.Equal($"{Number(42)}.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync(), 0, 4));
+    }
+
+    [Fact]
+    public async Task Completing_an_order_creates_its_invoice_with_the_next_number()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop);
+        await admin.PostFormAsync("/Admin/Order/Edit/1", new(), "/Admin/InvoiceOrder/CreateForOrder?orderId=1");
+
+        var completed = await admin.PostFormAsync("/Admin/Order/Edit/2", new() { ["id"] = "2", ["orderStatusId"] = "30" }, "/Admin/Order/ChangeOrderStatus");
+        Assert.Contains("/Admin/InvoiceOrder/DownloadByOrder?orderId=2", await completed.Content.ReadAsStringAsync());
+        var pdf = await admin.GetAsync("/Admin/InvoiceOrder/DownloadByOrder?orderId=2");
+        Assert.Equal($"{Number(43)}.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
+    }
+
+    [Fact]
+    public async Task Only_the_orders_customer_downloads_its_invoice_and_an_order_without_one_has_none()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop);
+        await admin.PostFormAsync("/Admin/Order/Edit/1", new(), "/Admin/InvoiceOrder/CreateForOrder?orderId=1");
+        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+
+        Assert.Contains("/PublicInvoice/DownloadByOrder?orderId=1", await customer.GetPageAsync("/orderdetails/1"));
+        Assert.DoesNotContain("/PublicInvoice/DownloadByOrder", await customer.GetPageAsync("/orderdetails/2"));
+        Assert.Equal("application/pdf", (await customer.GetAsync("/PublicInvoice/DownloadByOrder?orderId=1")).Content.Headers.ContentType!.MediaType);
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, (await customer.GetAsync("/PublicInvoice/DownloadByOrder?orderId=2")).StatusCode);
+        Assert.Equal(System.Net.HttpStatusCode.Forbidden, (await admin.GetAsync("/PublicInvoice/DownloadByOrder?orderId=1")).StatusCode);
+    }
+}
