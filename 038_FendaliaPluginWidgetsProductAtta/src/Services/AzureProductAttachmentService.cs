@@ -1,6 +1,6 @@
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
-using Fendalia.Plugin.Widgets.ProductAttachments.Domain;
+using Fendalia.Plugin.Widgets.ProductAttachments.Core.Domain;
 using Fendalia.Plugin.Widgets.ProductAttachments.Services.Implementations;
 using Microsoft.AspNetCore.StaticFiles;
 using Nop.Core.Configuration;

@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widgets.ProductAttachments.Domain;
+using Fendalia.Plugin.Widgets.ProductAttachments.Core.Domain;
 using Fendalia.Plugin.Widgets.ProductAttachments.InterPluginHandlers.Implementations;
 using Fendalia.Plugin.Widgets.ProductAttachments.Services.Implementations;
 using Nop.Data;

@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widgets.ProductAttachments.Domain;
+using Fendalia.Plugin.Widgets.ProductAttachments.Core.Domain;
 using Nop.Data;
 
 namespace Fendalia.Plugin.Widgets.ProductAttachments.Services.Implementations

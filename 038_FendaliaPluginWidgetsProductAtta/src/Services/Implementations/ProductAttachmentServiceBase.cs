@@ -1,6 +1,6 @@
 using Fendalia.Plugin.Widgets.ProductAttachments.DTOs;
-using Fendalia.Plugin.Widgets.ProductAttachments.Domain;
-using Fendalia.Plugin.Widgets.ProductAttachments.Models;
+using Fendalia.Plugin.Widgets.ProductAttachments.Core.Domain;
+using Fendalia.Plugin.Widgets.ProductAttachments.Presentation.Models;
 using Fendalia.Plugin.Widgets.ProductAttachments.Services.Interfaces;
 using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Web.Framework.Models.Extensions;

@@ -1,9 +1,9 @@
 using Fendalia.Plugin.Widgets.ProductAttachments.DTOs;
-using Fendalia.Plugin.Widgets.ProductAttachments.Domain;
+using Fendalia.Plugin.Widgets.ProductAttachments.Core.Domain;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
-using Fendalia.Plugin.Widgets.ProductAttachments.Models;
+using Fendalia.Plugin.Widgets.ProductAttachments.Presentation.Models;
 using Nop.Web.Areas.Admin.Models.Catalog;
 
 
