@@ -6,6 +6,7 @@ using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using Microsoft.Extensions.WebEncoders;
 using Nop.Core;
+using Nop.Core.Configuration;
 using Nop.Core.Infrastructure;
 using Nop.Host.Infrastructure;
 using Nop.Web.Framework.Mvc.Routing;
@@ -35,6 +36,15 @@ builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationSc
     });
 builder.Services.Configure<WebEncoderOptions>(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
 builder.Services.AddHostServices();
+// The program's configuration sections that parts read (AppSettings), as the host binds them.
+var appSettings = new AppSettings(new IConfig[] { builder.Configuration.GetSection(nameof(AzureBlobConfig)).Get<AzureBlobConfig>() ?? new AzureBlobConfig() });
+Singleton<AppSettings>.Instance = appSettings;
+builder.Services.AddSingleton(appSettings);
+// The external file storage plug-in (stubs/FileStorage) is on when a folder is configured.
+if (builder.Configuration["FileStorage:Folder"] is { Length: > 0 } fileStorageFolder)
+    FileStorage.FolderFileStorage.Register(fileStorageFolder);
+else
+    FileStorage.FolderFileStorage.Unregister();
 builder.Services.AddSingleton(parts);
 builder.Services.AddSingleton<INopFileProvider, NopFileProvider>();
 OutgoingAddressHandler.AddOutgoingAddresses(builder.Services, builder.Configuration);

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
@@ -19,6 +20,20 @@ public class Shop : WebApplicationFactory<Program>
     public const string AdminPassword = "admin";
     public const string CustomerEmail = "jan.novak@example.cz";
     public const string CustomerPassword = "novak123";
+
+    private readonly (string Key, string Value)[] _settings;
+
+    /// <param name="settings">Configuration values the program starts with (e.g. "FileStorage:Folder")</param>
+    public Shop(params (string Key, string Value)[] settings)
+    {
+        _settings = settings;
+    }
+
+    protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
+    {
+        foreach (var (key, value) in _settings)
+            builder.UseSetting(key, value);
+    }
 
     public Browser Browse() => new(CreateClient());
 
@@ -43,7 +58,7 @@ public class Shop : WebApplicationFactory<Program>
         var id = 0;
         await WithServicesAsync(services =>
         {
-            id = services.GetRequiredService<IRepository<Nop.Core.Domain.ScheduleTasks.ScheduleTask>>().Table
+            id = services.GetRequiredService<IRepository<global::Nop.Core.Domain.ScheduleTasks.ScheduleTask>>().Table
                 .Single(t => t.Type.Split(',')[0].EndsWith("." + className)).Id;
             return Task.CompletedTask;
         });
@@ -100,6 +115,13 @@ public class Browser(HttpClient client)
         var response = await client.GetAsync(url);
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return await response.Content.ReadAsStringAsync();
+    }
+
+    public async Task<System.Text.Json.JsonElement> PostAsync(string url, HttpContent content)
+    {
+        var response = await client.PostAsync(url, content);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return await response.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>();
     }
 
     public async Task<System.Text.Json.JsonElement> PostJsonAsync(string url, object body)

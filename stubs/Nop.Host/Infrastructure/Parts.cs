@@ -49,19 +49,21 @@ public static class PartLoader
                 parts.Add(new Part { SystemName = systemName, SourceDirectory = source, OutputDirectory = output });
             }
 
-            // A dependency of a part (another part, a package) comes from a part's output folder.
+            // A part, or a dependency of a part (another part, a package), comes from the part's
+            // own output folder, else from any part's output folder.
             AssemblyLoadContext.Default.Resolving += (context, name) =>
                 AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name.Name)
-                ?? parts.Select(p => Path.Combine(p.OutputDirectory, name.Name + ".dll")).Where(File.Exists)
+                ?? parts.Where(p => p.SystemName == name.Name).Concat(parts)
+                    .Select(p => Path.Combine(p.OutputDirectory, name.Name + ".dll")).Where(File.Exists)
                     .Select(context.LoadFromAssemblyPath).FirstOrDefault();
 
+            // A part the program itself references (a shared library) is the program's copy.
             _parts = parts.Select(p => new Part
             {
                 SystemName = p.SystemName,
                 SourceDirectory = p.SourceDirectory,
                 OutputDirectory = p.OutputDirectory,
-                Assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == p.SystemName)
-                    ?? AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.Combine(p.OutputDirectory, p.SystemName + ".dll"))
+                Assembly = Assembly.Load(new AssemblyName(p.SystemName))
             }).ToList();
             return _parts;
         }

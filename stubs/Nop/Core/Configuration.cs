@@ -7,6 +7,36 @@ namespace Nop.Core.Configuration
     public interface ISettings
     {
     }
+
+    /// <summary>
+    /// A section of the program's configuration, bound from the section named like the class.
+    /// </summary>
+    public partial interface IConfig
+    {
+        string Name => GetType().Name;
+    }
+
+    public partial class AppSettings
+    {
+        private readonly Dictionary<Type, IConfig> _configs = new();
+
+        public AppSettings(IEnumerable<IConfig> configs)
+        {
+            foreach (var config in configs)
+                _configs[config.GetType()] = config;
+        }
+
+        public TConfig Get<TConfig>() where TConfig : class, IConfig =>
+            _configs.TryGetValue(typeof(TConfig), out var config) ? (TConfig)config : throw new NopException($"No configuration {typeof(TConfig).Name}");
+    }
+
+    public partial class AzureBlobConfig : IConfig
+    {
+        public bool Enabled { get; set; }
+        public string ConnectionString { get; set; } = string.Empty;
+        public string ContainerName { get; set; } = string.Empty;
+        public string EndPoint { get; set; } = string.Empty;
+    }
 }
 
 namespace Nop.Core.Infrastructure
@@ -31,6 +61,14 @@ namespace Nop.Core.Infrastructure
     public partial interface INopFileProvider
     {
         string MapPath(string path);
+    }
+
+    /// <summary>
+    /// One instance of T for the whole program.
+    /// </summary>
+    public partial class Singleton<T>
+    {
+        public static T Instance { get; set; }
     }
 
     public partial interface IEngine

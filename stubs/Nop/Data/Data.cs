@@ -17,6 +17,7 @@ namespace Nop.Data
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task InsertAsync(IList<TEntity> entities, bool publishEvent = true);
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
+        Task UpdateAsync(IList<TEntity> entities, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
     }
 
@@ -112,6 +113,13 @@ namespace Nop.Data
             }
             if (publishEvent)
                 await _eventPublisher.PublishAsync(new EntityUpdatedEvent<TEntity>(entity));
+        }
+
+        public async Task UpdateAsync(IList<TEntity> entities, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entities);
+            foreach (var entity in entities)
+                await UpdateAsync(entity, publishEvent);
         }
 
         public async Task DeleteAsync(TEntity entity, bool publishEvent = true)

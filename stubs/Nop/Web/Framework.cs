@@ -55,6 +55,27 @@ namespace Nop.Web.Framework.Models
     }
 
     /// <summary>
+    /// A grid's search: the page (from 1) and page size asked for.
+    /// </summary>
+    public partial record BaseSearchModel : BaseNopModel
+    {
+        public int Page { get; set; } = 1;
+        public int PageSize { get; set; } = 10;
+        public int Draw { get; set; }
+    }
+
+    /// <summary>
+    /// One page of a grid's rows, with the counts the grid shows.
+    /// </summary>
+    public partial record BasePagedListModel<T> : BaseNopModel
+    {
+        public IEnumerable<T> Data { get; set; } = Enumerable.Empty<T>();
+        public int Draw { get; set; }
+        public int RecordsFiltered { get; set; }
+        public int RecordsTotal { get; set; }
+    }
+
+    /// <summary>
     /// A model with texts per language in Locales.
     /// </summary>
     public partial interface ILocalizedModel<TLocalizedModel> : ILocalizedModel
@@ -190,5 +211,31 @@ namespace Nop.Web.Controllers
 {
     public abstract partial class BasePublicController : Nop.Web.Framework.Controllers.BaseController
     {
+    }
+}
+
+namespace Nop.Web.Framework.Models.Extensions
+{
+    public static partial class PagedListExtensions
+    {
+        public static Nop.Core.IPagedList<T> ToPagedList<T>(this IList<T> list, BaseSearchModel searchModel) =>
+            new Nop.Core.PagedList<T>(list, Math.Max(searchModel.Page - 1, 0), searchModel.PageSize);
+
+        /// <summary>
+        /// Fills the grid model with the rows the function gives for the page of objects.
+        /// </summary>
+        public static async Task<TListModel> PrepareToGridAsync<TListModel, TModel, TObject>(this TListModel listModel,
+            BaseSearchModel searchModel, Nop.Core.IPagedList<TObject> objectList, Func<IAsyncEnumerable<TModel>> dataFillFunction)
+            where TListModel : BasePagedListModel<TModel>
+        {
+            var data = new List<TModel>();
+            await foreach (var item in dataFillFunction())
+                data.Add(item);
+            listModel.Data = data;
+            listModel.Draw = searchModel?.Draw ?? 0;
+            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
+            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
+            return listModel;
+        }
     }
 }

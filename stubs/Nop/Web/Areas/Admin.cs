@@ -32,6 +32,11 @@ namespace Nop.Web.Areas.Admin.Models.Catalog
         public bool Published { get; set; }
     }
 
+    public partial record ProductPictureSearchModel : global::Nop.Web.Framework.Models.BaseSearchModel
+    {
+        public int ProductId { get; set; }
+    }
+
     /// <summary>
     /// The category on the admin category edit page; admin widgets of that page receive it.
     /// </summary>
