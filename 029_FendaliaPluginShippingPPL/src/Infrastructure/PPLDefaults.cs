@@ -16,6 +16,14 @@ public class PPLDefaults
     public static string PPLShippingOptionCustomName => FendaliaNopDefaults.FendaliaDataObjectPrefix + "_PPLShippingOption";
     public static string PPLAdminMenuItemSystemName => "PPL";
     /// <summary>
+    /// The carrier name used in log entries and admin notifications.
+    /// </summary>
+    public static string ShippingMethodName => "PPL";
+    /// <summary>
+    /// The shop's home currency, taken for a shipment that names none.
+    /// </summary>
+    public static string CzkCurrency => "CZK";
+    /// <summary>
     /// The tracking number is appended directly, so this must end with the query parameter name and
     /// "=".
     /// </summary>

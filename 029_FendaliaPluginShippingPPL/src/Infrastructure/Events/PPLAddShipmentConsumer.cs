@@ -1,5 +1,3 @@
-using Fendalia.Nop.MenuTemplate.Infrastructure.Settings;
-using Fendalia.Nop.Shipping.Models.DTOs;
 using Fendalia.Nop.Shipping.Helpers;
 using Fendalia.Nop.Shipping.Presentation.Models;
 using Fendalia.Nop.Shipping.Services.Interfaces;
@@ -29,6 +27,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Shipment = Nop.Core.Domain.Shipping.Shipment;
+using AddressHelper = Fendalia.Nop.Shipping.Helpers.AddressHelper;
 
 namespace Fendalia.Plugin.Shipping.PPL.Infrastructure.Events
 {

@@ -109,9 +109,9 @@ namespace Fendalia.Plugin.Shipping.PPL.Infrastructure.Events
             var targetCurrency = ShipmentCurrencyResolver.Resolve(
                 order,
                 targetCountryIso2,
-                domesticCurrency: "CZK",
-                domesticCountryIso2: "CZ",
-                foreignCurrency: "EUR"
+                "CZK",
+                "CZ",
+                "EUR"
             );
 
             // update the shipment

@@ -29,7 +29,7 @@ public class PPLStartup : INopStartup
     public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
     {
         services.AddScoped<IPPLShippingOptionService, PPLShippingOptionService>();
-        services.AddScoped<IPPLApiService, PPLApiService>();
+        services.AddHttpClient<IPPLApiService, PPLApiService>();
 
         // One concrete instance per scope backs both interfaces below, so both resolve to the same
         // object and share its state within a request.

@@ -1,3 +1,4 @@
+using Fendalia.Nop.Shipping.Core.Enums;
 using Fendalia.Plugin.Shipping.PPL.Core.Enums;
 using Nop.Core.Configuration;
 

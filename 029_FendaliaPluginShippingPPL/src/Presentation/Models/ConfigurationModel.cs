@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc.Rendering;
+using Fendalia.Nop.Shipping.Core.Enums;
 using Fendalia.Plugin.Shipping.PPL.Core.Enums;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Mvc.ModelBinding;

@@ -1,9 +1,9 @@
 using Fendalia.Nop.Shipping.Services.Interfaces;
+using Fendalia.Nop.Shipping.Core.Enums;
 using Fendalia.Plugin.Shipping.PPL.Core.Enums;
 using Fendalia.Plugin.Shipping.PPL.Infrastructure;
 using Fendalia.Plugin.Shipping.PPL.Infrastructure.Settings;
 using Fendalia.Plugin.Shipping.PPL.Presentation.Models;
-using Fendalia.Plugin.Shipping.PPL.Presentation.Validators;
 using Fendalia.Plugin.Shipping.PPL.Services.Interfaces;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core;

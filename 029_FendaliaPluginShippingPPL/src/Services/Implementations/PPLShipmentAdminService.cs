@@ -1,7 +1,6 @@
 using System.Globalization;
 using Fendalia.Nop.Shipping.Helpers;
 using Fendalia.Plugin.Shipping.PPL.Api.DTOs;
-using Fendalia.Plugin.Shipping.PPL.Core.Constants;
 using Fendalia.Plugin.Shipping.PPL.Core.Domain;
 using Fendalia.Plugin.Shipping.PPL.Core.Enums;
 using Fendalia.Plugin.Shipping.PPL.Infrastructure.Settings;
@@ -135,7 +134,7 @@ public class PPLShipmentAdminService : IPPLShipmentAdminService
         !string.IsNullOrWhiteSpace(a.Email) &&
         a.CountryId > 0;
     
-    private async Task<Address> GetPplAccountAddress(PPLCustomerAddressResponse pplAddress, Address nopSenderAddress, Nop.Core.Domain.Stores.Store store)
+    private async Task<Address> GetPplAccountAddress(PPLCustomerAddressResponse pplAddress, Address nopSenderAddress, global::Nop.Core.Domain.Stores.Store store)
     {
         if (pplAddress == null) 
             return null;

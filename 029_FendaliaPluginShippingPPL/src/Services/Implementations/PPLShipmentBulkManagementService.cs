@@ -2,7 +2,6 @@ using Fendalia.Nop.Shipping.Helpers;
 using Fendalia.Nop.Shipping.Presentation.Models;
 using Fendalia.Nop.Shipping.Services.Interfaces;
 using Fendalia.Plugin.Shipping.PPL.Api.DTOs;
-using Fendalia.Plugin.Shipping.PPL.Api.Mappers.Shipments;
 using Fendalia.Plugin.Shipping.PPL.Core.Domain;
 using Fendalia.Plugin.Shipping.PPL.Core.Enums;
 using Fendalia.Plugin.Shipping.PPL.Infrastructure.Settings;

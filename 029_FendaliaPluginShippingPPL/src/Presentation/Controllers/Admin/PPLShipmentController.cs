@@ -63,7 +63,7 @@ public class PPLShipmentController : BasePluginController
         // Without carrier configuration the admin is redirected to the store's own packaging slip
         // PDF for the same shipment id.
         if (result.MissingConfiguration)
-            return RedirectToAction("PdfPackagingSlip", "Order", new { area = "Admin", id = shipmentId });
+            return RedirectToAction("PdfPackagingSlip", "Order", new { area = "Admin", shipmentId });
 
         // A failed generation or missing bytes both map to 404.
         if (!result.Success || result.LabelBytes is null)
