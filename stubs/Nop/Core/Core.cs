@@ -98,3 +98,12 @@ public static partial class MimeTypes
 {
     public const string ApplicationPdf = "application/pdf";
 }
+
+public static partial class CollectionExtensions
+{
+    public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+    {
+        foreach (var item in items)
+            list.Add(item);
+    }
+}

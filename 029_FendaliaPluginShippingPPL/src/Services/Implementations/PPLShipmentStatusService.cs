@@ -25,7 +25,6 @@ using Nop.Services.Media;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Shipping;
-using Nop.Web.Extensions;
 using Nop.Web.Framework.Mvc;
 using Nop.Web.Models.Common;
 using Fendalia.Plugin.Shipping.PPL.Api.DTOs;

@@ -70,3 +70,10 @@ namespace Nop.Web.Areas.Admin.Models.Orders
         public string TrackingNumber { get; set; }
     }
 }
+
+namespace Nop.Web.Areas.Admin.Models.Shipping
+{
+    public partial record ShippingMethodSearchModel : global::Nop.Web.Framework.Models.BaseSearchModel
+    {
+    }
+}
