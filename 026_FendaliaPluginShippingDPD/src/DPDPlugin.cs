@@ -1,8 +1,11 @@
 using Fendalia.Nop.Utils;
-using Fendalia.Plugin.Shipping.DPD.Domain;
-using Fendalia.Plugin.Shipping.DPD.Helpers;
-using Fendalia.Plugin.Shipping.DPD.Services;
-using Fendalia.Plugin.Shipping.DPD.Services.Tasks;
+using Fendalia.Plugin.Shipping.DPD.Core.Domain;
+using Fendalia.Plugin.Shipping.DPD.Infrastructure;
+using Fendalia.Plugin.Shipping.DPD.Infrastructure.Settings;
+using Fendalia.Plugin.Shipping.DPD.Infrastructure.Tasks;
+using Fendalia.Plugin.Shipping.DPD.Infrastructure.Trackers;
+using Fendalia.Plugin.Shipping.DPD.Services.Helpers;
+using Fendalia.Plugin.Shipping.DPD.Services.Interfaces;
 using Nop.Core;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Shipping;
@@ -224,7 +227,7 @@ public class DPDPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputationMeth
     {
         if (widgetZone == AdminWidgetZones.OrderShipmentDetailsButtons)
         {
-            return typeof(Components.ShipmentButtonViewComponent);
+            return typeof(Presentation.ViewComponents.ShipmentButtonViewComponent);
         }
 
         return null;

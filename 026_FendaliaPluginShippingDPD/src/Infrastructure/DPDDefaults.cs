@@ -27,6 +27,11 @@ public class DPDDefaults
     public static string DPDAdminMenuItemSystemName => "DPD";
 
     /// <summary>
+    /// Prefix of the log and notification messages.
+    /// </summary>
+    public static string DPD => "DPD";
+
+    /// <summary>
     /// The tracking number is appended directly, so this value must end with a slash.
     /// </summary>
     public static string DPDTrackingUrl => "https://tracking.dpd.de/status/cs_CZ/parcel/";

@@ -1,4 +1,8 @@
-using Fendalia.Plugin.Shipping.DPD.Models.DTO;
+using Fendalia.Plugin.Shipping.DPD.Api.DTO;
+using Fendalia.Plugin.Shipping.DPD.Infrastructure;
+using Fendalia.Plugin.Shipping.DPD.Infrastructure.Settings;
+using Fendalia.Plugin.Shipping.DPD.Services.Helpers;
+using Fendalia.Plugin.Shipping.DPD.Services.Interfaces;
 using Nop.Core;
 using Nop.Services.Configuration;
 using Newtonsoft.Json;
@@ -201,5 +205,118 @@ public class DPDApiService : IDPDApiService
         {
             return TestConnectionResult.Fail("Plugins.Shipping.DPD.Connection.Exception", ex.GetType().Name, ex.Message);
         }
+    }
+
+    /// <summary>
+    /// One PDF with the labels of all given parcels, laid out by the label settings.
+    /// </summary>
+    public async Task<byte[]> GenerateMultiplePdfLabelsAsync(IEnumerable<string> parcelNumbers)
+    {
+        var numbers = (parcelNumbers ?? []).Where(n => !string.IsNullOrWhiteSpace(n)).ToList();
+        if (numbers.Count == 0)
+            return [];
+
+        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var dpdSettings = await _settingService.LoadSettingAsync<DPDSettings>(storeScope);
+
+        var content = new StringContent(
+            JsonConvert.SerializeObject(new
+            {
+                parcelNumbers = numbers,
+                printType = DPDDefaults.Print_Type,
+                printProperties = DpdLabelHelper.BuildPrintProperties(dpdSettings)
+            }),
+            System.Text.Encoding.UTF8,
+            "application/json");
+
+        var baseUrl = dpdSettings.GeoApiURL?.TrimEnd('/');
+        using var request = new HttpRequestMessage(HttpMethod.Post, baseUrl + "/parcels/labels");
+        request.Headers.Add("x-api-key", dpdSettings.ApiKey);
+        request.Content = content;
+
+        var response = await _httpClient.SendAsync(request);
+        if (!response.IsSuccessStatusCode)
+            throw new Exception($"DPD GeoAPI error ({response.StatusCode}): {await response.Content.ReadAsStringAsync()}");
+
+        return await response.Content.ReadAsByteArrayAsync();
+    }
+
+    public async Task<IList<DPDCreatePickupOrderResponseItem>> CreatePickupOrdersAsync(IEnumerable<DPDCreatePickupOrderRequest> orders)
+    {
+        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var dpdSettings = await _settingService.LoadSettingAsync<DPDSettings>(storeScope);
+
+        var content = new StringContent(JsonConvert.SerializeObject(orders), System.Text.Encoding.UTF8, "application/json");
+
+        var baseUrl = dpdSettings.GeoApiURL?.TrimEnd('/');
+        using var request = new HttpRequestMessage(HttpMethod.Post, baseUrl + "/pickup-orders");
+        request.Headers.Add("x-api-key", dpdSettings.ApiKey);
+        request.Content = content;
+
+        var response = await _httpClient.SendAsync(request);
+        var responseBody = await response.Content.ReadAsStringAsync();
+
+        if (!response.IsSuccessStatusCode)
+            throw new Exception($"DPD GeoAPI error ({response.StatusCode}): {ReadErrorMessage(responseBody)}");
+
+        return JsonConvert.DeserializeObject<List<DPDCreatePickupOrderResponseItem>>(responseBody);
+    }
+
+    public async Task<DPDCancelPickupOrderResponse> CancelPickupOrderAsync(long pickupOrderId)
+    {
+        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var dpdSettings = await _settingService.LoadSettingAsync<DPDSettings>(storeScope);
+
+        var baseUrl = dpdSettings.GeoApiURL?.TrimEnd('/');
+        using var request = new HttpRequestMessage(HttpMethod.Delete, baseUrl + $"/pickup-orders/{pickupOrderId}");
+        request.Headers.Add("x-api-key", dpdSettings.ApiKey);
+
+        var response = await _httpClient.SendAsync(request);
+        var responseBody = await response.Content.ReadAsStringAsync();
+
+        if (!response.IsSuccessStatusCode)
+            throw new Exception($"DPD GeoAPI error ({response.StatusCode}): {ReadErrorMessage(responseBody)}");
+
+        return JsonConvert.DeserializeObject<DPDCancelPickupOrderResponse>(responseBody);
+    }
+
+    /// <summary>
+    /// The parcel-shop lookup is a public service apart from the GeoAPI, so no key is sent.
+    /// </summary>
+    public async Task<DPDPickupPointDetailDTO> GetParcelShopByIdAsync(string parcelShopId, string lang = null, CancellationToken ct = default)
+    {
+        if (string.IsNullOrWhiteSpace(parcelShopId))
+            throw new ArgumentNullException(nameof(parcelShopId));
+
+        var url = $"{DPDDefaults.PickupPointDetailBaseUrl}?id={Uri.EscapeDataString(parcelShopId.Trim())}";
+        if (lang != null)
+            url += $"&lang={LangHelper.NormalizeDpdPickupLang(lang)}";
+
+        var http = _httpClientFactory.CreateClient();
+        using var response = await http.GetAsync(url, ct);
+        var responseBody = await response.Content.ReadAsStringAsync(ct);
+
+        if (!response.IsSuccessStatusCode)
+            throw new Exception($"DPD parcel shop error ({response.StatusCode}): {StringHelper.Truncate(responseBody, 500)}");
+
+        return JsonConvert.DeserializeObject<DPDPickupPointDetailDTO>(responseBody);
+    }
+
+    /// <summary>
+    /// The error body's message and description when it has them, else the body itself.
+    /// </summary>
+    private static string ReadErrorMessage(string responseBody)
+    {
+        try
+        {
+            var error = JsonConvert.DeserializeObject<DPDGeoApiErrorResponse>(responseBody);
+            if (!string.IsNullOrWhiteSpace(error?.Message))
+                return $"{error.Code} {error.Message} {error.Description}".Trim();
+        }
+        catch (JsonException)
+        {
+        }
+
+        return StringHelper.Truncate(responseBody, 500);
     }
 }

@@ -1,4 +1,3 @@
-using Fendalia.Nop.Shipping.Models;
 using Nop.Core.Domain.Localization;
 using Nop.Web.Framework.Mvc.ModelBinding;
 

@@ -147,7 +147,7 @@ public class DPDCheckoutService : IDPDCheckoutService
             };
 
             await _genericAttributeService.SaveAttributeAsync(customer,
-                Nop.Core.Domain.Customers.NopCustomerDefaults.SelectedPickupPointAttribute,
+                global::Nop.Core.Domain.Customers.NopCustomerDefaults.SelectedPickupPointAttribute,
                 pickupPoint,
                 store.Id);
         }
@@ -275,8 +275,7 @@ public class DPDCheckoutService : IDPDCheckoutService
         entity.Street = address.Address1;
         entity.City = address.City;
         entity.Zip = address.ZipPostalCode;
-        // Country is stored by name here, whereas the pickup path stores whatever the model sends.
-        entity.Country = country?.Name ?? string.Empty;
+        entity.Country = country?.TwoLetterIsoCode ?? string.Empty;
         entity.FormattedAddress = completeAddress;
         entity.CreatedOnUtc = DateTime.UtcNow;
     }

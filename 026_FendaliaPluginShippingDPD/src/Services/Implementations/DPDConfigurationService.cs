@@ -27,7 +27,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
         private readonly IPaymentPluginManager _paymentPluginManager;
         private readonly ILocalizationService _localizationService;
         private readonly IDPDApiService _dpdApiService;
-        private readonly IRepository<Nop.Core.Domain.Shipping.Warehouse> _warehouseRepository;
+        private readonly IRepository<global::Nop.Core.Domain.Shipping.Warehouse> _warehouseRepository;
         private readonly IWarehouseAttributeService _warehouseAttributeService;
         public DPDConfigurationService(
             ISettingService settingService,
@@ -36,7 +36,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
             IPaymentPluginManager paymentPluginManager,
             ILocalizationService localizationService,
             IDPDApiService dpdApiService,
-            IRepository<Nop.Core.Domain.Shipping.Warehouse> warehouseRepository,
+            IRepository<global::Nop.Core.Domain.Shipping.Warehouse> warehouseRepository,
             IWarehouseAttributeService warehouseAttributeService)
         {
             _settingService = settingService;
@@ -122,7 +122,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
             // Only payment plugins active for the selected scope are offered; a saved method that
             // is no longer active shows with only the "none" entry selected when the stored name
             // is non-empty.
-            model.AvailablePaymentMethods.AddRange(
+            ((List<SelectListItem>)model.AvailablePaymentMethods).AddRange(
                 paymentMethods.Select(pm => new SelectListItem
                 {
                     Text = pm.PluginDescriptor.FriendlyName,
@@ -297,7 +297,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
         /// Passes on the result of the geo API test as a tuple; the error key and its arguments are
         /// returned as they come from the API service.
         /// </summary>
-        public async System.Threading.Tasks.Task<(bool ok, string errorKey, object[] args)> TestConnectionAsync()
+        public async System.Threading.Tasks.Task<(bool Success, string Error, object[] ErrorParams)> TestConnectionAsync()
         {
             var result = await _dpdApiService.TestGeoApiAsync();
             return (result.Ok, result.ErrorKey, result.ErrorArgs);

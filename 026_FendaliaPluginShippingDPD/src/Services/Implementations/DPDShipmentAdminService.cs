@@ -10,6 +10,9 @@ using Fendalia.Plugin.Shipping.DPD.Services.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Nop.Core;
 using Nop.Core.Domain.Common;
+using Address = Nop.Core.Domain.Common.Address;
+using Country = Nop.Core.Domain.Directory.Country;
+using Customer = Nop.Core.Domain.Customers.Customer;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Orders;
@@ -85,7 +88,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
         /// </summary>
         public async Task<Address> GetNopDefaultSenderAddressAsync()
         {
-            Nop.Core.Domain.Stores.Store store = await _storeContext.GetCurrentStoreAsync();
+            global::Nop.Core.Domain.Stores.Store store = await _storeContext.GetCurrentStoreAsync();
             ShippingSettings shippingSettings = await _settingService.LoadSettingAsync<ShippingSettings>(store.Id);
 
             Address senderAddress = null;
@@ -140,7 +143,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                 && a.CountryId is > 0;
         }
 
-        private async Task<Address> GetDpdAccountAddress(DPDGetAccountResponse dpdAccount, Nop.Core.Domain.Stores.Store store)
+        private async Task<Address> GetDpdAccountAddress(DPDGetAccountResponse dpdAccount, global::Nop.Core.Domain.Stores.Store store)
         {
             // Without the address or info block no sender can be built. Returning null makes the
             // caller treat the account as unusable.
@@ -229,7 +232,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                 throw new NopException("Zásilka DPD nenalezena.");
             }
 
-            Nop.Core.Domain.Stores.Store store = await _storeContext.GetCurrentStoreAsync();
+            global::Nop.Core.Domain.Stores.Store store = await _storeContext.GetCurrentStoreAsync();
             Order order = await _orderService.GetOrderByIdAsync(orderId);
             if (order is null)
             {

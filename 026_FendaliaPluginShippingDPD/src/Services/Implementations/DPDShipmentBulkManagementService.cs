@@ -1,12 +1,9 @@
 using Fendalia.Nop.Shipping.Helpers;
-using Fendalia.Nop.Shipping.Presentation.Factories.Extensions;
 using Fendalia.Nop.Shipping.Presentation.Models;
 using Fendalia.Nop.Shipping.Services.Interfaces;
 using Fendalia.Plugin.Shipping.DPD.Api.DTO;
-using Fendalia.Plugin.Shipping.DPD.Api.Options;
 using Fendalia.Plugin.Shipping.DPD.Core.Domain;
 using Fendalia.Plugin.Shipping.DPD.Core.Enums;
-using Fendalia.Plugin.Shipping.DPD.Extensions;
 using Fendalia.Plugin.Shipping.DPD.Services.Interfaces;
 using Fendalia.Plugin.Shipping.DPD.Infrastructure.Settings;
 using Nop.Core;

@@ -9,6 +9,8 @@ using Fendalia.Plugin.Shipping.DPD.Services.Interfaces;
 using Nop.Core;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Directory;
+using Address = Nop.Core.Domain.Common.Address;
+using Country = Nop.Core.Domain.Directory.Country;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
 using Nop.Data;

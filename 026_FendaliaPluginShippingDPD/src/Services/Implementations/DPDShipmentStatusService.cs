@@ -98,7 +98,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                     var parcelNumber = latest.ParcelInfo?.ParcelNumber;
                     if (string.IsNullOrEmpty(parcelNumber)) continue;
 
-                    var shipment = dpdShipments.FirstOrDefault(s => s.CarrierShipmentId == parcelNumber);
+                    var shipment = dpdShipment;
                     if (shipment == null) continue;
 
                     // Takes the newest carrier event by CreatedAt. A null or empty event list
@@ -124,7 +124,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
 
                     if (lastLoggedEvent == null) continue;
 
-                    if (lastLoggedEvent.StatusCode != newStatusCode && lastLoggedEvent.EventDesc != newDesc)
+                    if (lastLoggedEvent.StatusCode != newStatusCode || lastLoggedEvent.EventDesc != newDesc)
                     {
                         var newEvent = new DPDShipmentEvent
                         {

@@ -27,6 +27,6 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Interfaces
         /// Returns success flag, localized error key, and optional error arguments.
         /// </summary>
         /// <returns>A tuple containing success flag, error message, and error arguments.</returns>
-        Task<(bool ok, string errorKey, object[] errorArgs)> TestConnectionAsync();
+        Task<(bool Success, string Error, object[] ErrorParams)> TestConnectionAsync();
     }
 }

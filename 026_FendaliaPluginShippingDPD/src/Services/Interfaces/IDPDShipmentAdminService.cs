@@ -2,6 +2,7 @@ using Fendalia.Plugin.Shipping.DPD.Api.DTO;
 using Fendalia.Plugin.Shipping.DPD.Presentation.Models;
 using Microsoft.AspNetCore.Http;
 using Nop.Core.Domain.Common;
+using Address = Nop.Core.Domain.Common.Address;
 using Nop.Core.Domain.Orders;
 using System.Threading.Tasks;
 

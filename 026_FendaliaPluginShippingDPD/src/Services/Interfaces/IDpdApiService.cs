@@ -54,7 +54,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Interfaces
         /// <summary>
         /// Cancels an existing pickup order in DPD API.
         /// </summary>
-        Task<DPDCancelPickupOrderResponse> CancelPickupOrderAsync(int pickupOrderId);
+        Task<DPDCancelPickupOrderResponse> CancelPickupOrderAsync(long pickupOrderId);
         /// <summary>
         /// Loads details of one parcel shop by its DPD identifier. When lang is null the request is
         /// made without a language choice.

@@ -77,7 +77,7 @@ public class DPDShipmentController : BasePluginController
         // same shipment id.
         if (result.FallbackToDefaultPackagingSlip)
         {
-            return RedirectToAction("PdfPackagingSlip", "Order", new { area = "Admin", pdfPackagingSlipId = shipmentId });
+            return RedirectToAction("PdfPackagingSlip", "Order", new { area = "Admin", shipmentId });
         }
 
         // A failed result, a null array and an empty array all end as 404, so no empty PDF is
