@@ -56,17 +56,25 @@
         button.addEventListener('click', function () { input.hidden = false; ok.hidden = false; input.focus(); });
         ok.addEventListener('click', function () {
             if (!input.value.trim()) return;
+            // The server looks the parcel shop up by its id and takes name and address from there;
+            // the fields the model asks for that the shopper does not give are sent as '-'.
+            var id = input.value.trim();
             var data = new URLSearchParams();
-            data.set('Id', input.value.trim());
-            data.set('CarrierPickupPointId', input.value.trim());
-            data.set('Country', type.countryIso2 || '');
+            data.set('Id', id);
+            data.set('CarrierPickupPointId', id);
+            data.set('Name', id);
+            data.set('Street', '-');
+            data.set('City', '-');
+            data.set('Zip', '-');
+            data.set('FormattedAddress', id);
+            data.set('Country', type.countryIso2 || 'CZ');
             data.set('IsPickupPoint', 'true');
             fetch('/DPDCheckout/SavePickupPoint', { method: 'POST', body: data, credentials: 'same-origin' })
                 .then(function (response) {
                     if (!response.ok) { chosen.textContent = ' Výdejní místo nenalezeno.'; return; }
                     savedPointFor = radio.value;
                     radio.checked = true;
-                    chosen.textContent = ' ' + input.value.trim();
+                    chosen.textContent = ' ' + id;
                     input.hidden = true;
                     ok.hidden = true;
                 });
