@@ -10,6 +10,7 @@ public enum PacketaPickupStatus
     LinkedToNopOrder = 1,
     DataSentToPacketa = 2,
     PickupOrderCreated = 3,
+    UnableToCollect = 4,
 
     /// <summary>
     /// Numbers in this range are persisted, so keep each value unchanged.

@@ -354,7 +354,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
             {
                 // For home delivery the street line is split into street and house number, and a
                 // fixed addressId is sent instead of the parsed pickup point id.
-                var (street, number) = AddressHelper.SplitStreetAndNumber(packetaShipment.Street);
+                var (street, number) = Helpers.AddressHelper.SplitStreetAndNumber(packetaShipment.Street);
                 attributes.street = street;
                 attributes.houseNumber = number;
                 attributes.addressId = 106;
@@ -465,11 +465,8 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
             PacketaSettings packetaSettings,
             AdvancedLogger log)
         {
-            // The tracking number goes on the order's first shipment as returned by the service.
-            // That need not be the shipment this method was called for. If the order has no
-            // shipments, only the Packeta record is updated.
-            var existingShipments = await _shipmentService.GetShipmentsByOrderIdAsync(packetaShipment.OrderId!.Value);
-            var existingShipment = existingShipments.FirstOrDefault();
+            // The tracking number goes on the shipment this method was called for.
+            var existingShipment = shipment;
 
             if (existingShipment != null)
             {

@@ -1,16 +1,10 @@
-using Fendalia.Plugin.Shipping.Packeta.Cache;
 using Fendalia.Plugin.Shipping.Packeta.Core.Domain;
 using Fendalia.Plugin.Shipping.Packeta.Core.Enums;
 using Fendalia.Plugin.Shipping.Packeta.Infrastructure;
 using Fendalia.Plugin.Shipping.Packeta.Infrastructure.Settings;
-using Fendalia.Plugin.Shipping.Packeta.Models.Branches;
-using Fendalia.Plugin.Shipping.Packeta.Nop.Api.Rest;
-using Fendalia.Plugin.Shipping.Packeta.PacketaReference;
 using Fendalia.Plugin.Shipping.Packeta.Presentation.Models;
 using Fendalia.Plugin.Shipping.Packeta.Services.Helpers;
 using Fendalia.Plugin.Shipping.Packeta.Services.Interfaces;
-using Fendalia.Plugin.Shipping.Packeta.Services.Models;
-using Fendalia.Plugin.Shipping.Packeta.Services.Queries;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Domain.Common;
@@ -226,9 +220,7 @@ public class PacketaCheckoutService : IPacketaCheckoutService
             existingPickupPoint.Street = shippingAddress.Address1;
             existingPickupPoint.City = shippingAddress.City;
             existingPickupPoint.Zip = shippingAddress.ZipPostalCode;
-            // Unlike SavePickupPointAsync, which stores a two-letter ISO code, this path stores
-            // the country's display name.
-            existingPickupPoint.Country = country?.Name ?? string.Empty;
+            existingPickupPoint.Country = country?.TwoLetterIsoCode ?? string.Empty;
             existingPickupPoint.FormattedAddress = completeAddress;
             existingPickupPoint.CreatedOnUtc = DateTime.UtcNow;
             await _packetaPickupPointRepository.UpdateAsync(existingPickupPoint);
@@ -247,7 +239,7 @@ public class PacketaCheckoutService : IPacketaCheckoutService
                 Street = shippingAddress.Address1,
                 City = shippingAddress.City,
                 Zip = shippingAddress.ZipPostalCode,
-                Country = country?.Name ?? string.Empty,
+                Country = country?.TwoLetterIsoCode ?? string.Empty,
                 FormattedAddress = completeAddress,
                 Status = PacketaPickupStatus.Created,
                 CreatedOnUtc = DateTime.UtcNow

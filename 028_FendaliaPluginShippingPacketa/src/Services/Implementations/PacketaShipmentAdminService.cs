@@ -80,7 +80,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                     return;
                 }
 
-                Nop.Core.Domain.Orders.Order? order =
+                global::Nop.Core.Domain.Orders.Order? order =
                     await _orderService.GetOrderByIdAsync(packetaShipmentToCancel.OrderId.GetValueOrDefault());
 
                 if (order == null)
@@ -108,7 +108,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                                 packetaShipmentToCancel.CarrierShipmentId = null;
                                 packetaShipmentToCancel.CarrierShipmentCreatedOnUtc = null;
                                 await _packetaShipmentRepository.UpdateAsync(packetaShipmentToCancel, true);
-                                order.OrderStatus = Nop.Core.Domain.Orders.OrderStatus.Pending;
+                                order.OrderStatus = global::Nop.Core.Domain.Orders.OrderStatus.Pending;
                                 await _orderService.UpdateOrderAsync(order);
                             }
                         }
@@ -186,7 +186,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                 packetaShipmentToCancel.CarrierShipmentId = null;
                 await _packetaShipmentRepository.UpdateAsync(packetaShipmentToCancel, true);
 
-                order.OrderStatus = Nop.Core.Domain.Orders.OrderStatus.Pending;
+                order.OrderStatus = global::Nop.Core.Domain.Orders.OrderStatus.Pending;
                 await _orderService.UpdateOrderAsync(order);
                 _notificationService.SuccessNotification("Packeta: Shipment was cancelled and unlinked from NOP shipment", logged: true);
             }

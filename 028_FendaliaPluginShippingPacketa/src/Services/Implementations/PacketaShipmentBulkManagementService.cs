@@ -1,4 +1,3 @@
-using Fendalia.Nop.MenuTemplate.Helpers;
 using Fendalia.Nop.Shipping.Helpers;
 using Fendalia.Nop.Shipping.Presentation.Models;
 using Fendalia.Nop.Shipping.Services.Interfaces;
@@ -254,7 +253,7 @@ public class PacketaShipmentBulkManagementService : IBulkOperationsWithCarrierSh
 
             // An Ok status with an empty PDF is treated as a failure, so the caller never gets a
             // zero-byte file.
-            if (labelResult.Status != PacketaLabelPrintStatus.Ok || labelResult.PdfBytes == null || labelResult.PdfBytes.Length == 0)
+            if (labelResult.Status != PacketaLabelStatus.Ok || labelResult.PdfBytes == null || labelResult.PdfBytes.Length == 0)
             {
                 await _logger.WarningAsync(
                     $"{_logContext}: Bulk print labels failed. Status={labelResult.Status}, Error={labelResult.ErrorMessage}");
@@ -453,7 +452,7 @@ public class PacketaShipmentBulkManagementService : IBulkOperationsWithCarrierSh
     /// Only uses values computed by the caller (order, warehouse, address, settings, pickupDate, packetIds).
     /// </summary>
     private async Task<PacketaCreateCourierPickupRequest> BuildPacketaPickupRequest(
-        Nop.Core.Domain.Orders.Order order,
+        global::Nop.Core.Domain.Orders.Order order,
         WarehouseStockInfo warehouseInfo,
         Address address,
         PacketaSettings settings,

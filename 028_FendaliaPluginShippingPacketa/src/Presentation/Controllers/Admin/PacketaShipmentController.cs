@@ -53,7 +53,7 @@ public class PacketaShipmentController : BasePluginController
     /// Always answers success once the service returns. Exceptions propagate to the framework.
     /// </summary>
     [HttpPost]
-    public async Task<IActionResult> SavePacketaShipmentData(Nop.Web.Areas.Admin.Models.Orders.ShipmentModel model, IFormCollection form)
+    public async Task<IActionResult> SavePacketaShipmentData(global::Nop.Web.Areas.Admin.Models.Orders.ShipmentModel model, IFormCollection form)
     {
         await _packetaShipmentAdminService.SavePacketaShipmentDataAsync(model, form);
         return Ok(new

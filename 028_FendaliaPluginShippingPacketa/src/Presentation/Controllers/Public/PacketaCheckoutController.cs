@@ -17,12 +17,12 @@ public class PacketaCheckoutController : BasePluginController
 
     private readonly IPacketaCheckoutService _packetaCheckoutService;
     private readonly ILogger _logger;
-    private readonly Nop.Core.IWorkContext _workContext;
+    private readonly global::Nop.Core.IWorkContext _workContext;
 
     public PacketaCheckoutController(
         IPacketaCheckoutService packetaCheckoutService,
         ILogger logger,
-        Nop.Core.IWorkContext workContext)
+        global::Nop.Core.IWorkContext workContext)
     {
         _packetaCheckoutService = packetaCheckoutService;
         _logger = logger;
@@ -51,7 +51,7 @@ public class PacketaCheckoutController : BasePluginController
             await _packetaCheckoutService.SavePickupPointAsync(model);
             return Json(new { success = true });
         }
-        catch (Nop.Core.NopException ex)
+        catch (global::Nop.Core.NopException ex)
         {
             await _logger.ErrorAsync($"{Prefix}: Error during SavePickupPoint (NopException).", ex);
             return BadRequest(ex.Message);
@@ -82,7 +82,7 @@ public class PacketaCheckoutController : BasePluginController
             await _packetaCheckoutService.SaveShippingAddressAsPickupPointAsync();
             return Ok(new { success = true });
         }
-        catch (Nop.Core.NopException ex)
+        catch (global::Nop.Core.NopException ex)
         {
             await _logger.ErrorAsync($"{Prefix}: Error during SaveShippingAddressAsPickupPoint (NopException).", ex);
             return BadRequest(ex.Message);
