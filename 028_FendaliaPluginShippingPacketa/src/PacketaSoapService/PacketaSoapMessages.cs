@@ -512,7 +512,8 @@ namespace PacketaSoapService {
         public string eshop;
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=2)]
         public uint addressId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=3)]
+        // Qualified, so that it does not clash with createCourierPickup's unqualified pickupAddress of another type.
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.zasilkovna.cz/api/soap.wsdl", Order=3)]
         public PickupAddressOptions pickupAddress;
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=4)]
         public PickupDate pickupDate;
