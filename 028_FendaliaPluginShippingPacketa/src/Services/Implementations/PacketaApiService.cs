@@ -224,8 +224,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                 .OrderByDescending(p => p.CreatedOnUtc)
                 .FirstOrDefaultAsync();
 
-            // A record without OrderId is treated as missing. UpdateShipmentAndStatusAsync relies
-            // on this when it reads OrderId!.Value.
+            // A record without OrderId is treated as missing.
             if (packetaShipment == null || !packetaShipment.OrderId.HasValue)
             {
                 await log.WarningAsync($"No PacketaShipment record in status LinkedToNopOrder for OrderId={order.Id}. Request is not sent.");
