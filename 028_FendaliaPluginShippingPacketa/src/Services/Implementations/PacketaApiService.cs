@@ -224,8 +224,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                 .OrderByDescending(p => p.CreatedOnUtc)
                 .FirstOrDefaultAsync();
 
-            // A record without OrderId is treated as missing. UpdateShipmentAndStatusAsync relies
-            // on this when it reads OrderId!.Value.
+            // A record without OrderId is treated as missing.
             if (packetaShipment == null || !packetaShipment.OrderId.HasValue)
             {
                 await log.WarningAsync($"No PacketaShipment record in status LinkedToNopOrder for OrderId={order.Id}. Request is not sent.");
@@ -354,7 +353,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
             {
                 // For home delivery the street line is split into street and house number, and a
                 // fixed addressId is sent instead of the parsed pickup point id.
-                var (street, number) = AddressHelper.SplitStreetAndNumber(packetaShipment.Street);
+                var (street, number) = Helpers.AddressHelper.SplitStreetAndNumber(packetaShipment.Street);
                 attributes.street = street;
                 attributes.houseNumber = number;
                 attributes.addressId = 106;
@@ -465,11 +464,8 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
             PacketaSettings packetaSettings,
             AdvancedLogger log)
         {
-            // The tracking number goes on the order's first shipment as returned by the service.
-            // That need not be the shipment this method was called for. If the order has no
-            // shipments, only the Packeta record is updated.
-            var existingShipments = await _shipmentService.GetShipmentsByOrderIdAsync(packetaShipment.OrderId!.Value);
-            var existingShipment = existingShipments.FirstOrDefault();
+            // The tracking number goes on the shipment this method was called for.
+            var existingShipment = shipment;
 
             if (existingShipment != null)
             {
