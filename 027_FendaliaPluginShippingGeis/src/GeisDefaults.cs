@@ -19,5 +19,5 @@ public class GeisDefaults
     public static string GeisShipmentEventCustomName => FendaliaNopDefaults.FendaliaDataObjectPrefix + "_GeisShipmentEvent";
     public static string GeisShippingOptionCustomName => FendaliaNopDefaults.FendaliaDataObjectPrefix + "_GeisShippingOption";
     public static string GeisAdminMenuItemSystemName => "Geis";
-    public static string GeisTrackingUrl => "";
+    public static string GeisTrackingUrl => "https://www.geis-group.cz/cs/sledovani-zasilky?p=";
 }

@@ -207,7 +207,7 @@ namespace Fendalia.Plugin.Shipping.Geis
                 default);
 
             // Without a zone no price can be chosen, so nothing is offered.
-            if (zoneRes.Zone == Zone.Unknown) return response;
+            if (zoneRes.Zone == Models.Enums.GeisZone.Unknown) return response;
 
             // An option is kept only when it is enabled, matches the destination country
             // regardless of case, fits within its weight bounds (inclusive; a missing bound means

@@ -125,10 +125,10 @@ public class GeisAddShipmentConsumer : IConsumer<EntityInsertedEvent<Shipment>>
         if (order == null || string.IsNullOrEmpty(order.ShippingMethod))
             return;
 
-        // Only the newest draft already in status Completed and tied to this order is used; if
+        // Only the newest draft already in status LinkedToNopOrder and tied to this order is used; if
         // none exists the shipment is left untouched and no message is shown.
         var GeisShipment = await _geisShipmentRepository.Table
-            .Where(p => p.OrderId == order.Id && p.Status == PickupStatus.Completed)
+            .Where(p => p.OrderId == order.Id && p.Status == PickupStatus.LinkedToNopOrder)
             .OrderByDescending(p => p.CreatedOnUtc)
             .FirstOrDefaultAsync();
 
@@ -163,7 +163,7 @@ public class GeisAddShipmentConsumer : IConsumer<EntityInsertedEvent<Shipment>>
 
             GeisShipment.CarrierShipmentId = packNumber;
             GeisShipment.ShipmentId = shipment.Id;
-            // PendingExport moves the draft past Completed, so a second shipment on the same order
+            // PendingExport moves the draft past LinkedToNopOrder, so a second shipment on the same order
             // will not find it again.
             GeisShipment.Status = PickupStatus.PendingExport;
             await _geisShipmentRepository.UpdateAsync(GeisShipment);

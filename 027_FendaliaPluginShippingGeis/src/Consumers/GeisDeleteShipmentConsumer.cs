@@ -12,6 +12,7 @@ using Nop.Services.Events;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
+using Shipment = Nop.Core.Domain.Shipping.Shipment;
 
 namespace Fendalia.Plugin.Shipping.Geis.Consumers
 {
@@ -85,11 +86,11 @@ namespace Fendalia.Plugin.Shipping.Geis.Consumers
                 return;
             }
 
-            // Only Created, Error and Canceled records match, so a record already reset to Pending
+            // Only PendingExport, Error and Canceled records match, so a record already reset to LinkedToNopOrder
             // is never cancelled a second time; only the first match for the shipment is handled.
             var GeisShipmentIdToDelete = await _GeisShipmentRepo.Table.Where(p =>
                   p.ShipmentId == shipment.Id && (
-                  p.Status == PickupStatus.Created ||
+                  p.Status == PickupStatus.PendingExport ||
                   p.Status == PickupStatus.Error ||
                   p.Status == PickupStatus.Canceled)).FirstOrDefaultAsync();
 
@@ -132,9 +133,9 @@ namespace Fendalia.Plugin.Shipping.Geis.Consumers
                 await _orderService.UpdateOrderAsync(order);
             }
 
-            // Resetting to Pending and clearing ShipmentId detaches the record from the deleted
+            // Resetting to LinkedToNopOrder and clearing ShipmentId detaches the record from the deleted
             // shipment so the parcel can be booked again later.
-            GeisShipmentIdToDelete.Status = PickupStatus.Pending;
+            GeisShipmentIdToDelete.Status = PickupStatus.LinkedToNopOrder;
             GeisShipmentIdToDelete.CarrierShipmentId = null;
             GeisShipmentIdToDelete.ShipmentId = null;
             GeisShipmentIdToDelete.CarrierShipmentId = null;

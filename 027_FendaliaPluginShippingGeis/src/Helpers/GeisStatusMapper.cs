@@ -25,17 +25,17 @@ public static class GeisStatusMapper
         if (!string.IsNullOrWhiteSpace(statusName))
         {
             // Checks run in order and the first match wins, so a name containing both "doruč" and
-            // "převzat" maps to OnDelivery.
+            // "převzat" (delivered and taken over) maps to Delivered.
             var n = statusName.ToLowerInvariant();
+
+            if (n.Contains("převzat") || n.Contains("delivered"))
+                return PickupStatus.Delivered;
 
             if (n.Contains("doruč") || n.Contains("on delivery") || n.Contains("out for"))
                 return PickupStatus.OnDelivery;
 
             if (n.Contains("výdej") || n.Contains("pickup"))
                 return PickupStatus.Pickup;
-
-            if (n.Contains("převzat") || n.Contains("delivered"))
-                return PickupStatus.Delivered;
         }
 
         // Blank code and blank name, or text matching nothing, give Unknown.

@@ -64,7 +64,7 @@ public sealed class ZoneResolver : IZoneResolver
             ? _map.TryResolveDepotByZip("CZ", q.DestZip)
             : null;
 
-        var mapped = await _map.TryMapAsync(originDepot, destDepot, routeCode: null, q.DestCountryIso2, Norm(q.DestZip), ct);
+        var mapped = await _map.TryMapAsync(originDepot, destDepot, route: null, q.DestCountryIso2, Norm(q.DestZip), ct);
         if (mapped is not null)
         {
             // Depot and route are null here because only the offline map produced the zone.

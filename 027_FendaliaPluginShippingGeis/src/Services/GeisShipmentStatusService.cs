@@ -1,6 +1,5 @@
 using Fendalia.Nop.Shipping.Core.Domain;
 using Fendalia.Nop.Shipping.Core.Enums;
-using Fendalia.Nop.Shipping.Core.Services;
 using Fendalia.Plugin.Shipping.Geis.Domain;
 using Fendalia.Plugin.Shipping.Geis.Helpers;
 using Fendalia.Plugin.Shipping.Geis.Interfaces;
