@@ -8,6 +8,7 @@ public interface ICountryService
 {
     Task<Country> GetCountryByIdAsync(int countryId);
     Task<Country> GetCountryByTwoLetterIsoCodeAsync(string twoLetterIsoCode);
+    Task<Country> GetCountryByThreeLetterIsoCodeAsync(string threeLetterIsoCode);
     Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false);
 }
 
@@ -46,6 +47,10 @@ public partial class CountryService : ICountryService
 
     public virtual Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false) =>
         _countryRepository.GetAllAsync(query => query.Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Name));
+
+    public virtual Task<Country> GetCountryByThreeLetterIsoCodeAsync(string threeLetterIsoCode) =>
+        Task.FromResult(_countryRepository.Table.FirstOrDefault(c =>
+            string.Equals(c.ThreeLetterIsoCode, threeLetterIsoCode, StringComparison.InvariantCultureIgnoreCase))!);
 
     public virtual Task<Country> GetCountryByTwoLetterIsoCodeAsync(string twoLetterIsoCode) =>
         Task.FromResult(_countryRepository.Table.FirstOrDefault(c =>

@@ -23,5 +23,5 @@ public sealed class DataObjectNameCompatibility : INameCompatibility
     /// <summary>
     /// Gets the column names; key is a pair of a type and a property name, value is the column name
     /// </summary>
-    public Dictionary<(Type Type, string PropertyName), string> ColumnName => new();
+    public Dictionary<(Type, string), string> ColumnName => new();
 }
