@@ -20,5 +20,5 @@ public sealed class DataObjectNameCompatibility : INameCompatibility
             [typeof(GeisShippingOption)] = GeisDefaults.GeisShippingOptionCustomName,
         };
 
-    public Dictionary<(Type Type, string PropertyName), string> ColumnName => new();
+    public Dictionary<(Type, string), string> ColumnName => new();
 }

@@ -18,6 +18,20 @@ namespace Fendalia.Nop.Shipping.Core.Enums
         InPickupPoint = 6,
         PickedUpByCustomer = 7,
         Delivered = 8,
-        Unknown = 9
+        Unknown = 9,
+
+        // The names the Geis plugin uses for the states above.
+        None = Created,
+        OnDelivery = BeingDelivered,
+        Pickup = InPickupPoint,
+        ReadyToPickup = InPickupPoint,
+
+        // States only the Geis plugin records.
+        PendingExport = 10,
+        Error = 11,
+        Canceled = 12,
+        New = 13,
+        Declared = 14,
+        Shipped = 15
     }
 }
