@@ -17,6 +17,15 @@ public static class Program
     public static WebApplication Create(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+        // Plain http on 5100; https on 5101 (Packeta's SOAP client needs it) once
+        // stubs/Outside/https/setup.sh has made and trusted the certificate.
+        builder.WebHost.ConfigureKestrel(kestrel =>
+        {
+            kestrel.Listen(System.Net.IPAddress.Loopback, 5100);
+            if (File.Exists(HttpsCertificate) && File.Exists(HttpsKey))
+                kestrel.Listen(System.Net.IPAddress.Loopback, 5101, listen =>
+                    listen.UseHttps(System.Security.Cryptography.X509Certificates.X509Certificate2.CreateFromPemFile(HttpsCertificate, HttpsKey)));
+        });
         // Browsers call some of them from the shop's pages.
         builder.Services.AddCors(options => options.AddDefaultPolicy(policy => policy.AllowAnyOrigin().AllowAnyHeader().AllowAnyMethod()));
         var app = builder.Build();
@@ -27,6 +36,9 @@ public static class Program
             server.Map(app);
         return app;
     }
+
+    public const string HttpsCertificate = "/etc/fendalia-outside/outside.crt";
+    public const string HttpsKey = "/etc/fendalia-outside/outside.key";
 
     /// <summary>
     /// A data file of a stand-in, from the Data folder.

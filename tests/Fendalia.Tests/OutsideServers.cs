@@ -26,6 +26,6 @@ public static class OutsideServers
             {
             }
         }
-        await Outside.Program.Create(new[] { "--urls", Address }).StartAsync();
+        await Outside.Program.Create(Array.Empty<string>()).StartAsync();
     }
 }
