@@ -18,10 +18,11 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Infrastructure
         /// <param name="configuration">Configuration root of the application</param>
         public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
         {
-            // Registers MVC controllers and the image service. Scoped, so each request gets its
-            // own ApiCallerService instance.
+            // Registers MVC controllers and the image service, a typed client that gets its
+            // HttpClient from the factory, named after the plugin because another plugin's client
+            // is also called ApiCallerService.
             services.AddControllers();
-            services.AddScoped<ApiCallerService>();
+            services.AddHttpClient<ApiCallerService>(AIImageGenereatorDefaults.PluginSystemName);
         }
 
         /// <summary>

@@ -22,8 +22,9 @@ public class AIDescriptionGeneratorStartup : INopStartup
         // Ensures controller services exist for the plugin's controller.
         services.AddControllers();
         // Registered as the concrete type because the controller depends on ApiCallerService
-        // directly.
-        services.AddScoped<ApiCallerService>();
+        // directly; a typed client, so it gets its HttpClient from the factory, named after the
+        // plugin because another plugin's client is also called ApiCallerService.
+        services.AddHttpClient<ApiCallerService>(AIDescriptionGeneratorDefaults.PluginSystemName);
         services.AddScoped<IAIDescriptionGeneratorAdminService, AIDescriptionGeneratorAdminService>();
     }
 }
