@@ -78,6 +78,8 @@ public static class HostServices
         services.AddScoped<IVendorService, VendorService>();
         services.AddScoped<IProductAttributeParser, ProductAttributeParser>();
         services.AddScoped<IProductAttributeService, ProductAttributeService>();
+        services.AddScoped<IProductTagService, ProductTagService>();
+        services.AddScoped<IProductAttributeFormatter, ProductAttributeFormatter>();
         services.AddScoped<ISearchPluginManager, SearchPluginManager>();
         services.AddSingleton<IStaticCacheManager, MemoryCacheManager>();
         services.AddScoped<IMessageTemplateService, MessageTemplateService>();

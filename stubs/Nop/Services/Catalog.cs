@@ -262,3 +262,37 @@ public interface IPriceFormatter
 public partial class PriceFormatter : IPriceFormatter
 {
 }
+
+public interface IProductTagService
+{
+    Task<IList<ProductTag>> GetAllProductTagsByProductIdAsync(int productId);
+}
+
+public partial class ProductTagService : IProductTagService
+{
+    private readonly IRepository<ProductTag> _productTagRepository;
+    private readonly IRepository<ProductProductTagMapping> _productProductTagMappingRepository;
+
+    public ProductTagService(IRepository<ProductTag> productTagRepository, IRepository<ProductProductTagMapping> productProductTagMappingRepository)
+    {
+        _productTagRepository = productTagRepository;
+        _productProductTagMappingRepository = productProductTagMappingRepository;
+    }
+
+    public virtual Task<IList<ProductTag>> GetAllProductTagsByProductIdAsync(int productId)
+    {
+        var ids = _productProductTagMappingRepository.Table.Where(m => m.ProductId == productId).Select(m => m.ProductTagId).ToList();
+        return _productTagRepository.GetAllAsync(query => query.Where(t => ids.Contains(t.Id)).OrderBy(t => t.Name));
+    }
+}
+
+/// <summary>
+/// Formats product attributes for display; the parts name it in constructors only.
+/// </summary>
+public interface IProductAttributeFormatter
+{
+}
+
+public partial class ProductAttributeFormatter : IProductAttributeFormatter
+{
+}

@@ -12,6 +12,11 @@ public interface IPictureService
     Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
     Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true, string? storeLocation = null);
     Task<PictureBinary> GetPictureBinaryByPictureIdAsync(int pictureId);
+    Task<Picture> GetPictureByIdAsync(int pictureId);
+    Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true, string? storeLocation = null);
+    Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename, string? altAttribute = null, string? titleAttribute = null,
+        bool isNew = true, bool validateBinary = true);
+    Task DeletePictureAsync(Picture picture);
 }
 
 public partial class PictureService : IPictureService
@@ -48,6 +53,27 @@ public partial class PictureService : IPictureService
             return showDefaultPicture ? $"{storeLocation}images/thumbs/default-image_{targetSize}.png" : string.Empty;
         var extension = picture.MimeType?.Split('/').Last() switch { "jpeg" => "jpg", null => "png", var other => other };
         return $"{storeLocation}images/thumbs/{picture.Id:0000000}_{targetSize}.{extension}";
+    }
+
+    public virtual Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
+
+    public virtual async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true, string? storeLocation = null) =>
+        (await GetPictureUrlAsync(picture?.Id ?? 0, targetSize, showDefaultPicture, storeLocation), picture!);
+
+    public virtual async Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename, string? altAttribute = null, string? titleAttribute = null,
+        bool isNew = true, bool validateBinary = true)
+    {
+        var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename, AltAttribute = altAttribute!, TitleAttribute = titleAttribute!, IsNew = isNew };
+        await _pictureRepository.InsertAsync(picture);
+        await _pictureBinaryRepository.InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary });
+        return picture;
+    }
+
+    public virtual async Task DeletePictureAsync(Picture picture)
+    {
+        foreach (var binary in _pictureBinaryRepository.Table.Where(b => b.PictureId == picture.Id).ToList())
+            await _pictureBinaryRepository.DeleteAsync(binary);
+        await _pictureRepository.DeleteAsync(picture);
     }
 
     public virtual Task<PictureBinary> GetPictureBinaryByPictureIdAsync(int pictureId) =>

@@ -82,6 +82,7 @@ public partial class Category : BaseEntity, Nop.Core.Domain.Seo.ISlugSupported, 
     public bool LimitedToStores { get; set; }
     public string Name { get; set; }
     public string Description { get; set; }
+    public string MetaKeywords { get; set; }
     public int ParentCategoryId { get; set; }
     public int PictureId { get; set; }
     public bool Published { get; set; }
