@@ -21,9 +21,9 @@ public static class Program
         // stubs/Outside/https/setup.sh has made and trusted the certificate.
         builder.WebHost.ConfigureKestrel(kestrel =>
         {
-            kestrel.Listen(System.Net.IPAddress.Loopback, 5100);
+            kestrel.Listen(System.Net.IPAddress.Loopback, HttpPort);
             if (File.Exists(HttpsCertificate) && File.Exists(HttpsKey))
-                kestrel.Listen(System.Net.IPAddress.Loopback, 5101, listen =>
+                kestrel.Listen(System.Net.IPAddress.Loopback, HttpsPort, listen =>
                     listen.UseHttps(System.Security.Cryptography.X509Certificates.X509Certificate2.CreateFromPemFile(HttpsCertificate, HttpsKey)));
         });
         // Browsers call some of them from the shop's pages.
@@ -36,6 +36,13 @@ public static class Program
             server.Map(app);
         return app;
     }
+
+    /// <summary>
+    /// The ports, 5100 and 5101 unless FENDALIA_OUTSIDE_HTTP_PORT / _HTTPS_PORT say otherwise.
+    /// </summary>
+    public static int HttpPort => int.TryParse(Environment.GetEnvironmentVariable("FENDALIA_OUTSIDE_HTTP_PORT"), out var port) ? port : 5100;
+
+    public static int HttpsPort => int.TryParse(Environment.GetEnvironmentVariable("FENDALIA_OUTSIDE_HTTPS_PORT"), out var port) ? port : 5101;
 
     public const string HttpsCertificate = "/etc/fendalia-outside/outside.crt";
     public const string HttpsKey = "/etc/fendalia-outside/outside.key";

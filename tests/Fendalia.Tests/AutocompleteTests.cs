@@ -11,7 +11,7 @@ namespace Fendalia.Tests;
 /// </summary>
 public class AutocompleteTests
 {
-    private const string ApiUrl = OutsideServers.Address + "/suggest";
+    private static readonly string ApiUrl = OutsideServers.Address + "/suggest";
     private const string Token = "suggest-demo-token";
 
     private static async Task<Browser> ConfigureAsync(Shop shop, string controller, bool enabled, string token)

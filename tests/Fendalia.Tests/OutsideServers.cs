@@ -4,11 +4,13 @@ namespace Fendalia.Tests;
 
 /// <summary>
 /// The stand-ins of the outside servers (stubs/Outside), started once for the whole run on their
-/// usual address unless something already answers there.
+/// address (ports from FENDALIA_OUTSIDE_HTTP_PORT / _HTTPS_PORT, else 5100 / 5101) unless
+/// something already answers there.
 /// </summary>
 public static class OutsideServers
 {
-    public const string Address = "http://127.0.0.1:5100";
+    public static readonly string Address = $"http://127.0.0.1:{Outside.Program.HttpPort}";
+    public static readonly string HttpsAddress = $"https://127.0.0.1:{Outside.Program.HttpsPort}";
     private static readonly Lazy<Task> Started = new(StartAsync);
 
     public static Task EnsureStartedAsync() => Started.Value;
@@ -19,7 +21,7 @@ public static class OutsideServers
         {
             try
             {
-                await probe.ConnectAsync("127.0.0.1", 5100);
+                await probe.ConnectAsync("127.0.0.1", Outside.Program.HttpPort);
                 return;
             }
             catch (SocketException)

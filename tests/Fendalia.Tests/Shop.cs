@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Stores;
@@ -31,6 +32,13 @@ public class Shop : WebApplicationFactory<Program>
 
     protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
     {
+        // The program's outgoing-address map points at the outside stand-ins on their usual port.
+        builder.ConfigureAppConfiguration((_, configuration) =>
+        {
+            var map = configuration.Build().GetSection("OutgoingHosts").GetChildren().ToList();
+            configuration.AddInMemoryCollection(map.Select(entry => new KeyValuePair<string, string?>(entry.Path,
+                entry.Value!.Replace("http://127.0.0.1:5100", OutsideServers.Address))));
+        });
         foreach (var (key, value) in _settings)
             builder.UseSetting(key, value);
     }
