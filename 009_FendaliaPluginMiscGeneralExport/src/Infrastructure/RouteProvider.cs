@@ -12,7 +12,7 @@ namespace Fendalia.Plugin.Misc.GeneralExport.Infrastructure
         {
             // Routes are built once at startup, outside any request, so services come from the
             // engine and async calls are blocked on.
-            var storeContext = EngineContext.Current.Resolve<Nop.Core.IStoreContext>();
+            var storeContext = EngineContext.Current.Resolve<global::Nop.Core.IStoreContext>();
             var settingService = EngineContext.Current.Resolve<ISettingService>();
 
             var storeScope = storeContext.GetActiveStoreScopeConfigurationAsync().Result;

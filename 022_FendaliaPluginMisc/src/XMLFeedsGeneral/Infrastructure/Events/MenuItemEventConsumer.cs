@@ -20,7 +20,7 @@ public class MenuItemEventConsumer : BaseFendaliaMenuConsumer
     /// Blocks on the async resource lookup because the base class expects a synchronous property.
     /// </summary>
     protected override string PluginTitle => _localizationService.GetResourceAsync("Plugins.Misc.XMLFeedsGeneral.Menu.Title").Result;
-    protected override string ConfigureController => "XMLFeeds";
+    protected override string ConfigureController => "XMLFeedsGeneral";
     protected override string ConfigureAction => "Configure";
     protected override string IconClassName => "fas fa-file-export";
 }

@@ -69,8 +69,8 @@ public class XMLFeedsPlugin : BasePlugin, IMiscPlugin
     }
 
     /// <summary>
-    /// Points to the XMLFeeds admin controller's Configure action.
+    /// Points to the XMLFeedsGeneral admin controller's Configure action.
     /// </summary>
     public override string GetConfigurationPageUrl() =>
-        _webHelper.GetStoreLocation() + "Admin/XMLFeeds/Configure";
+        _webHelper.GetStoreLocation() + "Admin/XMLFeedsGeneral/Configure";
 }

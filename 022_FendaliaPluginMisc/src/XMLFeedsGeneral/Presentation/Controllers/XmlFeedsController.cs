@@ -16,23 +16,26 @@ namespace Fendalia.Plugin.Misc.XMLFeedsGeneral.Presentation.Controllers;
 [AuthorizeAdmin(false)]
 [Area("Admin")]
 [AutoValidateAntiforgeryToken]
-public class XMLFeedsController : BasePluginController
+public class XMLFeedsGeneralController : BasePluginController
 {
     #region Fields
 
     private readonly IXmlFeedsAdminService _adminService;
     private readonly INotificationService _notificationService;
+    private readonly ILocalizationService _localizationService;
 
     #endregion
 
     #region Ctor
 
-    public XMLFeedsController(
+    public XMLFeedsGeneralController(
         IXmlFeedsAdminService adminService,
-        INotificationService notificationService)
+        INotificationService notificationService,
+        ILocalizationService localizationService)
     {
         _adminService = adminService;
         _notificationService = notificationService;
+        _localizationService = localizationService;
     }
 
     #endregion
@@ -70,7 +73,7 @@ public class XMLFeedsController : BasePluginController
         // Post/redirect/get: redirecting after saving keeps a browser refresh from creating the
         // feed twice.
         await _adminService.CreateFeedAsync(model);
-        _notificationService.SuccessNotification("Plugins.Misc.XMLFeedsGeneral.Notifications.Created", true);
+        _notificationService.SuccessNotification(await _localizationService.GetResourceAsync("Plugins.Misc.XMLFeedsGeneral.Notifications.Created"), true);
 
         return RedirectToAction("Configure");
     }
@@ -97,7 +100,7 @@ public class XMLFeedsController : BasePluginController
 
         // The feed is identified by the Id posted back with the form.
         await _adminService.UpdateFeedAsync(model);
-        _notificationService.SuccessNotification("Plugins.Misc.XMLFeedsGeneral.Notifications.Updated", true);
+        _notificationService.SuccessNotification(await _localizationService.GetResourceAsync("Plugins.Misc.XMLFeedsGeneral.Notifications.Updated"), true);
 
         return RedirectToAction("Configure");
     }

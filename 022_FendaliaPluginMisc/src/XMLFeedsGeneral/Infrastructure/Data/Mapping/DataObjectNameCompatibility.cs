@@ -20,5 +20,5 @@ public sealed class DataObjectNameCompatibility : INameCompatibility
     /// <summary>
     /// Gets the dictionary of compatible column names
     /// </summary>
-    public Dictionary<(Type type, string ct), string> ColumnName => new();
+    public Dictionary<(Type, string), string> ColumnName => new();
 }

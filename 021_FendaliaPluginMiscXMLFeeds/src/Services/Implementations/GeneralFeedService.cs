@@ -17,7 +17,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Fendalia.Plugin.Misc.XMLFeeds.Models;
+using Fendalia.Plugin.Misc.XMLFeeds.Infrastructure.Settings;
+using Fendalia.Plugin.Misc.XMLFeeds.Presentation.Models;
+using Fendalia.Plugin.Misc.XMLFeeds.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using Nop.Core.Domain.Directory;
 using Nop.Services.Logging;
@@ -25,7 +27,7 @@ using Nop.Services.Orders;
 using Nop.Services.Stores;
 using IPriceCalculationService = Nop.Services.Catalog.IPriceCalculationService;
 
-namespace Fendalia.Plugin.Misc.XMLFeeds.Services;
+namespace Fendalia.Plugin.Misc.XMLFeeds.Services.Implementations;
 
 public class GeneralFeedService : IGeneralFeedService
 {
@@ -166,8 +168,8 @@ public class GeneralFeedService : IGeneralFeedService
 
     // ---------- PRODUCT ELEMENT ----------
 
-    private async Task<XElement> BuildProductElementAsync(ProductFeedItem p, Nop.Core.Domain.Stores.Store store,
-        Nop.Core.Domain.Customers.Customer customer, int languageId, decimal eurRate)
+    private async Task<XElement> BuildProductElementAsync(ProductFeedItem p, global::Nop.Core.Domain.Stores.Store store,
+        global::Nop.Core.Domain.Customers.Customer customer, int languageId, decimal eurRate)
     {
         var product = await _productService.GetProductByIdAsync(p.Id);
 
@@ -231,8 +233,8 @@ public class GeneralFeedService : IGeneralFeedService
 
     private async Task<(decimal priceVat, decimal priceEur)> GetProductPriceAsync(
         Product p,
-        Nop.Core.Domain.Customers.Customer c,
-        Nop.Core.Domain.Stores.Store store)
+        global::Nop.Core.Domain.Customers.Customer c,
+        global::Nop.Core.Domain.Stores.Store store)
     {
         await _logger.InformationAsync(
             $"[FEED][PRICE] START productId={p.Id}, storeId={store.Id}, storeUrl={store.Url}");

@@ -1,13 +1,15 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Fendalia.Plugin.Misc.XMLFeeds.Models;
+using Fendalia.Plugin.Misc.XMLFeeds.Infrastructure.Settings;
+using Fendalia.Plugin.Misc.XMLFeeds.Presentation.Models;
+using Fendalia.Plugin.Misc.XMLFeeds.Services.Interfaces;
 using Nop.Core;
 using Nop.Core.Domain.Stores;
 using Nop.Services.Configuration;
 using Nop.Services.Stores;
 
-namespace Fendalia.Plugin.Misc.XMLFeeds.Services;
+namespace Fendalia.Plugin.Misc.XMLFeeds.Services.Implementations;
 
 public class GeneralFeedRoutingService : IGeneralFeedRoutingService
 {
