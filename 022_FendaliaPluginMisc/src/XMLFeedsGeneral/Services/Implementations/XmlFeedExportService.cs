@@ -160,17 +160,17 @@ public class XmlFeedExportService : IXmlFeedExportService
             transform.Load(xsltReader);
 
             using var sourceReader = XmlReader.Create(new StringReader(sourceXml));
-            using var stringWriter = new StringWriter();
+            using var stream = new MemoryStream();
             // The stylesheet's own output settings (method, indent, encoding) shape the result
             // string.
-            using var writer = XmlWriter.Create(stringWriter, transform.OutputSettings);
+            using var writer = XmlWriter.Create(stream, transform.OutputSettings);
 
             transform.Transform(sourceReader, writer);
 
             // The string comes back only after the using declarations above dispose at the end of
-            // this block. At that point the XmlWriter has already been flushed into stringWriter
-            // by the completed Transform.
-            return stringWriter.ToString();
+            // this block. At that point the XmlWriter has already been flushed into the stream
+            // by the completed Transform; it is read in the encoding its declaration names.
+            return transform.OutputSettings!.Encoding.GetString(stream.ToArray());
         }
     }
 }
