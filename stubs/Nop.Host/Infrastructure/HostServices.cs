@@ -79,6 +79,8 @@ public static class HostServices
         services.AddScoped<IProductAttributeParser, ProductAttributeParser>();
         services.AddScoped<IProductAttributeService, ProductAttributeService>();
         services.AddScoped<IProductTagService, ProductTagService>();
+        services.AddScoped<IManufacturerService, ManufacturerService>();
+        services.AddScoped<Nop.Services.ExportImport.IExportManager, Nop.Services.ExportImport.ExportManager>();
         services.AddScoped<IProductAttributeFormatter, ProductAttributeFormatter>();
         services.AddScoped<ISearchPluginManager, SearchPluginManager>();
         services.AddSingleton<IStaticCacheManager, MemoryCacheManager>();

@@ -89,8 +89,11 @@ namespace Nop.Core.Infrastructure
 
         private sealed class NopEngine(IServiceProvider services) : IEngine
         {
+            // Outside a request (at start, in a task) the engine's own long-lived scope serves.
+            private readonly Lazy<IServiceScope> _engineScope = new(services.CreateScope);
+
             private IServiceProvider Provider(IServiceScope? scope) =>
-                scope?.ServiceProvider ?? new Microsoft.AspNetCore.Http.HttpContextAccessor().HttpContext?.RequestServices ?? services;
+                scope?.ServiceProvider ?? new Microsoft.AspNetCore.Http.HttpContextAccessor().HttpContext?.RequestServices ?? _engineScope.Value.ServiceProvider;
 
             public T Resolve<T>(IServiceScope? scope = null) where T : class => (T)Resolve(typeof(T), scope);
 

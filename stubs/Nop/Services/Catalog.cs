@@ -247,10 +247,25 @@ public partial class CategoryService : ICategoryService
 public interface IPriceCalculationService
 {
     Task<decimal> RoundPriceAsync(decimal value, Nop.Core.Domain.Directory.Currency? currency = null);
+    Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
+        Product product, Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Stores.Store store, decimal additionalCharge = 0,
+        bool includeDiscounts = true, int quantity = 1);
 }
 
 public partial class PriceCalculationService : IPriceCalculationService
 {
+    /// <summary>
+    /// The product's price in the primary currency, with the additional charge; the host stand-in
+    /// has no discounts.
+    /// </summary>
+    public virtual Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
+        Product product, Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Stores.Store store, decimal additionalCharge = 0,
+        bool includeDiscounts = true, int quantity = 1)
+    {
+        var price = product.Price + additionalCharge;
+        return Task.FromResult((price, price, 0m, new List<Nop.Core.Domain.Discounts.Discount>()));
+    }
+
     public virtual Task<decimal> RoundPriceAsync(decimal value, Nop.Core.Domain.Directory.Currency? currency = null) =>
         Task.FromResult(Math.Round(value, 2, MidpointRounding.AwayFromZero));
 }
@@ -295,4 +310,31 @@ public interface IProductAttributeFormatter
 
 public partial class ProductAttributeFormatter : IProductAttributeFormatter
 {
+}
+
+public interface IManufacturerService
+{
+    Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId);
+    Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
+}
+
+public partial class ManufacturerService : IManufacturerService
+{
+    private readonly IRepository<Manufacturer> _manufacturerRepository;
+    private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+
+    public ManufacturerService(IRepository<Manufacturer> manufacturerRepository, IRepository<ProductManufacturer> productManufacturerRepository)
+    {
+        _manufacturerRepository = manufacturerRepository;
+        _productManufacturerRepository = productManufacturerRepository;
+    }
+
+    public virtual Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => _manufacturerRepository.GetByIdAsync(manufacturerId);
+
+    public virtual Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false)
+    {
+        var shown = _manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).Select(m => m.Id).ToList();
+        return _productManufacturerRepository.GetAllAsync(query => query.Where(pm => pm.ProductId == productId && shown.Contains(pm.ManufacturerId))
+            .OrderBy(pm => pm.DisplayOrder).ThenBy(pm => pm.Id));
+    }
 }

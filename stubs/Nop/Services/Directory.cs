@@ -60,6 +60,9 @@ public partial class CountryService : ICountryService
 public interface ICurrencyService
 {
     Task<Currency> GetCurrencyByCodeAsync(string currencyCode);
+    Task<Currency> GetCurrencyByIdAsync(int currencyId);
+    Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0);
+    Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrencyCode);
     Task<decimal> ConvertCurrencyAsync(decimal amount, Currency sourceCurrencyCode, Currency targetCurrencyCode);
     decimal ConvertCurrency(decimal amount, decimal exchangeRate);
 }
@@ -67,10 +70,23 @@ public interface ICurrencyService
 public partial class CurrencyService : ICurrencyService
 {
     private readonly IRepository<Currency> _currencyRepository;
+    private readonly CurrencySettings _currencySettings;
 
-    public CurrencyService(IRepository<Currency> currencyRepository)
+    public CurrencyService(IRepository<Currency> currencyRepository, CurrencySettings currencySettings)
     {
         _currencyRepository = currencyRepository;
+        _currencySettings = currencySettings;
+    }
+
+    public virtual Task<Currency> GetCurrencyByIdAsync(int currencyId) => _currencyRepository.GetByIdAsync(currencyId);
+
+    public virtual Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0) =>
+        _currencyRepository.GetAllAsync(query => query.Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id));
+
+    public virtual async Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrencyCode)
+    {
+        var primary = await GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
+        return primary == null ? amount : await ConvertCurrencyAsync(amount, primary, targetCurrencyCode);
     }
 
     public virtual Task<Currency> GetCurrencyByCodeAsync(string currencyCode) =>

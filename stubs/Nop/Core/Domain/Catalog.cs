@@ -15,6 +15,7 @@ public partial class Product : BaseEntity, Nop.Core.Domain.Seo.ISlugSupported, N
     public string Sku { get; set; }
     public string Gtin { get; set; }
     public decimal Price { get; set; }
+    public int DeliveryDateId { get; set; }
     public decimal Weight { get; set; }
     public decimal Length { get; set; }
     public decimal Width { get; set; }
@@ -61,7 +62,7 @@ public partial class CatalogSettings : ISettings
 // Entities the host's product service works with; the parts name them in its constructor.
 public partial class CrossSellProduct : BaseEntity { public int ProductId1 { get; set; } public int ProductId2 { get; set; } }
 public partial class RelatedProduct : BaseEntity { public int ProductId1 { get; set; } public int ProductId2 { get; set; } }
-public partial class Manufacturer : BaseEntity { public string Name { get; set; } public bool Published { get; set; } public bool Deleted { get; set; } }
+public partial class Manufacturer : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity { public string Name { get; set; } public bool Published { get; set; } public bool Deleted { get; set; } public int DisplayOrder { get; set; } }
 public partial class ProductManufacturer : BaseEntity { public int ProductId { get; set; } public int ManufacturerId { get; set; } public int DisplayOrder { get; set; } }
 public partial class ProductAttributeMapping : BaseEntity { public int ProductId { get; set; } public int ProductAttributeId { get; set; } public int AttributeControlTypeId { get; set; } public int DisplayOrder { get; set; } }
 public partial class ProductAttributeCombination : BaseEntity { public int ProductId { get; set; } public string AttributesXml { get; set; } public string Sku { get; set; } }

@@ -6,3 +6,8 @@ public partial class DiscountProductMapping : BaseEntity
     public int DiscountId { get; set; }
     public int EntityId { get; set; }
 }
+
+public partial class Discount : BaseEntity
+{
+    public string Name { get; set; }
+}

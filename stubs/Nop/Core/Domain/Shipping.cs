@@ -59,7 +59,7 @@ public partial class Shipment : BaseEntity
     public DateTime CreatedOnUtc { get; set; }
 }
 
-public partial class DeliveryDate : BaseEntity
+public partial class DeliveryDate : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
 {
     public string Name { get; set; }
     public int DisplayOrder { get; set; }
