@@ -12,7 +12,7 @@ public class HeurekaXMLFeedDefaults
     /// The scheduled task is looked up by this exact type string, so it must match the task class's
     /// full name or a new task is inserted.
     /// </summary>
-    public static string HeurekaXMLFeedServiceType => "Fendalia.Plugin.Misc.HeurekaXMLFeed.Services.HeurekaScheduledTask";
+    public static string HeurekaXMLFeedServiceType => "Fendalia.Plugin.Misc.HeurekaXMLFeed.Infrastructure.Tasks.HeurekaScheduledTask";
     public static string HeurekaXMLFeedServiceName => "Heureka - generate feed periodically";
     /// <summary>
     /// Generic attribute keys double as form field names in the admin product and category widgets;

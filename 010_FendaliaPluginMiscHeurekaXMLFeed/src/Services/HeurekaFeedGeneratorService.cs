@@ -35,7 +35,7 @@ public class HeurekaFeedGeneratorService : IHeurekaFeedGeneratorService
     private readonly ILocalizationService _localizationService;
     private readonly ILanguageService _languageService;
     private readonly ICurrencyService _currencyService;
-    private readonly Nop.Core.Domain.Directory.CurrencySettings _currencySettings;
+    private readonly global::Nop.Core.Domain.Directory.CurrencySettings _currencySettings;
     private readonly IWebHelper _webHelper;
     private readonly IStoreService _storeService;
     private readonly IRepository<DeliveryDate> _deliveryDateRepository;
@@ -54,7 +54,7 @@ public class HeurekaFeedGeneratorService : IHeurekaFeedGeneratorService
         ILocalizationService localizationService,
         ILanguageService languageService,
         ICurrencyService currencyService,
-        Nop.Core.Domain.Directory.CurrencySettings currencySettings,
+        global::Nop.Core.Domain.Directory.CurrencySettings currencySettings,
         IWebHelper webHelper,
         IStoreService storeService,
         IRepository<DeliveryDate> deliveryDateRepository)
@@ -253,7 +253,7 @@ public class HeurekaFeedGeneratorService : IHeurekaFeedGeneratorService
             new XAttribute(XNamespace.Xmlns + "xsd", xsd));
     }
 
-    private async Task<XElement> CreateShopItemAsync(Product product, Nop.Core.Domain.Customers.Customer customer, Store store,
+    private async Task<XElement> CreateShopItemAsync(Product product, global::Nop.Core.Domain.Customers.Customer customer, Store store,
         HeurekaXMLFeedSettings settings, int languageId, (string Code, decimal Rate) currency)
     {
         // Final price for quantity 1 with extra charges included; the result is in the primary
@@ -271,8 +271,8 @@ public class HeurekaFeedGeneratorService : IHeurekaFeedGeneratorService
         var pictures = await _pictureService.GetPicturesByProductIdAsync(product.Id);
         // Main and alternative images come from the first two product pictures in the order
         // returned; an empty alternative is omitted below.
-        var mainImage = (await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault())).Url ?? "";
-        var altImage = (await _pictureService.GetPictureUrlAsync(pictures.Skip(1).FirstOrDefault())).Url ?? "";
+        var mainImage = (await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault(), showDefaultPicture: false)).Url ?? "";
+        var altImage = (await _pictureService.GetPictureUrlAsync(pictures.Skip(1).FirstOrDefault(), showDefaultPicture: false)).Url ?? "";
         var manufacturerName = await ResolveManufacturerAsync(product, languageId);
         var category = await GetCategoryTextAsync(product, settings);
 

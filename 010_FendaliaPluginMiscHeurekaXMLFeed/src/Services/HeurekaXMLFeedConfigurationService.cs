@@ -119,7 +119,8 @@ public class HeurekaXMLFeedConfigurationService : IHeurekaXMLFeedConfigurationSe
             HeurekaPublicKey = settings.HeurekaPublicKey,
             HeurekaConversionScriptProductDetail = settings.HeurekaConversionScriptProductDetail,
             HeurekaConversionScriptOrderCompleted = settings.HeurekaConversionScriptOrderCompleted,
-            FeedUrl = HeurekaXMLFeedDefaults.PluginPath + "heureka-feed.xml"
+            FeedUrl = HeurekaXMLFeedDefaults.PluginPath + "heureka-feed.xml",
+            AvailableProductNameSources = await GetProductNameSourcesAsync()
         };
 
         // Prepare selectlist items
@@ -177,6 +178,26 @@ public class HeurekaXMLFeedConfigurationService : IHeurekaXMLFeedConfigurationSe
         };
 
         return model;
+    }
+
+    private async Task<IList<SelectListItem>> GetProductNameSourcesAsync()
+    {
+        // The product name entry is always first, so the list is never empty even with no
+        // specification attributes.
+        var list = new List<SelectListItem>
+        {
+            new SelectListItem { Text = "Produkt: Název produktu", Value = "product_name" }
+        };
+
+        // Each value is "spec_attr_" followed by the attribute id, e.g. id 12 gives
+        // "spec_attr_12"; these strings are what gets joined into DefaultProductNameSource.
+        var attrs = await _specificationAttributeService.GetSpecificationAttributesAsync(0, int.MaxValue);
+        list.AddRange(attrs.Select(a => new SelectListItem {
+            Text = "Specifikační atribut: " + a.Name,
+            Value = $"spec_attr_{a.Id}"
+        }));
+
+        return list;
     }
 
     /// <summary>
@@ -241,8 +262,7 @@ public class HeurekaXMLFeedConfigurationService : IHeurekaXMLFeedConfigurationSe
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.ImageSize, model.ImageSize_OverrideForStore, storeScope, false);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.GenerateIntervalMinutes, model.GenerateIntervalMinutes_OverrideForStore, storeScope, false);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.MaxCpc, model.MaxCpc_OverrideForStore, storeScope, false);
-        // DefaultProductNameSource is assigned above but has no per-store save call here, so its
-        // value is not written for the chosen scope by this method.
+        await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.DefaultProductNameSource, model.DefaultProductNameSource_OverrideForStore, storeScope, false);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.DefaultCategoryName, model.DefaultCategoryName_OverrideForStore, storeScope, false);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.ConsentPopupText, model.ConsentPopupText_OverrideForStore, storeScope, false);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.ConsentCheckboxLabel, model.ConsentCheckboxLabel_OverrideForStore, storeScope, false);

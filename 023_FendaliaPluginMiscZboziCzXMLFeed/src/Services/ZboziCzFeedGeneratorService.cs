@@ -186,9 +186,9 @@ public class ZboziCzFeedGeneratorService : IZboziCzFeedGeneratorService
             var pictures = await _pictureService.GetPicturesByProductIdAsync(product.Id);
             // When a product has no pictures the null picture yields an empty URL, so IMGURL is
             // still written but empty.
-            var imgUrl = (await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault())).Url ?? "";
+            var imgUrl = (await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault(), showDefaultPicture: false)).Url ?? "";
             // Only the second picture is used as the alternative; further pictures are not listed.
-            var imgAltUrl = (await _pictureService.GetPictureUrlAsync(pictures.Skip(1).FirstOrDefault())).Url ?? "";
+            var imgAltUrl = (await _pictureService.GetPictureUrlAsync(pictures.Skip(1).FirstOrDefault(), showDefaultPicture: false)).Url ?? "";
 
             // --- Manufacturer -----------------------------------------------
             var manufacturerName = "";

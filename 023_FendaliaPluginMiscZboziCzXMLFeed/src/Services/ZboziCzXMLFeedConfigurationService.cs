@@ -32,7 +32,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Services
         private readonly IShippingModelFactory _shippingModelFactory;
         private readonly IZboziCzCategoryService _zboziCzCategoryService;
         private readonly ISpecificationAttributeService _specificationAttributeService;
-        private readonly Nop.Core.IWebHelper _webHelper;
+        private readonly global::Nop.Core.IWebHelper _webHelper;
         private readonly IStoreService _storeService;
 
         #endregion
@@ -46,7 +46,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Services
             IShippingModelFactory shippingModelFactory,
             IZboziCzCategoryService zboziCzCategoryService,
             ISpecificationAttributeService specificationAttributeService,
-            Nop.Core.IWebHelper webHelper,
+            global::Nop.Core.IWebHelper webHelper,
             IStoreService storeService)
         {
             _settingService = settingService;

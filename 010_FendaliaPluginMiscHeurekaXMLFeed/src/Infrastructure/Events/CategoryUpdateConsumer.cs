@@ -10,7 +10,7 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Infrastructure.Events;
 /// <summary>
 /// Saves the Heureka fields posted with the admin category form when a category is updated.
 /// </summary>
-public class CategoryUpdateConsumer : IConsumer<Nop.Core.Events.EntityUpdatedEvent<Category>>
+public class CategoryUpdateConsumer : IConsumer<global::Nop.Core.Events.EntityUpdatedEvent<Category>>
 {
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly IGenericAttributeService _genericAttributeService;
@@ -23,7 +23,7 @@ public class CategoryUpdateConsumer : IConsumer<Nop.Core.Events.EntityUpdatedEve
         _genericAttributeService = genericAttributeService;
     }
     
-    public async Task HandleEventAsync(Nop.Core.Events.EntityUpdatedEvent<Category> eventMessage)
+    public async Task HandleEventAsync(global::Nop.Core.Events.EntityUpdatedEvent<Category> eventMessage)
     {
         Category category = eventMessage.Entity;
         

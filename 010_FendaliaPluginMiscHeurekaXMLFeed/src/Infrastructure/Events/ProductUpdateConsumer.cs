@@ -10,7 +10,7 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Infrastructure.Events;
 /// <summary>
 /// Saves the Heureka fields posted with the admin product form when a product is updated.
 /// </summary>
-public class ProductUpdateConsumer : IConsumer<Nop.Core.Events.EntityUpdatedEvent<Product>>
+public class ProductUpdateConsumer : IConsumer<global::Nop.Core.Events.EntityUpdatedEvent<Product>>
 {
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly IGenericAttributeService _genericAttributeService;
@@ -23,7 +23,7 @@ public class ProductUpdateConsumer : IConsumer<Nop.Core.Events.EntityUpdatedEven
         _genericAttributeService = genericAttributeService;
     }
     
-    public async Task HandleEventAsync(Nop.Core.Events.EntityUpdatedEvent<Product> eventMessage)
+    public async Task HandleEventAsync(global::Nop.Core.Events.EntityUpdatedEvent<Product> eventMessage)
     {
         Product product = eventMessage.Entity;
         

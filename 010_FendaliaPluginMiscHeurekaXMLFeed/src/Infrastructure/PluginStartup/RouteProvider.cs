@@ -14,8 +14,8 @@ public class RouteProvider : IRouteProvider
     {
         // Services are resolved from the engine because route providers are built before request
         // scopes exist; .Result blocks startup until the settings load.
-        IStoreContext storeContext = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IStoreContext>();
-        ISettingService settingService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<ISettingService>();
+        IStoreContext storeContext = global::Nop.Core.Infrastructure.EngineContext.Current.Resolve<IStoreContext>();
+        ISettingService settingService = global::Nop.Core.Infrastructure.EngineContext.Current.Resolve<ISettingService>();
         var storeId = storeContext.GetActiveStoreScopeConfigurationAsync().Result;
         // Falls back to defaults when no settings are stored for the active store scope.
         var settings = settingService.LoadSettingAsync<HeurekaXMLFeedSettings>(storeId).Result ?? new HeurekaXMLFeedSettings();

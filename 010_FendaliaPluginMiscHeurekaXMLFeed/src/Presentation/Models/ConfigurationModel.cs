@@ -17,7 +17,7 @@ public record ConfigurationModel : BaseNopModel
     /// </summary>
     public int ActiveStoreScopeConfiguration { get; set; }
 
-    [NopResourceDisplayName("Plugins.Misc.ZboziCzXMLFeed.Fields.FeedAddress")]
+    [NopResourceDisplayName("Plugins.Misc.HeurekaXMLFeed.Fields.FeedAddress")]
     public string FeedAddress { get; set; }
     /// <summary>
     /// Has no display name and no store override flag, so it is shown on the form but is not a

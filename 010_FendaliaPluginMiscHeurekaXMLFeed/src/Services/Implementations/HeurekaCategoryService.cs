@@ -8,10 +8,16 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Services.Implementations;
 public class HeurekaCategoryService : IHeurekaCategoryService
 {
     private string FeedUrl = HeurekaXMLFeedDefaults.HeurekaCategoryFeedUrl;
+    private readonly IHttpClientFactory _httpClientFactory;
+
+    public HeurekaCategoryService(IHttpClientFactory httpClientFactory)
+    {
+        _httpClientFactory = httpClientFactory;
+    }
 
     public async Task<IList<SelectListItem>> GetAllCategoriesAsync()
     {
-        using var httpClient = new HttpClient();
+        var httpClient = _httpClientFactory.CreateClient();
         var response = await httpClient.GetStringAsync(FeedUrl);
         var doc = XDocument.Parse(response);
 

@@ -15,7 +15,7 @@ public class RouteProvider : IRouteProvider
     /// </summary>
     public void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder)
     {
-        var storeContext = EngineContext.Current.Resolve<Nop.Core.IStoreContext>();
+        var storeContext = EngineContext.Current.Resolve<global::Nop.Core.IStoreContext>();
         var settingService = EngineContext.Current.Resolve<ISettingService>();
         
         int storeScope = storeContext.GetActiveStoreScopeConfigurationAsync().Result;

@@ -54,7 +54,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Presentation.ViewComponents
 
 			var model = new ZboziCzConversionModel
 			{
-				OrderId = order.CustomOrderNumber,
+				OrderId = order.Id.ToString(),
 				Total = order.OrderTotal,
 				PaymentStatus = order.PaymentStatus.ToString(),
                 ZboziId = settings.EstablishmentID,

@@ -11,6 +11,12 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Services.Implementations
     public class ZboziCzCategoryService : IZboziCzCategoryService
     {
         private string FeedUrl = ZboziCzXMLFeedDefaults.ZboziCzCategoryFeedUrl;
+        private readonly IHttpClientFactory _httpClientFactory;
+
+        public ZboziCzCategoryService(IHttpClientFactory httpClientFactory)
+        {
+            _httpClientFactory = httpClientFactory;
+        }
 
         /// <summary>
         /// Fetches the whole category feed on every call and flattens it into a list; nothing is
@@ -18,7 +24,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Services.Implementations
         /// </summary>
         public async Task<IList<SelectListItem>> GetAllCategoriesAsync()
         {
-            using var httpClient = new HttpClient();
+            var httpClient = _httpClientFactory.CreateClient();
             var json = await httpClient.GetStringAsync(FeedUrl);
 
             var options = new JsonSerializerOptions

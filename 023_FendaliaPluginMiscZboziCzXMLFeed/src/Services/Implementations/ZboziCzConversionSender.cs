@@ -87,7 +87,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Services.Implementations
                 {
                     key = afsKey,
                     testing = enableTesting,
-                    itemId = orderId,
+                    orderId = orderId,
                     email = email,
                     cart = cart
                 };

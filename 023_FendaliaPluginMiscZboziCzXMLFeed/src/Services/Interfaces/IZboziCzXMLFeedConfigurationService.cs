@@ -2,7 +2,7 @@ using Fendalia.Plugin.Misc.ZboziCzXMLFeed.Presentation.Models;
 
 namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed.Services.Interfaces;
 
-using Nop.Web.Areas.Admin.Models.Shipping;
+using global::Nop.Web.Areas.Admin.Models.Shipping;
 
 /// <summary>
 /// Backs the admin configuration page: it builds the model and supporting lists, and saves posted
