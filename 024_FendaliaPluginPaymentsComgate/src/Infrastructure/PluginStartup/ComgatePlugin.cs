@@ -1,6 +1,5 @@
 using Fendalia.Nop.Utils;
 using Fendalia.Plugin.Payments.Comgate.Infrastructure.Settings;
-using Fendalia.Plugin.Payments.Comgate.Presentation.Controllers.Admin;
 using Fendalia.Plugin.Payments.Comgate.Presentation.Models;
 using Fendalia.Plugin.Payments.Comgate.Presentation.ViewComponents;
 using Microsoft.AspNetCore.Http;
@@ -30,7 +29,6 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
     private readonly ILocalizationService _localizationService;
     private readonly IWebHelper _webHelper;
     private readonly IScheduleTaskService _myPluginTask;
-    private readonly ComgateController _comgateController;
     private readonly IStoreContext _storeContext;
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly IOrderService _orderService;
@@ -47,7 +45,7 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
 
     public ComgatePlugin(ISettingService settingService, ILocalizationService localizationService,
         IWebHelper webHelper, IScheduleTaskService myPluginTask,
-        ComgateController comgateController, IStoreContext storeContext, IHttpContextAccessor httpContextAccessor,
+        IStoreContext storeContext, IHttpContextAccessor httpContextAccessor,
         IOrderService orderService, IWorkContext workContext,
         IOrderTotalCalculationService orderTotalCalculationService, IShoppingCartService shoppingCartService,
         IOrderProcessingService orderProcessingService, ComgateSettings comgateSettings, ILogger logger, ILanguageService languageService)
@@ -56,7 +54,6 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
         _localizationService = localizationService;
         _webHelper = webHelper;
         _myPluginTask = myPluginTask;
-        _comgateController = comgateController;
         _storeContext = storeContext;
         _httpContextAccessor = httpContextAccessor;
         _orderService = orderService;
@@ -255,11 +252,11 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
             var data = new
             {
                 merchant = merchantID,
-                test = "1",
+                test = isTest ? "1" : "0",
                 price = priceString,
                 curr = currencyCode,
                 refId = refID,
-                country = refId,
+                payerId = refId,
                 method = "ALL",
                 email = email,
                 prepareOnly = "1",

@@ -22,14 +22,14 @@ public class ComgateStartup : INopStartup
     /// </summary>
     public void Configure(IApplicationBuilder application)
     {
-        // The action defaults to HandlePayment, so plugins/comgate/payment with no action segment
-        // goes to that action on PaymentController.
+        // The action defaults to HandlePayment on HandlerController; being attribute-routed, that
+        // controller answers at /Handler only.
         application.UseEndpoints(endpoints =>
         {
             endpoints.MapControllerRoute(
                 name: "plugin-payment",
                 pattern: "plugins/comgate/payment/{action=HandlePayment}",
-                defaults: new { controller = "Payment" });
+                defaults: new { controller = "Handler" });
         });
         // This adds a conventional default route on top of the routes nopCommerce registers
         // itself.

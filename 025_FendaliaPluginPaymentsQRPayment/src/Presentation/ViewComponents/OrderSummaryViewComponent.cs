@@ -61,9 +61,9 @@ namespace Fendalia.Plugin.Payments.QRPayment.Presentation.ViewComponents
         /// <returns>View component result</returns>
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone, CheckoutCompletedModel additionalData)
         {
-            // The order id doubles as the variable symbol, so the customer's transfer can be
-            // matched to this order only while these stay the same value.
-            string vsString = additionalData.OrderId.ToString();
+            // The custom order number is the variable symbol, as on the order details page and in
+            // the e-mail, so the customer's transfer can be matched to this order.
+            string vsString = additionalData.CustomOrderNumber;
 
             // Získání informací o objednávce z modelu
             var orderId = additionalData.OrderId;

@@ -35,9 +35,9 @@ public class HandlerController : ControllerBase
     {
         if (data != null)
         {
-            // Label carries the order id; a missing or non-numeric label throws here rather than
-            // returning BadRequest.
-            int orderId = int.Parse(data.label);
+            // RefId carries the order id, as the create call sends it; a missing or non-numeric
+            // refId throws here rather than returning BadRequest.
+            int orderId = int.Parse(data.refId);
             var order = await _orderService.GetOrderByIdAsync(orderId);
 
             // The secret is checked against the order's own store settings, so a secret from
@@ -56,11 +56,11 @@ public class HandlerController : ControllerBase
             else if (data.status == "CANCELLED")
             {
                 // Update the order status to canceled in nop-commerce
-                order.OrderStatus = Nop.Core.Domain.Orders.OrderStatus.Cancelled;
+                order.OrderStatus = global::Nop.Core.Domain.Orders.OrderStatus.Cancelled;
                 // Cancellation is written directly to the order instead of going through order
                 // processing, so no cancel-side events or restocking from that service run here.
-                order.PaymentStatus = Nop.Core.Domain.Payments.PaymentStatus.Voided;
-                order.ShippingStatus = Nop.Core.Domain.Shipping.ShippingStatus.ShippingNotRequired;
+                order.PaymentStatus = global::Nop.Core.Domain.Payments.PaymentStatus.Voided;
+                order.ShippingStatus = global::Nop.Core.Domain.Shipping.ShippingStatus.ShippingNotRequired;
 
                 await _orderService.UpdateOrderAsync(order);
             }
