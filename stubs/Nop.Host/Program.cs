@@ -66,13 +66,14 @@ app.Use(async (context, next) =>
         CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(language.LanguageCulture);
     await next();
 });
+// The admin area's route comes first, so a part that maps its own catch-all route leaves admin links intact.
+app.MapControllerRoute("areas", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
 foreach (var startup in startups)
     startup.Configure(app);
 
 foreach (var routeProvider in parts.TypesOf().Where(t => typeof(IRouteProvider).IsAssignableFrom(t))
              .Select(t => (IRouteProvider)Activator.CreateInstance(t)!).OrderByDescending(r => r.Priority))
     routeProvider.RegisterRoutes(app);
-app.MapControllerRoute("areas", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
 // A product (or other entity) page is found by its search-engine-friendly name.
 app.MapControllerRoute("slug", "{SeName}", new { controller = "Catalog", action = "Slug" });

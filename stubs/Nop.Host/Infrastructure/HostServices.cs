@@ -11,6 +11,7 @@ using Nop.Core.Caching;
 using Nop.Services.Shipping.Date;
 using Nop.Services.Vendors;
 using Nop.Core.Configuration;
+using Nop.Core.Events;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Services.Catalog;
@@ -80,6 +81,8 @@ public static class HostServices
         services.AddScoped<IProductAttributeService, ProductAttributeService>();
         services.AddScoped<IProductTagService, ProductTagService>();
         services.AddScoped<IManufacturerService, ManufacturerService>();
+        services.AddScoped<ISpecificationAttributeService, SpecificationAttributeService>();
+        services.AddScoped<Nop.Web.Areas.Admin.Factories.IShippingModelFactory, Nop.Web.Areas.Admin.Factories.ShippingModelFactory>();
         services.AddScoped<Nop.Services.ExportImport.IExportManager, Nop.Services.ExportImport.ExportManager>();
         services.AddScoped<IProductAttributeFormatter, ProductAttributeFormatter>();
         services.AddScoped<ISearchPluginManager, SearchPluginManager>();
@@ -100,6 +103,14 @@ public static class HostServices
         services.AddScoped<ICheckoutModelFactory, CheckoutModelFactory>();
         services.AddScoped<IEmailAccountService, EmailAccountService>();
         services.AddScoped<IWorkflowMessageService, WorkflowMessageService>();
+        services.AddScoped<IMessageTokenProvider, MessageTokenProvider>();
+        services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
+        services.AddScoped(typeof(Nop.Services.Attributes.IAttributeFormatter<,>), typeof(Nop.Services.Attributes.AttributeFormatter<,>));
+        services.AddScoped<Nop.Services.Blogs.IBlogService, Nop.Services.Blogs.BlogService>();
+        services.AddScoped<Nop.Services.News.INewsService, Nop.Services.News.NewsService>();
+        services.AddScoped<Nop.Services.Helpers.IDateTimeHelper, Nop.Services.Helpers.DateTimeHelper>();
+        services.AddScoped<Nop.Services.Html.IHtmlFormatter, Nop.Services.Html.HtmlFormatter>();
+        services.AddScoped<IGiftCardService, GiftCardService>();
         services.AddScoped<Nop.Services.Logging.ILogger, DefaultLogger>();
     }
 

@@ -43,6 +43,7 @@ public class PagedList<T> : List<T>, IPagedList<T>
 public interface IWebHelper
 {
     string GetStoreLocation(bool? useSsl = null);
+    string GetThisPageUrl(bool includeQueryString, bool? useSsl = null, bool lowercaseUrl = false);
 }
 
 public interface IStoreContext
@@ -77,6 +78,15 @@ public class WebHelper : IWebHelper
             return "/";
         var scheme = useSsl == true ? "https" : request.Scheme;
         return $"{scheme}://{request.Host}{request.PathBase}/";
+    }
+
+    public virtual string GetThisPageUrl(bool includeQueryString, bool? useSsl = null, bool lowercaseUrl = false)
+    {
+        var request = _httpContextAccessor.HttpContext?.Request;
+        if (request == null)
+            return string.Empty;
+        var url = GetStoreLocation(useSsl).TrimEnd('/') + request.Path + (includeQueryString ? request.QueryString.Value : string.Empty);
+        return lowercaseUrl ? url.ToLowerInvariant() : url;
     }
 }
 

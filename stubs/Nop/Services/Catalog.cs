@@ -312,6 +312,24 @@ public partial class ProductAttributeFormatter : IProductAttributeFormatter
 {
 }
 
+public interface ISpecificationAttributeService
+{
+    Task<IPagedList<SpecificationAttribute>> GetSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue);
+}
+
+public partial class SpecificationAttributeService : ISpecificationAttributeService
+{
+    private readonly IRepository<SpecificationAttribute> _specificationAttributeRepository;
+
+    public SpecificationAttributeService(IRepository<SpecificationAttribute> specificationAttributeRepository)
+    {
+        _specificationAttributeRepository = specificationAttributeRepository;
+    }
+
+    public virtual Task<IPagedList<SpecificationAttribute>> GetSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue) =>
+        _specificationAttributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToPagedListAsync(pageIndex, pageSize);
+}
+
 public interface IManufacturerService
 {
     Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId);

@@ -2,6 +2,7 @@
 // its type, in the scope of the current request.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Nop.Core.Events;
 using Nop.Services.Plugins;
 
 namespace Nop.Services.Events;
@@ -9,11 +10,6 @@ namespace Nop.Services.Events;
 public interface IConsumer<T>
 {
     Task HandleEventAsync(T eventMessage);
-}
-
-public interface IEventPublisher
-{
-    Task PublishAsync<TEvent>(TEvent @event);
 }
 
 public class EventPublisher : IEventPublisher

@@ -20,6 +20,10 @@ public interface ILocalizationService
     Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null);
     Task<TPropType> GetLocalizedAsync<TEntity, TPropType>(TEntity entity, Expression<Func<TEntity, TPropType>> keySelector, int? languageId = null,
         bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where TEntity : BaseEntity, ILocalizedEntity;
+    Task<string> GetLocalizedSettingAsync<TSettings>(TSettings settings, Expression<Func<TSettings, string>> keySelector, int languageId, int storeId,
+        bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where TSettings : Nop.Core.Configuration.ISettings, new();
+    Task SaveLocalizedSettingAsync<TSettings>(TSettings settings, Expression<Func<TSettings, string>> keySelector, int languageId, string value)
+        where TSettings : Nop.Core.Configuration.ISettings, new();
 }
 
 public interface ILocalizedEntityService
@@ -88,10 +92,15 @@ public partial class LocalizationService : ILocalizationService
     private readonly IRepository<LocalizedProperty> _localizedPropertyRepository;
     private readonly ILanguageService _languageService;
     private readonly IWorkContext _workContext;
+    private readonly IRepository<Nop.Core.Domain.Configuration.Setting> _settingRepository;
+    private readonly ILocalizedEntityService _localizedEntityService;
 
     public LocalizationService(IRepository<LocaleStringResource> lsrRepository, IRepository<LocalizedProperty> localizedPropertyRepository,
-        ILanguageService languageService, IWorkContext workContext)
+        ILanguageService languageService, IWorkContext workContext, IRepository<Nop.Core.Domain.Configuration.Setting> settingRepository,
+        ILocalizedEntityService localizedEntityService)
     {
+        _settingRepository = settingRepository;
+        _localizedEntityService = localizedEntityService;
         _localizedPropertyRepository = localizedPropertyRepository;
         _lsrRepository = lsrRepository;
         _languageService = languageService;
@@ -153,6 +162,42 @@ public partial class LocalizationService : ILocalizationService
         if (!string.IsNullOrEmpty(text))
             return CommonHelper.To<TPropType>(text);
         return returnDefaultValue ? keySelector.Compile()(entity) : default!;
+    }
+
+    private Nop.Core.Domain.Configuration.Setting? FindSetting<TSettings>(Expression<Func<TSettings, string>> keySelector, int storeId)
+    {
+        var key = $"{typeof(TSettings).Name}.{((MemberExpression)keySelector.Body).Member.Name}";
+        return _settingRepository.Table.FirstOrDefault(s => s.StoreId == storeId && string.Equals(s.Name, key, StringComparison.InvariantCultureIgnoreCase));
+    }
+
+    /// <summary>
+    /// A setting's text in the language (kept against the setting row of the store), else its own value.
+    /// </summary>
+    public virtual async Task<string> GetLocalizedSettingAsync<TSettings>(TSettings settings, Expression<Func<TSettings, string>> keySelector, int languageId, int storeId,
+        bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where TSettings : Nop.Core.Configuration.ISettings, new()
+    {
+        var setting = FindSetting(keySelector, storeId);
+        if (setting != null)
+            return await GetLocalizedAsync(setting, x => x.Value, languageId, returnDefaultValue, ensureTwoPublishedLanguages);
+        return returnDefaultValue ? keySelector.Compile()(settings) : string.Empty;
+    }
+
+    /// <summary>
+    /// Saves a setting's text in the language, shared by all stores.
+    /// </summary>
+    public virtual async Task SaveLocalizedSettingAsync<TSettings>(TSettings settings, Expression<Func<TSettings, string>> keySelector, int languageId, string value)
+        where TSettings : Nop.Core.Configuration.ISettings, new()
+    {
+        var setting = FindSetting(keySelector, 0);
+        if (setting == null)
+        {
+            setting = new Nop.Core.Domain.Configuration.Setting
+            {
+                Name = $"{typeof(TSettings).Name}.{((MemberExpression)keySelector.Body).Member.Name}", Value = keySelector.Compile()(settings) ?? string.Empty
+            };
+            await _settingRepository.InsertAsync(setting);
+        }
+        await _localizedEntityService.SaveLocalizedValueAsync(setting, x => x.Value, value, languageId);
     }
 
     public virtual async Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null)

@@ -131,6 +131,8 @@ public interface IWorkflowMessageService
     Task<int> SendNotificationAsync(MessageTemplate messageTemplate, EmailAccount emailAccount, int languageId, IList<Token> tokens,
         string toEmailAddress, string toName, string? attachmentFilePath = null, string? attachmentFileName = null,
         string? replyToEmailAddress = null, string? replyToName = null, string? fromEmail = null, string? fromName = null, string? subject = null);
+    Task<IList<int>> SendOrderPlacedCustomerNotificationAsync(Nop.Core.Domain.Orders.Order order, int languageId,
+        string? attachmentFilePath = null, string? attachmentFileName = null);
 }
 
 /// <summary>
@@ -140,10 +142,40 @@ public interface IWorkflowMessageService
 public partial class WorkflowMessageService : IWorkflowMessageService
 {
     private readonly IRepository<QueuedEmail> _queuedEmailRepository;
+    private readonly IMessageTemplateService _messageTemplateService;
+    private readonly IEmailAccountService _emailAccountService;
+    private readonly IMessageTokenProvider _messageTokenProvider;
+    private readonly Nop.Services.Common.IAddressService _addressService;
 
-    public WorkflowMessageService(IRepository<QueuedEmail> queuedEmailRepository)
+    public WorkflowMessageService(IRepository<QueuedEmail> queuedEmailRepository, IMessageTemplateService messageTemplateService,
+        IEmailAccountService emailAccountService, IMessageTokenProvider messageTokenProvider, Nop.Services.Common.IAddressService addressService)
     {
         _queuedEmailRepository = queuedEmailRepository;
+        _messageTemplateService = messageTemplateService;
+        _emailAccountService = emailAccountService;
+        _messageTokenProvider = messageTokenProvider;
+        _addressService = addressService;
+    }
+
+    /// <summary>
+    /// Queues the active "OrderPlaced.CustomerNotification" template, filled with the order tokens,
+    /// to the order's billing e-mail.
+    /// </summary>
+    public virtual async Task<IList<int>> SendOrderPlacedCustomerNotificationAsync(Nop.Core.Domain.Orders.Order order, int languageId,
+        string? attachmentFilePath = null, string? attachmentFileName = null)
+    {
+        var ids = new List<int>();
+        var billingAddress = await _addressService.GetAddressByIdAsync(order.BillingAddressId);
+        foreach (var template in (await _messageTemplateService.GetMessageTemplatesByNameAsync("OrderPlaced.CustomerNotification", order.StoreId)).Where(t => t.IsActive))
+        {
+            var emailAccount = await _emailAccountService.GetEmailAccountByIdAsync(template.EmailAccountId)
+                ?? (await _emailAccountService.GetAllEmailAccountsAsync()).First();
+            var tokens = new List<Token>();
+            await _messageTokenProvider.AddOrderTokensAsync(tokens, order, languageId);
+            ids.Add(await SendNotificationAsync(template, emailAccount, languageId, tokens, billingAddress.Email,
+                $"{billingAddress.FirstName} {billingAddress.LastName}".Trim(), attachmentFilePath, attachmentFileName));
+        }
+        return ids;
     }
 
     protected virtual string Replace(string template, IEnumerable<Token> tokens, bool htmlEncode)

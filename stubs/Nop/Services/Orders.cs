@@ -156,16 +156,18 @@ public partial class OrderProcessingService : IOrderProcessingService
     private readonly Nop.Services.Common.IGenericAttributeService _genericAttributeService;
     private readonly Nop.Services.Payments.IPaymentPluginManager _paymentPluginManager;
     private readonly Nop.Services.Payments.IPaymentService _paymentService;
-    private readonly Nop.Services.Events.IEventPublisher _eventPublisher;
+    private readonly Nop.Core.Events.IEventPublisher _eventPublisher;
     private readonly IWorkContext _workContext;
+    private readonly Nop.Services.Messages.IWorkflowMessageService _workflowMessageService;
 
     public OrderProcessingService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository,
         IRepository<ShoppingCartItem> sciRepository, IRepository<Nop.Core.Domain.Catalog.Product> productRepository,
         IRepository<Nop.Core.Domain.Common.Address> addressRepository, IRepository<Nop.Core.Domain.Directory.Country> countryRepository,
         Nop.Services.Customers.ICustomerService customerService, Nop.Services.Common.IGenericAttributeService genericAttributeService,
         Nop.Services.Payments.IPaymentPluginManager paymentPluginManager, Nop.Services.Payments.IPaymentService paymentService,
-        Nop.Services.Events.IEventPublisher eventPublisher, IWorkContext workContext)
+        Nop.Core.Events.IEventPublisher eventPublisher, IWorkContext workContext, Nop.Services.Messages.IWorkflowMessageService workflowMessageService)
     {
+        _workflowMessageService = workflowMessageService;
         _orderRepository = orderRepository;
         _orderItemRepository = orderItemRepository;
         _sciRepository = sciRepository;
@@ -292,6 +294,7 @@ public partial class OrderProcessingService : IOrderProcessingService
         }
 
         await _eventPublisher.PublishAsync(new OrderPlacedEvent(order));
+        await _workflowMessageService.SendOrderPlacedCustomerNotificationAsync(order, order.CustomerLanguageId);
         result.PlacedOrder = order;
         return result;
     }

@@ -10,6 +10,21 @@ using Nop.Services.Plugins;
 
 namespace Nop.Services.Payments;
 
+public enum RecurringPaymentType
+{
+    NotSupported = 0,
+    Manual = 10,
+    Automatic = 20
+}
+
+public enum PaymentMethodType
+{
+    Unknown = 0,
+    Standard = 10,
+    Redirection = 15,
+    Button = 20
+}
+
 public partial class ProcessPaymentRequest
 {
     public int StoreId { get; set; }

@@ -7,6 +7,7 @@ namespace Nop.Services.Shipping.Date;
 public interface IDateRangeService
 {
     Task<DeliveryDate> GetDeliveryDateByIdAsync(int deliveryDateId);
+    Task<IList<DeliveryDate>> GetAllDeliveryDatesAsync();
 }
 
 public partial class DateRangeService : IDateRangeService
@@ -19,4 +20,7 @@ public partial class DateRangeService : IDateRangeService
     }
 
     public virtual Task<DeliveryDate> GetDeliveryDateByIdAsync(int deliveryDateId) => _deliveryDateRepository.GetByIdAsync(deliveryDateId);
+
+    public virtual async Task<IList<DeliveryDate>> GetAllDeliveryDatesAsync() =>
+        await _deliveryDateRepository.GetAllAsync(query => query.OrderBy(date => date.DisplayOrder).ThenBy(date => date.Id));
 }

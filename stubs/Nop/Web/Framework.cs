@@ -62,6 +62,8 @@ namespace Nop.Web.Framework.Models
         public int Page { get; set; } = 1;
         public int PageSize { get; set; } = 10;
         public int Draw { get; set; }
+
+        public void SetGridPageSize(int pageSize = 15) => PageSize = pageSize;
     }
 
     /// <summary>
@@ -159,6 +161,15 @@ namespace Nop.Web.Framework.Mvc.Routing
     {
         void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder);
         int Priority { get; }
+    }
+
+    /// <summary>
+    /// A route provider's base: the language part of public URLs, empty here since the stand-in
+    /// serves every language under the same URLs.
+    /// </summary>
+    public abstract partial class BaseRouteProvider
+    {
+        protected string GetLanguageRoutePattern() => string.Empty;
     }
 }
 

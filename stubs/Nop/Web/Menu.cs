@@ -39,10 +39,10 @@ namespace Nop.Web.Framework.Menu
 
     public partial class AdminMenu : IAdminMenu
     {
-        private readonly IEventPublisher _eventPublisher;
+        private readonly Nop.Core.Events.IEventPublisher _eventPublisher;
         private readonly LinkGenerator _linkGenerator;
 
-        public AdminMenu(IEventPublisher eventPublisher, LinkGenerator linkGenerator)
+        public AdminMenu(Nop.Core.Events.IEventPublisher eventPublisher, LinkGenerator linkGenerator)
         {
             _eventPublisher = eventPublisher;
             _linkGenerator = linkGenerator;

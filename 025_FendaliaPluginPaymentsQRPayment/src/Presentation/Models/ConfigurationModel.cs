@@ -1,6 +1,5 @@
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Mvc.ModelBinding;
-using Nop.Web.Framework.Mvc.ModelBinding.Validation;
 
 namespace Fendalia.Plugin.Payments.QRPayment.Presentation.Models
 {

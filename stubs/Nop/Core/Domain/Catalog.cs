@@ -62,6 +62,15 @@ public partial class CatalogSettings : ISettings
 // Entities the host's product service works with; the parts name them in its constructor.
 public partial class CrossSellProduct : BaseEntity { public int ProductId1 { get; set; } public int ProductId2 { get; set; } }
 public partial class RelatedProduct : BaseEntity { public int ProductId1 { get; set; } public int ProductId2 { get; set; } }
+/// <summary>
+/// A specification attribute (e.g. colour, material) products are described by.
+/// </summary>
+public partial class SpecificationAttribute : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
+{
+    public string Name { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
 public partial class Manufacturer : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity { public string Name { get; set; } public bool Published { get; set; } public bool Deleted { get; set; } public int DisplayOrder { get; set; } }
 public partial class ProductManufacturer : BaseEntity { public int ProductId { get; set; } public int ManufacturerId { get; set; } public int DisplayOrder { get; set; } }
 public partial class ProductAttributeMapping : BaseEntity { public int ProductId { get; set; } public int ProductAttributeId { get; set; } public int AttributeControlTypeId { get; set; } public int DisplayOrder { get; set; } }

@@ -46,6 +46,12 @@ public partial class CustomerPassword : BaseEntity
     public string Password { get; set; }
 }
 
+public partial class CustomerAttributeValue : BaseEntity
+{
+    public int AttributeId { get; set; }
+    public string Name { get; set; }
+}
+
 public partial class CustomerAttribute : BaseEntity
 {
     public string Name { get; set; }

@@ -34,3 +34,7 @@ public partial class QueuedEmail : BaseEntity
     public DateTime CreatedOnUtc { get; set; }
     public DateTime? SentOnUtc { get; set; }
 }
+
+public partial class MessageTemplatesSettings : Nop.Core.Configuration.ISettings
+{
+}

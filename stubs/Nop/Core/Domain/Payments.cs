@@ -11,21 +11,6 @@ public enum PaymentStatus
     Voided = 50
 }
 
-public enum RecurringPaymentType
-{
-    NotSupported = 0,
-    Manual = 10,
-    Automatic = 20
-}
-
-public enum PaymentMethodType
-{
-    Unknown = 0,
-    Standard = 10,
-    Redirection = 15,
-    Button = 20
-}
-
 public partial class PaymentSettings : Nop.Core.Configuration.ISettings
 {
     public List<string> ActivePaymentMethodSystemNames { get; set; } = new();

@@ -76,4 +76,47 @@ namespace Nop.Web.Areas.Admin.Models.Shipping
     public partial record ShippingMethodSearchModel : global::Nop.Web.Framework.Models.BaseSearchModel
     {
     }
+
+    public partial record DeliveryDateSearchModel : global::Nop.Web.Framework.Models.BaseSearchModel
+    {
+    }
+
+    /// <summary>
+    /// The admin page of delivery dates and product availability ranges.
+    /// </summary>
+    public partial record DatesRangesSearchModel : global::Nop.Web.Framework.Models.BaseSearchModel
+    {
+        public DeliveryDateSearchModel DeliveryDateSearchModel { get; set; } = new();
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Factories
+{
+    using Nop.Web.Areas.Admin.Models.Shipping;
+
+    public partial interface IShippingModelFactory
+    {
+        Task<DatesRangesSearchModel> PrepareDatesRangesSearchModelAsync(DatesRangesSearchModel searchModel);
+        Task<ShippingMethodSearchModel> PrepareShippingMethodSearchModelAsync(ShippingMethodSearchModel searchModel);
+    }
+
+    /// <summary>
+    /// Prepares the admin shipping pages' search models: the grids' page size.
+    /// </summary>
+    public partial class ShippingModelFactory : IShippingModelFactory
+    {
+        public virtual Task<DatesRangesSearchModel> PrepareDatesRangesSearchModelAsync(DatesRangesSearchModel searchModel)
+        {
+            ArgumentNullException.ThrowIfNull(searchModel);
+            searchModel.DeliveryDateSearchModel.SetGridPageSize();
+            return Task.FromResult(searchModel);
+        }
+
+        public virtual Task<ShippingMethodSearchModel> PrepareShippingMethodSearchModelAsync(ShippingMethodSearchModel searchModel)
+        {
+            ArgumentNullException.ThrowIfNull(searchModel);
+            searchModel.SetGridPageSize();
+            return Task.FromResult(searchModel);
+        }
+    }
 }

@@ -22,10 +22,10 @@ public class OrderController : BaseAdminController
     private readonly IOrderService _orderService;
     private readonly IShipmentService _shipmentService;
     private readonly IShippingPluginManager _shippingPluginManager;
-    private readonly IEventPublisher _eventPublisher;
+    private readonly Nop.Core.Events.IEventPublisher _eventPublisher;
 
     public OrderController(IOrderService orderService, IShipmentService shipmentService, IShippingPluginManager shippingPluginManager,
-        IEventPublisher eventPublisher)
+        Nop.Core.Events.IEventPublisher eventPublisher)
     {
         _orderService = orderService;
         _shipmentService = shipmentService;
