@@ -4,8 +4,8 @@
 // parcel-shop map, whose script sits beside its stylesheet on the page; the point picked there is
 // saved by /PPLCheckout/SavePickupPoint and kept in hidden inputs, and the step cannot go on
 // without one. Choosing a PPL home-delivery option saves the shipping address in its place
-// (/PPLCheckout/SaveShippingAddressAsPickupPoint). It starts once the page is parsed, so the
-// inline script that sets the globals may come before or after it.
+// (/PPLCheckout/SaveShippingAddressAsPickupPoint) and drops the picked point. It starts once the
+// page is parsed, so the inline script that sets the globals may come before or after it.
 (function () {
     var start = function () {
         var iconUrl = window.pplIconUrl || '';
@@ -70,8 +70,12 @@
                 openMap(type);
             } else {
                 panel.hidden = true;
-                if (isPpl)
+                if (isPpl) {
+                    // The address replaces the saved point, so the point has to be picked again.
+                    panel.querySelector('#ppl-pickup-point-id').value = '';
+                    selected.textContent = '';
                     fetch('/PPLCheckout/SaveShippingAddressAsPickupPoint', { credentials: 'same-origin' });
+                }
             }
         };
 

@@ -227,7 +227,8 @@ public class PPLShipmentStatusService : IPPLShipmentStatusService, ICarrierShipm
                             CarrierShipmentId = pplShipment.Id,
                             NopShipmentId = shipment.Id,
                             StatusCode = statusCode,
-                            EventDesc = statusMessage
+                            EventDesc = statusMessage,
+                            CreatedOnUtc = DateTime.UtcNow
                         };
                         await AddPPLShipmentEventAsync(pplShipmentEvent);
                         updatedCount++;
