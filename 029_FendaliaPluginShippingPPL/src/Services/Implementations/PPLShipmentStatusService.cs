@@ -227,8 +227,8 @@ public class PPLShipmentStatusService : IPPLShipmentStatusService, ICarrierShipm
                             CarrierShipmentId = pplShipment.Id,
                             NopShipmentId = shipment.Id,
                             StatusCode = statusCode,
-                            EventDesc = statusMessage,
-                            CreatedOnUtc = DateTime.UtcNow
+                            CreatedOnUtc = DateTime.UtcNow,
+                            EventDesc = statusMessage
                         };
                         await AddPPLShipmentEventAsync(pplShipmentEvent);
                         updatedCount++;
