@@ -227,6 +227,7 @@ public class PPLShipmentStatusService : IPPLShipmentStatusService, ICarrierShipm
                             CarrierShipmentId = pplShipment.Id,
                             NopShipmentId = shipment.Id,
                             StatusCode = statusCode,
+                            CreatedOnUtc = DateTime.UtcNow,
                             EventDesc = statusMessage
                         };
                         await AddPPLShipmentEventAsync(pplShipmentEvent);
