@@ -106,7 +106,7 @@ public class DpdShippingTests
     }
 
     [Fact]
-    public async Task Install_adds_the_shipping_options_the_status_task_and_the_two_admin_menu_entries()
+    public async Task Install_adds_the_shipping_options_the_status_task_and_the_two_admin_menu_entries_and_uninstall_removes_the_task()
     {
         await using var shop = NewShop();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
@@ -117,6 +117,13 @@ public class DpdShippingTests
         var configure = await admin.GetPageAsync("/Admin/DPD/Configure");
         Assert.Equal(4, Regex.Matches(configure, "/Admin/DPDShippingOption/Edit/").Count);
         Assert.Contains("Česko - maximální balík na adresu (do 31,5kg)", configure);
+
+        await admin.PostFormAsync("/Admin/Plugin/List", new() { ["systemName"] = SystemName }, "/Admin/Plugin/Uninstall");
+        Assert.DoesNotContain("DPD - shipment status sync", await admin.GetPageAsync("/Admin/ScheduleTask/List"));
+        await admin.PostFormAsync("/Admin/Plugin/List", new() { ["systemName"] = SystemName }, "/Admin/Plugin/Install");
+        Assert.Single(Regex.Matches(await admin.GetPageAsync("/Admin/ScheduleTask/List"), "DPD - shipment status sync"));
+        // The seeded options outlive the uninstall and are not seeded twice.
+        Assert.Equal(4, Regex.Matches(await admin.GetPageAsync("/Admin/DPD/Configure"), "/Admin/DPDShippingOption/Edit/").Count);
     }
 
     [Fact]
