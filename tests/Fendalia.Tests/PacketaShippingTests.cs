@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Configuration;
 using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
@@ -198,6 +199,8 @@ public class PacketaShippingTests
         await admin.PostFormAsync("/Admin/Plugin/List", new() { ["systemName"] = SystemName }, "/Admin/Plugin/Uninstall");
         Assert.DoesNotContain("Packeta - shipment status sync", await admin.GetPageAsync("/Admin/ScheduleTask/List"));
         Assert.False(await ReadAsync(shop, services => services.GetRequiredService<IRepository<Setting>>().Table.Any(s => s.Name.StartsWith("PacketaSettings."))));
+        Assert.False(await ReadAsync(shop, services => services.GetRequiredService<IRepository<LocaleStringResource>>().Table
+            .Any(r => r.ResourceName.StartsWith("Plugins.Shipping.Packeta"))));
         Assert.Equal(8, (await RowsAsync(shop, "PacketaShippingOption")).Count);
 
         await admin.PostFormAsync("/Admin/Plugin/List", new() { ["systemName"] = SystemName }, "/Admin/Plugin/Install");
