@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Orders;
-using Nop.Services.Events;
+using Nop.Core.Events;
 using Nop.Services.Orders;
 
 namespace Fendalia.Tests;
@@ -396,7 +396,7 @@ public class DpdShippingTests
         Assert.Contains("<td>Label printed</td><td>02</td>", await RunAsync());
     }
 
-    [Fact(Skip = "needs the payment methods 024 Comgate and 025 QR payment in the program")]
+    [Fact]
     public async Task A_DPD_option_that_forbids_cash_on_delivery_hides_that_payment_method()
     {
         await using var shop = NewShop();
@@ -420,7 +420,7 @@ public class DpdShippingTests
         Assert.Contains("value=\"Fendalia.Plugin.Payments.Comgate\"", page);
     }
 
-    [Fact(Skip = "needs the payment method 025 QR payment in the program")]
+    [Fact]
     public async Task The_whole_checkout_with_a_parcel_shop_places_a_DPD_order()
     {
         await using var shop = NewShop();

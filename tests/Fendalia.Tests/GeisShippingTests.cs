@@ -8,7 +8,7 @@ using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Services.Common;
-using Nop.Services.Events;
+using Nop.Core.Events;
 
 namespace Fendalia.Tests;
 
@@ -245,17 +245,15 @@ public class GeisShippingTests
         Assert.Equal(30 * 1890 + 844m, (decimal)row.CashOnDeliveryAmount);
     }
 
-    [Fact(Skip = "needs host: a payment plugin in the build (parts 024/025), so /checkout/paymentmethod offers a method and /checkout/confirm places the order")]
+    [Fact]
     public async Task The_checkout_through_confirm_places_the_order_that_the_geis_choice_is_linked_to()
     {
         await using var shop = new Shop();
         await ConfigureAsync(shop);
         var (customer, _) = await ShippingMethodPageAsync(shop);
         await customer.GetAsync("/GeisCheckout/SaveShippingAddressAsPickupPoint");
-        var payment = await (await customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{UpTo50Kg}___{SystemName}" }))
-            .Content.ReadAsStringAsync();
-        var method = Regex.Match(payment, "name=\"paymentmethod\" id=\"paymentmethod_0\" value=\"([^\"]+)\"").Groups[1].Value;
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = method });
+        await customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{UpTo50Kg}___{SystemName}" });
+        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
         await customer.PostFormAsync("/checkout/confirm", new());
         var row = Assert.Single(await GeisRowsAsync(shop));
         Assert.Equal("LinkedToNopOrder", (string)row.Status.ToString());

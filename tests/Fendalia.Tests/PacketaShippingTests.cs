@@ -10,7 +10,7 @@ using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Services.Common;
-using Nop.Services.Events;
+using Nop.Core.Events;
 
 namespace Fendalia.Tests;
 
@@ -25,8 +25,6 @@ public class PacketaShippingTests
     private const string SystemName = "Fendalia.Plugin.Shipping.Packeta";
     private const string PickupOption = "Zásilkovna - osobní odběr (CZ)";
     private const string HomeOption = "Zásilkovna - balík na adresu (CZ)";
-
-    private static Shop NewShop() => new(("OutgoingHosts:pickup-point.api.packeta.com", OutsideServers.Address + "/packeta"));
 
     private static Dictionary<string, string> Configuration(string deleteOnCancel = "true") => new()
     {
@@ -189,7 +187,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Install_seeds_eight_options_and_the_status_task_and_uninstall_keeps_the_options()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         var configure = await admin.GetPageAsync("/Admin/Packeta/Configure");
         Assert.Equal(8, Regex.Matches(configure, "/Admin/PacketaShippingOption/Edit/").Count);
@@ -211,7 +209,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_admin_saves_the_configuration_with_the_warehouse_map_and_the_connection_test_passes()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var page = await admin.GetPageAsync("/Admin/Packeta/Configure");
         Assert.Contains($"value=\"{OutsideServers.HttpsAddress}/packeta/soap\"", page);
@@ -229,7 +227,7 @@ public class PacketaShippingTests
     [InlineData("ApiKey", "", "Není vyplněn klíč API.")]
     public async Task The_connection_test_names_a_refused_or_missing_credential(string field, string value, string message)
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var configuration = Configuration();
         configuration[field] = value;
         var admin = await ConfigureAsync(shop, configuration);
@@ -242,7 +240,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_admin_creates_edits_copies_and_deletes_a_shipping_option()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var option = new Dictionary<string, string>
         {
@@ -277,7 +275,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Checkout_offers_the_tightest_packeta_pickup_and_home_options_for_the_cart()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         var page = await customer.GetPageAsync("/checkout/shippingmethod");
@@ -291,7 +289,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Rates_follow_the_weight_limits_the_destination_country_the_package_size_and_the_enabled_switch()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var standardPickup = FormFields(await admin.GetPageAsync("/Admin/PacketaShippingOption/Edit/1"));
         standardPickup["MaxWeight"] = "1";
@@ -327,7 +325,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_shipping_method_step_loads_the_widget_and_the_point_it_hands_over_is_kept_for_the_pickup_option()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         var page = await customer.GetPageAsync("/checkout/shippingmethod");
@@ -357,7 +355,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Home_delivery_saves_the_shipping_address_with_its_country_code_on_the_same_pending_shipment()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         await SavePickupPointAsync(customer);
@@ -373,7 +371,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Pickup_point_posts_without_a_point_id_or_city_are_refused()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         await ConfigureAsync(shop);
         var invalid = await shop.CreateClient().PostAsync("/PacketaCheckout/SavePickupPoint",
             new FormUrlEncodedContent(new Dictionary<string, string> { ["Id"] = "1001", ["IsPickupPoint"] = "true" }));
@@ -385,7 +383,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Placing_an_order_links_the_chosen_pickup_point_with_price_weight_and_cash_on_delivery()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var configuration = Configuration();
         configuration["CashOnDeliveryPaymentMethod"] = "Payments.CashOnDelivery";
         await ConfigureAsync(shop, configuration);
@@ -402,7 +400,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task An_order_by_another_carrier_or_paid_otherwise_is_not_linked_or_not_cash_on_delivery()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         await SavePickupPointAsync(customer);
@@ -413,16 +411,15 @@ public class PacketaShippingTests
         Assert.False((bool)(await PacketaShipmentOfOrderAsync(shop, paidByCard)).UseCashOnDelivery);
     }
 
-    [Fact(Skip = "needs host: a payment method in the program to confirm the order with (none is built on this branch)")]
+    [Fact]
     public async Task The_customer_checks_out_with_a_packeta_pickup_point_and_the_order_is_linked_to_it()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         await SavePickupPointAsync(customer);
         await customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{PickupOption}___{SystemName}" });
-        var payment = Regex.Match(await customer.GetPageAsync("/checkout/paymentmethod"), "name=\"paymentmethod\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = payment });
+        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
         var completed = await customer.PostFormAsync("/checkout/confirm", new());
         var orderId = int.Parse(completed.RequestMessage!.RequestUri!.AbsolutePath.Split('/').Last());
 
@@ -434,7 +431,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_add_shipment_page_shows_the_packeta_panel_and_its_values_go_with_the_packet()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var orderId = await PickupOrderAsync(shop);
         Assert.Contains($"/Plugins/{SystemName}/Presentation/Scripts/packeta-addshipment.js", await admin.GetPageAsync($"/Admin/Order/AddShipment/{orderId}"));
@@ -457,7 +454,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Adding_a_shipment_creates_the_packet_and_puts_its_number_on_that_shipment()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var orderId = await PickupOrderAsync(shop);
         // An earlier shipment of the order, stored without events (no packet was made for it).
@@ -476,7 +473,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task A_packet_the_api_refuses_leaves_the_shipment_without_a_number_and_says_why()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         await SavePickupPointAsync(customer, "9999");
@@ -501,7 +498,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task A_home_delivery_packet_goes_to_the_shipping_address_by_the_home_delivery_carrier()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         await customer.GetPageAsync("/PacketaCheckout/SaveShippingAddressAsPickupPoint");
@@ -515,7 +512,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Shipment_details_link_the_packet_to_packeta_tracking_and_list_its_events()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var details = await AddShipmentAsync(admin, await PickupOrderAsync(shop));
         Assert.Contains($"<td id=\"tracking-url\">https://tracking.packeta.com/cz/?id={TrackingNumber(details)}</td>", details);
@@ -526,7 +523,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_shipment_page_has_the_print_label_button_and_it_downloads_the_label_pdf()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var details = await AddShipmentAsync(admin, await PickupOrderAsync(shop));
         var shipmentId = ShipmentId(details);
@@ -545,7 +542,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task A_label_is_refused_without_a_packet_and_falls_back_to_the_packaging_slip_without_settings()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var orderId = await PickupOrderAsync(shop);
         var shipmentId = 0;
@@ -568,16 +565,8 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_shipment_list_prints_merged_labels_and_orders_and_cancels_a_courier_pickup()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
-        // The seeded warehouses have no address yet; Sklad Praha gets the shop's origin address.
-        await shop.WithServicesAsync(async services =>
-        {
-            var warehouses = services.GetRequiredService<IRepository<Warehouse>>();
-            var praha = await warehouses.GetByIdAsync(1);
-            praha.AddressId = 3;
-            await warehouses.UpdateAsync(praha);
-        });
         var first = TrackingNumber(await AddShipmentAsync(admin, await PickupOrderAsync(shop)));
         var second = TrackingNumber(await AddShipmentAsync(admin, await PickupOrderAsync(shop)));
         Assert.Contains("href=\"/Admin/PacketaShipmentManagement/List\"", await admin.GetPageAsync("/Admin"));
@@ -613,8 +602,15 @@ public class PacketaShippingTests
     [Fact]
     public async Task A_courier_pickup_is_not_ordered_while_the_default_warehouse_has_no_address()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
+        await shop.WithServicesAsync(async services =>
+        {
+            var warehouses = services.GetRequiredService<IRepository<Warehouse>>();
+            var praha = await warehouses.GetByIdAsync(1);
+            praha.AddressId = 0;
+            await warehouses.UpdateAsync(praha);
+        });
         await AddShipmentAsync(admin, await PickupOrderAsync(shop));
         var id = Regex.Match(await admin.GetPageAsync("/Admin/PacketaShipmentManagement/List"), "name=\"selectedIds\" value=\"(\\d+)\"").Groups[1].Value;
 
@@ -627,7 +623,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task The_status_sync_task_marks_the_order_shipped_and_then_delivered()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var orderId = await PickupOrderAsync(shop);
         var details = await AddShipmentAsync(admin, orderId);
@@ -654,7 +650,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Deleting_a_shipment_cancels_its_packet_and_the_order_can_be_shipped_again()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var orderId = await PickupOrderAsync(shop);
         var details = await AddShipmentAsync(admin, orderId);
@@ -675,7 +671,7 @@ public class PacketaShippingTests
     [Fact]
     public async Task Without_delete_on_cancel_deleting_a_shipment_cancels_the_packet_and_keeps_the_shipment()
     {
-        await using var shop = NewShop();
+        await using var shop = new Shop();
         var admin = await ConfigureAsync(shop, Configuration(deleteOnCancel: "false"));
         var orderId = await PickupOrderAsync(shop);
         var details = await AddShipmentAsync(admin, orderId);

@@ -10,7 +10,7 @@ using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Services.Common;
 using Nop.Services.Customers;
-using Nop.Services.Events;
+using Nop.Core.Events;
 using Nop.Services.Orders;
 
 namespace Fendalia.Tests;
@@ -502,14 +502,6 @@ public class PplShippingTests
     {
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
-        // The collection is picked up at the default warehouse's address (the shop's shipping origin).
-        await shop.WithServicesAsync(async services =>
-        {
-            var warehouses = services.GetRequiredService<IRepository<Warehouse>>();
-            var warehouse = await warehouses.GetByIdAsync(1);
-            warehouse.AddressId = 3;
-            await warehouses.UpdateAsync(warehouse);
-        });
         var numbers = new List<string>();
         foreach (var _ in new[] { 1, 2 })
             numbers.Add(TrackingNumber(await (await AddShipmentAsync(admin, await PickupOrderAsync(shop))).Content.ReadAsStringAsync()));
@@ -534,16 +526,15 @@ public class PplShippingTests
         Assert.DoesNotMatch("<td>[0-9a-f-]{36} ", cancelled);
     }
 
-    [Fact(Skip = "needs host: a payment method at the checkout's payment step (none is offered until a payment part is joined)")]
+    [Fact]
     public async Task The_storefront_checkout_places_the_order_with_the_picked_parcel_shop()
     {
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var (customer, _) = await ToShippingMethodAsync(shop, "/celovka-usb-c", 3);
         await SavePickupPointAsync(customer);
-        var payment = await SelectShippingAsync(customer, Pickup);
-        var method = Regex.Match(await payment.Content.ReadAsStringAsync(), "name=\"paymentmethod\" id=\"[^\"]+\" value=\"([^\"]+)\"").Groups[1].Value;
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = method });
+        await SelectShippingAsync(customer, Pickup);
+        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
         var completed = await customer.PostFormAsync("/checkout/confirm", new());
         var orderId = completed.RequestMessage!.RequestUri!.AbsolutePath.Split('/').Last();
         Assert.Contains("<td>KM12345678</td>", await admin.GetPageAsync($"/Admin/PPLShipment/_ShipmentConfigurationPPL?orderId={orderId}"));

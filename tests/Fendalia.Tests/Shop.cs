@@ -24,6 +24,9 @@ public class Shop : WebApplicationFactory<Program>
 
     private readonly (string Key, string Value)[] _settings;
 
+    // Many shops run side by side; file providers poll instead of taking one of the few inotify instances each.
+    static Shop() => Environment.SetEnvironmentVariable("DOTNET_USE_POLLING_FILE_WATCHER", "true");
+
     /// <param name="settings">Configuration values the program starts with (e.g. "FileStorage:Folder")</param>
     public Shop(params (string Key, string Value)[] settings)
     {
