@@ -11,7 +11,7 @@ using Fendalia.Plugin.Misc.ImportShoptet.Services.Interfaces;
 using System.IO;
 using System.Xml.XPath;
 
-namespace Fendalia.Plugin.Misc.ImportShoptet.Services
+namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations
 {
     public class ShoptetCategoryImportService : IShoptetCategoryImportService
     {

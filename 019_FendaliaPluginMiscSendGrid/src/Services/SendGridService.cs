@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
+using Fendalia.Plugin.Misc.SendGrid.Infrastructure.Settings;
 using Nop.Core;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Infrastructure;
@@ -26,6 +28,7 @@ public class SendGridService : EmailSender
     private readonly ISettingService _settingService;
     private readonly IQueuedEmailService _queuedEmailService;
     private readonly ILogger _logger;
+    private readonly IHttpClientFactory _httpClientFactory;
     public SendGridService(
         IDownloadService downloadService, 
         INopFileProvider fileProvider, 
@@ -34,7 +37,8 @@ public class SendGridService : EmailSender
         IStoreContext storeContext, 
         ISettingService settingService, 
         IQueuedEmailService queuedEmailService, 
-        ILogger logger
+        ILogger logger,
+        IHttpClientFactory httpClientFactory
     ) : base(downloadService, fileProvider, smtpBuilder)
     {
         _workContext = workContext;
@@ -42,6 +46,7 @@ public class SendGridService : EmailSender
         _settingService = settingService;
         _queuedEmailService = queuedEmailService;
         _logger = logger;
+        _httpClientFactory = httpClientFactory;
     }
 
     public override async Task SendEmailAsync(EmailAccount emailAccount,
@@ -64,7 +69,7 @@ public class SendGridService : EmailSender
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var sendGridSettings = await _settingService.LoadSettingAsync<SendGridSettings>(storeScope);
             var apiKey = sendGridSettings.ApiKey;
-            var client = new SendGridClient(apiKey);
+            var client = new SendGridClient(_httpClientFactory.CreateClient(), apiKey);
        
             var from  = new EmailAddress(fromAddress, fromName);
             var subject1 = subject;

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Http;
 namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations;
 public class ShoptetProductImportFacadeService(IShoptetProductImportService productService) : IShoptetProductImportFacadeService
     {
-    public async Task<(int updatedCount, int createdCount)> ImportAsync(IFormFile file)
+    public async Task<(int inserted, int updated)> ImportAsync(IFormFile file)
     {
         // Disposed in finally so the upload stream is released even when the import throws.
         var stream = file.OpenReadStream();

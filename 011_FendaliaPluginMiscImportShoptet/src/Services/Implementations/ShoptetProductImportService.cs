@@ -45,8 +45,8 @@ namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations
         /// Importuje produkty z XML souboru ve formátu Shoptet.
         /// </summary>
         /// <param name="xmlStream">Stream XML souboru s produkty.</param>
-        /// <returns>Tuple s počtem aktualizovaných a vytvořených produktů.</returns>
-        public async Task<(int updatedCount, int createdCount)> ImportProductsAsync(Stream xmlStream)
+        /// <returns>Tuple s počtem vytvořených a aktualizovaných produktů.</returns>
+        public async Task<(int inserted, int updated)> ImportProductsAsync(Stream xmlStream)
         {
             // Disposing the reader also disposes the incoming stream, so callers must not reuse it
             // after this call.
@@ -126,6 +126,7 @@ namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations
                     {
                         product = new Product();
                         FillProductProps(product, name, price);
+                        product.Sku = sku;
                         // The product is inserted before its slug and category mappings because
                         // both need the generated Id.
                         await _productService.InsertProductAsync(product);
@@ -158,9 +159,7 @@ namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations
                 }
             }
 
-            // The tuple order is updated count first, then created count, matching the interface
-            // signature.
-            return (updatedCount, createdCount);
+            return (createdCount, updatedCount);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ public class EshopManagerAuthController : ControllerBase
         // Only validates the credentials; no sign-in or session is established.
         var result = await _customerRegistrationService.ValidateCustomerAsync(model.Login.Trim(), model.Password);
 
-        if (result != Nop.Core.Domain.Customers.CustomerLoginResults.Successful)
+        if (result != global::Nop.Core.Domain.Customers.CustomerLoginResults.Successful)
             return Unauthorized(Fail(LoginErrorMessageHelper.GetLoginErrorMessage(result)));
 
         return Ok(Ok(EshopManagerDefaults.LoginInfo_LoginSuccesful));

@@ -72,7 +72,7 @@ public class BasicAuthenticationFilter : IAsyncActionFilter
         // Only the login is trimmed; the password is passed unchanged because whitespace may be
         // part of it.
         var result = await _customerRegistrationService.ValidateCustomerAsync(login.Trim(), password);
-        if (result != Nop.Core.Domain.Customers.CustomerLoginResults.Successful)
+        if (result != global::Nop.Core.Domain.Customers.CustomerLoginResults.Successful)
         {
             context.Result = new UnauthorizedObjectResult(
                 Fail(LoginErrorMessageHelper.GetLoginErrorMessage(result)));

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Nop.Core.Domain.Security;
+using global::Nop.Core.Domain.Security;
 using Nop.Data;
 using Nop.Services.Customers;
 using Fendalia.Plugin.Misc.EshopManager.Api.DTOs.Categories;
@@ -18,11 +18,11 @@ public class EshopManagerCategoryRoleService : IEshopManagerCategoryRoleService
 {
     private readonly ICustomerService _customerService;
     private readonly IRepository<AclRecord> _aclRecordRepository;
-    private readonly IRepository<Nop.Core.Domain.Catalog.Category> _categoryRepository;
+    private readonly IRepository<global::Nop.Core.Domain.Catalog.Category> _categoryRepository;
 
     public EshopManagerCategoryRoleService(ICustomerService customerService,
         IRepository<AclRecord> aclRecordRepository,
-        IRepository<Nop.Core.Domain.Catalog.Category> categoryRepository)
+        IRepository<global::Nop.Core.Domain.Catalog.Category> categoryRepository)
     {
         _customerService = customerService;
         _aclRecordRepository = aclRecordRepository;
