@@ -42,7 +42,7 @@ namespace Fendalia.Plugin.Misc.EshopManager.Services.Implementations.Categories
 
         public async Task<List<CategoryResponseModel>> GetCategoriesAsync()
         {
-            var nopCategories = await _categoryService.GetAllCategoriesAsync(showHidden: false);
+            var nopCategories = await _categoryService.GetAllCategoriesAsync(showHidden: true);
 
             // Null, deleted and blank-named entries are dropped, so they are not sent to the lock
             // lookup or the role lookup either.
@@ -74,8 +74,8 @@ namespace Fendalia.Plugin.Misc.EshopManager.Services.Implementations.Categories
             foreach (var category in categories)
             {
                 // The parent name comes only from categories loaded here, so a parent that is
-                // hidden, deleted or unnamed leaves ParentCategoryName null even when
-                // ParentCategoryId is above zero.
+                // deleted or unnamed leaves ParentCategoryName null even when ParentCategoryId is
+                // above zero.
                 var parentName = (category.ParentCategoryId > 0 && categoryNameById.TryGetValue(category.ParentCategoryId, out var name))
                     ? name
                     : null;

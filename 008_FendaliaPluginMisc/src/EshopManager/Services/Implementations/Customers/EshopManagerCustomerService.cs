@@ -209,13 +209,12 @@ public class EshopManagerCustomerService : IEshopManagerCustomerService
             if (!string.IsNullOrWhiteSpace(request.Password))
             {
                 // The false flag means the old password is not checked; this is an admin overwrite
-                // keyed by the customer's e-mail. The password is trimmed, so leading or trailing
-                // spaces are never stored.
+                // keyed by the customer's e-mail.
                 var changePasswordRequest = new ChangePasswordRequest(
                     customer.Email,
                     false,
                     PasswordFormat.Hashed,
-                    request.Password.Trim());
+                    request.Password);
 
                 var changePasswordResult = await _customerRegistrationService.ChangePasswordAsync(changePasswordRequest);
 
