@@ -13,6 +13,7 @@ using Nop.Web.Framework.Mvc.Routing;
 
 var builder = WebApplication.CreateBuilder(args);
 var parts = PartLoader.Load(builder.Configuration);
+PartLoader.LayOut(parts, builder.Environment.ContentRootPath);
 var pluginFiles = new PluginsFileProvider(parts);
 
 // The parts' models were written without nullable annotations: a non-nullable property is not

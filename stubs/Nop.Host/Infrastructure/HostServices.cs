@@ -112,6 +112,12 @@ public static class HostServices
         services.AddScoped<Nop.Services.Html.IHtmlFormatter, Nop.Services.Html.HtmlFormatter>();
         services.AddScoped<IGiftCardService, GiftCardService>();
         services.AddScoped<Nop.Services.Logging.ILogger, DefaultLogger>();
+        services.AddScoped<ICustomerRegistrationService, CustomerRegistrationService>();
+        services.AddScoped<INopDataProvider, InMemoryDataProvider>();
+        services.AddScoped<Nop.Services.Media.IDownloadService, Nop.Services.Media.DownloadService>();
+        services.AddScoped<ISmtpBuilder, SmtpBuilder>();
+        services.AddScoped<IQueuedEmailService, QueuedEmailService>();
+        services.AddScoped<IEmailSender, EmailSender>();
     }
 
     private static readonly MethodInfo LoadSetting = typeof(HostServices).GetMethod(nameof(LoadSettingOfStore), BindingFlags.NonPublic | BindingFlags.Static)!;

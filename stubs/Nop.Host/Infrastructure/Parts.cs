@@ -69,6 +69,31 @@ public static class PartLoader
         }
     }
 
+    /// <summary>
+    /// As the host's plugin folders are, each part's output stands at {ContentRoot}/Plugins/{SystemName}
+    /// (a link to the part's output folder), for parts that read their files from there.
+    /// </summary>
+    public static void LayOut(IEnumerable<Part> parts, string contentRoot)
+    {
+        foreach (var part in parts)
+        {
+            var link = new DirectoryInfo(Path.Combine(contentRoot, "Plugins", part.SystemName));
+            if (link.Exists && link.LinkTarget == part.OutputDirectory)
+                continue;
+            try
+            {
+                Directory.CreateDirectory(link.Parent!.FullName);
+                if (link.LinkTarget != null)
+                    link.Delete();
+                Directory.CreateSymbolicLink(link.FullName, part.OutputDirectory);
+            }
+            catch (IOException) when (new DirectoryInfo(link.FullName).LinkTarget == part.OutputDirectory)
+            {
+                // Another program started beside this one laid it out already.
+            }
+        }
+    }
+
     private static string FindSolutionDirectory(string start)
     {
         for (var directory = new DirectoryInfo(start); directory != null; directory = directory.Parent)

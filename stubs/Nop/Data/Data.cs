@@ -19,6 +19,7 @@ namespace Nop.Data
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
         Task UpdateAsync(IList<TEntity> entities, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
+        Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true);
     }
 
     /// <summary>
@@ -134,6 +135,27 @@ namespace Nop.Data
             if (publishEvent)
                 await _eventPublisher.PublishAsync(new EntityDeletedEvent<TEntity>(entity));
         }
+
+        public async Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entities);
+            foreach (var entity in entities)
+                await DeleteAsync(entity, publishEvent);
+        }
+    }
+
+    public interface INopDataProvider
+    {
+        Task<IList<T>> QueryAsync<T>(string sql, params LinqToDB.Data.DataParameter[] parameters);
+    }
+
+    /// <summary>
+    /// The stand-in keeps its entities in memory and has no SQL tables: every query finds no rows
+    /// (so INFORMATION_SCHEMA.TABLES says that no table exists).
+    /// </summary>
+    public class InMemoryDataProvider : INopDataProvider
+    {
+        public Task<IList<T>> QueryAsync<T>(string sql, params LinqToDB.Data.DataParameter[] parameters) => Task.FromResult<IList<T>>(new List<T>());
     }
 }
 
@@ -151,6 +173,10 @@ namespace System.Linq
         }
 
         public static Task<List<TSource>> ToListAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.ToList());
+
+        public static Task<Dictionary<TKey, TElement>> ToDictionaryAsync<TSource, TKey, TElement>(this IQueryable<TSource> source,
+            Func<TSource, TKey> keySelector, Func<TSource, TElement> elementSelector) where TKey : notnull =>
+            Task.FromResult(source.ToDictionary(keySelector, elementSelector));
 
         public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>>? predicate = null) =>
             Task.FromResult(predicate == null ? source.Any() : source.Any(predicate));

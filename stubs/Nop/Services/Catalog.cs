@@ -19,6 +19,7 @@ namespace Nop.Services.Catalog;
 public interface IProductService
 {
     Task<Product> GetProductByIdAsync(int productId);
+    Task<Product> GetProductBySkuAsync(string sku);
     Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
     Task InsertProductAsync(Product product);
     Task UpdateProductAsync(Product product);
@@ -88,6 +89,15 @@ public partial class ProductService : IProductService
     }
 
     public virtual Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+    /// <summary>
+    /// The product (not deleted) with the SKU; null when none.
+    /// </summary>
+    public virtual Task<Product> GetProductBySkuAsync(string sku)
+    {
+        sku = sku?.Trim() ?? string.Empty;
+        return Task.FromResult(string.IsNullOrEmpty(sku) ? null! : _productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku)!);
+    }
 
     public virtual Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
         _productRepository.GetAllAsync(query => query.Where(p => productIds.Contains(p.Id)));
@@ -196,6 +206,7 @@ public interface ICategoryService
     Task UpdateCategoryAsync(Category category);
     Task DeleteCategoryAsync(Category category);
     Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
+    Task InsertProductCategoryAsync(ProductCategory productCategory);
     Task<IList<Category>> GetCategoryBreadCrumbAsync(Category category, IList<Category>? allCategories = null, bool showHidden = false);
 }
 
@@ -221,6 +232,8 @@ public partial class CategoryService : ICategoryService
     public virtual Task UpdateCategoryAsync(Category category) => _categoryRepository.UpdateAsync(category);
 
     public virtual Task DeleteCategoryAsync(Category category) => _categoryRepository.DeleteAsync(category);
+
+    public virtual Task InsertProductCategoryAsync(ProductCategory productCategory) => _productCategoryRepository.InsertAsync(productCategory);
 
     public virtual Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false)
     {

@@ -1,4 +1,5 @@
 // Stand-in for the shop host's customer service: customers and their roles.
+using Nop.Core;
 using Nop.Core.Domain.Customers;
 using Nop.Data;
 
@@ -6,6 +7,15 @@ namespace Nop.Services.Customers;
 
 public interface ICustomerService
 {
+    Task<IPagedList<Customer>> GetAllCustomersAsync(DateTime? createdFromUtc = null, DateTime? createdToUtc = null, int affiliateId = 0, int vendorId = 0,
+        int[]? customerRoleIds = null, string? email = null, string? username = null, string? firstName = null, string? lastName = null,
+        int dayOfBirth = 0, int monthOfBirth = 0, string? company = null, string? phone = null, string? zipPostalCode = null, string? ipAddress = null,
+        int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false);
+    Task<bool> IsGuestAsync(Customer customer, bool onlyActiveCustomerRoles = true);
+    Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false);
+    Task<CustomerRole> GetCustomerRoleByIdAsync(int customerRoleId);
+    Task InsertCustomerRoleAsync(CustomerRole customerRole);
+    Task DeleteCustomerRoleAsync(CustomerRole customerRole);
     Task<Customer> GetCustomerByIdAsync(int customerId);
     Task<Customer> GetCustomerByGuidAsync(Guid customerGuid);
     Task<Customer> GetCustomerByEmailAsync(string email);
@@ -41,6 +51,39 @@ public partial class CustomerService : ICustomerService
         _customerRoleRepository = customerRoleRepository;
         _customerCustomerRoleMappingRepository = customerCustomerRoleMappingRepository;
     }
+
+    /// <summary>
+    /// The customers that are not deleted, newest first, filtered by the given fields.
+    /// </summary>
+    public virtual Task<IPagedList<Customer>> GetAllCustomersAsync(DateTime? createdFromUtc = null, DateTime? createdToUtc = null, int affiliateId = 0, int vendorId = 0,
+        int[]? customerRoleIds = null, string? email = null, string? username = null, string? firstName = null, string? lastName = null,
+        int dayOfBirth = 0, int monthOfBirth = 0, string? company = null, string? phone = null, string? zipPostalCode = null, string? ipAddress = null,
+        int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false)
+    {
+        var inRoles = customerRoleIds?.Length > 0
+            ? _customerCustomerRoleMappingRepository.Table.Where(m => customerRoleIds.Contains(m.CustomerRoleId)).Select(m => m.CustomerId).ToHashSet()
+            : null;
+        bool Has(string? value, string? wanted) => string.IsNullOrWhiteSpace(wanted) || value?.Contains(wanted.Trim(), StringComparison.InvariantCultureIgnoreCase) == true;
+        var customers = _customerRepository.Table.Where(c => !c.Deleted).AsEnumerable()
+            .Where(c => (createdFromUtc == null || c.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || c.CreatedOnUtc <= createdToUtc))
+            .Where(c => inRoles == null || inRoles.Contains(c.Id))
+            .Where(c => Has(c.Email, email) && Has(c.Username, username) && Has(c.FirstName, firstName) && Has(c.LastName, lastName) && Has(c.Company, company) && Has(c.Phone, phone))
+            .OrderByDescending(c => c.CreatedOnUtc).ThenByDescending(c => c.Id).ToList();
+        return Task.FromResult<IPagedList<Customer>>(new PagedList<Customer>(getOnlyTotalCount ? new List<Customer>() : customers, pageIndex, pageSize,
+            getOnlyTotalCount ? customers.Count : null));
+    }
+
+    public virtual Task<bool> IsGuestAsync(Customer customer, bool onlyActiveCustomerRoles = true) =>
+        IsInCustomerRoleAsync(customer, NopCustomerDefaults.GuestsRoleName, onlyActiveCustomerRoles);
+
+    public virtual Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false) =>
+        _customerRoleRepository.GetAllAsync(query => query.Where(r => showHidden || r.Active).OrderBy(r => r.Name));
+
+    public virtual Task<CustomerRole> GetCustomerRoleByIdAsync(int customerRoleId) => _customerRoleRepository.GetByIdAsync(customerRoleId);
+
+    public virtual Task InsertCustomerRoleAsync(CustomerRole customerRole) => _customerRoleRepository.InsertAsync(customerRole);
+
+    public virtual Task DeleteCustomerRoleAsync(CustomerRole customerRole) => _customerRoleRepository.DeleteAsync(customerRole);
 
     public virtual Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
 
@@ -110,4 +153,95 @@ public partial class CustomerService : ICustomerService
 
     public virtual Task<bool> IsRegisteredAsync(Customer customer, bool onlyActiveCustomerRoles = true) =>
         IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName, onlyActiveCustomerRoles);
+}
+
+public partial class ChangePasswordRequest
+{
+    public ChangePasswordRequest(string email, bool validateRequest, PasswordFormat newPasswordFormat, string newPassword, string? oldPassword = "")
+    {
+        Email = email;
+        ValidateRequest = validateRequest;
+        NewPasswordFormat = newPasswordFormat;
+        NewPassword = newPassword;
+        OldPassword = oldPassword;
+    }
+
+    public string Email { get; set; }
+    public bool ValidateRequest { get; set; }
+    public PasswordFormat NewPasswordFormat { get; set; }
+    public string NewPassword { get; set; }
+    public string? OldPassword { get; set; }
+}
+
+public partial class ChangePasswordResult
+{
+    public IList<string> Errors { get; } = new List<string>();
+    public bool Success => Errors.Count == 0;
+    public void AddError(string error) => Errors.Add(error);
+}
+
+public interface ICustomerRegistrationService
+{
+    Task<CustomerLoginResults> ValidateCustomerAsync(string usernameOrEmail, string password);
+    Task<ChangePasswordResult> ChangePasswordAsync(ChangePasswordRequest request);
+}
+
+/// <summary>
+/// Sign-in checks and password changes; passwords are kept as given (the latest CustomerPassword
+/// row counts), as the host's sign-in page reads them.
+/// </summary>
+public partial class CustomerRegistrationService : ICustomerRegistrationService
+{
+    private readonly ICustomerService _customerService;
+    private readonly IRepository<Customer> _customerRepository;
+    private readonly IRepository<CustomerPassword> _passwordRepository;
+
+    public CustomerRegistrationService(ICustomerService customerService, IRepository<Customer> customerRepository, IRepository<CustomerPassword> passwordRepository)
+    {
+        _customerService = customerService;
+        _customerRepository = customerRepository;
+        _passwordRepository = passwordRepository;
+    }
+
+    protected virtual string? CurrentPassword(Customer customer) =>
+        _passwordRepository.Table.Where(p => p.CustomerId == customer.Id).OrderByDescending(p => p.Id).FirstOrDefault()?.Password;
+
+    public virtual async Task<CustomerLoginResults> ValidateCustomerAsync(string usernameOrEmail, string password)
+    {
+        var customer = _customerRepository.Table.FirstOrDefault(c => string.Equals(c.Email, usernameOrEmail, StringComparison.InvariantCultureIgnoreCase))
+                       ?? _customerRepository.Table.FirstOrDefault(c => string.Equals(c.Username, usernameOrEmail, StringComparison.InvariantCultureIgnoreCase));
+        if (customer == null)
+            return CustomerLoginResults.CustomerNotExist;
+        if (customer.Deleted)
+            return CustomerLoginResults.Deleted;
+        if (!customer.Active)
+            return CustomerLoginResults.NotActive;
+        if (!await _customerService.IsRegisteredAsync(customer))
+            return CustomerLoginResults.NotRegistered;
+        return CurrentPassword(customer) == password ? CustomerLoginResults.Successful : CustomerLoginResults.WrongPassword;
+    }
+
+    public virtual async Task<ChangePasswordResult> ChangePasswordAsync(ChangePasswordRequest request)
+    {
+        var result = new ChangePasswordResult();
+        if (string.IsNullOrWhiteSpace(request.Email))
+            result.AddError("Email is not entered");
+        if (string.IsNullOrWhiteSpace(request.NewPassword))
+            result.AddError("Password is not entered");
+        if (!result.Success)
+            return result;
+        var customer = await _customerService.GetCustomerByEmailAsync(request.Email);
+        if (customer == null)
+        {
+            result.AddError("The specified email could not be found");
+            return result;
+        }
+        if (request.ValidateRequest && CurrentPassword(customer) != request.OldPassword)
+        {
+            result.AddError("Old password doesn't match");
+            return result;
+        }
+        await _passwordRepository.InsertAsync(new CustomerPassword { CustomerId = customer.Id, Password = request.NewPassword });
+        return result;
+    }
 }

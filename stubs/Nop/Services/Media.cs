@@ -79,3 +79,14 @@ public partial class PictureService : IPictureService
     public virtual Task<PictureBinary> GetPictureBinaryByPictureIdAsync(int pictureId) =>
         Task.FromResult(_pictureBinaryRepository.Table.FirstOrDefault(b => b.PictureId == pictureId)!);
 }
+
+/// <summary>
+/// Downloads of the host; the parts name it in constructors only.
+/// </summary>
+public interface IDownloadService
+{
+}
+
+public partial class DownloadService : IDownloadService
+{
+}

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Nop.Core.Domain.Messages;
 using Nop.Data;
+using Nop.Services.Media;
 
 namespace Nop.Services.Messages;
 
@@ -210,5 +211,92 @@ public partial class WorkflowMessageService : IWorkflowMessageService
         };
         await _queuedEmailRepository.InsertAsync(email);
         return email.Id;
+    }
+}
+
+/// <summary>
+/// The host's SMTP client factory and queued-e-mail service; the parts name them in constructors only.
+/// </summary>
+public interface ISmtpBuilder
+{
+}
+
+public partial class SmtpBuilder : ISmtpBuilder
+{
+}
+
+public interface IQueuedEmailService
+{
+}
+
+public partial class QueuedEmailService : IQueuedEmailService
+{
+}
+
+public interface IEmailSender
+{
+    Task SendEmailAsync(EmailAccount emailAccount, string subject, string body, string fromAddress, string fromName, string toAddress, string toName,
+        string? replyTo = null, string? replyToName = null, IEnumerable<string>? bcc = null, IEnumerable<string>? cc = null,
+        string? attachmentFilePath = null, string? attachmentFileName = null, int attachedDownloadId = 0, IDictionary<string, string>? headers = null);
+}
+
+/// <summary>
+/// The host's SMTP sender. There is no SMTP server here, so sending fails (and the send task logs
+/// it) unless a part replaces the sender.
+/// </summary>
+public partial class EmailSender : IEmailSender
+{
+    public EmailSender(IDownloadService downloadService, Nop.Core.Infrastructure.INopFileProvider fileProvider, ISmtpBuilder smtpBuilder)
+    {
+    }
+
+    public virtual Task SendEmailAsync(EmailAccount emailAccount, string subject, string body, string fromAddress, string fromName, string toAddress, string toName,
+        string? replyTo = null, string? replyToName = null, IEnumerable<string>? bcc = null, IEnumerable<string>? cc = null,
+        string? attachmentFilePath = null, string? attachmentFileName = null, int attachedDownloadId = 0, IDictionary<string, string>? headers = null) =>
+        throw new NotSupportedException("No SMTP server is configured.");
+}
+
+/// <summary>
+/// Sends the queued e-mails not sent yet (three tries each) through the e-mail sender.
+/// </summary>
+public partial class QueuedMessagesSendTask : Nop.Services.ScheduleTasks.IScheduleTask
+{
+    private readonly IEmailAccountService _emailAccountService;
+    private readonly IEmailSender _emailSender;
+    private readonly Nop.Services.Logging.ILogger _logger;
+    private readonly IRepository<QueuedEmail> _queuedEmailRepository;
+
+    public QueuedMessagesSendTask(IEmailAccountService emailAccountService, IEmailSender emailSender, Nop.Services.Logging.ILogger logger,
+        IRepository<QueuedEmail> queuedEmailRepository)
+    {
+        _emailAccountService = emailAccountService;
+        _emailSender = emailSender;
+        _logger = logger;
+        _queuedEmailRepository = queuedEmailRepository;
+    }
+
+    public virtual async Task ExecuteAsync()
+    {
+        var queue = _queuedEmailRepository.Table.Where(e => e.SentOnUtc == null && e.SentTries < 3).OrderBy(e => e.Id).ToList();
+        foreach (var queuedEmail in queue)
+        {
+            try
+            {
+                var emailAccount = await _emailAccountService.GetEmailAccountByIdAsync(queuedEmail.EmailAccountId);
+                await _emailSender.SendEmailAsync(emailAccount, queuedEmail.Subject, queuedEmail.Body, queuedEmail.From, queuedEmail.FromName,
+                    queuedEmail.To, queuedEmail.ToName, queuedEmail.ReplyTo, queuedEmail.ReplyToName, null, null,
+                    queuedEmail.AttachmentFilePath, queuedEmail.AttachmentFileName);
+                queuedEmail.SentOnUtc = DateTime.UtcNow;
+            }
+            catch (Exception exception)
+            {
+                await _logger.ErrorAsync($"Error sending e-mail. {exception.Message}", exception);
+            }
+            finally
+            {
+                queuedEmail.SentTries++;
+                await _queuedEmailRepository.UpdateAsync(queuedEmail);
+            }
+        }
     }
 }

@@ -11,6 +11,7 @@ public interface IUrlRecordService
 {
     Task<string> GetSeNameAsync<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity, ISlugSupported;
     Task<string> GetSeNameAsync(string name, bool convertNonWesternChars, bool allowUnicodeCharsInUrls);
+    Task SaveSlugAsync<T>(T entity, string slug, int languageId = 0) where T : BaseEntity, ISlugSupported;
 }
 
 public partial class UrlRecordService : IUrlRecordService
@@ -55,5 +56,28 @@ public partial class UrlRecordService : IUrlRecordService
         while (result.Contains("--"))
             result = result.Replace("--", "-");
         return Task.FromResult(result);
+    }
+
+    /// <summary>
+    /// Makes the slug the entity's active one in the language (0: all languages); its other slugs
+    /// stay, inactive.
+    /// </summary>
+    public virtual async Task SaveSlugAsync<T>(T entity, string slug, int languageId = 0) where T : BaseEntity, ISlugSupported
+    {
+        var entityName = typeof(T).Name;
+        var records = _urlRecordRepository.Table.Where(u => u.EntityId == entity.Id && u.EntityName == entityName && u.LanguageId == languageId).ToList();
+        foreach (var record in records.Where(u => u.IsActive && u.Slug != slug))
+        {
+            record.IsActive = false;
+            await _urlRecordRepository.UpdateAsync(record);
+        }
+        var same = records.FirstOrDefault(u => u.Slug == slug);
+        if (same == null)
+            await _urlRecordRepository.InsertAsync(new UrlRecord { EntityId = entity.Id, EntityName = entityName, Slug = slug, IsActive = true, LanguageId = languageId });
+        else if (!same.IsActive)
+        {
+            same.IsActive = true;
+            await _urlRecordRepository.UpdateAsync(same);
+        }
     }
 }

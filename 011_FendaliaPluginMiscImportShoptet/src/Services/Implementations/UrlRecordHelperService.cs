@@ -12,8 +12,8 @@ public class UrlRecordHelperService(IUrlRecordService urlRecordService) : IUrlRe
     {
         // The slug is built from the given name. Non-Western characters are converted, and a
         // non-empty value is guaranteed even when the name yields nothing.
-        var seName = await urlRecordService.GetSeNameAsync(name, convertNonWestern: true, ensureNotEmpty: true);
+        var seName = await urlRecordService.GetSeNameAsync(name, true, true);
         // Store id 0 makes the slug apply to all stores.
-        await urlRecordService.SaveSlugAsync(entity, seName, storeId: 0);
+        await urlRecordService.SaveSlugAsync(entity, seName, 0);
     }
 }

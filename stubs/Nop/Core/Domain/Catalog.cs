@@ -98,12 +98,20 @@ public partial class Category : BaseEntity, Nop.Core.Domain.Seo.ISlugSupported, 
     public bool Published { get; set; }
     public bool Deleted { get; set; }
     public int DisplayOrder { get; set; }
+    public int CategoryTemplateId { get; set; }
+    public int PageSize { get; set; }
+    public bool AllowCustomersToSelectPageSize { get; set; }
+    public string PageSizeOptions { get; set; }
+    public bool IncludeInTopMenu { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+    public DateTime UpdatedOnUtc { get; set; }
 }
 
 public partial class ProductCategory : BaseEntity
 {
     public int ProductId { get; set; }
     public int CategoryId { get; set; }
+    public bool IsFeaturedProduct { get; set; }
     public int DisplayOrder { get; set; }
 }
 

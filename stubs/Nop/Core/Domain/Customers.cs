@@ -60,6 +60,24 @@ public partial class CustomerAttribute : BaseEntity
     public int DisplayOrder { get; set; }
 }
 
+public enum CustomerLoginResults
+{
+    Successful = 1,
+    CustomerNotExist = 2,
+    WrongPassword = 3,
+    NotActive = 4,
+    Deleted = 5,
+    NotRegistered = 6,
+    LockedOut = 7
+}
+
+public enum PasswordFormat
+{
+    Clear = 0,
+    Hashed = 1,
+    Encrypted = 2
+}
+
 public static partial class NopCustomerDefaults
 {
     public static string AdministratorsRoleName => "Administrators";
