@@ -213,10 +213,9 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
         {
             client.DefaultRequestHeaders.Clear();
             
-            // Settings are loaded for the active store scope instead of using the injected
-            // instance, so per-store credentials apply.
-            var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-            var comgateSettings = await _settingService.LoadSettingAsync<ComgateSettings>(storeScope);
+            // Settings are loaded for the order's store instead of using the injected instance,
+            // so per-store credentials apply, the same ones the callback checks.
+            var comgateSettings = await _settingService.LoadSettingAsync<ComgateSettings>(postProcessPaymentRequest.Order.StoreId);
 
             var merchantID = comgateSettings.Identifier;
             var password = comgateSettings.Secret;
@@ -231,13 +230,9 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
             var currency = await _workContext.GetWorkingCurrencyAsync();
             string currencyCode = currency.CurrencyCode;
 
-            // The amount is summed from the saved order items, not the live cart, because the cart
-            // has already been cleared once the order is placed.
-            var orderItems = await _orderService.GetOrderItemsAsync(postProcessPaymentRequest.Order.Id);
-            foreach (var item in orderItems)
-            {
-                cartTotal = cartTotal + item.PriceExclTax;
-            }
+            // The amount is the placed order's total, not the live cart's, because the cart has
+            // already been cleared once the order is placed.
+            cartTotal = postProcessPaymentRequest.Order.OrderTotal;
 
             // The gateway takes the amount in minor units; for example 123.456 becomes 12345,
             // because the cast to int truncates instead of rounding.
