@@ -35,6 +35,9 @@ builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationSc
             return Task.CompletedTask;
         };
     });
+// The session that parts keep per-visitor values in (HttpContext.Session).
+builder.Services.AddDistributedMemoryCache();
+builder.Services.AddSession();
 builder.Services.Configure<WebEncoderOptions>(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
 builder.Services.AddHostServices();
 // The program's configuration sections that parts read (AppSettings), as the host binds them.
@@ -59,6 +62,7 @@ app.UseStaticFiles(new StaticFileOptions { FileProvider = pluginFiles });
 app.UseRouting();
 app.UseAuthentication();
 app.UseAuthorization();
+app.UseSession();
 // As the host does, a request runs in the culture of the visitor's working language.
 app.Use(async (context, next) =>
 {

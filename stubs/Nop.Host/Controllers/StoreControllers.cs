@@ -197,15 +197,17 @@ public class LoginModel
 public class CustomerController : Controller
 {
     private readonly ICustomerService _customerService;
-    private readonly IRepository<CustomerPassword> _passwordRepository;
+    private readonly ICustomerRegistrationService _customerRegistrationService;
+    private readonly Nop.Services.Authentication.IAuthenticationService _authenticationService;
     private readonly IWorkContext _workContext;
     private readonly ILanguageService _languageService;
 
-    public CustomerController(ICustomerService customerService, IRepository<CustomerPassword> passwordRepository,
-        IWorkContext workContext, ILanguageService languageService)
+    public CustomerController(ICustomerService customerService, ICustomerRegistrationService customerRegistrationService,
+        Nop.Services.Authentication.IAuthenticationService authenticationService, IWorkContext workContext, ILanguageService languageService)
     {
         _customerService = customerService;
-        _passwordRepository = passwordRepository;
+        _customerRegistrationService = customerRegistrationService;
+        _authenticationService = authenticationService;
         _workContext = workContext;
         _languageService = languageService;
     }
@@ -217,27 +219,20 @@ public class CustomerController : Controller
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> Login(LoginModel model)
     {
-        var customer = await _customerService.GetCustomerByEmailAsync(model.Email);
-        var password = customer == null ? null : _passwordRepository.Table.Where(p => p.CustomerId == customer.Id).OrderByDescending(p => p.Id).FirstOrDefault();
-        if (customer == null || !customer.Active || password?.Password != model.Password || !await _customerService.IsRegisteredAsync(customer))
+        if (await _customerRegistrationService.ValidateCustomerAsync(model.Email, model.Password) != CustomerLoginResults.Successful)
         {
             ModelState.AddModelError(string.Empty, "Wrong e-mail or password.");
             return View(model);
         }
 
-        var identity = new ClaimsIdentity(new[]
-        {
-            new Claim(ClaimTypes.NameIdentifier, customer.CustomerGuid.ToString()),
-            new Claim(ClaimTypes.Email, customer.Email)
-        }, CookieAuthenticationDefaults.AuthenticationScheme);
-        await HttpContext.SignInAsync(new ClaimsPrincipal(identity));
+        await _authenticationService.SignInAsync(await _customerService.GetCustomerByEmailAsync(model.Email), false);
         return LocalRedirect(Url.IsLocalUrl(model.ReturnUrl) ? model.ReturnUrl : "/");
     }
 
     [HttpGet("logout")]
     public async Task<IActionResult> Logout()
     {
-        await HttpContext.SignOutAsync();
+        await _authenticationService.SignOutAsync();
         return Redirect("/");
     }
 
@@ -249,6 +244,14 @@ public class CustomerController : Controller
             await _workContext.SetWorkingLanguageAsync(language);
         return LocalRedirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
     }
+}
+
+public class CommonController : Controller
+{
+    /// <summary>
+    /// The storefront page for a visitor refused a page.
+    /// </summary>
+    public IActionResult AccessDenied() => View();
 }
 
 public class OrderController : Controller

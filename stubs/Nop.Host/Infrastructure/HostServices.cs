@@ -48,6 +48,7 @@ public static class HostServices
         services.AddScoped<IWebHelper, WebHelper>();
         services.AddScoped<IStoreContext, WebStoreContext>();
         services.AddScoped<IWorkContext, WebWorkContext>();
+        services.AddScoped<Nop.Services.Authentication.IAuthenticationService, Nop.Services.Authentication.CookieAuthenticationService>();
         services.AddScoped<ISettingService, SettingService>();
         services.AddScoped<ILanguageService, LanguageService>();
         services.AddScoped<ILocalizationService, LocalizationService>();

@@ -20,6 +20,7 @@ namespace Nop.Data
         Task UpdateAsync(IList<TEntity> entities, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
         Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true);
+        Task TruncateAsync(bool resetIdentity = false);
     }
 
     /// <summary>
@@ -139,8 +140,22 @@ namespace Nop.Data
         public async Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true)
         {
             ArgumentNullException.ThrowIfNull(entities);
-            foreach (var entity in entities)
+            foreach (var entity in entities.ToList())
                 await DeleteAsync(entity, publishEvent);
+        }
+
+        /// <summary>
+        /// Empties the table at once, publishing no events, as the database's truncate does.
+        /// </summary>
+        public Task TruncateAsync(bool resetIdentity = false)
+        {
+            lock (_table)
+            {
+                _table.Rows.Clear();
+                if (resetIdentity)
+                    _table.NextId = 1;
+            }
+            return Task.CompletedTask;
         }
     }
 

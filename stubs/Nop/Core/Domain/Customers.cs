@@ -17,6 +17,7 @@ public partial class Customer : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedE
     public bool Active { get; set; }
     public bool Deleted { get; set; }
     public bool IsSystemAccount { get; set; }
+    public bool RequireReLogin { get; set; }
     public string SystemName { get; set; }
     public DateTime CreatedOnUtc { get; set; }
 }
