@@ -14,6 +14,7 @@ using Nop.Services.Customers;
 using Nop.Services.Localization;
 using Nop.Web.Framework.Controllers;
 using System.Security.Claims;
+using IAuthenticationService = Nop.Services.Authentication.IAuthenticationService;
 
 namespace Fendalia.Plugin.Widgets.CustomerOZ.Presentation.Controllers
 {

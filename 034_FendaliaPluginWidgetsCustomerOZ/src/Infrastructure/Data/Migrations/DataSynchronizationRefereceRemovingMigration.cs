@@ -20,7 +20,7 @@ public class DataSynchronizationRefereceRemovingMigration : Migration
         // Table names resolve through NameCompatibilityManager, so they carry the custom prefixed
         // names.
         var tableName = NameCompatibilityManager.GetTableName(typeof(SalesRepresentative));
-        if (Schema.Table(tableName).Column(nameof(SalesRepresentative)).Exists())
+        if (Schema.Table(tableName).Exists())
         {
             {
                 Delete.Table(tableName);
@@ -28,7 +28,7 @@ public class DataSynchronizationRefereceRemovingMigration : Migration
         }
         
         var tableName2 = NameCompatibilityManager.GetTableName(typeof(SalesRepresentativeCustomerMapping));
-        if (!Schema.Table(tableName2).Column(nameof(SalesRepresentativeCustomerMapping)).Exists())
+        if (Schema.Table(tableName2).Exists())
         {
             {
                 Delete.Table(tableName2);
@@ -42,7 +42,7 @@ public class DataSynchronizationRefereceRemovingMigration : Migration
     public override void Up()
     {
         var tableName = NameCompatibilityManager.GetTableName(typeof(SalesRepresentative));
-        if (!Schema.Table(tableName).Column(nameof(SalesRepresentative)).Exists())
+        if (!Schema.Table(tableName).Exists())
         {
             // Create the SalesRepresentative table.
             // This table contains customers that can become a sales representative and access the others.
@@ -50,7 +50,7 @@ public class DataSynchronizationRefereceRemovingMigration : Migration
         }
 
         var tableName2 = NameCompatibilityManager.GetTableName(typeof(SalesRepresentativeCustomerMapping));
-        if (!Schema.Table(tableName2).Column(nameof(SalesRepresentativeCustomerMapping)).Exists())
+        if (!Schema.Table(tableName2).Exists())
         {
             // Create the SalesRepresentativeCustomerMapping table.
             // This table contains the customers to whom the sales representative can switch between.
