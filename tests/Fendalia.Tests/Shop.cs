@@ -35,13 +35,11 @@ public class Shop : WebApplicationFactory<Program>
 
     protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
     {
-        // The program's outgoing-address map points at the outside stand-ins on their usual port.
-        builder.ConfigureAppConfiguration((_, configuration) =>
-        {
-            var map = configuration.Build().GetSection("OutgoingHosts").GetChildren().ToList();
-            configuration.AddInMemoryCollection(map.Select(entry => new KeyValuePair<string, string?>(entry.Path,
-                entry.Value!.Replace("http://127.0.0.1:5100", OutsideServers.Address))));
-        });
+        // The program's outgoing-address map points at the outside stand-ins on the tests' port
+        // (as settings, since the program reads the map while it registers its services).
+        var appsettings = new ConfigurationBuilder().AddJsonFile(Path.Combine(SolutionDirectory, "stubs", "Nop.Host", "appsettings.json")).Build();
+        foreach (var entry in appsettings.GetSection("OutgoingHosts").GetChildren())
+            builder.UseSetting(entry.Path, entry.Value!.Replace("http://127.0.0.1:5100", OutsideServers.Address));
         foreach (var (key, value) in _settings)
             builder.UseSetting(key, value);
     }
