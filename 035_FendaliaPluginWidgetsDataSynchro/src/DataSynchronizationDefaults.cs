@@ -18,6 +18,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization
         /// </summary>
         public static string PluginPath => $"/Plugins/{PluginSystemName}/";
 
+        public static string StoreExtenderCustomName => FendaliaNopDefaults.FendaliaDataObjectPrefix + "_StoreExtender";
+
         public static string CategoryExtenderCustomName => FendaliaNopDefaults.FendaliaDataObjectPrefix + "_CategoryExtender";
 
         public static string ProductExtenderCustomName => FendaliaNopDefaults.FendaliaDataObjectPrefix + "_ProductExtender";

@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Filters;
+using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Settings;
 using Fendalia.Plugin.Widgets.DataSynchronization.Models;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;

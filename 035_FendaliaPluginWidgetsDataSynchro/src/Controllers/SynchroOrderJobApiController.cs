@@ -1,6 +1,6 @@
-using Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Filters;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.DTOs;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Services;
+using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Filters;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Api.DTOs;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Services.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Web.Framework.Controllers;
 

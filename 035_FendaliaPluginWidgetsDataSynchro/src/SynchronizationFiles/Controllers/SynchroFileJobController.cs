@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Filters;
+using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Filters;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Services;
 using Microsoft.AspNetCore.Http;

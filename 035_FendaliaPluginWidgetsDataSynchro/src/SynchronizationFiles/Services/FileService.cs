@@ -4,10 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Fendalia.Nop.Utils.Extensions;
 using Fendalia.Nop.Utils.Logging;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Domain;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Core.Domain;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.DTOs;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Domain;
-using Fendalia.Plugin.Widgets.ProductAttachments.Services;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Core.Domain;
+using Fendalia.Plugin.Widgets.ProductAttachments.Services.Implementations;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Services.Media;
@@ -18,19 +18,19 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
     public class FileService
     {
         private readonly IPictureService _pictureService;
-        private readonly Nop.Data.IRepository<Category> _categoryRepository;
-        private readonly Nop.Data.IRepository<CategoryExtender> _categoryExtenderRepository;
-        private readonly Nop.Data.IRepository<Product> _productRepository;
-        private readonly Nop.Data.IRepository<ProductExtender> _productExtenderRepository;
-        private readonly Nop.Data.IRepository<ProductPicture> _productPictureRepository;
+        private readonly global::Nop.Data.IRepository<Category> _categoryRepository;
+        private readonly global::Nop.Data.IRepository<CategoryExtender> _categoryExtenderRepository;
+        private readonly global::Nop.Data.IRepository<Product> _productRepository;
+        private readonly global::Nop.Data.IRepository<ProductExtender> _productExtenderRepository;
+        private readonly global::Nop.Data.IRepository<ProductPicture> _productPictureRepository;
         private readonly ProductAttachmentService _productAttachmentService;
         private StaticLoggerHelper _logger;
         public FileService(IPictureService pictureService,
-            Nop.Data.IRepository<Category> categoryRepository,
-            Nop.Data.IRepository<CategoryExtender> categoryExtenderRepository,
-            Nop.Data.IRepository<Product> productRepository,
-            Nop.Data.IRepository<ProductExtender> productExtenderRepository,
-            Nop.Data.IRepository<ProductPicture> productPictureRepository,
+            global::Nop.Data.IRepository<Category> categoryRepository,
+            global::Nop.Data.IRepository<CategoryExtender> categoryExtenderRepository,
+            global::Nop.Data.IRepository<Product> productRepository,
+            global::Nop.Data.IRepository<ProductExtender> productExtenderRepository,
+            global::Nop.Data.IRepository<ProductPicture> productPictureRepository,
             ProductAttachmentService productAttachmentService)
         {
             _pictureService = pictureService;

@@ -1,4 +1,3 @@
-using Fendalia.Nop.MenuTemplate.Template;
 using Fendalia.Nop.MenuTemplate.Templates;
 using Nop.Services.Localization;
 using Nop.Services.Plugins;

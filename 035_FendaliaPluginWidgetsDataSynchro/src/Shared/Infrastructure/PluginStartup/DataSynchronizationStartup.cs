@@ -29,10 +29,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Infrastructure;
 using Nop.Services.Catalog;
-using Nop.Services.Catalog.Caching;
 using Nop.Services.Seo;
 using Nop.Web.Factories;
-using Nop.Web.Framework.Infrastructure.Extensions;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.PluginStartup
 {

@@ -21,7 +21,7 @@ public sealed class DataObjectNameCompatibility : INameCompatibility
     /// <summary>
     /// Empty: every column keeps its property name.
     /// </summary>
-    public Dictionary<(Type Type, string PropertyName), string> ColumnName => new()
+    public Dictionary<(Type, string), string> ColumnName => new()
     {
     };
 

@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.DTOs;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Api.DTOs;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Services.Helpers
 {

@@ -1,7 +1,6 @@
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Services.Interfaces;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Api.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Core.Domain;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Services.Models;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Media;
 using Nop.Data;

@@ -61,7 +61,7 @@ public class ProductUnitHelper
     /// errorCounter is passed by value, so incrementing it here never changes the caller's count;
     /// only the log records failures. Any exception is caught and logged, never rethrown.
     /// </summary>
-    public async Task SetOrUpdateProductUnitsAsync(int productId, IEnumerable<UnitDTO> unitDTOs, StaticLoggerHelper log, int errorCounter)
+    public async Task SetOrUpdateProductUnitsAsync(int productId, IEnumerable<UnitDTO> unitDTOs, StaticLoggerHelper log, int errorCounter = 0)
     {
         try
         {

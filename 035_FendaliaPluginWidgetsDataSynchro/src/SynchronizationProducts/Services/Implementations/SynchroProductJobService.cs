@@ -1,5 +1,4 @@
 using Fendalia.Nop.Utils.Logging;
-using Fendalia.Nop.Utils.Plugin.Settings;
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Settings;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Api.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Services.Interfaces;
