@@ -1,8 +1,8 @@
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Domain;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Models;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Models.PriceLevelCustomer;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Models.PriceLevelPriceList;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Models.PriceListConsumer;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Core.Domain;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Presentation.Models;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Presentation.Models.PriceLevelCustomer;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Presentation.Models.PriceLevelPriceList;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Presentation.Models.PriceListConsumer;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Data;
@@ -14,7 +14,6 @@ using Nop.Services.Messages;
 using Nop.Web.Areas.Admin.Models.Orders;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
-using Nop.Web.Framework.Extensions;
 using Nop.Web.Framework.Models.Extensions;
 using Nop.Web.Framework.Mvc.Filters;
 using System;
@@ -116,7 +115,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
                 newPriceList.Id = item.Id;
                 newPriceList.Name = item.PriceListName;
                 newPriceList.Code = item.PriceListCode;
-                newPriceList.IsDefault = item.IsDefault;
 
                 priceList.PriceLists.Add(newPriceList);
             }
@@ -271,21 +269,13 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
 
             var priceList = await _priceListRepository.GetByIdAsync(id);
 
-            // reset all default to 0
+            // The default list is kept in the settings (DefaultPriceListId), where the price
+            // calculation reads it.
             if (priceList != null)
             {
-                var defaultPriceLists = _priceListRepository.GetAll();
-
-                // Each list is written back one by one, so a store with N lists costs N updates
-                // plus one.
-                foreach (var item in defaultPriceLists)
-                {
-                    item.IsDefault = false;
-                    await _priceListRepository.UpdateAsync(item);
-                }
-
-                priceList.IsDefault = true;
-                _priceListRepository.Update(priceList);
+                var settings = await _settingService.LoadSettingAsync<Shared.Infrastructure.Settings.DataSynchronizationSettings>();
+                settings.DefaultPriceListId = priceList.Id.ToString();
+                await _settingService.SaveSettingAsync(settings);
             }
 
             return RedirectToAction("PriceListIndex");
@@ -490,7 +480,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
 
             newPriceList.PriceListName = model.Name;
             newPriceList.PriceListCode = model.Code;
-            newPriceList.IsDefault = model.IsDefault;
 
             // After the insert, newPriceList.Id holds the generated key used for the "continue
             // editing" redirect.
@@ -526,7 +515,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             {
                 priceList.PriceListName = model.Name;
                 priceList.PriceListCode = model.Code;
-                priceList.IsDefault = model.IsDefault;
                 await _priceListRepository.UpdateAsync(priceList);
 
                 _notificationService.SuccessNotification(await _localizationService.GetResourceAsync("Admin.Common.Alert.Save.Ok"), true);
@@ -766,7 +754,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             var priceList = await _priceListRepository.GetByIdAsync(id);
 
             model.PriceListId = priceList.Id;
-            model.PriceListIsDefault = priceList.IsDefault;
             model.PriceListCode = priceList.PriceListCode;
             model.PriceListName = priceList.PriceListName == null ? "" : priceList.PriceListName;
 
@@ -827,7 +814,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
                 var priceList = await _priceListRepository.GetByIdAsync(id);
                 model.PriceListName = priceList.PriceListName;
                 model.PriceListCode = priceList.PriceListCode;
-                model.PriceListIsDefault = priceList.IsDefault;
                 model.PriceListId = priceList.Id;
 
                 model.SetGridPageSize();
@@ -1297,7 +1283,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
                                 Id = item.Id,
                                 Name = item.PriceListName,
                                 Code = item.PriceListCode,
-                                IsDefault = item.IsDefault
                             };
 
                             models.Add(model);

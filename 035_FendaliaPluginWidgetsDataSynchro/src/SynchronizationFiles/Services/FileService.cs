@@ -217,7 +217,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
                 // ✅ Start measuring total save time
                 var saveStopwatch = System.Diagnostics.Stopwatch.StartNew();
 
-                var picture2 = await _pictureService.InsertPictureAsync(fileDTO.ByteArray, fileDTO.FileExtension.GetMimeTypeFromExtension(), fileDTO.FileName);
+                var picture2 = await _pictureService.InsertPictureAsync(fileDTO.ByteArray, ImageExtension.GetMimeTypeFromExtension(fileDTO.FileExtension), fileDTO.FileName);
 
                 await _productPictureRepository.InsertAsync(new ProductPicture
                 {

@@ -1,4 +1,4 @@
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Domain;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Core.Domain;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Domain.Catalog;
@@ -13,7 +13,7 @@ using Nop.Services.Directory;
 using Nop.Services.Customers;
 using Nop.Services.Discounts;
 using Nop.Services.Events;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Domain;
+using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Settings;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Services
 {
@@ -84,11 +84,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
 
         private async Task<PriceList> GetDefaultPriceList()
         {
-            // If several lists are flagged as default, whichever row the query returns first is
-            // used. The query sets no order.
+            // The default list is named in the settings by its id or its external id.
+            var defaultPriceListId = (await _settingService.LoadSettingAsync<DataSynchronizationSettings>()).DefaultPriceListId;
             return (await _priceListRepository.GetAllAsync(query =>
             {
-                query = query.Where(pl => pl.IsDefault);
+                query = query.Where(pl => pl.Id.ToString() == defaultPriceListId || pl.PriceListExternalId == defaultPriceListId);
                 return query;
             })).FirstOrDefault();
         }
@@ -110,17 +110,15 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         }
 
         /// <summary>
-        /// Walks enabled price lists in ascending Ordering, and the first list where the customer
-        /// qualifies supplies the price. For example, if lists with Ordering 1 and 2 both qualify,
-        /// the price from list 1 wins.
+        /// Walks the price lists in ascending id, and the first list where the customer qualifies
+        /// supplies the price. For example, if lists 1 and 2 both qualify, the price from list 1
+        /// wins.
         /// </summary>
         public async Task<decimal> CalculateOverrideForPrice(Product product, Customer customer)
         {
             var priceLists = await _priceListRepository.GetAllAsync(query =>
             {
-                query = query
-                    .Where(pl => pl.IsEnabled)
-                    .OrderBy(pl => pl.Ordering);
+                query = query.OrderBy(pl => pl.Id);
                 return query;
             });
 
@@ -128,7 +126,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             {
                 // The default list is never chosen here. It is used only as the fallback at the
                 // end.
-                if (priceList.IsDefault)
+                if (priceList.Id == (await GetDefaultPriceList())?.Id)
                     continue;
 
                 var settings = await _settingService
@@ -140,12 +138,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
                     return query;
                 });
 
-                // Enabled levels are loaded in ascending Ordering, so an earlier level is checked
+                // Levels are loaded in ascending id, so an earlier level is checked
                 // first. These levels are the same for every list in the loop.
                 var priceLevelPrices = await _priceLevelRepository.GetAllAsync(query =>
                 {
-                    query = query.Where(pl => pl.IsEnabled)
-                        .OrderBy(pl => pl.Ordering);
+                    query = query.OrderBy(pl => pl.Id);
                     return query;
                 });
 
@@ -207,10 +204,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
                     break;
             }
 
-            // This is reached when no enabled list qualifies for the customer. It yields the
-            // default list's price, or zero when there is no default list or it has no price for
-            // the product.
-            return await GetDefaultPriceListPrice(product.Id);
+            // This is reached when no list qualifies for the customer. It yields the default list's
+            // price, or the product's own price when there is no default list or it has no price
+            // for the product.
+            var defaultPrice = await GetDefaultPriceListPrice(product.Id);
+            return defaultPrice > decimal.Zero ? defaultPrice : product.Price;
         }
     }
 }

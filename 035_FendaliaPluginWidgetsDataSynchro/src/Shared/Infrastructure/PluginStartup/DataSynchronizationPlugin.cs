@@ -72,9 +72,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Plug
             var addressTypeAttribute = await AddressAttributeHelper.EnsureAddressAttributeAsync(
                 _addressAttributeRepository,
                 "Address Type",
-                Nop.Core.Domain.Catalog.AttributeControlType.DropdownList,
-                showOnAdminPage: true,
-                order: 1
+                global::Nop.Core.Domain.Catalog.AttributeControlType.DropdownList,
+                isRequired: true,
+                displayOrder: 1
             );
 
             // Values are attached to the attribute returned above, so that call has to finish

@@ -12,11 +12,13 @@ using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Inter
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Services.Helpers;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Services.Implementations;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Services.Interfaces;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Services;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Services.Implementations;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Factories.Public;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Services.Helpers;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Services.Implementations;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Services.Interfaces;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Services;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Services.Implementations;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Services.Interfaces;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Services.Helpers;
@@ -104,8 +106,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Plug
             services.AddScoped<IUrlRecordService, UrlRecordService>();
 
             services.AddScoped<ISynchroSegmentJobService, SynchroSegmentJobService>();
-            services.AddScoped<InsertOrUpdateCategoryImage>();
-            services.AddScoped<InsertOrUpdateProductImage>();
             services.AddScoped<SegmentDeleteProcessor>();
             services.AddScoped<SegmentUpdateProcessor>();
             services.AddScoped<SegmentInsertProcessor>();

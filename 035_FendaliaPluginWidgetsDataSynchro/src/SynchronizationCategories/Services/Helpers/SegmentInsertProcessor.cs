@@ -47,7 +47,7 @@ public sealed class SegmentInsertProcessor
         int insertErrors = 0;
         int insertCounter = 0;
         var stopwatch = Stopwatch.StartNew();
-        var segmentMap = new Dictionary<Guid, int>();
+        var segmentMap = new Dictionary<string, int>();
         try
         {
             // Loads every extender row once; the per-item check below scans this list in memory,
@@ -128,7 +128,7 @@ public sealed class SegmentInsertProcessor
                 // The extender row is written before the image and slug, so a later failure in
                 // this method still leaves the category counted as existing on the next run.
                 await CreateSegmentExtender(segmentDTO, segmentId);
-                if (segmentDTO.ImageID!=Guid.Empty)
+                if (!string.IsNullOrEmpty(segmentDTO.ImageID))
                 {
                     await InsertCategoryImageAsync(segmentDTO, segment);
                 }
@@ -171,7 +171,7 @@ public sealed class SegmentInsertProcessor
     /// Sets ParentCategoryId only when both the child and its parent were created in this run;
     /// parents that already existed are not linked here.
     /// </summary>
-    private async Task MapParentSegmentsAsync(IEnumerable<CategoryDTO> segmentDTOs, Dictionary<Guid, int> segmentMap)
+    private async Task MapParentSegmentsAsync(IEnumerable<CategoryDTO> segmentDTOs, Dictionary<string, int> segmentMap)
     {
         // With a null map the null-conditional makes the count check false, so the guard passes
         // and the TryGetValue call below would throw.
@@ -181,11 +181,11 @@ public sealed class SegmentInsertProcessor
         }
         var updatedCategories = new List<Category>();
 
-        var dtosToUpdate = segmentDTOs.Where(s => s.ParentCategoryID != null && s.ParentCategoryID!= Guid.Empty);
+        var dtosToUpdate = segmentDTOs.Where(s => !string.IsNullOrEmpty(s.ParentCategoryID));
         foreach (var dto in dtosToUpdate)
         {
             if (segmentMap.TryGetValue(dto.ExternalERPID, out int segmentId) &&
-                segmentMap.TryGetValue(dto.ParentCategoryID.Value, out int parentCategoryId))
+                segmentMap.TryGetValue(dto.ParentCategoryID, out int parentCategoryId))
             {
                 try
                 {

@@ -145,12 +145,12 @@ public sealed class SegmentUpdateProcessor
     {
 
             // Update parent category if provided
-            if (dto.ParentCategoryID.HasValue)
+            if (!string.IsNullOrEmpty(dto.ParentCategoryID))
             {
                 // The parent is found through its extender row, so the parent must already be
                 // synchronised; otherwise the parent link is left unchanged.
                 var parentSegmentExtender = await _segmentExtenderRepository.Table.FirstOrDefaultAsync(
-                    se => se.ExternalERPID == dto.ParentCategoryID.Value.ToString());
+                    se => se.ExternalERPID == dto.ParentCategoryID);
 
                 if (parentSegmentExtender != null && category.ParentCategoryId != parentSegmentExtender.NOPCCategoryID)
                 {
@@ -164,7 +164,7 @@ public sealed class SegmentUpdateProcessor
     {
 
             var newImageData = dto.ImageID;
-            if (newImageData == Guid.Empty)
+            if (string.IsNullOrEmpty(newImageData))
                 return;
 
             try

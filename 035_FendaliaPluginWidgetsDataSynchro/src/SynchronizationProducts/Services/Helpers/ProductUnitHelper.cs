@@ -145,7 +145,7 @@ public class ProductUnitHelper
                 }
                 else
                 {
-                    await _productAttributeValueUnitBaseAmountRepository.InsertAsync(new()
+                    await _productAttributeValueUnitBaseAmountRepository.InsertAsync(new ProductAttributeValueUnitBaseAmount()
                     {
                         ProductAttributeValueID = attributeValue.Id,
                         AmountPerBasicUnit = unitDTO.AmountPerBasicUnit ?? decimal.One
