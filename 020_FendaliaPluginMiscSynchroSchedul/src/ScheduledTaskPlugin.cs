@@ -95,7 +95,7 @@ public class ScheduledTaskPlugin : BasePlugin, IMiscPlugin
     public override async Task UninstallAsync()
     {
         await _settingService.DeleteSettingAsync<ScheduledTaskPluginSettings>();
-        await _localizationService.DeleteLocaleResourcesAsync("Plugins.Misc.ScheduledTaskPlugin");
+        await _localizationService.DeleteLocaleResourcesAsync("Plugins.Misc.SynchroScheduledTask");
 
         var task = await _scheduledTaskPluginTask.GetTaskByTypeAsync(ScheduledTaskPluginDefaults.ScheduledTaskPluginServiceType);
         if (task != null)
