@@ -173,6 +173,7 @@ internal sealed class CustomerInsertProcessor
                     await _addressHelper.MapCustomerAddress(customerId, customerAddress.Id);
             }
              await _addressHelper.MapParentCustomerDeliveryAddress(customerDTO, _stringBuilder);
+            await CreateCustomerPassword(customerId, customerDTO.Password);
             // Reloads the customer from the repository before role assignment.
             var nopCommerceCustomer = await _customerRepository.GetByIdAsync(customerId);
             await SetCustomerRole(nopCommerceCustomer);

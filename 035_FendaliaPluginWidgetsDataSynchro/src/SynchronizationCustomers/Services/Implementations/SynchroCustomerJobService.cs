@@ -107,14 +107,12 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
 
                 _logger.LogInfo("Starting synchro...");
 
-                // Customers is the same list object, so AddRange appends the OZs into the
-                // envelope's own Customers list.
-                var customersList = customers.Customers;
-                customersList.AddRange(customers.OZs);
+                // The OZs join the customers here for the update and delete; the inserter adds them
+                // to its own list.
+                var customersList = customers.Customers.Concat(customers.OZs).ToList();
 
                 var updateTask = _Updator.UpdateCustomers(customersList);
-                // The inserter receives the whole envelope, not the merged list, so it reads the
-                // mutated Customers including the OZs.
+                // The inserter receives the whole envelope, not the merged list.
                 var insertTask = _Inserter.InsertCustomers(customers);
                 var deleteTask = _Deletor.DeleteCustomersAsync(customersList, customers.ShippingAddresses);
                 // Update, insert and delete are started but not awaited here; this call runs while

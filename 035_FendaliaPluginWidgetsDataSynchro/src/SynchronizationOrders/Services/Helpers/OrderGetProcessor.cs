@@ -76,9 +76,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Serv
             {
 
                 var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-                // Window length in days, default 30 per store scope; with 30, an order created 31
-                // days ago is no longer picked up as new.
-                var orderSyncDays = await _settingService.GetSettingByKeyAsync("SynchroOrderJobSettings.OrderSyncDays", 30, storeScope);
+                // Window length in days (the configured OrderSyncDays), default 30 per store scope;
+                // with 30, an order created 31 days ago is no longer picked up as new.
+                var orderSyncDays = await _settingService.GetSettingByKeyAsync("DataSynchronizationSettings.OrderSyncDays", 30, storeScope);
 
                 var cutoffDate = DateTime.UtcNow.AddDays(-orderSyncDays);
                 // Only orders with no extender row count as new; once an extender exists, the

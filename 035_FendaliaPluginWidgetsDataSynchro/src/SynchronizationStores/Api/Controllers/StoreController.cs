@@ -4,7 +4,7 @@ using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Services
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Nop.Web.Framework.Controllers;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
+using ILogger = Microsoft.Extensions.Logging.ILogger<Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Api.Controllers.StoreController>;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Api.Controllers;
 
