@@ -12,6 +12,8 @@ using Nop.Host.Infrastructure;
 using Nop.Web.Framework.Mvc.Routing;
 
 var builder = WebApplication.CreateBuilder(args);
+// As the host, the services live in an Autofac container (parts resolve its ILifetimeScope).
+builder.Host.UseServiceProviderFactory(new Autofac.Extensions.DependencyInjection.AutofacServiceProviderFactory());
 var parts = PartLoader.Load(builder.Configuration);
 PartLoader.LayOut(parts, builder.Environment.ContentRootPath);
 var pluginFiles = new PluginsFileProvider(parts);
@@ -40,6 +42,9 @@ builder.Services.AddDistributedMemoryCache();
 builder.Services.AddSession();
 builder.Services.Configure<WebEncoderOptions>(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
 builder.Services.AddHostServices();
+// The tests switch the task runner off (ScheduleTasks:Run) and run tasks with Run now.
+if (builder.Configuration.GetValue("ScheduleTasks:Run", true))
+    builder.Services.AddHostedService<ScheduleTaskRunner>();
 // The program's configuration sections that parts read (AppSettings), as the host binds them.
 var appSettings = new AppSettings(new IConfig[] { builder.Configuration.GetSection(nameof(AzureBlobConfig)).Get<AzureBlobConfig>() ?? new AzureBlobConfig() });
 Singleton<AppSettings>.Instance = appSettings;

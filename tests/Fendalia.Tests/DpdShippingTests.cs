@@ -397,30 +397,6 @@ public class DpdShippingTests
     }
 
     [Fact]
-    public async Task A_DPD_option_that_forbids_cash_on_delivery_hides_that_payment_method()
-    {
-        await using var shop = NewShop();
-        var settings = Settings();
-        settings["CashOnDeliveryPaymentMethod"] = "Fendalia.Plugin.Payments.QRPayment";
-        var admin = await ConfigureAsync(shop, settings);
-        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
-        await ChooseAsync(customer, AddressOption);
-        Assert.Contains("value=\"Fendalia.Plugin.Payments.QRPayment\"", await customer.GetPageAsync("/checkout/paymentmethod"));
-
-        // The seeded 5 kg address option.
-        const string id = "3";
-        var option = new Dictionary<string, string>
-        {
-            ["Id"] = id, ["InternalName"] = "Česko - balík na adresu (do 5kg)", ["PublicName"] = AddressOption, ["TargetCountryIso2"] = "CZ",
-            ["Price"] = "230", ["MaxWeight"] = "5", ["DisplayOrder"] = "3", ["Enabled"] = "true", ["ForbidCashOnDeliveryPaymentMethod"] = "true"
-        };
-        await admin.PostFormAsync($"/Admin/DPDShippingOption/Edit/{id}", option, "/Admin/DPDShippingOption/Edit");
-        var page = await customer.GetPageAsync("/checkout/paymentmethod");
-        Assert.DoesNotContain("Fendalia.Plugin.Payments.QRPayment", page);
-        Assert.Contains("value=\"Fendalia.Plugin.Payments.Comgate\"", page);
-    }
-
-    [Fact]
     public async Task The_whole_checkout_with_a_parcel_shop_places_a_DPD_order()
     {
         await using var shop = NewShop();

@@ -304,7 +304,7 @@ public class PplShippingTests
         var (customer, _) = await ToShippingMethodAsync(shop, "/celovka-usb-c", 3);
         var types = await customer.GetPageAsync("/PPLCheckout/GetPplOptionTypes");
         Assert.Contains("\"countryIso2\":\"SK\"", types);
-        Assert.Contains(Regex.Replace(System.Text.Json.JsonSerializer.Serialize(Pickup), "^\"|\"$", ""), types);
+        Assert.True(System.Text.Json.JsonDocument.Parse(types).RootElement.TryGetProperty(Pickup, out _));
 
         var incomplete = await customer.PostFormAsync("/checkout/shippingmethod", new() { ["Id"] = "KM12345678" }, "/PPLCheckout/SavePickupPoint");
         Assert.Equal(HttpStatusCode.BadRequest, incomplete.StatusCode);

@@ -40,6 +40,7 @@ public class Shop : WebApplicationFactory<Program>
         var appsettings = new ConfigurationBuilder().AddJsonFile(Path.Combine(SolutionDirectory, "stubs", "Nop.Host", "appsettings.json")).Build();
         foreach (var entry in appsettings.GetSection("OutgoingHosts").GetChildren())
             builder.UseSetting(entry.Path, entry.Value!.Replace("http://127.0.0.1:5100", OutsideServers.Address));
+        builder.UseSetting("ScheduleTasks:Run", "false");
         foreach (var (key, value) in _settings)
             builder.UseSetting(key, value);
     }

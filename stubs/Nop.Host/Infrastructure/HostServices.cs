@@ -119,6 +119,9 @@ public static class HostServices
         services.AddScoped<ISmtpBuilder, SmtpBuilder>();
         services.AddScoped<IQueuedEmailService, QueuedEmailService>();
         services.AddScoped<IEmailSender, EmailSender>();
+        services.AddScoped(typeof(Nop.Services.Attributes.IAttributeParser<,>), typeof(Nop.Services.Attributes.AttributeParser<,>));
+        services.AddScoped<IEncryptionService, EncryptionService>();
+        services.AddScoped<Nop.Services.Discounts.IDiscountService, Nop.Services.Discounts.DiscountService>();
     }
 
     private static readonly MethodInfo LoadSetting = typeof(HostServices).GetMethod(nameof(LoadSettingOfStore), BindingFlags.NonPublic | BindingFlags.Static)!;

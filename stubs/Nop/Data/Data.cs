@@ -21,6 +21,12 @@ namespace Nop.Data
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
         Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true);
         Task TruncateAsync(bool resetIdentity = false);
+        Task<int> DeleteAsync(Expression<Func<TEntity, bool>> predicate);
+        IList<TEntity> GetAll(Func<IQueryable<TEntity>, IQueryable<TEntity>>? selector = null, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true);
+        Task<Nop.Core.IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false, bool includeDeleted = true);
+        TEntity GetById(int? id, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true);
+        Task<IList<TEntity>> GetByIdsAsync(IList<int> ids, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true);
+        void Update(TEntity entity, bool publishEvent = true);
     }
 
     /// <summary>
@@ -144,6 +150,36 @@ namespace Nop.Data
                 await DeleteAsync(entity, publishEvent);
         }
 
+        /// <returns>The number of rows deleted; as the host's bulk delete, no events are published</returns>
+        public Task<int> DeleteAsync(Expression<Func<TEntity, bool>> predicate)
+        {
+            var match = predicate.Compile();
+            lock (_table)
+                return Task.FromResult(_table.Rows.RemoveAll(e => match((TEntity)e)));
+        }
+
+        /// <summary>
+        /// The rows (soft-deleted ones only when asked for), shaped by the selector.
+        /// </summary>
+        public IList<TEntity> GetAll(Func<IQueryable<TEntity>, IQueryable<TEntity>>? selector = null, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true) =>
+            Query(selector, includeDeleted).ToList();
+
+        public Task<Nop.Core.IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func = null, int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false, bool includeDeleted = true) =>
+            Query(func, includeDeleted).ToPagedListAsync(pageIndex, pageSize, getOnlyTotalCount);
+
+        private IQueryable<TEntity> Query(Func<IQueryable<TEntity>, IQueryable<TEntity>>? func, bool includeDeleted)
+        {
+            var query = includeDeleted ? Table : Table.Where(e => !(e is Nop.Core.Domain.Common.ISoftDeletedEntity) || !((Nop.Core.Domain.Common.ISoftDeletedEntity)e).Deleted);
+            return func == null ? query : func(query);
+        }
+
+        public TEntity GetById(int? id, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true) => Table.FirstOrDefault(e => e.Id == id)!;
+
+        public Task<IList<TEntity>> GetByIdsAsync(IList<int> ids, Func<ICacheKeyService, CacheKey>? getCacheKey = null, bool includeDeleted = true) =>
+            Task.FromResult<IList<TEntity>>(Table.Where(e => ids.Contains(e.Id)).ToList());
+
+        public void Update(TEntity entity, bool publishEvent = true) => UpdateAsync(entity, publishEvent).Wait();
+
         /// <summary>
         /// Empties the table at once, publishing no events, as the database's truncate does.
         /// </summary>
@@ -192,6 +228,11 @@ namespace System.Linq
         public static Task<Dictionary<TKey, TElement>> ToDictionaryAsync<TSource, TKey, TElement>(this IQueryable<TSource> source,
             Func<TSource, TKey> keySelector, Func<TSource, TElement> elementSelector) where TKey : notnull =>
             Task.FromResult(source.ToDictionary(keySelector, elementSelector));
+
+        public static Task<List<TSource>> ToListAsync<TSource>(this IEnumerable<TSource> source) => Task.FromResult(source.ToList());
+
+        public static Task<Dictionary<TKey, TSource>> ToDictionaryAsync<TSource, TKey>(this IQueryable<TSource> source, Func<TSource, TKey> keySelector) where TKey : notnull =>
+            Task.FromResult(source.ToDictionary(keySelector));
 
         public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>>? predicate = null) =>
             Task.FromResult(predicate == null ? source.Any() : source.Any(predicate));

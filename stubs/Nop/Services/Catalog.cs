@@ -267,15 +267,30 @@ public interface IPriceCalculationService
 
 public partial class PriceCalculationService : IPriceCalculationService
 {
+    public PriceCalculationService(CatalogSettings catalogSettings, Nop.Core.Domain.Directory.CurrencySettings currencySettings,
+        ICategoryService categoryService, Nop.Services.Directory.ICurrencyService currencyService, Nop.Services.Customers.ICustomerService customerService,
+        Nop.Services.Discounts.IDiscountService discountService, IManufacturerService manufacturerService, IProductAttributeParser productAttributeParser,
+        IProductService productService, IStaticCacheManager staticCacheManager)
+    {
+    }
+
     /// <summary>
     /// The product's price in the primary currency, with the additional charge; the host stand-in
     /// has no discounts.
     /// </summary>
     public virtual Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
         Product product, Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Stores.Store store, decimal additionalCharge = 0,
-        bool includeDiscounts = true, int quantity = 1)
+        bool includeDiscounts = true, int quantity = 1) =>
+        GetFinalPriceAsync(product, customer, store, null, additionalCharge, includeDiscounts, quantity);
+
+    /// <summary>
+    /// The same with a price that replaces the product's own (null keeps it).
+    /// </summary>
+    public virtual Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal discountAmount, List<Nop.Core.Domain.Discounts.Discount> discounts)> GetFinalPriceAsync(
+        Product product, Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Stores.Store store, decimal? overriddenProductPrice,
+        decimal additionalCharge = 0, bool includeDiscounts = true, int quantity = 1, DateTime? rentalStartDate = null, DateTime? rentalEndDate = null)
     {
-        var price = product.Price + additionalCharge;
+        var price = (overriddenProductPrice ?? product.Price) + additionalCharge;
         return Task.FromResult((price, price, 0m, new List<Nop.Core.Domain.Discounts.Discount>()));
     }
 

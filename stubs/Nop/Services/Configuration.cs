@@ -19,6 +19,8 @@ public interface ISettingService
     Task DeleteSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new();
     Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new();
     Task ClearCacheAsync();
+    Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default!, int storeId = 0, bool loadSharedValueIfNotFound = false);
+    T GetSettingByKey<T>(string key, T defaultValue = default!, int storeId = 0, bool loadSharedValueIfNotFound = false);
 }
 
 public partial class SettingService : ISettingService
@@ -110,4 +112,16 @@ public partial class SettingService : ISettingService
     }
 
     public virtual Task ClearCacheAsync() => Task.CompletedTask;
+
+    /// <summary>
+    /// One row's value: the store's, else (when asked) the shared one, else the default.
+    /// </summary>
+    public virtual T GetSettingByKey<T>(string key, T defaultValue = default!, int storeId = 0, bool loadSharedValueIfNotFound = false)
+    {
+        var setting = FindSetting(key, storeId) ?? (loadSharedValueIfNotFound && storeId > 0 ? FindSetting(key, 0) : null);
+        return setting == null ? defaultValue : (T)CommonHelper.To(setting.Value, typeof(T));
+    }
+
+    public virtual Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default!, int storeId = 0, bool loadSharedValueIfNotFound = false) =>
+        Task.FromResult(GetSettingByKey(key, defaultValue, storeId, loadSharedValueIfNotFound));
 }

@@ -25,6 +25,7 @@ public interface ICustomerService
     Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName);
     Task<IList<CustomerRole>> GetCustomerRolesAsync(Customer customer, bool showHidden = false);
     Task AddCustomerRoleMappingAsync(CustomerCustomerRoleMapping roleMapping);
+    Task RemoveCustomerRoleMappingAsync(Customer customer, CustomerRole role);
     Task<IList<Nop.Core.Domain.Common.Address>> GetAddressesByCustomerIdAsync(int customerId);
     Task InsertCustomerAddressAsync(Customer customer, Nop.Core.Domain.Common.Address address);
     Task<bool> IsAdminAsync(Customer customer, bool onlyActiveCustomerRoles = true);
@@ -127,6 +128,12 @@ public partial class CustomerService : ICustomerService
 
     public virtual Task AddCustomerRoleMappingAsync(CustomerCustomerRoleMapping roleMapping) =>
         _customerCustomerRoleMappingRepository.InsertAsync(roleMapping);
+
+    public virtual async Task RemoveCustomerRoleMappingAsync(Customer customer, CustomerRole role)
+    {
+        foreach (var mapping in _customerCustomerRoleMappingRepository.Table.Where(m => m.CustomerId == customer.Id && m.CustomerRoleId == role.Id).ToList())
+            await _customerCustomerRoleMappingRepository.DeleteAsync(mapping);
+    }
 
     public virtual Task<IList<Nop.Core.Domain.Common.Address>> GetAddressesByCustomerIdAsync(int customerId)
     {

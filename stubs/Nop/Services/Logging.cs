@@ -16,6 +16,7 @@ public interface ILogger
     void Information(string message, Exception? exception = null, Customer? customer = null);
     void Warning(string message, Exception? exception = null, Customer? customer = null);
     void Error(string message, Exception? exception = null, Customer? customer = null);
+    Task InsertLogAsync(LogLevel logLevel, string shortMessage, string fullMessage = "", Customer? customer = null);
 }
 
 public partial class DefaultLogger : ILogger
@@ -45,6 +46,17 @@ public partial class DefaultLogger : ILogger
             CustomerId = customer?.Id,
             CreatedOnUtc = DateTime.UtcNow
         }, false);
+    }
+
+    public virtual async Task InsertLogAsync(LogLevel logLevel, string shortMessage, string fullMessage = "", Customer? customer = null)
+    {
+        _consoleLogger.Log(logLevel switch
+        {
+            LogLevel.Error => Microsoft.Extensions.Logging.LogLevel.Error,
+            LogLevel.Warning => Microsoft.Extensions.Logging.LogLevel.Warning,
+            _ => Microsoft.Extensions.Logging.LogLevel.Information
+        }, "{Message}", shortMessage);
+        await _logRepository.InsertAsync(new Log { LogLevel = logLevel, ShortMessage = shortMessage, FullMessage = fullMessage, CustomerId = customer?.Id, CreatedOnUtc = DateTime.UtcNow }, false);
     }
 
     public virtual Task InformationAsync(string message, Exception? exception = null, Customer? customer = null) => InsertLogAsync(LogLevel.Information, message, exception, customer);

@@ -65,3 +65,32 @@ public partial class AclService : IAclService
         return _aclRecordRepository.Table.Any(r => r.EntityId == entity.Id && r.EntityName == entityName && roleIds.Contains(r.CustomerRoleId));
     }
 }
+
+public interface IEncryptionService
+{
+    string CreateSaltKey(int size);
+    string CreatePasswordHash(string password, string saltkey, string passwordFormat);
+}
+
+/// <summary>
+/// Salts and password hashes as the host keeps them: a random salt in base64 and the hex hash of
+/// password + salt with the named algorithm.
+/// </summary>
+public partial class EncryptionService : IEncryptionService
+{
+    public virtual string CreateSaltKey(int size) => Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(size));
+
+    public virtual string CreatePasswordHash(string password, string saltkey, string passwordFormat)
+    {
+        var data = System.Text.Encoding.UTF8.GetBytes(string.Concat(password, saltkey));
+        var hash = passwordFormat.ToUpperInvariant() switch
+        {
+            "SHA1" => System.Security.Cryptography.SHA1.HashData(data),
+            "SHA256" => System.Security.Cryptography.SHA256.HashData(data),
+            "SHA384" => System.Security.Cryptography.SHA384.HashData(data),
+            "SHA512" => System.Security.Cryptography.SHA512.HashData(data),
+            _ => throw new ArgumentException("Wrong hash algorithm", nameof(passwordFormat))
+        };
+        return Convert.ToHexString(hash);
+    }
+}

@@ -10,8 +10,10 @@ namespace Nop.Services.Seo;
 public interface IUrlRecordService
 {
     Task<string> GetSeNameAsync<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity, ISlugSupported;
-    Task<string> GetSeNameAsync(string name, bool convertNonWesternChars, bool allowUnicodeCharsInUrls);
+    Task<string> GetSeNameAsync(string name, bool convertNonWesternChars = false, bool allowUnicodeCharsInUrls = false);
+    Task<string> GetActiveSlugAsync(int entityId, string entityName, int languageId = 0);
     Task SaveSlugAsync<T>(T entity, string slug, int languageId = 0) where T : BaseEntity, ISlugSupported;
+    Task DeleteUrlRecordsAsync(IList<UrlRecord> urlRecords);
 }
 
 public partial class UrlRecordService : IUrlRecordService
@@ -35,10 +37,40 @@ public partial class UrlRecordService : IUrlRecordService
         return Task.FromResult(slug ?? string.Empty);
     }
 
+    public virtual Task<string> GetActiveSlugAsync(int entityId, string entityName, int languageId = 0) =>
+        Task.FromResult(_urlRecordRepository.Table.FirstOrDefault(u => u.IsActive && u.EntityId == entityId && u.EntityName == entityName && u.LanguageId == languageId)?.Slug ?? string.Empty);
+
+    /// <summary>
+    /// Makes the slug the entity's active one for the language: an earlier record of it is
+    /// activated again, the entity's other active record is deactivated.
+    /// </summary>
+    public virtual async Task SaveSlugAsync<T>(T entity, string slug, int languageId = 0) where T : BaseEntity, ISlugSupported
+    {
+        var entityName = entity.GetType().Name;
+        var records = _urlRecordRepository.Table.Where(u => u.EntityId == entity.Id && u.EntityName == entityName && u.LanguageId == languageId).ToList();
+        foreach (var active in records.Where(u => u.IsActive && !string.Equals(u.Slug, slug, StringComparison.InvariantCultureIgnoreCase)))
+        {
+            active.IsActive = false;
+            await _urlRecordRepository.UpdateAsync(active);
+        }
+        if (string.IsNullOrWhiteSpace(slug))
+            return;
+        var record = records.FirstOrDefault(u => string.Equals(u.Slug, slug, StringComparison.InvariantCultureIgnoreCase));
+        if (record == null)
+            await _urlRecordRepository.InsertAsync(new UrlRecord { EntityId = entity.Id, EntityName = entityName, Slug = slug, IsActive = true, LanguageId = languageId });
+        else if (!record.IsActive)
+        {
+            record.IsActive = true;
+            await _urlRecordRepository.UpdateAsync(record);
+        }
+    }
+
+    public virtual Task DeleteUrlRecordsAsync(IList<UrlRecord> urlRecords) => _urlRecordRepository.DeleteAsync(urlRecords);
+
     /// <summary>
     /// Makes a slug of a name: lower case, spaces to dashes, only letters, digits, '-' and '_'.
     /// </summary>
-    public virtual Task<string> GetSeNameAsync(string name, bool convertNonWesternChars, bool allowUnicodeCharsInUrls)
+    public virtual Task<string> GetSeNameAsync(string name, bool convertNonWesternChars = false, bool allowUnicodeCharsInUrls = false)
     {
         var text = (name ?? string.Empty).Trim().ToLowerInvariant();
         if (convertNonWesternChars)
@@ -56,28 +88,5 @@ public partial class UrlRecordService : IUrlRecordService
         while (result.Contains("--"))
             result = result.Replace("--", "-");
         return Task.FromResult(result);
-    }
-
-    /// <summary>
-    /// Makes the slug the entity's active one in the language (0: all languages); its other slugs
-    /// stay, inactive.
-    /// </summary>
-    public virtual async Task SaveSlugAsync<T>(T entity, string slug, int languageId = 0) where T : BaseEntity, ISlugSupported
-    {
-        var entityName = typeof(T).Name;
-        var records = _urlRecordRepository.Table.Where(u => u.EntityId == entity.Id && u.EntityName == entityName && u.LanguageId == languageId).ToList();
-        foreach (var record in records.Where(u => u.IsActive && u.Slug != slug))
-        {
-            record.IsActive = false;
-            await _urlRecordRepository.UpdateAsync(record);
-        }
-        var same = records.FirstOrDefault(u => u.Slug == slug);
-        if (same == null)
-            await _urlRecordRepository.InsertAsync(new UrlRecord { EntityId = entity.Id, EntityName = entityName, Slug = slug, IsActive = true, LanguageId = languageId });
-        else if (!same.IsActive)
-        {
-            same.IsActive = true;
-            await _urlRecordRepository.UpdateAsync(same);
-        }
     }
 }

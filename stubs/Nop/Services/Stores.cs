@@ -7,6 +7,7 @@ namespace Nop.Services.Stores;
 public interface IStoreService
 {
     Task<IList<Store>> GetAllStoresAsync();
+    IList<Store> GetAllStores();
     Task<Store> GetStoreByIdAsync(int storeId);
 }
 
@@ -23,6 +24,8 @@ public partial class StoreService : IStoreService
         _storeRepository.GetAllAsync(query => query.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id));
 
     public virtual Task<Store> GetStoreByIdAsync(int storeId) => _storeRepository.GetByIdAsync(storeId);
+
+    public virtual IList<Store> GetAllStores() => GetAllStoresAsync().Result;
 }
 
 public interface IStoreMappingService

@@ -29,6 +29,45 @@ namespace Nop.Web.Framework.Controllers
     public abstract partial class BasePluginController : BaseController
     {
     }
+
+    /// <summary>
+    /// Sets the action's bool parameter to true when the posted form holds a field of the given
+    /// name (the "save and continue" button).
+    /// </summary>
+    public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute
+    {
+        private readonly string _formKeyName;
+        private readonly string _actionParameterName;
+
+        public ParameterBasedOnFormNameAttribute(string formKeyName, string actionParameterName)
+        {
+            _formKeyName = formKeyName;
+            _actionParameterName = actionParameterName;
+        }
+
+        public override void OnActionExecuting(ActionExecutingContext context)
+        {
+            context.ActionArguments[_actionParameterName] = context.HttpContext.Request.HasFormContentType &&
+                context.HttpContext.Request.Form.Keys.Any(key => key.Equals(_formKeyName, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    /// <summary>
+    /// The action answers a form post only when the form holds one of the given fields (the button
+    /// that was pressed).
+    /// </summary>
+    public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
+    {
+        private readonly string[] _submitButtonNames;
+
+        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
+
+        public override bool IsValidForRequest(RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
+        {
+            var request = routeContext.HttpContext.Request;
+            return request.HasFormContentType && _submitButtonNames.Any(name => request.Form.Keys.Any(key => key.Equals(name, StringComparison.OrdinalIgnoreCase)));
+        }
+    }
 }
 
 namespace Nop.Web.Framework.Components

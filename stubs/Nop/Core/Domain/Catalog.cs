@@ -14,7 +14,14 @@ public partial class Product : BaseEntity, Nop.Core.Domain.Seo.ISlugSupported, N
     public string FullDescription { get; set; }
     public string Sku { get; set; }
     public string Gtin { get; set; }
+    public string ManufacturerPartNumber { get; set; }
     public decimal Price { get; set; }
+    public decimal OldPrice { get; set; }
+    public int OrderMinimumQuantity { get; set; } = 1;
+    public int OrderMaximumQuantity { get; set; } = 10000;
+    public bool ShowOnHomepage { get; set; }
+    public int ProductTemplateId { get; set; }
+    public bool IsShipEnabled { get; set; }
     public int DeliveryDateId { get; set; }
     public decimal Weight { get; set; }
     public decimal Length { get; set; }
@@ -73,7 +80,7 @@ public partial class SpecificationAttribute : BaseEntity, Nop.Core.Domain.Locali
 
 public partial class Manufacturer : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity { public string Name { get; set; } public bool Published { get; set; } public bool Deleted { get; set; } public int DisplayOrder { get; set; } }
 public partial class ProductManufacturer : BaseEntity { public int ProductId { get; set; } public int ManufacturerId { get; set; } public int DisplayOrder { get; set; } }
-public partial class ProductAttributeMapping : BaseEntity { public int ProductId { get; set; } public int ProductAttributeId { get; set; } public int AttributeControlTypeId { get; set; } public int DisplayOrder { get; set; } }
+public partial class ProductAttributeMapping : BaseEntity { public int ProductId { get; set; } public int ProductAttributeId { get; set; } public int AttributeControlTypeId { get; set; } public int DisplayOrder { get; set; } public bool IsRequired { get; set; } }
 public partial class ProductAttributeCombination : BaseEntity { public int ProductId { get; set; } public string AttributesXml { get; set; } public string Sku { get; set; } }
 public partial class ProductTag : BaseEntity { public string Name { get; set; } }
 public partial class ProductProductTagMapping : BaseEntity { public int ProductId { get; set; } public int ProductTagId { get; set; } }
@@ -152,4 +159,9 @@ public partial class ProductAttributeValue : BaseEntity
     public int ProductAttributeMappingId { get; set; }
     public string Name { get; set; }
     public int DisplayOrder { get; set; }
+    public int AssociatedProductId { get; set; }
+    public decimal PriceAdjustment { get; set; }
+    public decimal WeightAdjustment { get; set; }
+    public decimal Cost { get; set; }
+    public bool IsPreSelected { get; set; }
 }

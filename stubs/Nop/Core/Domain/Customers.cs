@@ -20,6 +20,19 @@ public partial class Customer : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedE
     public bool RequireReLogin { get; set; }
     public string SystemName { get; set; }
     public DateTime CreatedOnUtc { get; set; }
+    public string VatNumber { get; set; }
+    public int VatNumberStatusId { get; set; }
+    public string StreetAddress { get; set; }
+    public string ZipPostalCode { get; set; }
+    public string City { get; set; }
+    public int CountryId { get; set; }
+    public int StateProvinceId { get; set; }
+    public bool IsTaxExempt { get; set; }
+    public int AffiliateId { get; set; }
+    public bool HasShoppingCartItems { get; set; }
+    public int FailedLoginAttempts { get; set; }
+    public DateTime LastActivityDateUtc { get; set; }
+    public int RegisteredInStoreId { get; set; }
 }
 
 public partial class CustomerRole : BaseEntity
@@ -45,6 +58,30 @@ public partial class CustomerPassword : BaseEntity
 {
     public int CustomerId { get; set; }
     public string Password { get; set; }
+    public int PasswordFormatId { get; set; }
+    public string PasswordSalt { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+
+    public PasswordFormat PasswordFormat
+    {
+        get => (PasswordFormat)PasswordFormatId;
+        set => PasswordFormatId = (int)value;
+    }
+}
+
+public enum PasswordFormat
+{
+    Clear = 0,
+    Hashed = 1,
+    Encrypted = 2
+}
+
+public partial class CustomerSettings : Nop.Core.Configuration.ISettings
+{
+    /// <summary>
+    /// The hash algorithm of hashed passwords.
+    /// </summary>
+    public string HashedPasswordFormat { get; set; } = "SHA512";
 }
 
 public partial class CustomerAttributeValue : BaseEntity
@@ -70,13 +107,6 @@ public enum CustomerLoginResults
     Deleted = 5,
     NotRegistered = 6,
     LockedOut = 7
-}
-
-public enum PasswordFormat
-{
-    Clear = 0,
-    Hashed = 1,
-    Encrypted = 2
 }
 
 public static partial class NopCustomerDefaults

@@ -50,6 +50,17 @@ namespace Nop.Web.Areas.Admin.Models.Catalog
     }
 }
 
+namespace Nop.Web.Areas.Admin.Models.Customers
+{
+    /// <summary>
+    /// The customer on the admin customer edit page; admin widgets of that page receive it.
+    /// </summary>
+    public partial record CustomerModel : global::Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Email { get; set; }
+    }
+}
+
 namespace Nop.Web.Areas.Admin.Models.Orders
 {
     /// <summary>
