@@ -194,24 +194,36 @@ public interface ICustomerRegistrationService
 }
 
 /// <summary>
-/// Sign-in checks and password changes; passwords are kept as given (the latest CustomerPassword
-/// row counts), as the host's sign-in page reads them.
+/// Sign-in checks and password changes; the latest CustomerPassword row counts, kept as given or
+/// hashed with its salt.
 /// </summary>
 public partial class CustomerRegistrationService : ICustomerRegistrationService
 {
     private readonly ICustomerService _customerService;
     private readonly IRepository<Customer> _customerRepository;
     private readonly IRepository<CustomerPassword> _passwordRepository;
+    private readonly Nop.Services.Security.IEncryptionService _encryptionService;
+    private readonly CustomerSettings _customerSettings;
 
-    public CustomerRegistrationService(ICustomerService customerService, IRepository<Customer> customerRepository, IRepository<CustomerPassword> passwordRepository)
+    public CustomerRegistrationService(ICustomerService customerService, IRepository<Customer> customerRepository, IRepository<CustomerPassword> passwordRepository,
+        Nop.Services.Security.IEncryptionService encryptionService, CustomerSettings customerSettings)
     {
+        _encryptionService = encryptionService;
+        _customerSettings = customerSettings;
         _customerService = customerService;
         _customerRepository = customerRepository;
         _passwordRepository = passwordRepository;
     }
 
-    protected virtual string? CurrentPassword(Customer customer) =>
-        _passwordRepository.Table.Where(p => p.CustomerId == customer.Id).OrderByDescending(p => p.Id).FirstOrDefault()?.Password;
+    protected virtual bool PasswordsMatch(Customer customer, string? enteredPassword)
+    {
+        var current = _passwordRepository.Table.Where(p => p.CustomerId == customer.Id).OrderByDescending(p => p.Id).FirstOrDefault();
+        if (current == null || enteredPassword == null)
+            return false;
+        return current.PasswordFormat == PasswordFormat.Hashed
+            ? _encryptionService.CreatePasswordHash(enteredPassword, current.PasswordSalt, _customerSettings.HashedPasswordFormat) == current.Password
+            : current.Password == enteredPassword;
+    }
 
     public virtual async Task<CustomerLoginResults> ValidateCustomerAsync(string usernameOrEmail, string password)
     {
@@ -225,7 +237,7 @@ public partial class CustomerRegistrationService : ICustomerRegistrationService
             return CustomerLoginResults.NotActive;
         if (!await _customerService.IsRegisteredAsync(customer))
             return CustomerLoginResults.NotRegistered;
-        return CurrentPassword(customer) == password ? CustomerLoginResults.Successful : CustomerLoginResults.WrongPassword;
+        return PasswordsMatch(customer, password) ? CustomerLoginResults.Successful : CustomerLoginResults.WrongPassword;
     }
 
     public virtual async Task<ChangePasswordResult> ChangePasswordAsync(ChangePasswordRequest request)
@@ -243,7 +255,7 @@ public partial class CustomerRegistrationService : ICustomerRegistrationService
             result.AddError("The specified email could not be found");
             return result;
         }
-        if (request.ValidateRequest && CurrentPassword(customer) != request.OldPassword)
+        if (request.ValidateRequest && !PasswordsMatch(customer, request.OldPassword))
         {
             result.AddError("Old password doesn't match");
             return result;

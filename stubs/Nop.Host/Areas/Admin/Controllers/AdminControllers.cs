@@ -126,3 +126,41 @@ public class SecurityController : Controller
 {
     public IActionResult AccessDenied() => View();
 }
+
+/// <summary>
+/// The admin store and customer pages, shown with the widget zones that parts add to them.
+/// </summary>
+public class StoreController : BaseAdminController
+{
+    private readonly Nop.Services.Stores.IStoreService _storeService;
+
+    public StoreController(Nop.Services.Stores.IStoreService storeService)
+    {
+        _storeService = storeService;
+    }
+
+    public async Task<IActionResult> List() => View(await _storeService.GetAllStoresAsync());
+
+    public async Task<IActionResult> Edit(int id) =>
+        await _storeService.GetStoreByIdAsync(id) is { } store ? View(store) : RedirectToAction(nameof(List));
+}
+
+public class CustomerController : BaseAdminController
+{
+    private readonly Nop.Services.Customers.ICustomerService _customerService;
+
+    public CustomerController(Nop.Services.Customers.ICustomerService customerService)
+    {
+        _customerService = customerService;
+    }
+
+    public async Task<IActionResult> List() => View(await _customerService.GetAllCustomersAsync());
+
+    public async Task<IActionResult> Edit(int id)
+    {
+        var customer = await _customerService.GetCustomerByIdAsync(id);
+        if (customer == null || customer.Deleted)
+            return RedirectToAction(nameof(List));
+        return View(new Nop.Web.Areas.Admin.Models.Customers.CustomerModel { Id = customer.Id, Email = customer.Email });
+    }
+}
