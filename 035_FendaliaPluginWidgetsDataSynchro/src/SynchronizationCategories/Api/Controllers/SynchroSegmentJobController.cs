@@ -8,6 +8,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Nop.Services.Logging;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Api.Controllers
 {
@@ -21,10 +22,12 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.
     {
         private readonly ISynchroSegmentJobService _synchroService;
         private readonly ILogger _nopLogger;
+        private readonly IServiceProvider _serviceProvider;
 
-        public SynchroSegmentJobController(ISynchroSegmentJobService synchroService, ILogger nopLogger)
+        public SynchroSegmentJobController(ISynchroSegmentJobService synchroService, ILogger nopLogger, IServiceProvider serviceProvider)
         {
             _synchroService = synchroService;
+            _serviceProvider = serviceProvider;
 
             _nopLogger = nopLogger;
         }
@@ -47,13 +50,15 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.
             if (!ModelState.IsValid)
                 return BadRequest(new { success = false, message = "Invalid data format", errors = ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage) });
             // The response does not wait for the sync, so the caller only learns the data was
-            // accepted; failures show up only in the log.
+            // accepted; failures show up only in the log. The job gets a scope of its own, made
+            // before the response disposes the request's scope.
+            var scope = _serviceProvider.CreateScope();
             _ = Task.Run(async () =>
             {
+                using var jobScope = scope;
                 try
                 {
-                    // Runs on the request's injected service, after the response has been sent.
-                    await _synchroService.Execute(envelope);
+                    await jobScope.ServiceProvider.GetRequiredService<ISynchroSegmentJobService>().Execute(envelope);
                 }
                 catch (Exception ex)
                 {

@@ -201,6 +201,8 @@ internal sealed class CustomerInsertProcessor
         var nopCommerceCustomer = new Customer()
         {
             CustomerGuid = Guid.NewGuid(),
+            Username = customerDTO.UserName,
+            Email = customerDTO.Email,
             FirstName = customerDTO.FirstName,
             LastName = customerDTO.LastName,
             Company = customerDTO.Name,

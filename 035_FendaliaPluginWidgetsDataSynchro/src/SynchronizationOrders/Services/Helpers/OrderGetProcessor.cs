@@ -127,17 +127,15 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Serv
                 if (string.IsNullOrEmpty(customer?.ExternalID))         
                     return null;
 
-                // The custom value is parsed as a store customer ID; when it parses, the record is
-                // attributed to that customer instead of the ordering one.
+                // The custom value is parsed as a store customer ID: the representative who placed
+                // the order, whose ERP ID goes with the ordering customer's.
                 string ozOrderID = await GetOzErpIdAsync(nopOrder.CustomValuesXml);
                 string _ozOrderCustomerIdErpId = "";
                 if (int.TryParse(ozOrderID, out int ozCustomerIdInt))
                 {
-                    customer = await _customerExtenderRepository.Table
+                    var ozCustomer = await _customerExtenderRepository.Table
                         .FirstOrDefaultAsync(c => c.NOPCCustomerID == ozCustomerIdInt);
-                    // If the referenced customer has no extender row, customer becomes null and
-                    // the initializer below throws, which drops the order through the catch.
-                    _ozOrderCustomerIdErpId = customer?.ExternalID;
+                    _ozOrderCustomerIdErpId = ozCustomer?.ExternalID;
                 }
                 
                 var orderDTO = new OrderDTO
