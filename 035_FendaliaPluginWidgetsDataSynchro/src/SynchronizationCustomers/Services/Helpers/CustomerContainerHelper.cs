@@ -18,12 +18,13 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
         }
         public async Task<string> ProcessCustomers(EnvelopeCustomerDTO envelopeDTO)
         {
+            // A fresh scope is needed because the request scope that created this helper may
+            // already be disposed when the task runs; it is made before the task starts.
+            var jobScope = _serviceProvider.CreateScope();
 #pragma warning disable CS4014 // Because this call is not awaited, execution of the current method continues before the call is completed
             Task.Run(async () =>
             {
-                // A fresh scope is needed because the request scope that created this helper may
-                // already be disposed when the task runs.
-                using var scope = _serviceProvider.CreateScope();
+                using var scope = jobScope;
                 // Exceptions from the job are swallowed here; nothing reaches the caller or any
                 // log.
                 try

@@ -25,13 +25,14 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Serv
             var processLogger = new StaticLoggerHelper("SynchroStoreService");
             processLogger.LogInfo("Starting to process stores...");
 
-            // The task is not awaited; a new scope is created because the request scope may
-            // already be disposed when the job runs, and scoped services such as repositories must
-            // not outlive it.
+            // The task is not awaited; a new scope is created, before the task starts, because the
+            // request scope may already be disposed when the job runs, and scoped services such as
+            // repositories must not outlive it.
+            var jobScope = _serviceProvider.CreateScope();
             _ = Task.Run(async () =>
             {
                 // vytvoříme nový scope pro background task
-                using var scope = _serviceProvider.CreateScope();
+                using var scope = jobScope;
                 try
                 {
                     var jobLogger = new StaticLoggerHelper("SynchroStoreService");
