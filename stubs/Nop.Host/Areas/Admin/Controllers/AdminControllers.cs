@@ -121,6 +121,36 @@ public class QueuedEmailController : BaseAdminController
     public IActionResult List() => View(_queuedEmailRepository.Table.OrderByDescending(e => e.Id).ToList());
 }
 
+/// <summary>
+/// All settings: every setting row, each saved as typed (the host's way to reach settings that no
+/// configuration page edits).
+/// </summary>
+public class SettingController : BaseAdminController
+{
+    private readonly IRepository<Nop.Core.Domain.Configuration.Setting> _settingRepository;
+
+    public SettingController(IRepository<Nop.Core.Domain.Configuration.Setting> settingRepository)
+    {
+        _settingRepository = settingRepository;
+    }
+
+    public IActionResult AllSettings() => View(_settingRepository.Table.OrderBy(s => s.Name).ThenBy(s => s.StoreId).ToList());
+
+    [HttpPost]
+    public async Task<IActionResult> SettingUpdate(string name, string value, int storeId)
+    {
+        var setting = _settingRepository.Table.FirstOrDefault(s => s.StoreId == storeId && string.Equals(s.Name, name, StringComparison.InvariantCultureIgnoreCase));
+        if (setting == null)
+            await _settingRepository.InsertAsync(new Nop.Core.Domain.Configuration.Setting { Name = name.Trim(), Value = value ?? string.Empty, StoreId = storeId });
+        else
+        {
+            setting.Value = value ?? string.Empty;
+            await _settingRepository.UpdateAsync(setting);
+        }
+        return RedirectToAction(nameof(AllSettings));
+    }
+}
+
 [Area(AreaNames.ADMIN)]
 public class SecurityController : Controller
 {
