@@ -91,8 +91,7 @@ public sealed class ProductDeleteProcessor
                     await _productCategoryRepository.DeleteAsync(productCategory);
                 }
 
-                // Web addresses are looked up by the extender ID, not the product ID.
-                await _urlHelper.DeleteUrlRecordsAsync("Product", productExtender.ProductExtenderId);
+                await _urlHelper.DeleteUrlRecordsAsync("Product", product.Id);
 
                 await _ProductExtenderRepository.DeleteAsync(new ProductExtender { Id = productExtender.ProductExtenderId });
 

@@ -201,8 +201,7 @@ public sealed class ProductInsertProcessor
     }
 
     /// <summary>
-    /// The first DTO supplies the parent's data, and it is also looped over again as a variant.
-    /// With three DTOs, three variants are created while the log reports a count of 2.
+    /// The first DTO supplies the parent's data; the others become its variants.
     /// </summary>
     public async Task InsertGroupedProduct(List<ProductDTO> variantGroup)
     {
@@ -221,7 +220,7 @@ public sealed class ProductInsertProcessor
         }
 
         // Vytvoření variant
-        foreach (var dto in variantGroup)
+        foreach (var dto in variantGroup.Skip(1))
         {
             await CreateVariantProduct(parent.Id, dto);
         }

@@ -121,7 +121,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Se
             await _productRepository.InsertAsync(productsToCreate);
 
             // New products are matched back to their database rows by ManufacturerPartNumber,
-            // which the insert step fills with the external id. ToDictionary throws if two stored
+            // which the insert step fills with the part number. ToDictionary throws if two stored
             // products share a part number, and that aborts the whole import.
             var createdProducts = _productRepository.GetAll(selector: null, getCacheKey: null, includeDeleted: true)
                 .Where(p => !string.IsNullOrEmpty(p.ManufacturerPartNumber))
@@ -137,7 +137,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Se
                 {
                     var test = new ProductExtender
                     {
-                        ExternalID = product.ManufacturerPartNumber,
+                        ExternalID = products.First(dto => dto.PartNumber == product.ManufacturerPartNumber).ExternalERPID,
                         NOPCProductID = createdProduct.Id
                     };
 

@@ -1,0 +1,226 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Configuration;
+using Nop.Core.Domain.Seo;
+using Nop.Core.Domain.Stores;
+using Nop.Data;
+
+namespace Fendalia.Tests;
+
+/// <summary>
+/// The ERP's side of 035's inbound API (Basic auth with the credentials its filter holds) and the
+/// rows the part keeps, read back from the program.
+/// </summary>
+internal static class Erp
+{
+    public const string Part = "Fendalia.Plugin.Widgets.DataSynchronization";
+
+    public static HttpClient Client(Shop shop, string credentials = "<username>:<password>")
+    {
+        var client = shop.CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials)));
+        return client;
+    }
+
+    public static async Task<HttpResponseMessage> PostAsync(Shop shop, string path, object body)
+    {
+        var response = await Client(shop).PostAsJsonAsync(path, body);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return response;
+    }
+
+    /// <summary>
+    /// Turns on one of the part's sync switches (DataSynchronizationSettings.{flag}), as the
+    /// administrator does among the shop's settings.
+    /// </summary>
+    public static Task EnableAsync(Shop shop, string flag) => shop.WithServicesAsync(async services =>
+    {
+        var settings = services.GetRequiredService<IRepository<Setting>>();
+        var setting = settings.Table.Single(s => s.Name == "DataSynchronizationSettings." + flag);
+        setting.Value = "True";
+        await settings.UpdateAsync(setting);
+    });
+
+    private static Type EntityType(string name) =>
+        AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == Part).GetType($"{Part}.{name}")!;
+
+    /// <summary>
+    /// The rows of one of the part's entities (e.g. "SynchronizationProducts.Core.Domain.ProductExtender").
+    /// </summary>
+    public static async Task<List<dynamic>> RowsAsync(Shop shop, string entity)
+    {
+        var rows = new List<dynamic>();
+        await shop.WithServicesAsync(services =>
+        {
+            var repository = services.GetRequiredService(typeof(IRepository<>).MakeGenericType(EntityType(entity)));
+            rows.AddRange(((IQueryable<object>)repository.GetType().GetProperty("Table")!.GetValue(repository)!).AsEnumerable());
+            return Task.CompletedTask;
+        });
+        return rows;
+    }
+
+    public static Task InsertAsync(Shop shop, string entity, Dictionary<string, object> values) => shop.WithServicesAsync(async services =>
+    {
+        var type = EntityType(entity);
+        var row = Activator.CreateInstance(type)!;
+        foreach (var (name, value) in values)
+            type.GetProperty(name)!.SetValue(row, value);
+        dynamic repository = services.GetRequiredService(typeof(IRepository<>).MakeGenericType(type));
+        await repository.InsertAsync((dynamic)row, true);
+    });
+
+    public static async Task<List<T>> HostRowsAsync<T>(Shop shop) where T : global::Nop.Core.BaseEntity
+    {
+        var rows = new List<T>();
+        await shop.WithServicesAsync(services =>
+        {
+            rows.AddRange(services.GetRequiredService<IRepository<T>>().Table);
+            return Task.CompletedTask;
+        });
+        return rows;
+    }
+
+    /// <summary>
+    /// The part answers at once and works in the background: reads until the condition holds.
+    /// </summary>
+    public static async Task<T> EventuallyAsync<T>(Func<Task<T>> read, Func<T, bool> done)
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            var value = await read();
+            if (done(value) || attempt == 100)
+                return value;
+            await Task.Delay(200);
+        }
+    }
+}
+
+/// <summary>
+/// 035: products pushed by the ERP (api/SynchroProductJob/syncProducts).
+/// </summary>
+public class ErpProductSyncTests
+{
+    private static readonly string Tent = "7d1c5c0e-3f55-4b51-9b7b-0c6d2a1e0a01", Mat = "7d1c5c0e-3f55-4b51-9b7b-0c6d2a1e0a02",
+        BagM = "7d1c5c0e-3f55-4b51-9b7b-0c6d2a1e0a03", BagL = "7d1c5c0e-3f55-4b51-9b7b-0c6d2a1e0a04";
+
+    private static object Product(string id, string name, string partNumber, decimal price, string? pairCode = null) =>
+        new { ExternalERPID = id, Name = name, PartNumber = partNumber, Price = price, StockQuantity = 5, PairCode = pairCode };
+
+    /// <summary>
+    /// A shop whose product sync is on, with the ERP's category "cat-stany" (the first category)
+    /// and store "S1" (the first store) known, as the category and store syncs leave them.
+    /// </summary>
+    private static async Task<Shop> ShopAsync()
+    {
+        var shop = new Shop();
+        await Erp.EnableAsync(shop, "SynchronizationProductsEnabled");
+        await Erp.InsertAsync(shop, "SynchronizationCategories.Core.Domain.CategoryExtender",
+            new() { ["ExternalERPID"] = "cat-stany", ["NOPCCategoryID"] = 1, ["CategoryCode"] = "STANY" });
+        await Erp.InsertAsync(shop, "SynchronizationStores.Core.Domain.StoreExtender",
+            new() { ["ExternalID"] = "S1", ["ExternalName"] = "E-shop", ["NOPCStoreID"] = 1 });
+        return shop;
+    }
+
+    private static Task<List<dynamic>> ExtendersAsync(Shop shop) => Erp.RowsAsync(shop, "SynchronizationProducts.Core.Domain.ProductExtender");
+
+    [Fact]
+    public async Task Products_are_inserted_with_their_extender_slug_category_units_and_store()
+    {
+        await using var shop = await ShopAsync();
+        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new
+        {
+            Products = new[]
+            {
+                Product(Tent, "Stan Vega 2", "STAN-2", 4990), Product(Mat, "Karimatka", "KAR-1", 590),
+                Product(BagM, "Spacak Nord", "SPN-M", 2100, "SPN"), Product(BagL, "Spacak Nord L", "SPN-L", 2300, "SPN")
+            },
+            Units = new[]
+            {
+                new { ProductId = Tent, UnitName = "ks", AmountPerBasicUnit = (decimal?)null },
+                new { ProductId = Tent, UnitName = "bal", AmountPerBasicUnit = (decimal?)4 },
+                new { ProductId = Tent, UnitName = "kg", AmountPerBasicUnit = (decimal?)1 }
+            },
+            Categories = new[] { new { ProductId = Tent, CategoryId = "cat-stany" } },
+            Stores = new[] { new { ProductId = Tent, StoreId = "S1" }, new { ProductId = Mat, StoreId = "S1" } }
+        });
+
+        var extenders = await Erp.EventuallyAsync(() => ExtendersAsync(shop), e => e.Count >= 5);
+        var products = await Erp.HostRowsAsync<Product>(shop);
+        int ProductId(string erpId) => extenders.First(e => e.ExternalID == erpId).NOPCProductID;
+        var tent = products.Single(p => p.Id == ProductId(Tent));
+        Assert.Equal(("Stan Vega 2", "STAN-2", 4990m), (tent.Name, tent.ManufacturerPartNumber, tent.Price));
+        Assert.Contains("Stan Vega 2", await shop.Browse().GetPageAsync("/stan-vega-2"));
+        Assert.Contains(await Erp.HostRowsAsync<ProductCategory>(shop), pc => pc.ProductId == tent.Id && pc.CategoryId == 1);
+        Assert.Equal(new[] { tent.Id, ProductId(Mat) }, (await Erp.HostRowsAsync<StoreMapping>(shop))
+            .Where(m => m.EntityName == "Product" && m.StoreId == 1).Select(m => m.EntityId).Order());
+
+        var unit = (await Erp.HostRowsAsync<ProductAttribute>(shop)).Single(a => a.Name == "Jednotka");
+        var mapping = (await Erp.HostRowsAsync<ProductAttributeMapping>(shop)).Single(m => m.ProductId == tent.Id && m.ProductAttributeId == unit.Id);
+        var values = (await Erp.HostRowsAsync<ProductAttributeValue>(shop)).Where(v => v.ProductAttributeMappingId == mapping.Id).OrderBy(v => v.Id).ToList();
+        Assert.Equal(new[] { "ks", "bal" }, values.Select(v => v.Name));
+        Assert.True(values[0].IsPreSelected);
+        var amounts = await Erp.RowsAsync(shop, "SynchronizationProducts.Core.Domain.ProductAttributeValueUnitBaseAmount");
+        Assert.Equal(new[] { 1m, 4m }, values.Select(v => (decimal)amounts.Single(a => a.ProductAttributeValueID == v.Id).AmountPerBasicUnit));
+
+        var parent = products.Single(p => p.ProductType == ProductType.GroupedProduct);
+        Assert.Equal("Spacak Nord", parent.Name);
+        Assert.Equal(new[] { "Spacak Nord L" }, products.Where(p => p.ParentGroupedProductId == parent.Id).Select(p => p.Name));
+    }
+
+    /// <summary>
+    /// The first sync of the test above, less its checks.
+    /// </summary>
+    private static async Task<List<dynamic>> FirstSyncAsync(Shop shop)
+    {
+        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new
+        {
+            Products = new[]
+            {
+                Product(Tent, "Stan Vega 2", "STAN-2", 4990), Product(Mat, "Karimatka", "KAR-1", 590),
+                Product(BagM, "Spacak Nord", "SPN-M", 2100, "SPN"), Product(BagL, "Spacak Nord L", "SPN-L", 2300, "SPN")
+            },
+            Units = new[] { new { ProductId = Tent, UnitName = "ks", AmountPerBasicUnit = (decimal?)1 } },
+            Categories = new[] { new { ProductId = Tent, CategoryId = "cat-stany" } },
+            Stores = new[] { new { ProductId = Tent, StoreId = "S1" } }
+        });
+        return await Erp.EventuallyAsync(() => ExtendersAsync(shop), e => e.Count >= 4);
+    }
+
+    /// <summary>
+    /// The product fields themselves are written by the given T-SQL on its own SqlConnection, which
+    /// needs SQL Server (see the README); the rest of the update runs.
+    /// </summary>
+    [Fact]
+    public async Task A_later_sync_updates_category_units_and_stores_and_deletes_the_products_it_no_longer_holds()
+    {
+        await using var shop = await ShopAsync();
+        await Erp.InsertAsync(shop, "SynchronizationCategories.Core.Domain.CategoryExtender",
+            new() { ["ExternalERPID"] = "cat-batohy", ["NOPCCategoryID"] = 2, ["CategoryCode"] = "BATOHY" });
+        var first = await FirstSyncAsync(shop);
+        int ProductId(string erpId) => first.First(e => e.ExternalID == erpId).NOPCProductID;
+
+        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new
+        {
+            Products = new[] { Product(Tent, "Stan Vega 2", "STAN-2", 5190) },
+            Units = new[] { new { ProductId = Tent, UnitName = "ks", AmountPerBasicUnit = (decimal?)2 } },
+            Categories = new[] { new { ProductId = Tent, CategoryId = "cat-batohy" } }
+        });
+
+        var extenders = await Erp.EventuallyAsync(() => ExtendersAsync(shop), e => e.Count == 1);
+        Assert.Equal(Tent, (string)Assert.Single(extenders).ExternalID);
+        var gone = new[] { ProductId(Mat), ProductId(BagM), ProductId(BagL) };
+        Assert.All((await Erp.HostRowsAsync<Product>(shop)).Where(p => gone.Contains(p.Id)), p => Assert.True(p.Deleted));
+        Assert.DoesNotContain(await Erp.HostRowsAsync<UrlRecord>(shop), u => u.EntityName == "Product" && gone.Contains(u.EntityId));
+        var guest = shop.Browse();
+        foreach (var page in new[] { "/stan-vega-2", "/trekove-hole", "/celovka-usb-c" })
+            await guest.GetPageAsync(page);
+
+        Assert.Equal(2, (await Erp.HostRowsAsync<ProductCategory>(shop)).Single(pc => pc.ProductId == ProductId(Tent)).CategoryId);
+        Assert.Equal(2m, (decimal)Assert.Single(await Erp.RowsAsync(shop, "SynchronizationProducts.Core.Domain.ProductAttributeValueUnitBaseAmount")).AmountPerBasicUnit);
+        Assert.DoesNotContain(await Erp.HostRowsAsync<StoreMapping>(shop), m => m.EntityName == "Product");
+    }
+}
