@@ -223,4 +223,24 @@ public class ErpProductSyncTests
         Assert.Equal(2m, (decimal)Assert.Single(await Erp.RowsAsync(shop, "SynchronizationProducts.Core.Domain.ProductAttributeValueUnitBaseAmount")).AmountPerBasicUnit);
         Assert.DoesNotContain(await Erp.HostRowsAsync<StoreMapping>(shop), m => m.EntityName == "Product");
     }
+
+    [Fact(Skip = "needs the mend in 035's Shared/Services/Implementations/UrlRecordHelper.cs (outside erp24's folders): test name, not entityName, for empty")]
+    public async Task A_product_whose_name_was_emptied_in_the_shop_keeps_its_address()
+    {
+        await OutsideServers.EnsureStartedAsync();
+        await using var shop = await ShopAsync();
+        await Erp.InsertAsync(shop, "SynchronizationCategories.Core.Domain.CategoryExtender",
+            new() { ["ExternalERPID"] = "cat-batohy", ["NOPCCategoryID"] = 2, ["CategoryCode"] = "BATOHY" });
+        var tentId = (int)(await FirstSyncAsync(shop)).First(e => e.ExternalID == Tent).NOPCProductID;
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        await admin.PostFormAsync($"/Admin/Product/Edit/{tentId}", new() { ["Id"] = tentId.ToString(), ["Name"] = "", ["Price"] = "4990", ["Published"] = "true" }, "/Admin/Product/Edit");
+
+        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new
+        {
+            Products = new[] { Product(Tent, "Stan Vega 2", "STAN-2", 4990) },
+            Categories = new[] { new { ProductId = Tent, CategoryId = "cat-batohy" } }
+        });
+        await Erp.EventuallyAsync(() => Erp.HostRowsAsync<ProductCategory>(shop), rows => rows.Any(pc => pc.ProductId == tentId && pc.CategoryId == 2));
+        await shop.Browse().GetPageAsync("/stan-vega-2");
+    }
 }
