@@ -244,3 +244,83 @@ public class ErpProductSyncTests
         await shop.Browse().GetPageAsync("/stan-vega-2");
     }
 }
+
+/// <summary>
+/// 035: files pushed by the ERP (api/SynchroFileJob/syncFiles) and its multipart upload.
+/// </summary>
+public class ErpFileSyncTests
+{
+    private const string Backpack = "5b0f7a55-0d4e-4d7e-8d0a-2c61a0b1c001", Lamps = "5b0f7a55-0d4e-4d7e-8d0a-2c61a0b1c003";
+    private static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+    private static object File(string entityId, string entityType, string fileType, string name, string extension, byte[] bytes) => new
+    {
+        FileId = Guid.NewGuid(), FileName = name, FileExtension = extension, Description = "", EntityID = entityId,
+        EntityType = entityType, FileType = fileType, ByteArray = bytes
+    };
+
+    [Fact]
+    public async Task Category_and_product_pictures_and_product_attachments_are_stored()
+    {
+        await using var shop = new Shop();
+        await Erp.InsertAsync(shop, "SynchronizationProducts.Core.Domain.ProductExtender", new() { ["ExternalID"] = Backpack, ["NOPCProductID"] = 1 });
+        await Erp.InsertAsync(shop, "SynchronizationCategories.Core.Domain.CategoryExtender",
+            new() { ["ExternalERPID"] = Lamps, ["NOPCCategoryID"] = 3, ["CategoryCode"] = "SVITILNY" });
+        var pdf = Encoding.UTF8.GetBytes("%PDF manual of the backpack");
+        var files = new[]
+        {
+            File(Backpack, "Product", "Image", "batoh-zezadu", "png", Png), File(Lamps, "Category", "Image", "svitilny", "image/png", Png),
+            File(Backpack, "Product", "Attachment", "navod.pdf", ".pdf", pdf)
+        };
+        await Erp.PostAsync(shop, "/api/SynchroFileJob/syncFiles", new { Files = files });
+
+        // The files are handled in their order, the attachment last.
+        var guest = shop.Browse();
+        var page = await Erp.EventuallyAsync(() => guest.GetPageAsync("/horsky-batoh-30-l"), p => p.Contains("navod.pdf"));
+        var pictures = await Erp.HostRowsAsync<global::Nop.Core.Domain.Media.Picture>(shop);
+        var binaries = await Erp.HostRowsAsync<global::Nop.Core.Domain.Media.PictureBinary>(shop);
+        var category = (await Erp.HostRowsAsync<Category>(shop)).Single(c => c.Id == 3);
+        Assert.Equal(Png, binaries.Single(b => b.PictureId == category.PictureId).BinaryData);
+        var added = pictures.Single(p => p.SeoFilename == "batoh-zezadu");
+        Assert.Equal("image/png", added.MimeType);
+        Assert.Contains(await Erp.HostRowsAsync<ProductPicture>(shop), pp => pp.ProductId == 1 && pp.PictureId == added.Id);
+
+        var link = System.Text.RegularExpressions.Regex.Match(page, "href=\"(/Attachment/Download\\?attachmentId=\\d+)\"").Groups[1].Value;
+        Assert.Equal(pdf, await (await guest.GetAsync(link)).Content.ReadAsByteArrayAsync());
+
+        // Sent again, the same picture is kept once.
+        await Erp.PostAsync(shop, "/api/SynchroFileJob/syncFiles", new { Files = files.Take(1) });
+        await Task.Delay(1000);
+        Assert.Single(await Erp.HostRowsAsync<global::Nop.Core.Domain.Media.Picture>(shop), p => p.SeoFilename == "batoh-zezadu");
+    }
+
+    private static MultipartFormDataContent Upload(string name, byte[] bytes, string claimedHash)
+    {
+        var part = new ByteArrayContent(bytes);
+        part.Headers.Add("X-SHA256", claimedHash);
+        return new MultipartFormDataContent { { part, "files", name } };
+    }
+
+    [Fact]
+    public async Task Uploaded_files_are_kept_when_their_SHA256_matches_and_refused_when_not()
+    {
+        await using var shop = new Shop();
+        var client = shop.CreateClient();
+        var folder = Path.Combine(Directory.GetCurrentDirectory(), "Uploads");
+        var name = $"cenik-{Guid.NewGuid():N}.csv";
+        var bytes = Encoding.UTF8.GetBytes("kod;cena\nBAT-30;1890\n");
+        var hash = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(bytes));
+
+        var accepted = await client.PostAsync("/api/SynchroFileJob/sync/upload-files", Upload(name, bytes, hash));
+        Assert.Equal(HttpStatusCode.OK, accepted.StatusCode);
+        Assert.Equal(1, (await accepted.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>()).GetProperty("files").GetInt32());
+        var kept = Assert.Single(Directory.GetFiles(folder, "*-" + name));
+        Assert.Equal(bytes, await System.IO.File.ReadAllBytesAsync(kept));
+        System.IO.File.Delete(kept);
+
+        var refused = await client.PostAsync("/api/SynchroFileJob/sync/upload-files", Upload(name, bytes, Convert.ToBase64String(new byte[32])));
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Equal("Hash mismatch for file " + name, await refused.Content.ReadAsStringAsync());
+        Assert.Empty(Directory.GetFiles(folder, "*-" + name));
+    }
+}

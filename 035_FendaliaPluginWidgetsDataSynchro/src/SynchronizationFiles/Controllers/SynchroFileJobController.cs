@@ -1,6 +1,6 @@
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Filters;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.DTOs;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Services;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Services.Implementations;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core.Domain.Customers;
@@ -14,11 +14,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Contr
     public class SynchroFileJobController : BasePluginController
     {
         private readonly ILogger _nopLogger;
-        private readonly FileService _fileService;
-        public SynchroFileJobController(ILogger nopLogger, FileService fileService)
+        private readonly FileContainerHelper _fileContainerHelper;
+        public SynchroFileJobController(ILogger nopLogger, FileContainerHelper fileContainerHelper)
         {
             _nopLogger = nopLogger;
-            _fileService = fileService;
+            _fileContainerHelper = fileContainerHelper;
         }
 
         [HttpPost("syncFiles")]
@@ -31,18 +31,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Contr
             if (!ModelState.IsValid)
                 return BadRequest(new { Success = false, Message = "Invalid data format", Errors = ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage) });
 
-            _ = Task.Run(async () =>
-            {
-                try
-                {
-                    var result = await _fileService.ProcessFiles(envelope.Files);
-                    await _nopLogger.InformationAsync($"Background sync result: {result}");
-                }
-                catch (Exception ex)
-                {
-                    await _nopLogger.ErrorAsync($"Background sync failed: {ex.Message}; {ex.StackTrace}");
-                }
-            });
+            // The files are processed in the background, in a scope of their own.
+            await _fileContainerHelper.ProcessFiles(envelope);
 
             return Ok(new { Success = true, Message = "File(s) recieved." });
         }

@@ -7,7 +7,7 @@ using Fendalia.Nop.Utils.Logging;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Core.Domain;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Core.Domain;
-using Fendalia.Plugin.Widgets.ProductAttachments.Services.Implementations;
+using Fendalia.Plugin.Widgets.ProductAttachments.Services.Interfaces;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Services.Media;
@@ -23,7 +23,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
         private readonly global::Nop.Data.IRepository<Product> _productRepository;
         private readonly global::Nop.Data.IRepository<ProductExtender> _productExtenderRepository;
         private readonly global::Nop.Data.IRepository<ProductPicture> _productPictureRepository;
-        private readonly ProductAttachmentService _productAttachmentService;
+        private readonly IProductAttachmentService _productAttachmentService;
         private StaticLoggerHelper _logger;
         public FileService(IPictureService pictureService,
             global::Nop.Data.IRepository<Category> categoryRepository,
@@ -31,7 +31,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
             global::Nop.Data.IRepository<Product> productRepository,
             global::Nop.Data.IRepository<ProductExtender> productExtenderRepository,
             global::Nop.Data.IRepository<ProductPicture> productPictureRepository,
-            ProductAttachmentService productAttachmentService)
+            IProductAttachmentService productAttachmentService)
         {
             _pictureService = pictureService;
             _categoryRepository = categoryRepository;

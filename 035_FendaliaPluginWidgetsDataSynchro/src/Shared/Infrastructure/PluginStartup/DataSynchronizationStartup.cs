@@ -135,7 +135,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Plug
 
             services.AddScoped<FileService>();
             services.AddScoped<CustomerContainerHelper>();
-            services.AddScoped<FileContainerHelper>();
+            // A singleton, so the scope it opens for the background work comes from the root
+            // provider and outlives the request.
+            services.AddSingleton<FileContainerHelper>();
             services.AddScoped<StoreContainerHelper>();
             services.AddScoped<ISynchroStoreService, SynchroStoreService>();
 
