@@ -324,3 +324,103 @@ public class ErpFileSyncTests
         Assert.Empty(Directory.GetFiles(folder, "*-" + name));
     }
 }
+
+/// <summary>
+/// 035: price lists and price levels pushed by the ERP (api/SynchroPriceList/SynchroPriceList),
+/// their admin screens and the prices the shop computes from them.
+/// </summary>
+public class PriceListTests
+{
+    private const string Lists = "SynchronizationPriceLists.Core.Domain.";
+
+    /// <summary>
+    /// A shop whose price-list sync is on, where the ERP knows the backpack and the poles
+    /// ("P-BAT", "P-HOL") and Jan Novák ("C-NOVAK"), as the product and customer syncs leave them.
+    /// </summary>
+    private static async Task<Shop> ShopAsync()
+    {
+        var shop = new Shop();
+        await Erp.EnableAsync(shop, "SynchronizationPricelistsEnabled");
+        await Erp.InsertAsync(shop, "SynchronizationProducts.Core.Domain.ProductExtender", new() { ["ExternalID"] = "P-BAT", ["NOPCProductID"] = 1 });
+        await Erp.InsertAsync(shop, "SynchronizationProducts.Core.Domain.ProductExtender", new() { ["ExternalID"] = "P-HOL", ["NOPCProductID"] = 2 });
+        await Erp.InsertAsync(shop, "SynchronizationCustomers.Core.Domain.CustomerExtender",
+            new() { ["ExternalID"] = "C-NOVAK", ["NOPCCustomerID"] = 2, ["Code"] = "NOVAK", ["ExternalParentID"] = "", ["ICO"] = "" });
+        return shop;
+    }
+
+    private static object Price(string id, string list, string product, decimal price) =>
+        new { PriceListPriceID = id, PriceListID = list, ProductID = product, Price = price };
+
+    /// <summary>
+    /// Wholesale list "VO" with both products for Jan Novák, level "A" on it for him.
+    /// </summary>
+    private static async Task SyncAsync(Shop shop)
+    {
+        await Erp.PostAsync(shop, "/api/SynchroPriceList/SynchroPriceList", new
+        {
+            PriceLists = new[] { new { PriceListId = "PL-VO", Name = "Velkoobchod", Code = "VO" }, new { PriceListId = "PL-AKCE", Name = "Akce", Code = "AKCE" } },
+            PriceListPrices = new[] { Price("PLP-1", "PL-VO", "P-BAT", 1500), Price("PLP-2", "PL-VO", "P-HOL", 800) },
+            PriceListCustomerMappings = new[] { new { PriceListID = "PL-VO", CustomerID = "C-NOVAK", Order = 1 } },
+            PriceLevels = new[] { new { PriceLevelID = "LV-A", Name = "Hladina A", Code = "A" } },
+            PriceLevelCustomerMappings = new[] { new { PriceLevelID = "LV-A", CustomerID = "C-NOVAK", Order = 1 } },
+            PriceLevelPrices = new[] { new { PriceListPriceID = "PLP-1", PriceLevelID = "LV-A", Price = 1400m } },
+            PriceLevelPriceListMappings = new[] { new { PriceListID = "PL-VO", PriceLevelID = "LV-A" } }
+        });
+        await Erp.EventuallyAsync(() => Erp.RowsAsync(shop, Lists + "PriceLevelPriceListMapping"), rows => rows.Count == 1);
+    }
+
+    [Fact]
+    public async Task Price_lists_prices_levels_and_customer_mappings_are_stored()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+
+        var lists = await Erp.RowsAsync(shop, Lists + "PriceList");
+        Assert.Equal(new[] { "VO:Velkoobchod:PL-VO", "AKCE:Akce:PL-AKCE" }, lists.Select(l => $"{l.PriceListCode}:{l.PriceListName}:{l.PriceListExternalId}"));
+        var wholesale = (int)lists[0].Id;
+        Assert.Equal(new[] { $"{wholesale}:1:1500:PLP-1", $"{wholesale}:2:800:PLP-2" },
+            (await Erp.RowsAsync(shop, Lists + "PriceListPrice")).Select(p => $"{p.PriceListId}:{p.ProductId}:{p.Price:0}:{p.PriceListPriceExternalID}"));
+        var listMapping = Assert.Single(await Erp.RowsAsync(shop, Lists + "PriceListCustomerMapping"));
+        Assert.Equal((2, wholesale, 1), ((int)listMapping.CustomerId, (int)listMapping.PriceListId, (int)listMapping.Order));
+        var level = Assert.Single(await Erp.RowsAsync(shop, Lists + "PriceLevel"));
+        Assert.Equal(("A", "Hladina A", "LV-A"), ((string)level.PriceLevelCode, (string)level.PriceLevelName, (string)level.PriceLevelExternalId));
+        var levelMapping = Assert.Single(await Erp.RowsAsync(shop, Lists + "PriceLevelCustomerMapping"));
+        Assert.Equal((2, (int)level.Id), ((int)levelMapping.CustomerId, (int)levelMapping.PriceLevelId));
+        var levelPrice = Assert.Single(await Erp.RowsAsync(shop, Lists + "PriceLevelPriceListPriceMapping"));
+        Assert.Equal(((int)level.Id, 1400m), ((int)levelPrice.PriceLevelId, (decimal)levelPrice.Price));
+        Assert.Equal(wholesale, (int)Assert.Single(await Erp.RowsAsync(shop, Lists + "PriceLevelPriceListMapping")).PriceListId);
+    }
+
+    [Fact]
+    public async Task A_later_sync_moves_prices_to_the_list_it_names_and_adds_new_ones()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+        await Erp.PostAsync(shop, "/api/SynchroPriceList/SynchroPriceList", new
+        {
+            PriceListPrices = new[] { Price("PLP-1", "PL-AKCE", "P-BAT", 1450), Price("PLP-3", "PL-AKCE", "P-HOL", 850) }
+        });
+
+        var prices = await Erp.EventuallyAsync(() => Erp.RowsAsync(shop, Lists + "PriceListPrice"), rows => rows.Count == 3);
+        var sale = (int)(await Erp.RowsAsync(shop, Lists + "PriceList")).Single(l => l.PriceListCode == "AKCE").Id;
+        Assert.Equal(new[] { $"PLP-1:{sale}:1450", $"PLP-3:{sale}:850" },
+            prices.Where(p => p.PriceListPriceExternalID != "PLP-2").Select(p => $"{p.PriceListPriceExternalID}:{p.PriceListId}:{p.Price:0}"));
+    }
+
+    [Fact]
+    public async Task Nothing_is_synced_while_the_switch_is_off_or_without_the_ERP_credentials()
+    {
+        await using var shop = new Shop();
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Erp.Client(shop, "<username>:wrong").GetAsync("/api/SynchroPriceList/testConnection")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await shop.CreateClient().PostAsJsonAsync("/api/SynchroProductJob/syncProducts", new { })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Erp.Client(shop).GetAsync("/api/SynchroProductJob/testConnection")).StatusCode);
+        var empty = await Erp.Client(shop).PostAsJsonAsync("/api/SynchroProductJob/syncProducts", new { Products = Array.Empty<object>() });
+        Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
+
+        await Erp.PostAsync(shop, "/api/SynchroPriceList/SynchroPriceList", new { PriceLists = new[] { new { PriceListId = "PL-VO", Name = "Velkoobchod", Code = "VO" } } });
+        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new { Products = new[] { new { ExternalERPID = "P-NEW", Name = "Novinka", PartNumber = "NEW-1" } } });
+        await Task.Delay(1000);
+        Assert.Empty(await Erp.RowsAsync(shop, Lists + "PriceList"));
+        Assert.DoesNotContain(await Erp.HostRowsAsync<Product>(shop), p => p.Name == "Novinka");
+    }
+}

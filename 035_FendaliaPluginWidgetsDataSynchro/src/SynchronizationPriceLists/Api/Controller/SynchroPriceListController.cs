@@ -6,6 +6,7 @@ using Nop.Core.Domain.Customers;
 using Nop.Services.Logging;
 using Nop.Web.Framework.Controllers;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Api.Controller;
 
@@ -16,18 +17,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
 [ApiController]
 public class SynchroPriceListController : BasePluginController
 {
-    private readonly ILogger _nopLogger;
-    private readonly IPriceLevelService _priceLevelService;
-    private readonly IPriceListService _priceListService;
+    private readonly IServiceScopeFactory _serviceScopeFactory;
 
-    public SynchroPriceListController(
-        ILogger nopLogger,
-        IPriceListService priceListService,
-        IPriceLevelService priceLevelService)
+    public SynchroPriceListController(IServiceScopeFactory serviceScopeFactory)
     {
-        _nopLogger = nopLogger;
-        _priceListService = priceListService;
-        _priceLevelService = priceLevelService;
+        _serviceScopeFactory = serviceScopeFactory;
     }
 
     /// <summary>
@@ -52,6 +46,11 @@ public class SynchroPriceListController : BasePluginController
         // failures only show up in the logs.
         _ = Task.Run(async () =>
         {
+            // The request's services end with the response, so the work takes its own.
+            using var scope = _serviceScopeFactory.CreateScope();
+            var _nopLogger = scope.ServiceProvider.GetRequiredService<ILogger>();
+            var _priceListService = scope.ServiceProvider.GetRequiredService<IPriceListService>();
+            var _priceLevelService = scope.ServiceProvider.GetRequiredService<IPriceLevelService>();
             try
             {
                 StaticLogger.ConfigureStaticLoggerForNetStandard(@"C:\Weby\shop.example\Log");
