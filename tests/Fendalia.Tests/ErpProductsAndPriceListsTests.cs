@@ -424,3 +424,36 @@ public class PriceListTests
         Assert.DoesNotContain(await Erp.HostRowsAsync<Product>(shop), p => p.Name == "Novinka");
     }
 }
+
+/// <summary>
+/// 035: its checkout model factory in place of the host's (and 026's).
+/// </summary>
+public class ErpCheckoutTests
+{
+    private static async Task AddAddressAsync(Browser customer, string step, string prefix, string street, string addressType)
+    {
+        var response = await customer.PostFormAsync($"/checkout/{step}", new()
+        {
+            [prefix + ".FirstName"] = "Jan", [prefix + ".LastName"] = "Novák", [prefix + ".Email"] = Shop.CustomerEmail, [prefix + ".Address1"] = street,
+            [prefix + ".City"] = "Brno", [prefix + ".ZipPostalCode"] = "602 00", [prefix + ".CountryId"] = "1", ["address_attribute_1"] = addressType
+        });
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+
+    private static List<string> Offered(string page) =>
+        System.Text.RegularExpressions.Regex.Matches(page, "<div class=\"address-item\"[^>]*>\\s*<span>[^<]*, ([^,<]+), [^<]*</span>").Select(m => m.Groups[1].Value).ToList();
+
+    [Fact(Skip = "needs the mend in 035's SynchronizationOrders/Factories/Public/CustomCheckoutModelFactory.cs (outside erp24's folders): the base Prepare*AddressModelAsync call first, then the filtered lists")]
+    public async Task Checkout_offers_billing_addresses_for_billing_and_delivery_addresses_for_shipping()
+    {
+        await using var shop = new Shop();
+        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+        await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
+        // Address type values: 1 Billing, 2 Delivery (the "Address Type" attribute the part installs).
+        await AddAddressAsync(customer, "billingaddress", "BillingNewAddress", "Fakturační 1", "1");
+        await AddAddressAsync(customer, "shippingaddress", "ShippingNewAddress", "Dodací 2", "2");
+
+        Assert.Equal(new[] { "Fakturační 1" }, Offered(await customer.GetPageAsync("/checkout/billingaddress")));
+        Assert.Equal(new[] { "Dodací 2" }, Offered(await customer.GetPageAsync("/checkout/shippingaddress")));
+    }
+}

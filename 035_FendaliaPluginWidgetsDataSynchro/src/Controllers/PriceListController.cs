@@ -1343,8 +1343,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
         }
 
         /// <summary>
-        /// Price grid rows are chosen by the products that match the name keyword. The product ids
-        /// go into the price query as a Contains filter.
+        /// Price grid rows of one list, for the products that match the name keyword. The product
+        /// ids go into the price query as a Contains filter.
         /// </summary>
         public async Task<IActionResult> ProductPriceListPriceList(PriceSearchModel searchModel)
         {
@@ -1354,9 +1354,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
 
             var prices = await _priceListPriceRepository.GetAllPagedAsync(query =>
             {
-                // The filter is on product only, so prices from every price list for those
-                // products can appear.
-                query = query.Where(p => productIds.Contains(p.ProductId));
+                query = query.Where(p => p.PriceListId == searchModel.PriceListId && productIds.Contains(p.ProductId));
 
                 return query;
             }, searchModel.Page - 1, searchModel.PageSize);

@@ -75,8 +75,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             ArgumentNullException.ThrowIfNull(product);
 
             // Any override passed in by the caller is always replaced, so the base price logic
-            // always starts from a price-list price, or zero when nothing matches. Discounts and
-            // the additional charge are still applied afterwards by the base class.
+            // always starts from a price-list price, or the product's own price when nothing
+            // matches. Discounts and the additional charge are still applied afterwards by the
+            // base class.
             overriddenProductPrice = await CalculateOverrideForPrice(product, customer);
 
             return await base.GetFinalPriceAsync(product, customer, store, overriddenProductPrice, additionalCharge, includeDiscounts, quantity, rentalStartDate, rentalEndDate);
@@ -112,10 +113,12 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         /// <summary>
         /// Walks the price lists in ascending id, and the first list where the customer qualifies
         /// supplies the price. For example, if lists 1 and 2 both qualify, the price from list 1
-        /// wins.
+        /// wins; with the LowestPricePriority setting the lower of their prices wins.
         /// </summary>
         public async Task<decimal> CalculateOverrideForPrice(Product product, Customer customer)
         {
+            decimal? lowestPrice = null;
+
             var priceLists = await _priceListRepository.GetAllAsync(query =>
             {
                 query = query.OrderBy(pl => pl.Id);
@@ -194,15 +197,20 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
                         var priceListPrice = priceListPrices
                             .FirstOrDefault(plp => plp.PriceListId == priceList.Id && plp.ProductId == product.Id);
 
-                        if (priceListPrice != null)
+                        if (priceListPrice != null && !settings.LowestPricePriority)
                             return priceListPrice.Price;
+                        if (priceListPrice != null)
+                            lowestPrice = Math.Min(lowestPrice ?? priceListPrice.Price, priceListPrice.Price);
                         break;
                     }
                 }
 
-                if (customerEligible)
+                if (customerEligible && !settings.LowestPricePriority)
                     break;
             }
+
+            if (lowestPrice.HasValue)
+                return lowestPrice.Value;
 
             // This is reached when no list qualifies for the customer. It yields the default list's
             // price, or the product's own price when there is no default list or it has no price
