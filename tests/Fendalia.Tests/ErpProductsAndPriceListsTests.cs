@@ -423,6 +423,204 @@ public class PriceListTests
         Assert.Empty(await Erp.RowsAsync(shop, Lists + "PriceList"));
         Assert.DoesNotContain(await Erp.HostRowsAsync<Product>(shop), p => p.Name == "Novinka");
     }
+
+    private static async Task<string> TokenAsync(Browser admin) =>
+        System.Text.RegularExpressions.Regex.Match(await admin.GetPageAsync("/Admin/PriceList/PriceListIndex"),
+            "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
+    /// <summary>
+    /// Posts to one of the controller's JSON actions (grids, row updates and deletes) as its pages do.
+    /// </summary>
+    private static async Task<System.Text.Json.JsonElement> JsonAsync(Browser admin, string action, Dictionary<string, string> fields)
+    {
+        fields["__RequestVerificationToken"] = await TokenAsync(admin);
+        return await admin.PostAsync("/Admin/PriceList/" + action, new FormUrlEncodedContent(fields));
+    }
+
+    private static async Task<List<System.Text.Json.JsonElement>> GridAsync(Browser admin, string action, Dictionary<string, string> fields)
+    {
+        fields["Page"] = "1";
+        fields["PageSize"] = "100";
+        return (await JsonAsync(admin, action, fields)).GetProperty("data").EnumerateArray().ToList();
+    }
+
+    private static async Task<string> PostFormAsync(Browser admin, string formUrl, Dictionary<string, string> fields, string? postUrl = null)
+    {
+        var response = await admin.PostFormAsync(formUrl, fields, postUrl);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return response.RequestMessage!.RequestUri!.AbsolutePath;
+    }
+
+    [Fact]
+    public async Task Price_lists_are_created_edited_priced_made_default_and_deleted_in_the_admin()
+    {
+        await using var shop = new Shop();
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var menu = await admin.GetPageAsync("/Admin");
+        Assert.Contains("href=\"/Admin/PriceList/PriceListIndex\"", menu);
+        Assert.Contains("href=\"/Admin/PriceList/PriceLevelIndex\"", menu);
+
+        Assert.Equal("/Admin/PriceList/PriceListDetails/1",
+            await PostFormAsync(admin, "/Admin/PriceList/Create", new() { ["Name"] = "Velkoobchod", ["Code"] = "VO", ["save-continue"] = "" }));
+        Assert.Equal("/Admin/PriceList/PriceListIndex", await PostFormAsync(admin, "/Admin/PriceList/Create", new() { ["Name"] = "Akce", ["Code"] = "AKCE", ["save"] = "" }));
+        await PostFormAsync(admin, "/Admin/PriceList/PriceListIndex", new() { ["Id"] = "2", ["Name"] = "Akce léto", ["Code"] = "AKCE" }, "/Admin/PriceList/Edit");
+        var index = await admin.GetPageAsync("/Admin/PriceList/PriceListIndex");
+        Assert.Contains("value=\"Velkoobchod\"", index);
+        Assert.Contains("value=\"Akce léto\"", index);
+
+        Assert.Equal("/Admin/PriceList/PriceListDetails/2",
+            await PostFormAsync(admin, "/Admin/PriceList/PriceListDetails/2", new() { ["PriceListId"] = "2", ["ProductId"] = "3", ["Price"] = "500" }, "/Admin/PriceList/AddPriceListPrice"));
+        await admin.GetPageAsync("/Admin/PriceList/AddAllProducts/1");
+        await admin.GetPageAsync("/Admin/PriceList/AddAllProducts/1");
+        var prices = await GridAsync(admin, "ProductPriceListPriceList", new() { ["PriceListId"] = "1" });
+        Assert.Equal(new[] { "Horský batoh 30 l (BAT-30)", "Trekové hole (HOL-2)", "Čelovka 300 lm (CEL-300)" }, prices.Select(p => p.GetProperty("productName").GetString()));
+        var poles = Assert.Single(await GridAsync(admin, "ProductPriceListPriceList", new() { ["PriceListId"] = "1", ["SearchProductName"] = "hole" }));
+        var polesId = poles.GetProperty("id").GetInt32().ToString();
+        Assert.True((await JsonAsync(admin, "ProductPriceListPriceUpdate", new() { ["id"] = polesId, ["price"] = "800" })).GetProperty("result").GetBoolean());
+        Assert.Equal(800m, Assert.Single(await GridAsync(admin, "ProductPriceListPriceList", new() { ["PriceListId"] = "1", ["SearchProductName"] = "hole" })).GetProperty("price").GetDecimal());
+        Assert.True((await JsonAsync(admin, "ProductPriceListPriceDelete", new() { ["id"] = polesId })).GetProperty("result").GetBoolean());
+        Assert.Equal(500m, Assert.Single(await GridAsync(admin, "ProductPriceListPriceList", new() { ["PriceListId"] = "2" })).GetProperty("price").GetDecimal());
+
+        await admin.GetPageAsync("/Admin/PriceList/PriceListSetDefault/2");
+        Assert.Contains(await Erp.HostRowsAsync<Setting>(shop), s => s.Name == "DataSynchronizationSettings.DefaultPriceListId" && s.Value == "2");
+        Assert.Equal("/Admin/PriceList/PriceListIndex", (await admin.GetAsync("/Admin/PriceList/PriceListDelete/1")).RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.DoesNotContain("value=\"Velkoobchod\"", await admin.GetPageAsync("/Admin/PriceList/PriceListIndex"));
+        Assert.DoesNotContain(await Erp.RowsAsync(shop, Lists + "PriceListPrice"), p => p.PriceListId == 1);
+    }
+
+    [Fact]
+    public async Task Price_levels_are_created_linked_to_a_list_priced_and_deleted_in_the_admin()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        Assert.Equal("/Admin/PriceList/PriceLevelIndex",
+            await PostFormAsync(admin, "/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina B", ["Code"] = "B", ["Price"] = "0", ["save"] = "" }));
+        await PostFormAsync(admin, "/Admin/PriceList/PriceLevelIndex", new() { ["Id"] = "2", ["Name"] = "Hladina B2", ["Code"] = "B", ["Price"] = "0" }, "/Admin/PriceList/EditPriceLevel");
+        Assert.Contains("value=\"Hladina B2\"", await admin.GetPageAsync("/Admin/PriceList/PriceLevelIndex"));
+
+        // Level B joins the wholesale list (1), next to level A from the ERP.
+        Assert.Contains("Velkoobchod", await admin.GetPageAsync("/Admin/PriceList/PriceLevelDetails/1"));
+        var popup = await admin.GetPageAsync("/Admin/PriceList/PriceLevelPriceListAddPopup?priceListId=1");
+        Assert.Contains("PriceLevelPriceListAddPopupList", popup);
+        Assert.Equal(new[] { "A", "B" }, (await GridAsync(admin, "PriceLevelPriceListAddPopupList", new() { ["PriceListId"] = "1" })).Select(l => l.GetProperty("code").GetString()));
+        Assert.Contains("window.close()", await (await admin.PostFormAsync("/Admin/PriceList/PriceLevelPriceListAddPopup?priceListId=1",
+            new() { ["PriceListId"] = "1", ["SelectedPriceLevelIds"] = "2", ["save"] = "" })).Content.ReadAsStringAsync());
+        var linked = await GridAsync(admin, "PriceLevelPriceListMappingList", new() { ["PriceListId"] = "1" });
+        Assert.Equal(new[] { "A", "B" }, linked.Select(l => l.GetProperty("code").GetString()));
+        Assert.True((await JsonAsync(admin, "PriceLevelPriceListUpdate", new() { ["id"] = linked[1].GetProperty("id").ToString(), ["order"] = "2" })).GetProperty("result").GetBoolean());
+        Assert.Equal(2, (await GridAsync(admin, "PriceLevelPriceListMappingList", new() { ["PriceListId"] = "1" }))[1].GetProperty("order").GetInt32());
+
+        // The backpack's wholesale price (1) with its price for each level: A has 1400 from the ERP, B none yet.
+        var edit = await admin.GetPageAsync("/Admin/PriceList/PriceLevelPriceEditPopup/1");
+        Assert.Contains("Horský batoh 30 l (BAT-30)", edit);
+        var response = await admin.PostFormAsync("/Admin/PriceList/PriceLevelPriceEditPopup/1", new()
+        {
+            ["Id"] = "1", ["PriceListId"] = "1", ["Price"] = "1550", ["PriceLevelPrices[0].Id"] = "1", ["PriceLevelPrices[0].PriceLevelId"] = "1", ["PriceLevelPrices[0].Price"] = "1390",
+            ["PriceLevelPrices[1].Id"] = "0", ["PriceLevelPrices[1].PriceLevelId"] = "2", ["PriceLevelPrices[1].Price"] = "1350", ["save-continue"] = ""
+        });
+        Assert.Equal("/Admin/PriceList/PriceLevelPriceEditPopup/1", response.RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.Equal(new[] { "1:1390", "2:1350" }, (await Erp.RowsAsync(shop, Lists + "PriceLevelPriceListPriceMapping")).Select(m => $"{m.PriceLevelId}:{m.Price:0}"));
+        Assert.Equal(1550m, (decimal)(await Erp.RowsAsync(shop, Lists + "PriceListPrice")).First().Price);
+
+        Assert.True((await JsonAsync(admin, "PriceLevePriceListMappingDelete", new() { ["id"] = linked[1].GetProperty("id").ToString() })).GetProperty("result").GetBoolean());
+        Assert.Equal("/Admin/PriceList/PriceLevelIndex", (await admin.GetAsync("/Admin/PriceList/PriceLevelDelete/1")).RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.Equal(new[] { "B" }, (await Erp.RowsAsync(shop, Lists + "PriceLevel")).Select(l => (string)l.PriceLevelCode));
+        Assert.Empty(await Erp.RowsAsync(shop, Lists + "PriceLevelPriceListMapping"));
+        Assert.Empty(await Erp.RowsAsync(shop, Lists + "PriceLevelCustomerMapping"));
+    }
+
+    [Fact]
+    public async Task The_customer_page_shows_and_assigns_the_customers_price_lists_and_levels()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var page = await admin.GetPageAsync("/Admin/Customer/Edit/4");
+        Assert.Contains("class=\"card customer-price-lists\"", page);
+        Assert.Contains("CustomerMappingList', { CustomerId: 4 }", page);
+
+        Assert.Contains("ConsumerPriceListAddPopupList", await admin.GetPageAsync("/Admin/PriceList/PriceListCustomerAddPopup?customerId=4"));
+        Assert.Equal(new[] { "AKCE" }, (await GridAsync(admin, "ConsumerPriceListAddPopupList", new() { ["CustomerId"] = "4", ["SearchPriceListCode"] = "AK" })).Select(l => l.GetProperty("code").GetString()));
+        await admin.PostFormAsync("/Admin/PriceList/PriceListCustomerAddPopup?customerId=4", new() { ["CustomerId"] = "4", ["SelectedPriceListIds"] = "2", ["save"] = "" });
+        await admin.PostFormAsync("/Admin/PriceList/PriceLevelCustomerAddPopup?customerId=4", new() { ["CustomerId"] = "4", ["SelectedPriceLevelIds"] = "1", ["save"] = "" });
+
+        var lists = await GridAsync(admin, "PriceListCustomerMappingList", new() { ["CustomerId"] = "4" });
+        Assert.Equal(new[] { "Akce" }, lists.Select(l => l.GetProperty("name").GetString()));
+        Assert.Equal(new[] { "Hladina A" }, (await GridAsync(admin, "PriceLevelCustomerMappingList", new() { ["CustomerId"] = "4" })).Select(l => l.GetProperty("name").GetString()));
+        var listMapping = lists[0].GetProperty("id").ToString();
+        Assert.True((await JsonAsync(admin, "PriceListCustomerMappingUpdate", new() { ["id"] = listMapping, ["order"] = "3" })).GetProperty("result").GetBoolean());
+        Assert.Equal(3, Assert.Single(await GridAsync(admin, "PriceListCustomerMappingList", new() { ["CustomerId"] = "4" })).GetProperty("order").GetInt32());
+        Assert.True((await JsonAsync(admin, "PriceListCustomerMappingDelete", new() { ["id"] = listMapping })).GetProperty("result").GetBoolean());
+        Assert.Empty(await GridAsync(admin, "PriceListCustomerMappingList", new() { ["CustomerId"] = "4" }));
+        // Jan Novák's mapping from the ERP is untouched.
+        Assert.Single(await GridAsync(admin, "PriceListCustomerMappingList", new() { ["CustomerId"] = "2" }));
+    }
+
+    private static async Task<decimal> PriceAsync(Shop shop, int productId, int customerId)
+    {
+        var price = 0m;
+        await shop.WithServicesAsync(async services =>
+        {
+            var product = await services.GetRequiredService<global::Nop.Services.Catalog.IProductService>().GetProductByIdAsync(productId);
+            var customer = await services.GetRequiredService<global::Nop.Services.Customers.ICustomerService>().GetCustomerByIdAsync(customerId);
+            var store = await services.GetRequiredService<IRepository<Store>>().GetByIdAsync(1);
+            price = (await services.GetRequiredService<global::Nop.Services.Catalog.IPriceCalculationService>().GetFinalPriceAsync(product, customer, store)).finalPrice;
+        });
+        return price;
+    }
+
+    [Fact(Skip = "needs host: the product page (CatalogController.Slug) and the cart (AddressController.Cart, Views/Address/Cart.cshtml) show the price from IPriceCalculationService.GetFinalPriceAsync(product, current customer, current store) instead of product.Price")]
+    public async Task A_signed_in_customer_sees_the_price_of_his_price_list_on_the_product_page_and_in_the_cart()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+        Assert.Contains("1890", await shop.Browse().GetPageAsync("/horsky-batoh-30-l"));
+        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+        Assert.Contains("1500", await customer.GetPageAsync("/horsky-batoh-30-l"));
+        await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
+        Assert.Contains("1500", await customer.GetPageAsync("/cart"));
+    }
+
+    [Fact]
+    public async Task The_price_comes_from_a_list_whose_level_the_customer_has_else_from_the_default_list_or_the_product()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+        Assert.Equal(1500m, await PriceAsync(shop, 1, 2));
+        // The poles' wholesale price has no price for Jan Novák's level: the product's own price.
+        Assert.Equal(990m, await PriceAsync(shop, 2, 2));
+        Assert.Equal(1890m, await PriceAsync(shop, 1, 1));
+
+        await Erp.PostAsync(shop, "/api/SynchroPriceList/SynchroPriceList", new { PriceListPrices = new[] { Price("PLP-3", "PL-AKCE", "P-BAT", 1700) } });
+        await Erp.EventuallyAsync(() => Erp.RowsAsync(shop, Lists + "PriceListPrice"), rows => rows.Count == 3);
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        await admin.GetPageAsync("/Admin/PriceList/PriceListSetDefault/2");
+        Assert.Equal(1700m, await PriceAsync(shop, 1, 1));
+        Assert.Equal(990m, await PriceAsync(shop, 2, 1));
+        Assert.Equal(1500m, await PriceAsync(shop, 1, 2));
+    }
+
+    [Fact]
+    public async Task With_the_lowest_price_first_the_cheapest_of_the_customers_lists_wins()
+    {
+        await using var shop = await ShopAsync();
+        await SyncAsync(shop);
+        await Erp.PostAsync(shop, "/api/SynchroPriceList/SynchroPriceList", new
+        {
+            PriceListPrices = new[] { Price("PLP-3", "PL-AKCE", "P-BAT", 1450) },
+            PriceListCustomerMappings = new[] { new { PriceListID = "PL-AKCE", CustomerID = "C-NOVAK", Order = 2 } },
+            PriceLevelPrices = new[] { new { PriceListPriceID = "PLP-3", PriceLevelID = "LV-A", Price = 1400m } },
+            PriceLevelPriceListMappings = new[] { new { PriceListID = "PL-AKCE", PriceLevelID = "LV-A" } }
+        });
+        await Erp.EventuallyAsync(() => Erp.RowsAsync(shop, Lists + "PriceLevelPriceListMapping"), rows => rows.Count == 2);
+        Assert.Equal(1500m, await PriceAsync(shop, 1, 2));
+
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        await PostFormAsync(admin, "/Admin/DataSynchronization/Configure", new() { ["OrderSyncDays"] = "10", ["LowestPricePriority"] = "true" });
+        Assert.Equal(1450m, await PriceAsync(shop, 1, 2));
+    }
+
 }
 
 /// <summary>
