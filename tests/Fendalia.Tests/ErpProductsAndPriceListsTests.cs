@@ -557,6 +557,21 @@ public class PriceListTests
         Assert.Single(await GridAsync(admin, "PriceListCustomerMappingList", new() { ["CustomerId"] = "2" }));
     }
 
+    [Fact]
+    public async Task A_price_level_whose_price_is_no_number_is_refused()
+    {
+        await using var shop = new Shop();
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var form = await admin.PostFormAsync("/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina C", ["Code"] = "C", ["Price"] = "levně", ["save"] = "" });
+        Assert.Equal(HttpStatusCode.OK, form.StatusCode);
+        Assert.Contains("value=\"Hladina C\"", await form.Content.ReadAsStringAsync());
+        await PostFormAsync(admin, "/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina C", ["Code"] = "C", ["Price"] = "10", ["save"] = "" });
+
+        var index = await admin.PostFormAsync("/Admin/PriceList/PriceLevelIndex", new() { ["Id"] = "1", ["Name"] = "Hladina C2", ["Code"] = "C", ["Price"] = "levně" }, "/Admin/PriceList/EditPriceLevel");
+        Assert.Equal(HttpStatusCode.OK, index.StatusCode);
+        Assert.Equal(new[] { "Hladina C" }, (await Erp.RowsAsync(shop, Lists + "PriceLevel")).Select(l => (string)l.PriceLevelName));
+    }
+
     private static async Task<decimal> PriceAsync(Shop shop, int productId, int customerId)
     {
         var price = 0m;

@@ -442,7 +442,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             if (!ModelState.IsValid)
             {
                 _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.DataSynchronization.PriceList.ValidatonError"), true);
-                return View(model);
+                return View(viewPath + "PriceLevelCreate.cshtml", model);
             }
 
             var newPriceLevel = new PriceLevel();
@@ -533,7 +533,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             if (!ModelState.IsValid)
             {
                 _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.DataSynchronization.PriceList.ValidatonError"), true);
-                return View(viewPath + "PriceLevelIndex.cshtml", model);
+                return RedirectToAction("PriceLevelIndex");
             }
 
             // update PriceLevel
