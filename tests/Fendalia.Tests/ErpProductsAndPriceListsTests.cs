@@ -127,10 +127,12 @@ public class ErpProductSyncTests
 
     private static Task<List<dynamic>> ExtendersAsync(Shop shop) => Erp.RowsAsync(shop, "SynchronizationProducts.Core.Domain.ProductExtender");
 
-    [Fact]
-    public async Task Products_are_inserted_with_their_extender_slug_category_units_and_store()
+    /// <summary>
+    /// Sends the tent and the mat, and the sleeping bag in two sizes as one grouped product; waits
+    /// for the store step, the last before the deletes.
+    /// </summary>
+    private static async Task<List<dynamic>> FirstSyncAsync(Shop shop)
     {
-        await using var shop = await ShopAsync();
         await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new
         {
             Products = new[]
@@ -147,10 +149,18 @@ public class ErpProductSyncTests
             Categories = new[] { new { ProductId = Tent, CategoryId = "cat-stany" } },
             Stores = new[] { new { ProductId = Tent, StoreId = "S1" }, new { ProductId = Mat, StoreId = "S1" } }
         });
+        await Erp.EventuallyAsync(() => Erp.HostRowsAsync<StoreMapping>(shop), rows => rows.Count(m => m.EntityName == "Product") == 2);
+        return await ExtendersAsync(shop);
+    }
 
-        var extenders = await Erp.EventuallyAsync(() => ExtendersAsync(shop), e => e.Count >= 5);
+    [Fact]
+    public async Task Products_are_inserted_with_their_extender_slug_category_units_and_store()
+    {
+        await using var shop = await ShopAsync();
+        var extenders = await FirstSyncAsync(shop);
+
         var products = await Erp.HostRowsAsync<Product>(shop);
-        int ProductId(string erpId) => extenders.First(e => e.ExternalID == erpId).NOPCProductID;
+        int ProductId(string erpId) => extenders.Single(e => e.ExternalID == erpId).NOPCProductID;
         var tent = products.Single(p => p.Id == ProductId(Tent));
         Assert.Equal(("Stan Vega 2", "STAN-2", 4990m), (tent.Name, tent.ManufacturerPartNumber, tent.Price));
         Assert.Contains("Stan Vega 2", await shop.Browse().GetPageAsync("/stan-vega-2"));
@@ -167,27 +177,8 @@ public class ErpProductSyncTests
         Assert.Equal(new[] { 1m, 4m }, values.Select(v => (decimal)amounts.Single(a => a.ProductAttributeValueID == v.Id).AmountPerBasicUnit));
 
         var parent = products.Single(p => p.ProductType == ProductType.GroupedProduct);
-        Assert.Equal("Spacak Nord", parent.Name);
-        Assert.Equal(new[] { "Spacak Nord L" }, products.Where(p => p.ParentGroupedProductId == parent.Id).Select(p => p.Name));
-    }
-
-    /// <summary>
-    /// The first sync of the test above, less its checks.
-    /// </summary>
-    private static async Task<List<dynamic>> FirstSyncAsync(Shop shop)
-    {
-        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new
-        {
-            Products = new[]
-            {
-                Product(Tent, "Stan Vega 2", "STAN-2", 4990), Product(Mat, "Karimatka", "KAR-1", 590),
-                Product(BagM, "Spacak Nord", "SPN-M", 2100, "SPN"), Product(BagL, "Spacak Nord L", "SPN-L", 2300, "SPN")
-            },
-            Units = new[] { new { ProductId = Tent, UnitName = "ks", AmountPerBasicUnit = (decimal?)1 } },
-            Categories = new[] { new { ProductId = Tent, CategoryId = "cat-stany" } },
-            Stores = new[] { new { ProductId = Tent, StoreId = "S1" } }
-        });
-        return await Erp.EventuallyAsync(() => ExtendersAsync(shop), e => e.Count >= 4);
+        Assert.Equal(("Spacak Nord", ProductId(BagM)), (parent.Name, parent.Id));
+        Assert.Equal(new[] { ProductId(BagL) }, products.Where(p => p.ParentGroupedProductId == parent.Id).Select(p => p.Id));
     }
 
     /// <summary>
@@ -210,10 +201,10 @@ public class ErpProductSyncTests
             Categories = new[] { new { ProductId = Tent, CategoryId = "cat-batohy" } }
         });
 
-        var extenders = await Erp.EventuallyAsync(() => ExtendersAsync(shop), e => e.Count == 1);
-        Assert.Equal(Tent, (string)Assert.Single(extenders).ExternalID);
+        // The deletes come last.
         var gone = new[] { ProductId(Mat), ProductId(BagM), ProductId(BagL) };
-        Assert.All((await Erp.HostRowsAsync<Product>(shop)).Where(p => gone.Contains(p.Id)), p => Assert.True(p.Deleted));
+        await Erp.EventuallyAsync(() => Erp.HostRowsAsync<Product>(shop), rows => rows.Count(p => gone.Contains(p.Id) && p.Deleted) == 3);
+        Assert.Equal(Tent, (string)Assert.Single(await ExtendersAsync(shop)).ExternalID);
         Assert.DoesNotContain(await Erp.HostRowsAsync<UrlRecord>(shop), u => u.EntityName == "Product" && gone.Contains(u.EntityId));
         var guest = shop.Browse();
         foreach (var page in new[] { "/stan-vega-2", "/trekove-hole", "/celovka-usb-c" })
