@@ -215,7 +215,7 @@ public class ErpProductSyncTests
         Assert.DoesNotContain(await Erp.HostRowsAsync<StoreMapping>(shop), m => m.EntityName == "Product");
     }
 
-    [Fact(Skip = "needs the mend in 035's Shared/Services/Implementations/UrlRecordHelper.cs (outside erp24's folders): test name, not entityName, for empty")]
+    [Fact]
     public async Task A_product_whose_name_was_emptied_in_the_shop_keeps_its_address()
     {
         await OutsideServers.EnsureStartedAsync();
@@ -576,7 +576,7 @@ public class PriceListTests
         return price;
     }
 
-    [Fact(Skip = "needs host: the product page (CatalogController.Slug) and the cart (AddressController.Cart, Views/Address/Cart.cshtml) show the price from IPriceCalculationService.GetFinalPriceAsync(product, current customer, current store) instead of product.Price")]
+    [Fact]
     public async Task A_signed_in_customer_sees_the_price_of_his_price_list_on_the_product_page_and_in_the_cart()
     {
         await using var shop = await ShopAsync();
@@ -647,7 +647,7 @@ public class ErpCheckoutTests
     private static List<string> Offered(string page) =>
         System.Text.RegularExpressions.Regex.Matches(page, "<div class=\"address-item\"[^>]*>\\s*<span>[^<]*, ([^,<]+), [^<]*</span>").Select(m => m.Groups[1].Value).ToList();
 
-    [Fact(Skip = "needs the mend in 035's SynchronizationOrders/Factories/Public/CustomCheckoutModelFactory.cs (outside erp24's folders): the base Prepare*AddressModelAsync call first, then the filtered lists")]
+    [Fact]
     public async Task Checkout_offers_billing_addresses_for_billing_and_delivery_addresses_for_shipping()
     {
         await using var shop = new Shop();

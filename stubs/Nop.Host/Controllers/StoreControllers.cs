@@ -91,7 +91,7 @@ public class CatalogController : Controller
         return View(await BoxesAsync(products, _urlRecordService));
     }
 
-    public async Task<IActionResult> Slug(string seName)
+    public async Task<IActionResult> Slug(string seName, [FromServices] IPriceCalculationService priceCalculationService)
     {
         var urlRecord = _urlRecordRepository.Table.FirstOrDefault(u => u.IsActive &&
             string.Equals(u.Slug, seName, StringComparison.InvariantCultureIgnoreCase));
@@ -110,13 +110,16 @@ public class CatalogController : Controller
         var product = await _productService.GetProductByIdAsync(urlRecord.EntityId);
         if (product == null || product.Deleted || !product.Published)
             return NotFound();
+        // The price the customer pays, as the host's price calculation gives it.
+        var (_, finalPrice, _, _) = await priceCalculationService.GetFinalPriceAsync(product,
+            await _workContext.GetCurrentCustomerAsync(), await _storeContext.GetCurrentStoreAsync());
         return View("ProductDetails", new ProductDetailsModel
         {
             Id = product.Id,
             Name = product.Name,
             ShortDescription = product.ShortDescription,
             FullDescription = product.FullDescription,
-            Price = product.Price.ToString("0.00")
+            Price = finalPrice.ToString("0.00")
         });
     }
 }

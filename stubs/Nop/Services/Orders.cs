@@ -159,14 +159,19 @@ public partial class OrderProcessingService : IOrderProcessingService
     private readonly Nop.Core.Events.IEventPublisher _eventPublisher;
     private readonly IWorkContext _workContext;
     private readonly Nop.Services.Messages.IWorkflowMessageService _workflowMessageService;
+    private readonly Nop.Services.Catalog.IPriceCalculationService _priceCalculationService;
+    private readonly Nop.Services.Stores.IStoreService _storeService;
 
     public OrderProcessingService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository,
         IRepository<ShoppingCartItem> sciRepository, IRepository<Nop.Core.Domain.Catalog.Product> productRepository,
         IRepository<Nop.Core.Domain.Common.Address> addressRepository, IRepository<Nop.Core.Domain.Directory.Country> countryRepository,
         Nop.Services.Customers.ICustomerService customerService, Nop.Services.Common.IGenericAttributeService genericAttributeService,
         Nop.Services.Payments.IPaymentPluginManager paymentPluginManager, Nop.Services.Payments.IPaymentService paymentService,
-        Nop.Core.Events.IEventPublisher eventPublisher, IWorkContext workContext, Nop.Services.Messages.IWorkflowMessageService workflowMessageService)
+        Nop.Core.Events.IEventPublisher eventPublisher, IWorkContext workContext, Nop.Services.Messages.IWorkflowMessageService workflowMessageService,
+        Nop.Services.Catalog.IPriceCalculationService priceCalculationService, Nop.Services.Stores.IStoreService storeService)
     {
+        _priceCalculationService = priceCalculationService;
+        _storeService = storeService;
         _workflowMessageService = workflowMessageService;
         _orderRepository = orderRepository;
         _orderItemRepository = orderItemRepository;
@@ -215,7 +220,12 @@ public partial class OrderProcessingService : IOrderProcessingService
         // Prices include 21 % VAT.
         const decimal vat = 1.21m;
         var products = cart.Select(i => _productRepository.Table.First(p => p.Id == i.ProductId)).ToList();
-        var subtotal = cart.Zip(products).Sum(x => x.Second.Price * x.First.Quantity);
+        // Each line at the price the host's price calculation gives the customer.
+        var store = await _storeService.GetStoreByIdAsync(processPaymentRequest.StoreId);
+        var unitPrices = new List<decimal>();
+        foreach (var product in products)
+            unitPrices.Add((await _priceCalculationService.GetFinalPriceAsync(product, customer, store)).finalPrice);
+        var subtotal = cart.Zip(unitPrices).Sum(x => x.Second * x.First.Quantity);
         var paymentFee = await paymentMethod.GetAdditionalHandlingFeeAsync(cart);
         processPaymentRequest.OrderTotal = subtotal + shippingOption.Rate + paymentFee;
         if (processPaymentRequest.OrderGuid == Guid.Empty)
@@ -281,13 +291,13 @@ public partial class OrderProcessingService : IOrderProcessingService
         order.CustomOrderNumber = order.Id.ToString();
         await _orderRepository.UpdateAsync(order, false);
 
-        foreach (var (item, product) in cart.Zip(products))
+        foreach (var (item, product, price) in cart.Zip(products, unitPrices))
         {
             await _orderItemRepository.InsertAsync(new OrderItem
             {
                 OrderItemGuid = Guid.NewGuid(), OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
-                UnitPriceInclTax = product.Price, UnitPriceExclTax = Math.Round(product.Price / vat, 2),
-                PriceInclTax = product.Price * item.Quantity, PriceExclTax = Math.Round(product.Price * item.Quantity / vat, 2),
+                UnitPriceInclTax = price, UnitPriceExclTax = Math.Round(price / vat, 2),
+                PriceInclTax = price * item.Quantity, PriceExclTax = Math.Round(price * item.Quantity / vat, 2),
                 ItemWeight = product.Weight * item.Quantity
             });
             await _sciRepository.DeleteAsync(item);

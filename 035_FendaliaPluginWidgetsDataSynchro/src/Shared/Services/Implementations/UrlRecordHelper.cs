@@ -26,8 +26,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Services.Implementa
         /// </summary>
         public async Task<string> CreateOrUpdateUrlRecordAsync<T>(string name, string entityName, T entity) where T : BaseEntity, ISlugSupported
         {
-            // Only entityName is checked; a null entity throws when building the message.
-            if (string.IsNullOrWhiteSpace(entityName))
+            // A null entity throws when building the message.
+            if (string.IsNullOrWhiteSpace(name))
                 return $"Failed to create urld record for {entityName} {entity.Id}. Name cannot be empty";
 
             var currentSlug = await _urlRecordService.GetActiveSlugAsync(entity.Id, entityName);

@@ -108,6 +108,9 @@ public class CustomCheckoutModelFactory : CheckoutModelFactory
         bool prePopulateNewAddressWithCustomerFields = false, string overrideAttributesXml = "")
     {
         ArgumentNullException.ThrowIfNull(model);
+        // The base fills the model first; its address lists are then replaced by the filtered ones.
+        await base.PrepareShippingAddressModelAsync(model, cart, selectedCountryId,
+        prePopulateNewAddressWithCustomerFields, overrideAttributesXml);
 
         // Only the current customer's own addresses are considered.
         var customer = await _workContext.GetCurrentCustomerAsync();
@@ -141,14 +144,8 @@ public class CustomCheckoutModelFactory : CheckoutModelFactory
             }
         }
 
-        // Keeps the form on the existing addresses instead of the new-address form. The base
-        // method may still change these values after this point.
+        // Keeps the form on the existing addresses instead of the new-address form.
         model.NewAddressPreselected = false;
-
-        // The base call runs after the custom lists are filled. It may add its own entries, so the
-        // filter holds only as long as the base leaves these lists alone.
-        await base.PrepareShippingAddressModelAsync(model, cart, selectedCountryId,
-        prePopulateNewAddressWithCustomerFields, overrideAttributesXml);
     }
 
     public override async Task PrepareBillingAddressModelAsync(CheckoutBillingAddressModel model,
@@ -156,6 +153,7 @@ public class CustomCheckoutModelFactory : CheckoutModelFactory
     bool prePopulateNewAddressWithCustomerFields = false, string overrideAttributesXml = "")
     {
         ArgumentNullException.ThrowIfNull(model);
+        await base.PrepareBillingAddressModelAsync(model, cart, selectedCountryId, prePopulateNewAddressWithCustomerFields, overrideAttributesXml);
 
         var customer = await _workContext.GetCurrentCustomerAsync();
 
@@ -188,8 +186,6 @@ public class CustomCheckoutModelFactory : CheckoutModelFactory
 
         // Same as the shipping variant, but with attribute value 1.
         model.NewAddressPreselected = false;
-
-        await base.PrepareBillingAddressModelAsync(model, cart, selectedCountryId, prePopulateNewAddressWithCustomerFields, overrideAttributesXml);
     }
 
     /// <summary>
