@@ -93,7 +93,7 @@ public class PacketaShippingTests
             await orders.UpdateAsync(order);
             await services.GetRequiredService<IRepository<OrderItem>>().InsertAsync(new OrderItem
             {
-                OrderItemGuid = Guid.NewGuid(), OrderId = order.Id, ProductId = 1, Quantity = 1, UnitPriceInclTax = 1890,
+                OrderId = order.Id, ProductId = 1, Quantity = 1, UnitPriceInclTax = 1890,
                 PriceInclTax = 1890, ItemWeight = 1.2m
             });
             await services.GetRequiredService<IEventPublisher>().PublishAsync(new OrderPlacedEvent(order));

@@ -110,7 +110,7 @@ public class PplShippingTests
             {
                 OrderGuid = Guid.NewGuid(), StoreId = 1, CustomerId = customer.Id, BillingAddressId = customer.BillingAddressId!.Value,
                 ShippingAddressId = point == null ? customer.ShippingAddressId : null, PickupAddressId = pickupAddress?.Id,
-                PickupInStore = point != null, OrderStatus = OrderStatus.Pending, ShippingStatus = ShippingStatus.NotYetShipped,
+                OrderStatus = OrderStatus.Pending, ShippingStatus = ShippingStatus.NotYetShipped,
                 PaymentMethodSystemName = paymentMethod, CustomerCurrencyCode = "CZK", CurrencyRate = 1, CustomerLanguageId = 1,
                 OrderSubtotalInclTax = subtotal, OrderShippingInclTax = option.Rate, OrderTotal = subtotal + option.Rate,
                 ShippingMethod = option.Name, ShippingRateComputationMethodSystemName = option.ShippingRateComputationMethodSystemName,
@@ -121,7 +121,7 @@ public class PplShippingTests
             foreach (var (item, product) in lines)
                 await services.GetRequiredService<IRepository<OrderItem>>().InsertAsync(new OrderItem
                 {
-                    OrderItemGuid = Guid.NewGuid(), OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
+                    OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
                     UnitPriceInclTax = product.Price, PriceInclTax = product.Price * item.Quantity, ItemWeight = product.Weight * item.Quantity
                 });
             await services.GetRequiredService<IEventPublisher>().PublishAsync(new OrderPlacedEvent(order));

@@ -44,6 +44,8 @@ public class ProductAttachmentTests
     /// </summary>
     private static async Task<int> UploadAndDownloadAsync(Shop shop, Browser admin)
     {
+        // The product edit page carries 010's Heureka category picker, read from its stand-in.
+        await OutsideServers.EnsureStartedAsync();
         var uploaded = await UploadAsync(admin, 1, "navod.pdf", "%PDF manual of the backpack");
         Assert.True(uploaded.GetProperty("success").GetBoolean());
         var attachment = Assert.Single(await ListAsync(admin, 1));
@@ -77,6 +79,7 @@ public class ProductAttachmentTests
     [Fact]
     public async Task Attachments_are_added_edited_deleted_in_the_admin_and_downloaded_from_the_product_page()
     {
+        await OutsideServers.EnsureStartedAsync();
         await using var shop = new Shop();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         Assert.Contains("/Admin/ProductAttachment/", await admin.GetPageAsync("/Admin/Product/Edit/1"));

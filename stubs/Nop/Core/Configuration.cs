@@ -35,7 +35,6 @@ namespace Nop.Core.Configuration
         public bool Enabled { get; set; }
         public string ConnectionString { get; set; } = string.Empty;
         public string ContainerName { get; set; } = string.Empty;
-        public string EndPoint { get; set; } = string.Empty;
     }
 }
 

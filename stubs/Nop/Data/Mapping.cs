@@ -27,9 +27,6 @@ namespace Nop.Data.Mapping
 
         public static string GetTableName(Type type) =>
             Compatibilities.Value.Select(c => c.TableNames.GetValueOrDefault(type)).FirstOrDefault(name => name != null) ?? type.Name;
-
-        public static string GetColumnName(Type type, string columnName) =>
-            Compatibilities.Value.Select(c => c.ColumnName.GetValueOrDefault((type, columnName))).FirstOrDefault(name => name != null) ?? columnName;
     }
 }
 
@@ -55,10 +52,7 @@ namespace Nop.Data.Migrations
         public NopMigrationAttribute(string dateTime, string description, MigrationProcessType targetMigrationProcess = MigrationProcessType.NoMatter)
             : base(DateTime.Parse(dateTime, System.Globalization.CultureInfo.InvariantCulture).Ticks, description)
         {
-            TargetMigrationProcess = targetMigrationProcess;
         }
-
-        public MigrationProcessType TargetMigrationProcess { get; }
     }
 }
 

@@ -77,7 +77,6 @@ public interface IAddressService
 {
     Task<Address> GetAddressByIdAsync(int addressId);
     Task InsertAddressAsync(Address address);
-    Task UpdateAddressAsync(Address address);
     Task<bool> IsAddressValidAsync(Address address);
 }
 
@@ -98,8 +97,6 @@ public partial class AddressService : IAddressService
             address.CreatedOnUtc = DateTime.UtcNow;
         return _addressRepository.InsertAsync(address);
     }
-
-    public virtual Task UpdateAddressAsync(Address address) => _addressRepository.UpdateAsync(address);
 
     /// <summary>
     /// An address can be shipped to when it has a name, street, city, postal code and country.

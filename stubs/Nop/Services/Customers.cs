@@ -260,7 +260,13 @@ public partial class CustomerRegistrationService : ICustomerRegistrationService
             result.AddError("Old password doesn't match");
             return result;
         }
-        await _passwordRepository.InsertAsync(new CustomerPassword { CustomerId = customer.Id, Password = request.NewPassword });
+        var password = new CustomerPassword { CustomerId = customer.Id, Password = request.NewPassword, PasswordFormat = request.NewPasswordFormat, CreatedOnUtc = DateTime.UtcNow };
+        if (request.NewPasswordFormat == PasswordFormat.Hashed)
+        {
+            password.PasswordSalt = _encryptionService.CreateSaltKey(5);
+            password.Password = _encryptionService.CreatePasswordHash(request.NewPassword, password.PasswordSalt, _customerSettings.HashedPasswordFormat);
+        }
+        await _passwordRepository.InsertAsync(password);
         return result;
     }
 }

@@ -265,9 +265,8 @@ public partial class OrderProcessingService : IOrderProcessingService
             BillingAddressId = customer.BillingAddressId.Value,
             ShippingAddressId = pickupPoint == null ? customer.ShippingAddressId : null,
             PickupAddressId = pickupAddressId,
-            PickupInStore = pickupPoint != null,
             OrderStatus = OrderStatus.Pending,
-            PaymentStatus = payment.NewPaymentStatus,
+            PaymentStatus = Nop.Core.Domain.Payments.PaymentStatus.Pending,
             ShippingStatus = Nop.Core.Domain.Shipping.ShippingStatus.NotYetShipped,
             PaymentMethodSystemName = processPaymentRequest.PaymentMethodSystemName,
             CustomerCurrencyCode = currency?.CurrencyCode ?? "CZK",
@@ -284,7 +283,6 @@ public partial class OrderProcessingService : IOrderProcessingService
             ShippingMethod = shippingOption.Name,
             ShippingRateComputationMethodSystemName = shippingOption.ShippingRateComputationMethodSystemName,
             CustomValuesXml = _paymentService.SerializeCustomValues(processPaymentRequest),
-            PaidDateUtc = payment.NewPaymentStatus == Nop.Core.Domain.Payments.PaymentStatus.Paid ? DateTime.UtcNow : null,
             CreatedOnUtc = DateTime.UtcNow
         };
         await _orderRepository.InsertAsync(order, false);
@@ -295,7 +293,7 @@ public partial class OrderProcessingService : IOrderProcessingService
         {
             await _orderItemRepository.InsertAsync(new OrderItem
             {
-                OrderItemGuid = Guid.NewGuid(), OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
+                OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
                 UnitPriceInclTax = price, UnitPriceExclTax = Math.Round(price / vat, 2),
                 PriceInclTax = price * item.Quantity, PriceExclTax = Math.Round(price * item.Quantity / vat, 2),
                 ItemWeight = product.Weight * item.Quantity

@@ -30,7 +30,6 @@ public partial class ProcessPaymentRequest
     public int StoreId { get; set; }
     public int CustomerId { get; set; }
     public Guid OrderGuid { get; set; }
-    public DateTime? OrderGuidGeneratedOnUtc { get; set; }
     public decimal OrderTotal { get; set; }
     public string PaymentMethodSystemName { get; set; }
 
@@ -44,9 +43,6 @@ public partial class ProcessPaymentResult
 {
     public IList<string> Errors { get; set; } = new List<string>();
     public bool Success => !Errors.Any();
-    public PaymentStatus NewPaymentStatus { get; set; } = PaymentStatus.Pending;
-    public string AuthorizationTransactionId { get; set; }
-    public string CaptureTransactionId { get; set; }
 
     public void AddError(string error) => Errors.Add(error);
 }
@@ -64,8 +60,6 @@ public partial class CapturePaymentRequest
 public partial class RefundPaymentRequest
 {
     public Order Order { get; set; }
-    public decimal AmountToRefund { get; set; }
-    public bool IsPartialRefund { get; set; }
 }
 
 public partial class VoidPaymentRequest
@@ -88,17 +82,14 @@ public abstract partial class PaymentResult
 
 public partial class CapturePaymentResult : PaymentResult
 {
-    public PaymentStatus NewPaymentStatus { get; set; } = PaymentStatus.Pending;
 }
 
 public partial class RefundPaymentResult : PaymentResult
 {
-    public PaymentStatus NewPaymentStatus { get; set; } = PaymentStatus.Pending;
 }
 
 public partial class VoidPaymentResult : PaymentResult
 {
-    public PaymentStatus NewPaymentStatus { get; set; } = PaymentStatus.Pending;
 }
 
 public partial class CancelRecurringPaymentResult : PaymentResult

@@ -6,7 +6,6 @@ namespace Nop.Services.Shipping.Date;
 
 public interface IDateRangeService
 {
-    Task<DeliveryDate> GetDeliveryDateByIdAsync(int deliveryDateId);
     Task<IList<DeliveryDate>> GetAllDeliveryDatesAsync();
 }
 
@@ -18,8 +17,6 @@ public partial class DateRangeService : IDateRangeService
     {
         _deliveryDateRepository = deliveryDateRepository;
     }
-
-    public virtual Task<DeliveryDate> GetDeliveryDateByIdAsync(int deliveryDateId) => _deliveryDateRepository.GetByIdAsync(deliveryDateId);
 
     public virtual async Task<IList<DeliveryDate>> GetAllDeliveryDatesAsync() =>
         await _deliveryDateRepository.GetAllAsync(query => query.OrderBy(date => date.DisplayOrder).ThenBy(date => date.Id));

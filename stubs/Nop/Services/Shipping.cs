@@ -60,10 +60,7 @@ namespace Nop.Services.Shipping
         public IList<PackageItem> Items { get; set; } = new List<PackageItem>();
         public Address ShippingAddress { get; set; }
         public Country CountryFrom { get; set; }
-        public StateProvince StateProvinceFrom { get; set; }
         public string ZipPostalCodeFrom { get; set; }
-        public string CityFrom { get; set; }
-        public string AddressFrom { get; set; }
         public int StoreId { get; set; }
 
         public partial class PackageItem
@@ -140,7 +137,6 @@ namespace Nop.Services.Shipping
     {
         Task<decimal> GetTotalWeightAsync(GetShippingOptionRequest request, bool includeCheckoutAttributes = true, bool ignoreFreeShippedItems = false);
         Task<IList<ShippingMethod>> GetAllShippingMethodsAsync(int? filterByCountryId = null);
-        Task<ShippingMethod> GetShippingMethodByIdAsync(int shippingMethodId);
         Task DeleteShippingMethodAsync(ShippingMethod shippingMethod);
         Task<GetShippingOptionResponse> GetShippingOptionsAsync(IList<ShoppingCartItem> cart, Address shippingAddress, Customer? customer = null,
             string? allowedShippingRateComputationMethodSystemName = "", int storeId = 0);
@@ -176,8 +172,6 @@ namespace Nop.Services.Shipping
         public virtual Task<IList<ShippingMethod>> GetAllShippingMethodsAsync(int? filterByCountryId = null) =>
             _shippingMethodRepository.GetAllAsync(query => query.OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id));
 
-        public virtual Task<ShippingMethod> GetShippingMethodByIdAsync(int shippingMethodId) => _shippingMethodRepository.GetByIdAsync(shippingMethodId);
-
         public virtual Task DeleteShippingMethodAsync(ShippingMethod shippingMethod) => _shippingMethodRepository.DeleteAsync(shippingMethod);
 
         /// <summary>
@@ -192,7 +186,7 @@ namespace Nop.Services.Shipping
             {
                 Customer = customer!, ShippingAddress = shippingAddress, StoreId = storeId,
                 CountryFrom = _countryRepository.Table.AsEnumerable().FirstOrDefault(c => c.Id == origin?.CountryId)!,
-                ZipPostalCodeFrom = origin?.ZipPostalCode!, CityFrom = origin?.City!, AddressFrom = origin?.Address1!
+                ZipPostalCodeFrom = origin?.ZipPostalCode!
             };
             foreach (var item in cart)
                 request.Items.Add(new GetShippingOptionRequest.PackageItem(item, _productRepository.Table.First(p => p.Id == item.ProductId)));
@@ -220,7 +214,6 @@ namespace Nop.Services.Shipping.Pickup
 {
     public partial class GetPickupPointsResponse
     {
-        public IList<PickupPoint> PickupPoints { get; set; } = new List<PickupPoint>();
         public IList<string> Errors { get; set; } = new List<string>();
         public bool Success => !Errors.Any();
 

@@ -81,7 +81,6 @@ namespace Nop.Web.Framework.Models
 {
     public partial record BaseNopModel
     {
-        public Dictionary<string, string> CustomProperties { get; set; } = new();
     }
 
     public partial record BaseNopEntityModel : BaseNopModel
@@ -100,7 +99,6 @@ namespace Nop.Web.Framework.Models
     {
         public int Page { get; set; } = 1;
         public int PageSize { get; set; } = 10;
-        public int Draw { get; set; }
 
         public void SetGridPageSize(int pageSize = 15) => PageSize = pageSize;
     }
@@ -111,9 +109,6 @@ namespace Nop.Web.Framework.Models
     public partial record BasePagedListModel<T> : BaseNopModel
     {
         public IEnumerable<T> Data { get; set; } = Enumerable.Empty<T>();
-        public int Draw { get; set; }
-        public int RecordsFiltered { get; set; }
-        public int RecordsTotal { get; set; }
     }
 
     /// <summary>
@@ -139,10 +134,7 @@ namespace Nop.Web.Framework.Mvc.ModelBinding
     {
         public NopResourceDisplayNameAttribute(string resourceKey) : base(resourceKey)
         {
-            ResourceKey = resourceKey;
         }
-
-        public string ResourceKey { get; }
     }
 }
 
@@ -282,9 +274,6 @@ namespace Nop.Web.Framework.Models.Extensions
             await foreach (var item in dataFillFunction())
                 data.Add(item);
             listModel.Data = data;
-            listModel.Draw = searchModel?.Draw ?? 0;
-            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
-            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
             return listModel;
         }
     }

@@ -40,7 +40,6 @@ namespace Nop.Web.Models.Common
         public string Address2 { get; set; }
         public string ZipPostalCode { get; set; }
         public string PhoneNumber { get; set; }
-        public string FormattedCustomAddressAttributes { get; set; }
         public IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> AvailableCountries { get; set; } = new List<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem>();
         public IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> AvailableStates { get; set; } = new List<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem>();
     }
@@ -71,7 +70,6 @@ namespace Nop.Web.Models.Checkout
         public IList<AddressModel> InvalidExistingAddresses { get; set; } = new List<AddressModel>();
         public AddressModel BillingNewAddress { get; set; } = new();
         public bool NewAddressPreselected { get; set; }
-        public bool ShipToSameAddress { get; set; }
     }
 
     public partial record CheckoutShippingAddressModel : BaseNopModel
@@ -117,7 +115,6 @@ namespace Nop.Web.Models.Checkout
     {
         public int OrderId { get; set; }
         public string CustomOrderNumber { get; set; }
-        public bool OnePageCheckoutEnabled { get; set; }
     }
 }
 
@@ -163,7 +160,6 @@ namespace Nop.Web.Factories
                 model.Address2 = address.Address2;
                 model.ZipPostalCode = address.ZipPostalCode;
                 model.PhoneNumber = address.PhoneNumber;
-                model.FormattedCustomAddressAttributes = address.CustomAttributes;
             }
             else if (prePopulateWithCustomerFields && customer != null)
             {

@@ -107,14 +107,11 @@ namespace Nop.Web.Framework.Events
     /// </summary>
     public partial class PageRenderingEvent
     {
-        public PageRenderingEvent(UI.INopHtmlHelper helper, string? overriddenRouteName = null)
+        public PageRenderingEvent(UI.INopHtmlHelper helper)
         {
             Helper = helper;
-            OverriddenRouteName = overriddenRouteName;
         }
 
         public UI.INopHtmlHelper Helper { get; }
-
-        public string? OverriddenRouteName { get; }
     }
 }

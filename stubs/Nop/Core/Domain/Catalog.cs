@@ -63,7 +63,6 @@ public enum ProductSortingEnum
 
 public partial class CatalogSettings : ISettings
 {
-    public bool ShowProductsFromSubcategories { get; set; }
 }
 
 // Entities the host's product service works with; the parts name them in its constructor.
@@ -134,7 +133,6 @@ public partial class ProductWarehouseInventory : BaseEntity
     public int ProductId { get; set; }
     public int WarehouseId { get; set; }
     public int StockQuantity { get; set; }
-    public int ReservedQuantity { get; set; }
 }
 
 public partial class ProductEditorSettings : ISettings

@@ -59,10 +59,8 @@ public partial class GenericAttribute : BaseEntity
 
 public partial class CommonSettings : Nop.Core.Configuration.ISettings
 {
-    public bool UseStoredProcedureForLoadingCategories { get; set; }
 }
 
 public partial class AddressSettings : Nop.Core.Configuration.ISettings
 {
-    public bool CompanyEnabled { get; set; } = true;
 }

@@ -14,7 +14,6 @@ public partial class StateProvince : BaseEntity
 {
     public int CountryId { get; set; }
     public string Name { get; set; }
-    public string Abbreviation { get; set; }
     public bool Published { get; set; }
     public int DisplayOrder { get; set; }
 }
@@ -29,7 +28,6 @@ public partial class Currency : BaseEntity
     /// </summary>
     public decimal Rate { get; set; }
     public string DisplayLocale { get; set; }
-    public string CustomFormatting { get; set; }
     public bool Published { get; set; }
     public int DisplayOrder { get; set; }
 }

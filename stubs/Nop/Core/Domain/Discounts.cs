@@ -3,7 +3,6 @@ namespace Nop.Core.Domain.Discounts;
 
 public partial class DiscountProductMapping : BaseEntity
 {
-    public int DiscountId { get; set; }
     public int EntityId { get; set; }
 }
 

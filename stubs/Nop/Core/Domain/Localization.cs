@@ -38,5 +38,4 @@ public partial class LocalizedProperty : BaseEntity
 
 public partial class LocalizationSettings : Nop.Core.Configuration.ISettings
 {
-    public bool SeoFriendlyUrlsForLanguagesEnabled { get; set; }
 }

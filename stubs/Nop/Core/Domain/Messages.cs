@@ -4,7 +4,6 @@ namespace Nop.Core.Domain.Messages;
 public partial class MessageTemplate : BaseEntity
 {
     public string Name { get; set; }
-    public string BccEmailAddresses { get; set; }
     public string Subject { get; set; }
     public string Body { get; set; }
     public bool IsActive { get; set; }

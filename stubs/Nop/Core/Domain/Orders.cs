@@ -10,7 +10,6 @@ public partial class Order : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedEnti
     public int BillingAddressId { get; set; }
     public int? ShippingAddressId { get; set; }
     public int? PickupAddressId { get; set; }
-    public bool PickupInStore { get; set; }
     public int OrderStatusId { get; set; }
     public int ShippingStatusId { get; set; }
     public int PaymentStatusId { get; set; }
@@ -62,7 +61,6 @@ public partial class Order : BaseEntity, Nop.Core.Domain.Common.ISoftDeletedEnti
 
 public partial class OrderItem : BaseEntity
 {
-    public Guid OrderItemGuid { get; set; }
     public int OrderId { get; set; }
     public int ProductId { get; set; }
     public int Quantity { get; set; }
@@ -138,7 +136,6 @@ public partial class OrderPlacedEvent
 
 public partial class OrderSettings : Nop.Core.Configuration.ISettings
 {
-    public bool AnonymousCheckoutAllowed { get; set; }
 }
 
 public partial class RewardPointsSettings : Nop.Core.Configuration.ISettings
