@@ -1,12 +1,11 @@
 // Replaces DPD CZ's GeoAPI (under /dpd/geoapi/v1, where DPDSettings.GeoApiURL points) and its
-// public parcel-shop lookup (GET /dpd/pickup/api/GetParcelShopById?id=&lang=, reached through the
+// public parcel-shop lookup (GET /dpd/pickup/api/GetParcelShopById?id=, reached through the
 // shop's OutgoingHosts map). Every GeoAPI call needs the x-api-key of a customer in
 // Data/dpd.json: the customer's pickup addresses, /me, shipments (numbered, with parcel numbers),
 // PDF labels of one or many parcels, tracking with the events that happened to a shipment here,
-// and courier pickup orders (create, cancel). Parcel shops come from the same data file.
-// Shipments and pickup orders live in memory.
+// and courier pickup orders (create, cancel). Parcel shops (name and address) come from the same
+// data file. Shipments and pickup orders live in memory.
 using System.Globalization;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -16,7 +15,7 @@ public class Dpd : IOutsideServer
 {
     private const string GeoApi = "/dpd/geoapi/v1";
 
-    private record Event(int Id, DateTimeOffset CreatedAt, string StatusCode, string Description);
+    private record Event(DateTimeOffset CreatedAt, string StatusCode, string Description);
 
     private class Shipment
     {
@@ -41,7 +40,6 @@ public class Dpd : IOutsideServer
     private long _nextShipmentId = 7000001;
     private long _nextParcelNumber = 13800000000001;
     private long _nextPickupOrderId = 500001;
-    private int _nextEventId = 1;
 
     private static JsonNode Data() => JsonNode.Parse(File.ReadAllText(Program.DataFile("dpd.json")))!;
 
@@ -61,8 +59,8 @@ public class Dpd : IOutsideServer
 
     private static IResult Json(JsonNode node) => Results.Content(node.ToJsonString(), "application/json");
 
-    private void AddEvent(Shipment shipment, string code, string description) =>
-        shipment.Events.Add(new Event(_nextEventId++, DateTimeOffset.UtcNow, code, description));
+    private static void AddEvent(Shipment shipment, string code, string description) =>
+        shipment.Events.Add(new Event(DateTimeOffset.UtcNow, code, description));
 
     public void Map(WebApplication app)
     {
@@ -76,8 +74,7 @@ public class Dpd : IOutsideServer
             return await next(context);
         });
 
-        geo.MapGet("/me", (HttpContext http) =>
-            Json(new JsonObject { ["dsw"] = (string)http.Items["dsw"]!, ["addresses"] = ((JsonNode)http.Items["customer"]!)["addresses"]!.AsArray().Count }));
+        geo.MapGet("/me", (HttpContext http) => Json(new JsonObject { ["dsw"] = (string)http.Items["dsw"]! }));
 
         geo.MapGet("/customers/{dsw}/addresses", (HttpContext http, string dsw) =>
             dsw != (string)http.Items["dsw"]!
@@ -133,42 +130,10 @@ public class Dpd : IOutsideServer
             }
         });
 
-        app.MapGet("/dpd/pickup/api/GetParcelShopById", (string? id, string? lang) =>
-        {
-            var shop = Data()["parcelShops"]!.AsArray().FirstOrDefault(s => (string?)s!["id"] == id);
-            if (shop == null)
-                return Results.Json(new { status = "error", code = 404, count = 0, data = (object?)null }, statusCode: 404);
-            var data = (JsonObject)shop.DeepClone();
-            data["hours"] = new JsonArray(data["hours"]!.AsArray().Select(h => (JsonNode)Hour(h!, lang)).ToArray());
-            var hash = Convert.ToHexStringLower(SHA1.HashData(Encoding.UTF8.GetBytes(data.ToJsonString())));
-            return Json(new JsonObject { ["status"] = "ok", ["code"] = 200, ["count"] = 1, ["hash"] = hash, ["data"] = data });
-        });
-    }
-
-    private static readonly Dictionary<string, string[]> DayNames = new()
-    {
-        ["cz"] = ["Pondělí", "Úterý", "Středa", "Čtvrtek", "Pátek", "Sobota", "Neděle"],
-        ["sk"] = ["Pondelok", "Utorok", "Streda", "Štvrtok", "Piatok", "Sobota", "Nedeľa"],
-        ["en"] = ["Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday"]
-    };
-
-    /// <summary>
-    /// An opening-hours entry in the lookup's shape, the day named in the asked language (cz when
-    /// none or unknown).
-    /// </summary>
-    private static JsonObject Hour(JsonNode hour, string? lang)
-    {
-        var day = (int)hour["day"]!;
-        var names = DayNames.GetValueOrDefault(lang ?? "cz") ?? DayNames["cz"];
-        string[] Split(string key) => ((string?)hour[key] ?? "").Split('-') is [var from, var to] ? [from, to] : ["", ""];
-        var morning = Split("morning");
-        var afternoon = Split("afternoon");
-        return new JsonObject
-        {
-            ["day"] = day, ["dayName"] = names[day - 1],
-            ["openMorning"] = morning[0], ["closeMorning"] = morning[1],
-            ["openAfternoon"] = afternoon[0], ["closeAfternoon"] = afternoon[1]
-        };
+        app.MapGet("/dpd/pickup/api/GetParcelShopById", (string? id) =>
+            Data()["parcelShops"]!.AsArray().FirstOrDefault(s => (string?)s!["id"] == id) is { } shop
+                ? Json(new JsonObject { ["data"] = shop.DeepClone() })
+                : Results.NotFound());
     }
 
     private IResult CreateShipments(string dsw, JsonArray body)
@@ -206,73 +171,25 @@ public class Dpd : IOutsideServer
                 var shipment = new Shipment { Id = _nextShipmentId++, Dsw = dsw, ParcelNumber = (_nextParcelNumber++).ToString(CultureInfo.InvariantCulture), Request = (JsonObject)request.DeepClone() };
                 AddEvent(shipment, "01", "Shipment data received by DPD");
                 _shipments.Add(shipment);
-                created.Add(ShipmentResponse(shipment));
+                created.Add(new JsonObject
+                {
+                    ["id"] = shipment.Id,
+                    ["parcels"] = new JsonArray(new JsonObject { ["parcelNumbers"] = new JsonObject { ["main"] = shipment.ParcelNumber } })
+                });
             }
         }
         return Json(created);
     }
 
-    private static JsonObject ShipmentResponse(Shipment shipment)
+    private static JsonObject Tracking(Shipment shipment) => new()
     {
-        var request = shipment.Request;
-        var services = request["services"];
-        var pickupPoint = (string?)services?["pickupPoint"];
-        var cod = services?["cashOnDelivery"];
-        return new JsonObject
+        ["parcelInfo"] = new JsonObject { ["parcelNumber"] = shipment.ParcelNumber },
+        ["parcelEvents"] = new JsonArray(shipment.Events.Select(e => (JsonNode)new JsonObject
         {
-            ["id"] = shipment.Id,
-            ["shipmentType"] = (string?)request["shipmentType"] ?? "Standard",
-            ["customer"] = new JsonObject { ["dsw"] = shipment.Dsw },
-            ["references"] = request["references"]?.DeepClone(),
-            ["parcels"] = new JsonArray(new JsonObject
-            {
-                ["parcelNumbers"] = new JsonObject { ["main"] = shipment.ParcelNumber, ["back"] = null },
-                ["isPrinted"] = shipment.Printed,
-                ["weightGrams"] = (int?)request["parcels"]![0]!["weightGrams"]
-            }),
-            ["services"] = new JsonObject
-            {
-                ["serviceCode"] = ServiceCode(pickupPoint),
-                ["serviceCombination"] = cod != null ? "COD" : "",
-                ["selectedServices"] = new JsonObject
-                {
-                    ["notification"] = (bool?)services?["notification"] ?? false,
-                    ["shopToShop"] = (bool?)services?["shopToShop"] ?? false,
-                    ["shopToHome"] = false,
-                    ["pickupPoint"] = pickupPoint,
-                    ["cashOnDelivery"] = cod?.DeepClone()
-                }
-            }
-        };
-    }
-
-    private static string ServiceCode(string? pickupPoint) => pickupPoint != null ? "PICKUP" : "CLASSIC";
-
-    private static JsonObject Tracking(Shipment shipment)
-    {
-        var request = shipment.Request;
-        var pickupPoint = (string?)request["services"]?["pickupPoint"];
-        return new JsonObject
-        {
-            ["parcelInfo"] = new JsonObject
-            {
-                ["sender"] = request["sender"]?.DeepClone(),
-                ["receiver"] = request["receiver"]?.DeepClone(),
-                ["parcelId"] = shipment.Id,
-                ["parcelNumber"] = shipment.ParcelNumber,
-                ["serviceDesignation"] = new JsonObject { ["code"] = ServiceCode(pickupPoint), ["combination"] = request["services"]?["cashOnDelivery"] != null ? "COD" : "", ["prefix"] = shipment.ParcelNumber[..4] },
-                ["pickupPointId"] = pickupPoint,
-                ["cod"] = request["services"]?["cashOnDelivery"]?.DeepClone()
-            },
-            ["parcelEvents"] = new JsonArray(shipment.Events.Select(e => (JsonNode)new JsonObject
-            {
-                ["id"] = e.Id.ToString(CultureInfo.InvariantCulture),
-                ["createdAt"] = e.CreatedAt.ToString("O"),
-                ["status"] = new JsonObject { ["description"] = e.Description, ["statusCode"] = e.StatusCode },
-                ["service"] = new JsonObject { ["code"] = ServiceCode(pickupPoint), ["additionalCode"] = null }
-            }).ToArray())
-        };
-    }
+            ["createdAt"] = e.CreatedAt.ToString("O"),
+            ["status"] = new JsonObject { ["description"] = e.Description, ["statusCode"] = e.StatusCode }
+        }).ToArray())
+    };
 
     private IResult Labels(string dsw, IList<string> parcelNumbers, bool a6, int rows, int startRow, int copies)
     {
@@ -292,7 +209,7 @@ public class Dpd : IOutsideServer
                 AddEvent(shipment, "02", "Label printed");
             }
             var labels = shipments.SelectMany(s => Enumerable.Repeat(LabelLines(s), a6 ? copies : 1)).ToList();
-            return Results.File(LabelPdf.Write(labels, a6, a6 ? 1 : rows, a6 ? 1 : Math.Min(startRow, rows)), "application/pdf");
+            return Results.File(LabelsPdf(labels, a6, a6 ? 1 : rows, a6 ? 1 : Math.Min(startRow, rows)), "application/pdf");
         }
     }
 
@@ -302,10 +219,11 @@ public class Dpd : IOutsideServer
         string Party(JsonNode? party) => $"{party?["info"]?["name1"]}";
         string Address(JsonNode? party) =>
             $"{$"{party?["address"]?["street"]} {party?["address"]?["houseNumber"]}".Trim()}, {party?["address"]?["postalCode"]} {party?["address"]?["city"]}, {party?["address"]?["country"]?["isoAlpha3"]}";
+        var pickupPoint = (string?)r["services"]?["pickupPoint"];
         var cod = r["services"]?["cashOnDelivery"];
         var lines = new List<string>
         {
-            $"DPD  {ServiceCode((string?)r["services"]?["pickupPoint"])}",
+            $"DPD  {(pickupPoint != null ? "PICKUP" : "CLASSIC")}",
             $"Parcel {shipment.ParcelNumber}",
             $"From: {Party(r["sender"])}",
             Address(r["sender"]),
@@ -313,8 +231,8 @@ public class Dpd : IOutsideServer
             Address(r["receiver"]),
             $"Weight: {((int?)r["parcels"]![0]!["weightGrams"] ?? 0) / 1000m:0.000} kg   Ref: {r["references"]?["ref1"]}"
         };
-        if ((string?)r["services"]?["pickupPoint"] is { } point)
-            lines.Add($"Pickup point: {point}");
+        if (pickupPoint != null)
+            lines.Add($"Pickup point: {pickupPoint}");
         if (cod != null)
             lines.Add($"COD: {(int)cod["amountCents"]! / 100m:0.00} {cod["currency"]}");
         return lines;
@@ -349,31 +267,17 @@ public class Dpd : IOutsideServer
                 if ((string?)request["parcel"]?["parcelNumber"] is { } parcelNumber &&
                     _shipments.FirstOrDefault(s => s.ParcelNumber == parcelNumber && s.Dsw == dsw) is { } shipment)
                     AddEvent(shipment, "03", $"Courier pickup ordered for {date:yyyy-MM-dd}");
-                created.Add(new JsonObject
-                {
-                    ["id"] = order.Id,
-                    ["specs"] = new JsonObject
-                    {
-                        ["customerAddress"] = request["customerAddress"]?.DeepClone(),
-                        ["date"] = date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-                        ["note"] = (string?)request["note"] ?? ""
-                    },
-                    ["statusCode"] = "CREATED",
-                    ["statusText"] = "Pickup order created"
-                });
+                created.Add(new JsonObject { ["id"] = order.Id });
             }
         }
         return Json(created);
     }
-}
 
-/// <summary>
-/// Writes labels as a PDF: on A6 one label a page; on A4 the given number of label rows a page,
-/// the first page starting at the given row.
-/// </summary>
-internal static class LabelPdf
-{
-    public static byte[] Write(IList<List<string>> labels, bool a6, int rows, int startRow)
+    /// <summary>
+    /// The labels as a PDF: on A6 one label a page; on A4 the given number of label rows a page,
+    /// the first page starting at the given row.
+    /// </summary>
+    private static byte[] LabelsPdf(IList<List<string>> labels, bool a6, int rows, int startRow)
     {
         var (width, height) = a6 ? (298, 420) : (595, 842);
         var pages = new List<StringBuilder>();
@@ -387,56 +291,15 @@ internal static class LabelPdf
             }
             var top = height - row * (height / rows);
             var content = pages[^1];
-            content.Append(Invariant($"{10} {top - height / rows + 10} {width - 20} {height / rows - 20} re S\n"));
+            content.Append($"10 {top - height / rows + 10} {width - 20} {height / rows - 20} re S\n");
             var y = top - 30;
             foreach (var line in label)
             {
-                content.Append(Invariant($"BT /F1 {(y == top - 30 ? 14 : 10)} Tf 20 {y} Td ({Text(line)}) Tj ET\n"));
+                content.Append($"BT /F1 {(y == top - 30 ? 14 : 10)} Tf 20 {y} Td ({Pdf.Text(line)}) Tj ET\n");
                 y -= 16;
             }
             row++;
         }
-
-        // Objects: 1 catalog, 2 page tree, 3 font, then a page and its content stream per page.
-        var objects = new List<string>
-        {
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            $"<< /Type /Pages /Kids [{string.Join(" ", pages.Select((_, i) => $"{4 + 2 * i} 0 R"))}] /Count {pages.Count} >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>"
-        };
-        for (var i = 0; i < pages.Count; i++)
-        {
-            objects.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {width} {height}] /Resources << /Font << /F1 3 0 R >> >> /Contents {5 + 2 * i} 0 R >>");
-            var stream = pages[i].ToString();
-            objects.Add($"<< /Length {Encoding.Latin1.GetByteCount(stream)} >>\nstream\n{stream}endstream");
-        }
-
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Count; i++)
-        {
-            offsets.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        var xref = Encoding.Latin1.GetByteCount(pdf.ToString());
-        pdf.Append($"xref\n0 {objects.Count + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets)
-            pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return Encoding.Latin1.GetBytes(pdf.ToString());
-    }
-
-    private static string Invariant(FormattableString text) => text.ToString(CultureInfo.InvariantCulture);
-
-    /// <summary>
-    /// A PDF string literal's text in ASCII: accents are dropped, other characters become '?',
-    /// and the delimiters are escaped.
-    /// </summary>
-    private static string Text(string text)
-    {
-        var folded = new string(text.Normalize(NormalizationForm.FormD)
-            .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-            .Select(c => c < 127 ? c : '?').ToArray());
-        return folded.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
+        return Pdf.Write(pages.Select(p => p.ToString()).ToList(), width, height);
     }
 }

@@ -184,41 +184,10 @@ public class Geis : IOutsideServer
         var y = position is 1 or 2 ? 421 : 0;
         var content = new StringBuilder(FormattableString.Invariant($"{x + 10} {y + 10} 277.5 401 re S\nBT /F1 12 Tf 15 TL {x + 25} {y + 380} Td\n"));
         foreach (var line in lines)
-            content.Append('(').Append(PdfText(line)).Append(") Tj T*\n");
+            content.Append('(').Append(Pdf.Text(line)).Append(") Tj T*\n");
         content.Append("ET");
-
-        var objects = new[]
-        {
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-            $"<< /Length {content.Length} >>\nstream\n{content}\nendstream"
-        };
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Length; i++)
-        {
-            offsets.Add(pdf.Length);
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        var xref = pdf.Length;
-        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets)
-            pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return Encoding.ASCII.GetBytes(pdf.ToString());
+        return Pdf.Write([content.ToString()], 595, 842);
     }
-
-    /// <summary>
-    /// Helvetica's standard encoding: accents dropped, other non-ASCII letters as '?', and the
-    /// string delimiters escaped.
-    /// </summary>
-    private static string PdfText(string? text) =>
-        new string((text ?? "").Normalize(NormalizationForm.FormD)
-                .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-                .Select(c => c < 128 ? c : '?').ToArray())
-            .Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
 
     private static XElement? Child(XElement? element, params string[] names) =>
         element?.Elements().FirstOrDefault(e => names.Contains(e.Name.LocalName));

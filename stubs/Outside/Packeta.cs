@@ -1,6 +1,6 @@
 // Replaces Packeta's (Zásilkovna's) SOAP API and its pickup-point feed, which part 028 calls:
 // - SOAP 1.1 at POST /packeta/soap (point PacketaSettings.ApiUrl at https://127.0.0.1:5101/packeta/soap;
-//   the part's client insists on https, see https/setup.sh): packetAttributesValid, createPacket,
+//   the part's client insists on https, see https/setup.sh): createPacket,
 //   cancelPacket, packetStatus, packetLabelPdf, packetsLabelsPdf, createCourierPickup and
 //   cancelCourierPickup, each checking the API password. Packets and courier pickups live in memory;
 //   labels are real PDFs drawn here.
@@ -22,21 +22,21 @@ public class Packeta : IOutsideServer
     private static readonly XNamespace Api = "http://www.zasilkovna.cz/api/soap.wsdl";
 
     /// <summary>
-    /// Packeta's status codes that packets take here, with their code text and description.
+    /// Packeta's status codes that packets take here, with their description.
     /// </summary>
-    private static readonly Dictionary<int, (string Code, string Text)> Statuses = new()
+    private static readonly Dictionary<int, string> Statuses = new()
     {
-        [1] = ("received data", "Packet data have been received."),
-        [2] = ("arrived", "Packet has been accepted at the branch."),
-        [3] = ("prepared for departure", "Packet is waiting to be dispatched."),
-        [4] = ("departed", "Packet is on its way to the destination."),
-        [5] = ("ready for pickup", "Packet is ready for pickup at the destination."),
-        [6] = ("handed to carrier", "Packet has been handed to the external carrier."),
-        [7] = ("delivered", "Packet has been picked up by the recipient."),
-        [9] = ("posted back", "Packet is on its way back to the sender."),
-        [10] = ("returned", "Packet has been returned to the sender."),
-        [11] = ("cancelled", "Packet has been cancelled."),
-        [12] = ("collected", "Packet has been collected by the courier.")
+        [1] = "Packet data have been received.",
+        [2] = "Packet has been accepted at the branch.",
+        [3] = "Packet is waiting to be dispatched.",
+        [4] = "Packet is on its way to the destination.",
+        [5] = "Packet is ready for pickup at the destination.",
+        [6] = "Packet has been handed to the external carrier.",
+        [7] = "Packet has been picked up by the recipient.",
+        [9] = "Packet is on its way back to the sender.",
+        [10] = "Packet has been returned to the sender.",
+        [11] = "Packet has been cancelled.",
+        [12] = "Packet has been collected by the courier."
     };
 
     /// <summary>
@@ -58,7 +58,6 @@ public class Packeta : IOutsideServer
         public decimal? Cod;
         public decimal Value, Weight;
         public int Status = 1;
-        public DateTime StatusDate = DateTime.UtcNow;
     }
 
     private class SoapFault : Exception
@@ -125,7 +124,6 @@ public class Packeta : IOutsideServer
                 if (!Statuses.ContainsKey(code))
                     return Results.BadRequest($"Unknown status code {code}.");
                 packet.Status = code;
-                packet.StatusDate = DateTime.UtcNow;
                 return Results.Ok(new { id, code });
             }
         });
@@ -136,9 +134,6 @@ public class Packeta : IOutsideServer
         var operation = call.Name.LocalName;
         switch (operation)
         {
-            case "packetAttributesValid":
-                Validate(Child(call, "attributes"));
-                return Response(operation);
             case "createPacket":
             {
                 var attributes = Child(call, "attributes");
@@ -158,8 +153,7 @@ public class Packeta : IOutsideServer
                     Destination = destination
                 };
                 _packets[packet.Id] = packet;
-                return Response(operation, Result(operation,
-                    ("id", packet.Id), ("barcode", "Z" + packet.Id), ("barcodeText", Barcode(packet.Id))));
+                return Response(operation, Result(operation, ("id", packet.Id)));
             }
             case "cancelPacket":
             {
@@ -167,18 +161,13 @@ public class Packeta : IOutsideServer
                 if (packet.Status != 1 && packet.Status != 11)
                     throw new SoapFault("CancelNotAllowedFault", $"Packet {packet.Id} can no longer be cancelled.");
                 packet.Status = 11;
-                packet.StatusDate = DateTime.UtcNow;
                 return Response(operation);
             }
             case "packetStatus":
             {
                 var packet = Find(Arg(call, "packetId"));
-                var (code, text) = Statuses[packet.Status];
                 return Response(operation, Result(operation,
-                    ("dateTime", packet.StatusDate.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture)),
-                    ("statusCode", packet.Status.ToString(CultureInfo.InvariantCulture)),
-                    ("codeText", code),
-                    ("statusText", text)));
+                    ("statusCode", packet.Status.ToString(CultureInfo.InvariantCulture)), ("statusText", Statuses[packet.Status])));
             }
             case "packetLabelPdf":
             {
@@ -336,7 +325,7 @@ public class Packeta : IOutsideServer
             var y = sheet.H - (place % perSheet / columns + 1) * label.H;
             DrawLabel(pages[^1], packets[i], x, y, label.W, label.H);
         }
-        return Pdf(pages.Select(p => p.ToString()).ToList(), sheet.W, sheet.H);
+        return Pdf.Write(pages.Select(p => p.ToString()).ToList(), sheet.W, sheet.H);
     }
 
     private static void DrawLabel(StringBuilder page, Packet packet, double x, double y, double w, double h)
@@ -359,53 +348,8 @@ public class Packeta : IOutsideServer
         foreach (var (fontSize, text) in lines)
         {
             top -= fontSize * 1.5;
-            page.Append($"BT /F1 {F(fontSize)} Tf {F(x + margin)} {F(top)} Td ({PdfText(text, (int)((w - 2 * margin) / (fontSize * 0.5)))}) Tj ET\n");
+            var fits = (int)((w - 2 * margin) / (fontSize * 0.5));
+            page.Append($"BT /F1 {F(fontSize)} Tf {F(x + margin)} {F(top)} Td ({Pdf.Text(text.Length > fits ? text[..Math.Max(0, fits - 3)] + "..." : text)}) Tj ET\n");
         }
-    }
-
-    /// <summary>
-    /// Text for a PDF string in the standard font: accents dropped, cut to fit, specials escaped.
-    /// </summary>
-    private static string PdfText(string text, int maxLength)
-    {
-        var plain = new string(text.Normalize(NormalizationForm.FormD)
-            .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-            .Select(c => c < 32 || c > 126 ? '?' : c).ToArray());
-        if (plain.Length > maxLength)
-            plain = plain[..Math.Max(0, maxLength - 3)] + "...";
-        return plain.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
-    }
-
-    /// <summary>
-    /// A PDF 1.4 file of the given page contents: catalog, page tree, Helvetica, pages, cross-reference table.
-    /// </summary>
-    private static byte[] Pdf(IReadOnlyList<string> contents, double width, double height)
-    {
-        string F(double v) => v.ToString("0.##", CultureInfo.InvariantCulture);
-        var objects = new List<string>
-        {
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            $"<< /Type /Pages /Kids [{string.Join(" ", contents.Select((_, i) => $"{4 + 2 * i} 0 R"))}] /Count {contents.Count} >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>"
-        };
-        for (var i = 0; i < contents.Count; i++)
-        {
-            objects.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {F(width)} {F(height)}] /Resources << /Font << /F1 3 0 R >> >> /Contents {5 + 2 * i} 0 R >>");
-            objects.Add($"<< /Length {Encoding.ASCII.GetByteCount(contents[i])} >>\nstream\n{contents[i]}endstream");
-        }
-
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Count; i++)
-        {
-            offsets.Add(Encoding.ASCII.GetByteCount(pdf.ToString()));
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        var xref = Encoding.ASCII.GetByteCount(pdf.ToString());
-        pdf.Append($"xref\n0 {objects.Count + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets)
-            pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return Encoding.ASCII.GetBytes(pdf.ToString());
     }
 }

@@ -1,14 +1,13 @@
 // Replaces the PPL parcel API (MyAPI2) that part 029 calls at PPLSettings.ApiUrl (point it at
 // http://127.0.0.1:5100/ppl), and PPL's parcel-shop map that the part's checkout script loads
 // beside the map's stylesheet (https://www.ppl.cz/sources/map/main.css, here /ppl/sources/map/).
-// API: client-credentials sign-in, the account's addresses, shipment batches (201 + Location; the
-// batch status names each shipment's number), batch labels as a PDF naming each shipment,
-// shipment cancel, tracking with events, the status code list, collection orders and their
-// cancel. Accounts, status codes and parcel shops come from Data/ppl.json; shipments and orders
-// are kept in memory, and each tracking call moves a shipment one step on: taken over, on the
-// way, at the pickup point (parcel-shop products), delivered.
+// API: client-credentials sign-in, the signed-in account's addresses, shipment batches (201 +
+// Location; the batch status names each shipment's number), batch labels as a PDF naming each
+// shipment, shipment cancel, tracking with events, the status code list, collection orders and
+// their cancel. Accounts, status codes and parcel shops come from Data/ppl.json; shipments and
+// orders are kept in memory, and each tracking call moves a shipment one step on: taken over, on
+// the way, at the pickup point (parcel-shop products), delivered.
 using System.Globalization;
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace Outside;
@@ -36,7 +35,7 @@ public class Ppl : IOutsideServer
     }
 
     private readonly object _lock = new();
-    private readonly Dictionary<string, DateTime> _tokens = new();
+    private readonly Dictionary<string, (JsonNode Account, DateTime Expires)> _tokens = new();
     private readonly Dictionary<string, List<Parcel>> _batches = new();
     private readonly Dictionary<string, Parcel> _parcels = new();
     private readonly List<CollectionOrder> _orders = new();
@@ -47,12 +46,17 @@ public class Ppl : IOutsideServer
     private static IResult Problem(int status, string title, string detail) =>
         Results.Json(new { title, detail, status }, statusCode: status, contentType: "application/problem+json");
 
-    private bool Authorized(HttpRequest request)
+    /// <summary>
+    /// The account that the request's bearer token was given to, or null.
+    /// </summary>
+    private JsonNode? Account(HttpRequest request)
     {
         var header = request.Headers.Authorization.ToString();
         lock (_lock)
-            return header.StartsWith("Bearer ") && _tokens.TryGetValue(header[7..], out var expires) && expires > DateTime.UtcNow;
+            return header.StartsWith("Bearer ") && _tokens.TryGetValue(header[7..], out var token) && token.Expires > DateTime.UtcNow ? token.Account : null;
     }
+
+    private bool Authorized(HttpRequest request) => Account(request) != null;
 
     private static string? Text(JsonNode? node, string name) =>
         node?[name] is JsonValue value && value.TryGetValue<string>(out var text) && !string.IsNullOrWhiteSpace(text) ? text.Trim() : null;
@@ -70,18 +74,12 @@ public class Ppl : IOutsideServer
                 return Results.Json(new { error = "invalid_client" }, statusCode: 401);
             var token = Guid.NewGuid().ToString("N");
             lock (_lock)
-                _tokens[token] = DateTime.UtcNow.AddSeconds(1800);
-            return Results.Json(new { access_token = token, token_type = "Bearer", expires_in = 1800 });
+                _tokens[token] = (account, DateTime.UtcNow.AddSeconds(1800));
+            return Results.Json(new { access_token = token, expires_in = 1800 });
         });
 
         api.MapGet("/customer/address", (HttpRequest request) =>
-        {
-            if (!Authorized(request)) return Results.Unauthorized();
-            // Every account of the data file is one customer; the token does not say which, so the
-            // first account answers.
-            var addresses = Data()["accounts"]!.AsArray()[0]!["addresses"]!;
-            return Results.Content(addresses.ToJsonString(), "application/json");
-        });
+            Account(request) is { } account ? Results.Content(account["addresses"]!.ToJsonString(), "application/json") : Results.Unauthorized());
 
         api.MapPost("/shipment/batch", async (HttpRequest request) =>
         {
@@ -141,7 +139,7 @@ public class Ppl : IOutsideServer
                 return _batches.TryGetValue(batchId, out var parcels)
                     ? Results.Json(new
                     {
-                        items = parcels.Select(p => new { referenceId = p.ReferenceId, shipmentNumber = p.Number, productType = p.ProductType, importState = "Complete" })
+                        items = parcels.Select(p => new { shipmentNumber = p.Number })
                     })
                     : Problem(404, "Not found", $"Batch {batchId} does not exist.");
         });
@@ -192,7 +190,6 @@ public class Ppl : IOutsideServer
                     return new
                     {
                         shipmentNumber = p.Number,
-                        productType = p.ProductType,
                         shipmentState = last.Code switch
                         {
                             "150" => "PickedUpFromSender",
@@ -204,7 +201,7 @@ public class Ppl : IOutsideServer
                         },
                         trackAndTrace = new
                         {
-                            events = p.Events.Select(e => new { statusId = int.Parse(e.Code, CultureInfo.InvariantCulture), code = e.Code, name = names.GetValueOrDefault(e.Code), eventDate = e.Date }),
+                            events = p.Events.Select(e => new { statusId = int.Parse(e.Code, CultureInfo.InvariantCulture) }),
                             lastEventCode = last.Code,
                             lastEventName = last.Code == null ? null : names.GetValueOrDefault(last.Code),
                             lastEventDate = last.Code == null ? (DateTime?)null : last.Date
@@ -306,41 +303,12 @@ public class Ppl : IOutsideServer
     /// <summary>
     /// One A6 page per shipment, in Helvetica; letters outside ASCII lose their accents.
     /// </summary>
-    private static byte[] LabelPdf(IList<Parcel> parcels)
-    {
-        static string Plain(string text) => new string(text.Normalize(NormalizationForm.FormD)
-            .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-            .Select(c => c < 128 ? c : '?').ToArray()).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
-
-        var objects = new List<string>
+    private static byte[] LabelPdf(IList<Parcel> parcels) =>
+        Pdf.Write(parcels.Select(p =>
         {
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            $"<< /Type /Pages /Kids [{string.Join(" ", parcels.Select((_, i) => $"{4 + 2 * i} 0 R"))}] /Count {parcels.Count} >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>"
-        };
-        for (var i = 0; i < parcels.Count; i++)
-        {
-            var p = parcels[i];
             var lines = new List<string> { "PPL", $"Shipment {p.Number}", $"Product {p.ProductType}", $"Reference {p.ReferenceId}", "", p.Name, p.Street, $"{p.Zip} {p.City}", p.Country };
             if (p.ParcelShopCode != null) lines.Add($"Parcel shop {p.ParcelShopCode}");
             if (p.Cod != null) lines.Add($"COD {p.Cod}");
-            var content = "BT /F1 12 Tf 30 400 Td 16 TL " + string.Join(" ", lines.Select(l => $"({Plain(l)}) '")) + " ET";
-            objects.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 298 420] /Resources << /Font << /F1 3 0 R >> >> /Contents {5 + 2 * i} 0 R >>");
-            objects.Add($"<< /Length {content.Length} >>\nstream\n{content}\nendstream");
-        }
-
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Count; i++)
-        {
-            offsets.Add(pdf.Length);
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        var xref = pdf.Length;
-        pdf.Append($"xref\n0 {objects.Count + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets)
-            pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return Encoding.ASCII.GetBytes(pdf.ToString());
-    }
+            return "BT /F1 12 Tf 30 400 Td 16 TL " + string.Join(" ", lines.Select(l => $"({Pdf.Text(l)}) '")) + " ET";
+        }).ToList(), 298, 420);
 }
