@@ -1,9 +1,10 @@
 // Replaces Elasticsearch (the 7.x REST API, as the NEST client calls it for the full-text search
 // part) under /elasticsearch: index exists, create with analysis settings and mappings, _count,
-// _stats, _bulk, index and delete one document, and _search with the bool, match, multi_match
-// (with fuzziness) and wildcard queries. Documents stay in memory; text is analysed as the index
-// settings say (standard tokenizer, lowercase, stop words, a light stemmer, ASCII folding) and hits
-// are scored with BM25. The stop word lists are in Data/elasticsearch-stopwords.json.
+// _stats (the index's size), _bulk, index and delete one document, and _search with the bool
+// (must, should), match, multi_match (with AUTO fuzziness) and wildcard queries. Documents stay in
+// memory; text is analysed as the index settings say (standard tokenizer, lowercase, stop words, a
+// light stemmer, ASCII folding) and hits are scored with BM25. The stop word lists are in
+// Data/elasticsearch-stopwords.json.
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
@@ -45,31 +46,12 @@ public class Elasticsearch : IOutsideServer
                 return new JsonObject { ["acknowledged"] = true, ["shards_acknowledged"] = true, ["index"] = index };
             });
         });
-        es.MapMethods("/{index}/_count", ["GET", "POST"], async (HttpContext http, string index) =>
-        {
-            var text = await ReadAsync(http.Request);
-            return Reply(http, () =>
-            {
-                var body = Parse(text);
-                var esIndex = Get(index);
-                var count = body?["query"] is JsonObject query ? esIndex.Run(query).Count : esIndex.Docs.Count;
-                return new JsonObject { ["count"] = count, ["_shards"] = Shards() };
-            });
-        });
+        es.MapMethods("/{index}/_count", ["GET", "POST"], (HttpContext http, string index) =>
+            Reply(http, () => new JsonObject { ["count"] = Get(index).Docs.Count }));
         es.MapGet("/{index}/_stats", (HttpContext http, string index) => Reply(http, () =>
         {
-            var esIndex = Get(index);
-            JsonObject Figures() => new()
-            {
-                ["docs"] = new JsonObject { ["count"] = esIndex.Docs.Count, ["deleted"] = 0 },
-                ["store"] = new JsonObject { ["size_in_bytes"] = esIndex.Docs.Values.Sum(d => (long)Encoding.UTF8.GetByteCount(d.Source.ToJsonString())) }
-            };
-            return new JsonObject
-            {
-                ["_shards"] = Shards(),
-                ["_all"] = new JsonObject { ["primaries"] = Figures(), ["total"] = Figures() },
-                ["indices"] = new JsonObject { [index] = new JsonObject { ["uuid"] = esIndex.Uuid, ["primaries"] = Figures(), ["total"] = Figures() } }
-            };
+            var size = Get(index).Docs.Values.Sum(d => (long)Encoding.UTF8.GetByteCount(d.Source.ToJsonString()));
+            return new JsonObject { ["indices"] = new JsonObject { [index] = new JsonObject { ["total"] = new JsonObject { ["store"] = new JsonObject { ["size_in_bytes"] = size } } } } };
         }));
         es.MapMethods("/{index}/_search", ["GET", "POST"], async (HttpContext http, string index) =>
         {
@@ -99,14 +81,13 @@ public class Elasticsearch : IOutsideServer
             var esIndex = Get(index);
             var found = esIndex.Docs.Remove(id);
             http.Response.StatusCode = found ? 200 : 404;
-            return DocResult(esIndex, id, found ? "deleted" : "not_found", esIndex.NextVersion(id));
+            return DocResult(esIndex, id, found ? "deleted" : "not_found");
         }));
     }
 
     private JsonObject Bulk(string[] lines)
     {
         var items = new JsonArray();
-        var errors = false;
         for (var i = 0; i < lines.Length; i++)
         {
             var (action, meta) = JsonNode.Parse(lines[i])!.AsObject().Single();
@@ -114,20 +95,11 @@ public class Elasticsearch : IOutsideServer
                 throw new EsError(400, "illegal_argument_exception", $"Malformed action/metadata line [{i + 1}], expected index but found [{action}]");
             var index = (string?)meta?["_index"] ?? throw new EsError(400, "action_request_validation_exception", "index is missing");
             var id = meta!["_id"]?.ToString() ?? Guid.NewGuid().ToString("N");
-            var source = JsonNode.Parse(lines[++i])!.AsObject();
-            try
-            {
-                var (result, created) = IndexDocument(index, id, source);
-                result["status"] = created ? 201 : 200;
-                items.Add(new JsonObject { ["index"] = result });
-            }
-            catch (EsError error)
-            {
-                errors = true;
-                items.Add(new JsonObject { ["index"] = new JsonObject { ["_index"] = index, ["_type"] = "_doc", ["_id"] = id, ["status"] = error.Status, ["error"] = error.Body() } });
-            }
+            var (result, created) = IndexDocument(index, id, JsonNode.Parse(lines[++i])!.AsObject());
+            result["status"] = created ? 201 : 200;
+            items.Add(new JsonObject { ["index"] = result });
         }
-        return new JsonObject { ["took"] = 1, ["errors"] = errors, ["items"] = items };
+        return new JsonObject { ["took"] = 1, ["errors"] = false, ["items"] = items };
     }
 
     private (JsonObject Result, bool Created) IndexDocument(string index, string id, JsonObject source)
@@ -137,25 +109,14 @@ public class Elasticsearch : IOutsideServer
             _indices[index] = esIndex = new EsIndex(index, null);
         var created = !esIndex.Docs.ContainsKey(id);
         esIndex.Docs[id] = esIndex.Analyse(id, source);
-        return (DocResult(esIndex, id, created ? "created" : "updated", esIndex.NextVersion(id)), created);
+        return (DocResult(esIndex, id, created ? "created" : "updated"), created);
     }
 
-    private static JsonObject DocResult(EsIndex index, string id, string result, long version) => new()
-    {
-        ["_index"] = index.Name,
-        ["_type"] = "_doc",
-        ["_id"] = id,
-        ["_version"] = version,
-        ["result"] = result,
-        ["_shards"] = new JsonObject { ["total"] = 1, ["successful"] = 1, ["failed"] = 0 },
-        ["_seq_no"] = index.SeqNo++,
-        ["_primary_term"] = 1
-    };
+    private static JsonObject DocResult(EsIndex index, string id, string result) =>
+        new() { ["_index"] = index.Name, ["_type"] = "_doc", ["_id"] = id, ["result"] = result };
 
     private EsIndex Get(string index) =>
         _indices.TryGetValue(index, out var esIndex) ? esIndex : throw new EsError(404, "index_not_found_exception", $"no such index [{index}]", index);
-
-    private static JsonObject Shards() => new() { ["total"] = 1, ["successful"] = 1, ["skipped"] = 0, ["failed"] = 0 };
 
     private static void Headers(HttpContext http) => http.Response.Headers["X-Elastic-Product"] = "Elasticsearch";
 
@@ -228,7 +189,6 @@ public class EsIndex
 
     private readonly Dictionary<string, Func<string, List<string>>> _analyzers = new() { ["standard"] = text => Tokenize(text).Select(t => t.ToLowerInvariant()).ToList() };
     private readonly Dictionary<string, EsField> _fields = new();
-    private readonly Dictionary<string, long> _versions = new();
     private int _order;
 
     public EsIndex(string name, JsonNode? body)
@@ -238,47 +198,31 @@ public class EsIndex
         var filters = new Dictionary<string, Func<List<string>, List<string>>>
         {
             ["lowercase"] = tokens => tokens.Select(t => t.ToLowerInvariant()).ToList(),
-            ["asciifolding"] = tokens => tokens.Select(Fold).ToList(),
-            ["stop"] = Stop("_english_")
+            ["asciifolding"] = tokens => tokens.Select(Fold).ToList()
         };
         foreach (var (filterName, definition) in analysis?["filter"]?.AsObject() ?? [])
         {
             filters[filterName] = (string?)definition?["type"] switch
             {
-                "stop" => Stop(definition!["stopwords"]),
-                "stemmer" => Stemmer((string?)definition!["language"] ?? (string?)definition["name"] ?? "english"),
-                "lowercase" => filters["lowercase"],
-                "asciifolding" => filters["asciifolding"],
+                "stop" => Stop((string?)definition!["stopwords"] ?? "_english_"),
+                "stemmer" => Stemmer((string?)definition!["language"] ?? "english"),
                 var type => throw new EsError(400, "illegal_argument_exception", $"Unknown filter type [{type}] for [{filterName}]")
             };
         }
         foreach (var (analyzerName, definition) in analysis?["analyzer"]?.AsObject() ?? [])
         {
-            var tokenizer = (string?)definition?["tokenizer"] ?? "standard";
+            if ((string?)definition?["tokenizer"] is not (null or "standard"))
+                throw new EsError(400, "illegal_argument_exception", $"failed to find tokenizer under name [{definition!["tokenizer"]}]");
             var chain = (definition?["filter"]?.AsArray() ?? []).Select(f => (string)f!).Select(f =>
                 filters.TryGetValue(f, out var filter) ? filter : throw new EsError(400, "illegal_argument_exception", $"failed to find filter under name [{f}]")).ToList();
-            _analyzers[analyzerName] = text =>
-            {
-                var tokens = tokenizer switch
-                {
-                    "standard" => Tokenize(text),
-                    "whitespace" => text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries).ToList(),
-                    "keyword" => [text],
-                    _ => throw new EsError(400, "illegal_argument_exception", $"failed to find tokenizer under name [{tokenizer}]")
-                };
-                return chain.Aggregate(tokens, (current, filter) => filter(current));
-            };
+            _analyzers[analyzerName] = text => chain.Aggregate(Tokenize(text), (current, filter) => filter(current));
         }
         foreach (var (fieldName, definition) in body?["mappings"]?["properties"]?.AsObject() ?? [])
             _fields[fieldName] = Field((string?)definition?["type"] ?? "object", (string?)definition?["analyzer"]);
     }
 
     public string Name { get; }
-    public string Uuid { get; } = Guid.NewGuid().ToString("N")[..22];
-    public long SeqNo { get; set; }
     public Dictionary<string, EsDoc> Docs { get; } = new();
-
-    public long NextVersion(string id) => _versions[id] = _versions.GetValueOrDefault(id) + 1;
 
     public EsDoc Analyse(string id, JsonObject source)
     {
@@ -305,7 +249,7 @@ public class EsIndex
     {
         var from = (int?)body["from"] ?? 0;
         var size = (int?)body["size"] ?? 10;
-        var matches = body["query"] is JsonObject query ? Run(query) : Docs.Values.ToDictionary(d => d, _ => 1.0);
+        var matches = Run(body["query"]!.AsObject());
         var hits = matches.OrderByDescending(m => m.Value).ThenBy(m => m.Key.Order).ToList();
         return new JsonObject
         {
@@ -336,14 +280,10 @@ public class EsIndex
         var (kind, spec) = query.Single();
         switch (kind)
         {
-            case "match_all":
-                return Docs.Values.ToDictionary(d => d, _ => (double?)spec?["boost"] ?? 1.0);
             case "match":
             {
-                var (field, options) = spec!.AsObject().Single();
-                return options is JsonObject o
-                    ? Match(field, (string)o["query"]!, (string?)o["operator"], o["fuzziness"]?.ToString(), (double?)o["boost"] ?? 1)
-                    : Match(field, options!.ToString(), null, null, 1);
+                var (field, o) = spec!.AsObject().Single();
+                return Match(field, (string)o!["query"]!, (string?)o["operator"], (string?)o["fuzziness"], 1);
             }
             case "multi_match":
             {
@@ -353,18 +293,16 @@ public class EsIndex
                 {
                     var parts = fieldSpec.Split('^');
                     var boost = parts.Length > 1 ? double.Parse(parts[1], CultureInfo.InvariantCulture) : 1;
-                    foreach (var (doc, score) in Match(parts[0], (string)spec["query"]!, (string?)spec["operator"], spec["fuzziness"]?.ToString(), boost))
+                    foreach (var (doc, score) in Match(parts[0], (string)spec["query"]!, (string?)spec["operator"], (string?)spec["fuzziness"], boost))
                         result[doc] = Math.Max(result.GetValueOrDefault(doc), score);
                 }
-                return Scale(result, (double?)spec["boost"] ?? 1);
+                return result;
             }
             case "wildcard":
             {
-                var (field, options) = spec!.AsObject().Single();
-                var pattern = options is JsonObject o ? (string)(o["value"] ?? o["wildcard"])! : options!.ToString();
-                var boost = options is JsonObject b ? (double?)b["boost"] ?? 1 : 1;
-                var regex = new Regex("^" + string.Concat(pattern.Select(c => c == '*' ? ".*" : c == '?' ? "." : Regex.Escape(c.ToString()))) + "$", RegexOptions.Singleline);
-                return Docs.Values.Where(d => d.Terms.TryGetValue(field, out var terms) && terms.Any(regex.IsMatch)).ToDictionary(d => d, _ => boost);
+                var (field, o) = spec!.AsObject().Single();
+                var regex = new Regex("^" + string.Concat(((string)o!["value"]!).Select(c => c == '*' ? ".*" : c == '?' ? "." : Regex.Escape(c.ToString()))) + "$", RegexOptions.Singleline);
+                return Docs.Values.Where(d => d.Terms.TryGetValue(field, out var terms) && terms.Any(regex.IsMatch)).ToDictionary(d => d, _ => 1.0);
             }
             case "bool":
                 return Bool(spec!.AsObject());
@@ -382,23 +320,18 @@ public class EsIndex
             _ => []
         };
         var must = Clauses("must");
-        var filter = Clauses("filter");
         var should = Clauses("should");
-        var mustNot = Clauses("must_not");
-        var minimumShould = spec["minimum_should_match"] is JsonNode m ? int.Parse(m.ToString(), CultureInfo.InvariantCulture) : must.Count + filter.Count == 0 && should.Count > 0 ? 1 : 0;
+        // Without a must clause, at least one should clause has to match.
+        var minimumShould = must.Count == 0 && should.Count > 0 ? 1 : 0;
 
-        IEnumerable<EsDoc> candidates = Docs.Values;
-        foreach (var clause in must.Concat(filter))
-            candidates = candidates.Where(clause.ContainsKey);
         var result = new Dictionary<EsDoc, double>();
-        foreach (var doc in candidates.Where(d => !mustNot.Any(c => c.ContainsKey(d))))
+        foreach (var doc in Docs.Values.Where(d => must.All(c => c.ContainsKey(d))))
         {
             var matchedShould = should.Where(c => c.ContainsKey(doc)).ToList();
-            if (matchedShould.Count < minimumShould)
-                continue;
-            result[doc] = must.Sum(c => c[doc]) + matchedShould.Sum(c => c[doc]);
+            if (matchedShould.Count >= minimumShould)
+                result[doc] = must.Sum(c => c[doc]) + matchedShould.Sum(c => c[doc]);
         }
-        return Scale(result, (double?)spec["boost"] ?? 1);
+        return result;
     }
 
     /// <summary>
@@ -464,9 +397,6 @@ public class EsIndex
         return result;
     }
 
-    private static Dictionary<EsDoc, double> Scale(Dictionary<EsDoc, double> scores, double boost) =>
-        boost == 1 ? scores : scores.ToDictionary(p => p.Key, p => p.Value * boost);
-
     private EsField Field(string type, string? analyzer) => type switch
     {
         "text" or "search_as_you_type" => new EsField(type, _analyzers.TryGetValue(analyzer ?? "standard", out var a) ? a
@@ -477,17 +407,8 @@ public class EsIndex
     /// <summary>
     /// The edits a fuzzy term may take: AUTO gives none up to 2 characters, one up to 5, then two.
     /// </summary>
-    private static int MaxEdits(string? fuzziness, string term)
-    {
-        if (string.IsNullOrEmpty(fuzziness))
-            return 0;
-        if (fuzziness.StartsWith("AUTO", StringComparison.OrdinalIgnoreCase))
-        {
-            var bounds = fuzziness.Length > 5 ? fuzziness[5..].Split(',').Select(int.Parse).ToArray() : [3, 6];
-            return term.Length < bounds[0] ? 0 : term.Length < bounds[1] ? 1 : 2;
-        }
-        return Math.Min(2, (int)double.Parse(fuzziness, CultureInfo.InvariantCulture));
-    }
+    private static int MaxEdits(string? fuzziness, string term) =>
+        !string.Equals(fuzziness, "AUTO", StringComparison.OrdinalIgnoreCase) ? 0 : term.Length < 3 ? 0 : term.Length < 6 ? 1 : 2;
 
     /// <summary>
     /// Edit distance with transpositions; anything past the limit comes back as limit + 1.
@@ -519,13 +440,13 @@ public class EsIndex
     private static string Fold(string token) =>
         new string(token.Normalize(NormalizationForm.FormD).Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).Normalize(NormalizationForm.FormC);
 
-    private static Func<List<string>, List<string>> Stop(JsonNode? stopwords)
+    /// <summary>
+    /// A stop filter of a language's list, named as "_czech_".
+    /// </summary>
+    private static Func<List<string>, List<string>> Stop(string list)
     {
-        // A list name such as "_czech_", alone or inside the array, stands for that language's list.
-        var words = (stopwords is JsonArray list ? list.Select(w => (string)w!) : [(string?)stopwords ?? "_english_"])
-            .SelectMany(w => w == "_none_" ? [] : w.StartsWith('_') && w.EndsWith('_') ? StopLists.Value.TryGetValue(w.Trim('_'), out var known) ? known
-                : throw new EsError(400, "illegal_argument_exception", $"unknown stopwords [{w}]") : [w])
-            .ToHashSet();
+        var words = StopLists.Value.TryGetValue(list.Trim('_'), out var known) ? known
+            : throw new EsError(400, "illegal_argument_exception", $"unknown stopwords [{list}]");
         return tokens => tokens.Where(t => !words.Contains(t)).ToList();
     }
 
