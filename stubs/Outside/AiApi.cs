@@ -41,14 +41,7 @@ public class AiApi : IOutsideServer
                 .Where(s => !string.IsNullOrWhiteSpace(s))
                 .Select(s => $"<p>{Html.Encode(s.Trim())}</p>");
             var content = "```html\n" + string.Join("\n", paragraphs) + "\n```";
-            return Results.Json(new
-            {
-                id = "chatcmpl-" + Guid.NewGuid().ToString("N"),
-                @object = "chat.completion",
-                created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-                model = (string?)body["model"],
-                choices = new[] { new { index = 0, message = new { role = "assistant", content }, finish_reason = "stop" } }
-            });
+            return Results.Json(new { choices = new[] { new { message = new { content } } } });
         });
 
         app.MapPost("/ai/v1/images/generations", (HttpRequest request, JsonObject body) =>
@@ -61,11 +54,7 @@ public class AiApi : IOutsideServer
                 return Error(400, "prompt and a size WIDTHxHEIGHT are required.", "invalid_request_error");
 
             var png = Gradient(int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value), SHA256.HashData(Encoding.UTF8.GetBytes(prompt)));
-            return Results.Json(new
-            {
-                created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-                data = new[] { new { b64_json = Convert.ToBase64String(png) } }
-            });
+            return Results.Json(new { data = new[] { new { b64_json = Convert.ToBase64String(png) } } });
         });
     }
 

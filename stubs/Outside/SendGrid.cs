@@ -73,11 +73,8 @@ public class SendGrid : IOutsideServer
             if (errors.Count > 0)
                 return Errors(400, errors.ToArray());
 
-            var id = Guid.NewGuid().ToString("N");
-            message["x_message_id"] = id;
-            message["received_at"] = DateTime.UtcNow.ToString("O");
             _accepted.Enqueue(message);
-            request.HttpContext.Response.Headers["X-Message-Id"] = id;
+            request.HttpContext.Response.Headers["X-Message-Id"] = Guid.NewGuid().ToString("N");
             return Results.StatusCode(202);
         });
         app.MapGet("/sendgrid/messages", () => Results.Content(new JsonArray(_accepted.Select(m => (JsonNode)m.DeepClone()).ToArray()).ToJsonString(), "application/json"));
