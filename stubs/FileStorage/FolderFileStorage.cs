@@ -10,8 +10,6 @@ namespace FileStorage;
 
 public static class FolderFileStorage
 {
-    public const string Provider = "Folder";
-
     private static readonly JsonSerializerOptions Options = new() { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull };
     private static readonly List<(string Key, SyncQueryHandlerDelegate Handler)> Registered = new();
 
@@ -30,14 +28,14 @@ public static class FolderFileStorage
         {
             if (string.IsNullOrWhiteSpace(request.ObjectKey) || !File.Exists(Path.Combine(folder, request.ObjectKey)))
                 return Failure($"Object '{request.ObjectKey}' was not found.");
-            return new Response { Success = true, ObjectKey = request.ObjectKey, BinaryData = File.ReadAllBytes(Path.Combine(folder, request.ObjectKey)) };
+            return new Response { Success = true, BinaryData = File.ReadAllBytes(Path.Combine(folder, request.ObjectKey)) };
         });
         Add("Fendalia.FileStorage.Delete", request =>
         {
             if (string.IsNullOrWhiteSpace(request.ObjectKey))
                 return Failure("No object key.");
             File.Delete(Path.Combine(folder, request.ObjectKey));
-            return new Response { Success = true, ObjectKey = request.ObjectKey };
+            return new Response { Success = true };
         });
     }
 
@@ -90,7 +88,6 @@ public static class FolderFileStorage
         public bool Success { get; set; }
         public bool Enabled { get; set; }
         public bool StoredExternally { get; set; }
-        public string Provider { get; set; } = FolderFileStorage.Provider;
         public string? ObjectKey { get; set; }
         public byte[]? BinaryData { get; set; }
         public string? ErrorMessage { get; set; }

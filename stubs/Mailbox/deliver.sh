@@ -1,12 +1,9 @@
 #!/usr/bin/env bash
 # Puts e-mail messages into the maildir that stubs/Mailbox/start.sh serves over POP3, as a mail
 # delivery agent would (written to tmp/, then moved into new/ under a unique name).
-# Usage: stubs/Mailbox/deliver.sh [-d FOLDER] [MESSAGE_FILE...]   (reads one message from stdin
-# when no file is given; FOLDER defaults to $MAILBOX_DIR or /tmp/fendalia-mailbox)
+# Usage: stubs/Mailbox/deliver.sh MESSAGE_FILE...   (into $MAILBOX_DIR, else /tmp/fendalia-mailbox)
 set -euo pipefail
-dir="${MAILBOX_DIR:-/tmp/fendalia-mailbox}"
-if [ "${1:-}" = "-d" ]; then dir="$2"; shift 2; fi
-maildir="$dir/Maildir"
+maildir="${MAILBOX_DIR:-/tmp/fendalia-mailbox}/Maildir"
 [ -d "$maildir/new" ] || { echo "no maildir at $maildir: run stubs/Mailbox/start.sh first" >&2; exit 1; }
 
 deliver() {
@@ -16,4 +13,4 @@ deliver() {
   mv "$maildir/tmp/$name" "$maildir/new/$name"
   echo "$maildir/new/$name"
 }
-if [ $# -eq 0 ]; then deliver; else for file in "$@"; do deliver < "$file"; done; fi
+for file in "$@"; do deliver < "$file"; done

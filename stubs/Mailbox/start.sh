@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
 # The POP3 mailbox that part 013 (payment pairing) reads: Debian's dovecot-pop3d, run as a private
 # instance serving one local maildir on 127.0.0.1 (plain-text login, no SSL).
-# Usage: stubs/Mailbox/start.sh [FOLDER]   (FOLDER defaults to $MAILBOX_DIR or /tmp/fendalia-mailbox)
+# Usage: stubs/Mailbox/start.sh   (folder $MAILBOX_DIR, else /tmp/fendalia-mailbox)
 # Port, user and password: $MAILBOX_PORT (1110), $MAILBOX_USER (payments), $MAILBOX_PASSWORD (payments).
 # Messages are put in with stubs/Mailbox/deliver.sh. Stop: kill "$(cat FOLDER/run/master.pid)".
 set -euo pipefail
-dir="$(realpath -m "${1:-${MAILBOX_DIR:-/tmp/fendalia-mailbox}}")"
+dir="$(realpath -m "${MAILBOX_DIR:-/tmp/fendalia-mailbox}")"
 port="${MAILBOX_PORT:-1110}"
 user="${MAILBOX_USER:-payments}"
 password="${MAILBOX_PASSWORD:-payments}"

@@ -16,8 +16,6 @@ public static class FontManager
         GlobalFontSettings.FontResolver = new Resolver();
     }
 
-    internal static string? FirstFamily { get; private set; }
-
     public static void RegisterFont(Stream stream)
     {
         using var memory = new MemoryStream();
@@ -25,7 +23,6 @@ public static class FontManager
         var data = memory.ToArray();
         var (family, bold, italic) = ReadFace(data);
         Faces[Key(family, bold, italic)] = data;
-        FirstFamily ??= family;
     }
 
     /// <summary>

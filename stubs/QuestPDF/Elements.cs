@@ -70,7 +70,7 @@ internal sealed class Layout
 
     public XFont Font(TextStyle style)
     {
-        var key = (style.Family ?? FontManager.FirstFamily ?? "Arial", style.Size ?? 12f, style.Bold ?? false);
+        var key = (style.Family ?? "Arial", style.Size ?? 12f, style.Bold ?? false);
         if (!_fonts.TryGetValue(key, out var font))
             _fonts[key] = font = new XFont(key.Item1, key.Item2, key.Item3 ? XFontStyleEx.Bold : XFontStyleEx.Regular,
                 new XPdfFontOptions(PdfFontEncoding.Unicode));
@@ -79,12 +79,13 @@ internal sealed class Layout
 
     public float Width(string text, XFont font) => text.Length == 0 ? 0 : (float)Graphics.MeasureString(text, font).Width;
 
+    /// <summary>
+    /// A colour written #RRGGBB; black when none is given.
+    /// </summary>
     public static XColor Color(string? hex)
     {
-        var value = Convert.ToUInt32((hex ?? "#000000").TrimStart('#'), 16);
-        return hex is { Length: 9 }
-            ? XColor.FromArgb((int)(value >> 24), (int)(value >> 16) & 255, (int)(value >> 8) & 255, (int)value & 255)
-            : XColor.FromArgb((int)(value >> 16) & 255, (int)(value >> 8) & 255, (int)value & 255);
+        var value = Convert.ToInt32((hex ?? "#000000").TrimStart('#'), 16);
+        return XColor.FromArgb(value >> 16, (value >> 8) & 255, value & 255);
     }
 }
 

@@ -82,13 +82,11 @@ public static class ContainerExtensions
     public static IContainer Border(this IContainer container, float value) => Wrap(container, new BorderElement { Thickness = value });
 
     /// <summary>
-    /// Colours the border that the container lies in.
+    /// Colours the border that the container lies in (the part calls it right after Border).
     /// </summary>
     public static IContainer BorderColor(this IContainer container, string color)
     {
-        if (((Slot)container).Owner is not BorderElement border)
-            return Wrap(container, new BorderElement { Color = color });
-        border.Color = color;
+        ((BorderElement)((Slot)container).Owner!).Color = color;
         return container;
     }
 
