@@ -89,13 +89,17 @@ public class QRPaymentTests
     public async Task The_method_is_offered_at_checkout_with_its_description_and_its_fee_goes_into_the_order()
     {
         await using var shop = new Shop();
-        await ConfigureAsync(shop);
+        var settings = Settings();
+        settings["SkipInfo"] = "false";
+        await ConfigureAsync(shop, settings);
         var customer = await ToPaymentMethodAsync(shop);
         var page = await customer.GetPageAsync("/checkout/paymentmethod");
         Assert.Matches($"value=\"{SystemName}\" />\\s*<label[^>]*>Bank transfer \\(QR payment\\)</label>\\s*<span class=\"fee\">25,50</span>\\s*" +
                        "<div class=\"method-description\">Převodem na účet</div>", page);
+        var info = await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = SystemName });
+        Assert.Contains("<div class=\"qr-payment-method-info\">Údaje k platbě dostanete po objednávce.</div>", await info.Content.ReadAsStringAsync());
 
-        var completed = await ConfirmAsync(customer, SystemName);
+        var completed = await customer.PostFormAsync("/checkout/confirm", new());
         var order = await OrderAsync(shop, int.Parse(completed.RequestMessage!.RequestUri!.AbsolutePath.Split('/').Last()));
         Assert.Equal((SystemName, 25.50m, 1890 + 99 + 25.50m), (order.PaymentMethodSystemName, order.PaymentMethodAdditionalFeeInclTax, order.OrderTotal));
     }

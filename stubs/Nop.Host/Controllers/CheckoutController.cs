@@ -213,7 +213,20 @@ public class CheckoutController : Controller
         if (model.PaymentMethods.All(m => m.PaymentMethodSystemName != paymentmethod))
             return Redirect("/checkout/paymentmethod");
         await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, paymentmethod, storeId);
-        return Redirect("/checkout/confirm");
+        var method = await _paymentPluginManager.LoadPluginBySystemNameAsync(paymentmethod);
+        return Redirect(method.SkipPaymentInfo ? "/checkout/confirm" : "/checkout/paymentinfo");
+    }
+
+    /// <summary>
+    /// The chosen payment method's own view, unless the method skips it.
+    /// </summary>
+    [HttpGet("checkout/paymentinfo")]
+    public async Task<IActionResult> PaymentInfo()
+    {
+        var (customer, storeId, _) = await CartAsync();
+        var method = await _paymentPluginManager.LoadPluginBySystemNameAsync(
+            await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, storeId));
+        return method == null ? Redirect("/checkout/paymentmethod") : View(method.GetPublicViewComponent());
     }
 
     [HttpGet("checkout/confirm")]
