@@ -56,9 +56,7 @@ public class GeisStartup : INopStartup
         
         // Geis shipping
         services.AddScoped<IGeisShippingOptionService, GeisShippingOptionService>();
-        // Shipping option, status, admin and configure services are all scoped, one instance per
-        // request.
-        services.AddScoped<IGeisShippingOptionModelService, GeisShippingOptionModelService>();
+        // Status, admin and configure services are all scoped, one instance per request.
 
         services.AddScoped<IGeisShipmentStatusService, GeisShipmentStatusService>();
         services.AddScoped<IGeisShipmentAdminService, GeisShipmentAdminService>();

@@ -99,7 +99,6 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                     if (string.IsNullOrEmpty(parcelNumber)) continue;
 
                     var shipment = dpdShipment;
-                    if (shipment == null) continue;
 
                     // Takes the newest carrier event by CreatedAt. A null or empty event list
                     // skips the shipment.

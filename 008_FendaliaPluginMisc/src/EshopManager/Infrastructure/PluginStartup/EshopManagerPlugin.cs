@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Fendalia.Nop.Utils;
-using Nop.Core;
 using Nop.Services.Common;
 using Nop.Services.Localization;
 using Nop.Services.Plugins;
@@ -15,7 +14,6 @@ public class EshopManagerPlugin : BasePlugin, IMiscPlugin
     #region Fields
     private readonly ILocalizationService _localizationService;
     private readonly ILanguageService _languageService;
-    private readonly IWebHelper _webHelper;
     private const string _resourceNamePrefix = "Plugins.Misc.EshopManager";
     #endregion
 
@@ -25,12 +23,10 @@ public class EshopManagerPlugin : BasePlugin, IMiscPlugin
     /// Dependencies are resolved by the platform when it creates the plugin instance.
     /// </summary>
     public EshopManagerPlugin(ILocalizationService localizationService,
-        ILanguageService languageService,
-        IWebHelper webHelper)
+        ILanguageService languageService)
     {
         _localizationService = localizationService;
         _languageService = languageService;
-        _webHelper = webHelper;
     }
 
     #endregion
@@ -64,12 +60,6 @@ public class EshopManagerPlugin : BasePlugin, IMiscPlugin
         await _localizationService.DeleteLocaleResourcesAsync(_resourceNamePrefix);
 
         await base.UninstallAsync();
-    }
-
-    public override string GetConfigurationPageUrl()
-    {
-        // GetStoreLocation ends with a slash, so the relative admin path is appended without one.
-        return $"{_webHelper.GetStoreLocation()}Admin/EshopManager/Configure";
     }
 
     #endregion

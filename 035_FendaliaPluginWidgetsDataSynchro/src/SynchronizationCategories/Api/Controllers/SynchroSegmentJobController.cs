@@ -1,4 +1,5 @@
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Filters;
+using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Services.Implementations;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Api.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Services.Interfaces;
 using Microsoft.AspNetCore.Mvc;
@@ -7,8 +8,6 @@ using Nop.Web.Framework.Controllers;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Nop.Services.Logging;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Api.Controllers
 {
@@ -20,16 +19,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.
     [ApiController]
     public class SynchroSegmentJobController : BasePluginController
     {
-        private readonly ISynchroSegmentJobService _synchroService;
-        private readonly ILogger _nopLogger;
-        private readonly IServiceProvider _serviceProvider;
+        private readonly FireAndForgetTaskService<ISynchroSegmentJobService> _fireAndForgetTaskService;
 
-        public SynchroSegmentJobController(ISynchroSegmentJobService synchroService, ILogger nopLogger, IServiceProvider serviceProvider)
+        public SynchroSegmentJobController(FireAndForgetTaskService<ISynchroSegmentJobService> fireAndForgetTaskService)
         {
-            _synchroService = synchroService;
-            _serviceProvider = serviceProvider;
-
-            _nopLogger = nopLogger;
+            _fireAndForgetTaskService = fireAndForgetTaskService;
         }
 
         [HttpGet("testConnection")]
@@ -50,22 +44,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.
             if (!ModelState.IsValid)
                 return BadRequest(new { success = false, message = "Invalid data format", errors = ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage) });
             // The response does not wait for the sync, so the caller only learns the data was
-            // accepted; failures show up only in the log. The job gets a scope of its own, made
-            // before the response disposes the request's scope.
-            var scope = _serviceProvider.CreateScope();
-            _ = Task.Run(async () =>
-            {
-                using var jobScope = scope;
-                try
-                {
-                    await jobScope.ServiceProvider.GetRequiredService<ISynchroSegmentJobService>().Execute(envelope);
-                }
-                catch (Exception ex)
-                {
-                    // Exceptions are caught here because nothing observes the discarded task.
-                    await _nopLogger.ErrorAsync("Background sync failed: " + ex.Message + "; " + ex.StackTrace);
-                }
-            });
+            // accepted; failures show up only in the log. The job runs in a scope of its own.
+            await _fireAndForgetTaskService.EnqueueAsync(service => service.Execute(envelope));
             return Ok(new { success = true, message = "Segments recieved." });
         }
     }

@@ -1,6 +1,8 @@
 using Fendalia.Nop.Utils.Logging;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Orders;
 using Nop.Data;
+using Nop.Services.Payments;
 using System.Net;
 using System.Xml.Linq;
 
@@ -15,6 +17,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Serv
         private readonly IRepository<ProductAttribute> _productAttributeRepository;
         private readonly IRepository<ProductAttributeMapping> _productAttributeMappingRepository;
         private readonly IRepository<ProductAttributeValue> _productAttributeValueRepository;
+        private readonly IPaymentService _paymentService;
 
         /// <summary>
         /// The product attribute that holds the sales units (see ProductUnitHelper).
@@ -23,11 +26,13 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Serv
 
         public XmlHelper(IRepository<ProductAttribute> productAttributeRepository,
             IRepository<ProductAttributeMapping> productAttributeMappingRepository,
-            IRepository<ProductAttributeValue> productAttributeValueRepository)
+            IRepository<ProductAttributeValue> productAttributeValueRepository,
+            IPaymentService paymentService)
         {
             _productAttributeRepository = productAttributeRepository;
             _productAttributeMappingRepository = productAttributeMappingRepository;
             _productAttributeValueRepository = productAttributeValueRepository;
+            _paymentService = paymentService;
         }
 
         /// <summary>
@@ -76,15 +81,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationOrders.Serv
         /// One value of an order's custom values XML (DictionarySerializer items), or an empty
         /// string when the key is not there.
         /// </summary>
-        public string GetCustomValueFromXml(string xml, string key)
-        {
-            if (string.IsNullOrEmpty(xml) || string.IsNullOrEmpty(key))
-                return string.Empty;
-
-            return XElement.Parse(xml).Elements("item")
-                .Where(item => (string?)item.Element("key") == key)
-                .Select(item => (string?)item.Element("value"))
-                .FirstOrDefault() ?? string.Empty;
-        }
+        public string GetCustomValueFromXml(string xml, string key) =>
+            _paymentService.DeserializeCustomValues(new Order { CustomValuesXml = xml }).TryGetValue(key, out var value)
+                ? value?.ToString() ?? string.Empty
+                : string.Empty;
     }
 }

@@ -45,7 +45,6 @@ public sealed class ProductInsertProcessor
     private int _insertErrors;
     private long _totalImageProcessingTime = 0;
     private long _totalAttachmentProcessingTime = 0;
-    private long _totalCategoryMappingTime = 0;
     public ProductInsertProcessor(
         IRepository<ProductExtender> productExtenderRepository,
         IRepository<global::Nop.Core.Domain.Catalog.Product> productRepository,
@@ -146,43 +145,6 @@ public sealed class ProductInsertProcessor
 
         await _ProductExtenderRepository.InsertAsync(productExtender);
     }
-    private async Task MapProductToCategory(Guid categoryERPId, int productID)
-    {
-        // ERP category IDs are compared as strings, ignoring case, against the Guid's default
-        // lowercase "D" format.
-        var categorySegment = await _segmentExtenderRepository.Table
-            .FirstOrDefaultAsync(c => c.ExternalERPID.Equals(categoryERPId.ToString(), StringComparison.InvariantCultureIgnoreCase));
-
-        if (categorySegment == null)
-        {
-            _insertErrors++;
-            _stringBuilder.AppendLine($"Could not find segment extender with segmentCode: {categoryERPId}. Product with id {productID} could not be mapped to a category.");
-            return;
-        }
-
-        var categoryNopCom = await _categoryRepository.Table
-            .FirstOrDefaultAsync(c => c.Id == categorySegment.NOPCCategoryID);
-
-        if (categoryNopCom == null)
-        {
-            _insertErrors++;
-            _stringBuilder.AppendLine($"Category with ID {categorySegment.NOPCCategoryID} was not found. Product with id {productID} could not be mapped to a category.");
-            return;
-        }
-
-        // Every mapping gets DisplayOrder 1, and no check is made for an existing link to the same
-        // category.
-        var productCategory = new ProductCategory
-        {
-            ProductId = productID,
-            CategoryId = categoryNopCom.Id,
-            DisplayOrder = 1,
-            IsFeaturedProduct = false
-        };
-
-        await _productCategoryRepository.InsertAsync(productCategory);
-    }
-
     private async Task CreateUrlRecord(global::Nop.Core.Domain.Catalog.Product product)
     {
         // A product without a name gets no slug, and this case is logged without being counted as
