@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Fendalia.Nop.Utils;
+using Nop.Core;
 using Nop.Services.Common;
 using Nop.Services.Localization;
 using Nop.Services.Plugins;
@@ -14,6 +15,7 @@ public class EshopManagerPlugin : BasePlugin, IMiscPlugin
     #region Fields
     private readonly ILocalizationService _localizationService;
     private readonly ILanguageService _languageService;
+    private readonly IWebHelper _webHelper;
     private const string _resourceNamePrefix = "Plugins.Misc.EshopManager";
     #endregion
 
@@ -23,10 +25,12 @@ public class EshopManagerPlugin : BasePlugin, IMiscPlugin
     /// Dependencies are resolved by the platform when it creates the plugin instance.
     /// </summary>
     public EshopManagerPlugin(ILocalizationService localizationService,
-        ILanguageService languageService)
+        ILanguageService languageService,
+        IWebHelper webHelper)
     {
         _localizationService = localizationService;
         _languageService = languageService;
+        _webHelper = webHelper;
     }
 
     #endregion
@@ -60,6 +64,12 @@ public class EshopManagerPlugin : BasePlugin, IMiscPlugin
         await _localizationService.DeleteLocaleResourcesAsync(_resourceNamePrefix);
 
         await base.UninstallAsync();
+    }
+
+    public override string GetConfigurationPageUrl()
+    {
+        // GetStoreLocation ends with a slash, so the relative admin path is appended without one.
+        return $"{_webHelper.GetStoreLocation()}Admin/EshopManager/Configure";
     }
 
     #endregion

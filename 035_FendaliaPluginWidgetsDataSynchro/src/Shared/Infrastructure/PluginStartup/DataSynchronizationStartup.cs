@@ -139,6 +139,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Infrastructure.Plug
             // provider and outlives the request.
             services.AddSingleton<FileContainerHelper>();
             services.AddScoped<StoreContainerHelper>();
+            // The store job's error path asks for the file logger.
+            services.AddScoped<Fendalia.Nop.Utils.Logging.Logger>(_ => new Fendalia.Nop.Utils.Logging.StaticLoggerHelper());
             services.AddScoped<ISynchroStoreService, SynchroStoreService>();
 
             services.AddScoped<IPriceListService, PriceListService>();

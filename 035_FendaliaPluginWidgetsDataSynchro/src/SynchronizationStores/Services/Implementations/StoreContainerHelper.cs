@@ -47,7 +47,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Serv
                     logger.LogError(ex.Message, ex);
                     // Resolving the logger from the job's own scope keeps the error path
                     // independent of the finished request.
-                    await scope.ServiceProvider.GetRequiredService<global::Nop.Services.Logging.ILogger>().ErrorAsync($"Error processing stores: {ex.Message}; {ex.StackTrace}");
+                    scope.ServiceProvider.GetRequiredService<Logger>().LogError($"Error processing stores: {ex.Message}; {ex.StackTrace}");
                 }
             });
 
