@@ -78,12 +78,13 @@ public static class PartLoader
         foreach (var part in parts)
         {
             var link = new DirectoryInfo(Path.Combine(contentRoot, "Plugins", part.SystemName));
-            if (link.Exists && link.LinkTarget == part.OutputDirectory)
+            var target = link.LinkTarget;
+            if (target == part.OutputDirectory)
                 continue;
             try
             {
                 Directory.CreateDirectory(link.Parent!.FullName);
-                if (link.LinkTarget != null)
+                if (target != null)
                     link.Delete();
                 Directory.CreateSymbolicLink(link.FullName, part.OutputDirectory);
             }
