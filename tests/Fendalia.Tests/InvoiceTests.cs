@@ -8,19 +8,19 @@ public class InvoiceTests
 {
     private static string Number(int sequence) => $"{DateTime.UtcNow.Year}{sequence:D4}";
 
-    private static async Task<Browser> ConfigureAsync(Shop shop)
+    private static async Task<Browser> ConfigureAsync(Shop shop, Browser? admin = null, string mask = "{yyyy}{0:D4}", int next = 42)
     {
         await OutsideServers.EnsureStartedAsync();
-        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        admin ??= await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         var saved = await admin.PostFormAsync("/Admin/Invoice/Configure", new()
         {
             ["Enabled"] = "true", ["AllowManualCreation"] = "true", ["AutoCreateOnOrderCompleted"] = "true",
-            ["InvoiceNumberFormatMask"] = "{yyyy}{0:D4}", ["NextInvoiceNumber"] = "42", ["SupplierCompanyName"] = "Fendalia s.r.o.",
+            ["InvoiceNumberFormatMask"] = mask, ["NextInvoiceNumber"] = next.ToString(), ["SupplierCompanyName"] = "Fendalia s.r.o.",
             ["SupplierStreetAddress"] = "Vodičkova 681/14", ["SupplierCity"] = "Praha", ["SupplierZipPostalCode"] = "11000",
             ["SupplierCountryId"] = "1", ["SupplierTaxId"] = "27604977", ["SupplierVatId"] = "CZ27604977", ["SupplierIsVatPayer"] = "true",
             ["SupplierBankAccount"] = "19-2000145399/0800"
         });
-        Assert.Contains($"<span class=\"next-invoice-preview\">{Number(42)}</span>", await saved.Content.ReadAsStringAsync());
+        Assert.Contains($"<span class=\"next-invoice-preview\">{string.Format(mask.Replace("{yyyy}", DateTime.UtcNow.Year.ToString()), next)}</span>", await saved.Content.ReadAsStringAsync());
         return admin;
     }
 
@@ -41,7 +41,7 @@ public class InvoiceTests
     }
 
     [Fact]
-    public async Task Completing_an_order_creates_its_invoice_with_the_next_number()
+    public async Task Completing_an_order_creates_its_invoice_with_the_next_number_and_a_new_mask_applies_after()
     {
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
@@ -51,6 +51,13 @@ public class InvoiceTests
         Assert.Contains("/Admin/InvoiceOrder/DownloadByOrder?orderId=2", await completed.Content.ReadAsStringAsync());
         var pdf = await admin.GetAsync("/Admin/InvoiceOrder/DownloadByOrder?orderId=2");
         Assert.Equal($"{Number(43)}.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
+
+        // The mask and next number saved on the configure page after those invoices apply to the next one.
+        await ConfigureAsync(shop, admin, "FV{yyyy}-{0:D3}", 50);
+        var (_, order) = await HeurekaXmlFeedTests.CheckoutAsync(shop);
+        await admin.PostFormAsync($"/Admin/Order/Edit/{order.Id}", new(), $"/Admin/InvoiceOrder/CreateForOrder?orderId={order.Id}");
+        pdf = await admin.GetAsync($"/Admin/InvoiceOrder/DownloadByOrder?orderId={order.Id}");
+        Assert.Equal($"FV{DateTime.UtcNow.Year}-050.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
     }
 
     [Fact]

@@ -36,8 +36,11 @@ public class ProductAttachmentTests
             ["ProductId"] = productId.ToString(), ["Page"] = "1", ["PageSize"] = "100", ["__RequestVerificationToken"] = await TokenAsync(admin, productId)
         }))).GetProperty("data").EnumerateArray().ToList();
 
+    /// <summary>
+    /// The token as the panel's script takes it: the one the panel writes into its script.
+    /// </summary>
     private static async Task<string> TokenAsync(Browser admin, int productId) =>
-        Regex.Match(await admin.GetPageAsync($"/Admin/Product/Edit/{productId}"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        Regex.Match(await admin.GetPageAsync($"/Admin/Product/Edit/{productId}"), "class=\"card product-attachments\"[\\s\\S]*?var token = '([^']+)'").Groups[1].Value;
 
     /// <summary>
     /// Uploads a manual to the backpack and downloads it from the product page; returns its id.
@@ -106,6 +109,31 @@ public class ProductAttachmentTests
         }));
         Assert.True(deleted.GetProperty("result").GetBoolean());
         Assert.Empty(await ListAsync(admin, 1));
+    }
+
+    [Fact]
+    public async Task The_hub_handler_adds_a_file_to_the_product_and_replaces_it_when_its_bytes_change()
+    {
+        await using var shop = new Shop();
+        var fileId = Guid.NewGuid();
+        async Task DispatchAsync(string content) => await shop.WithServicesAsync(async services =>
+        {
+            var hub = AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType("Fendalia.Nop.Utils.SynchronizationHandlerRegistry.HubSynchronizationRegistry")).First(t => t != null)!;
+            var data = JsonSerializer.Serialize(new { FileId = fileId, FileName = "katalog", FileExtension = ".pdf", Description = "Katalog", ByteArray = Encoding.UTF8.GetBytes(content) });
+            await (Task)hub.GetMethod("DispatchAsync")!.Invoke(null, ["ProductAttachments", 1, data, services])!;
+        });
+        async Task<string> DownloadAsync()
+        {
+            var guest = shop.Browse();
+            var ids = Regex.Matches(await guest.GetPageAsync("/horsky-batoh-30-l"), "/Attachment/Download\\?attachmentId=(\\d+)").Select(m => m.Groups[1].Value).Distinct();
+            return await guest.GetPageAsync($"/Attachment/Download?attachmentId={Assert.Single(ids)}");
+        }
+
+        await DispatchAsync("%PDF catalogue 2026");
+        Assert.Equal("%PDF catalogue 2026", await DownloadAsync());
+        await DispatchAsync("%PDF catalogue 2027");
+        Assert.Equal("%PDF catalogue 2027", await DownloadAsync());
     }
 
     [Fact]

@@ -393,7 +393,7 @@ public class InvoiceService : IInvoiceService
     /// <summary>
     /// Atomicky vyzvedne další dostupné číslo řady z <see cref="InvoiceSettings"/>,
     /// zvýší NextInvoiceNumber pro následující volání a zapíše
-    /// settings zpět do DB.
+    /// jen toto číslo zpět do DB.
     /// </summary>
     public async Task<(string Series, int Number, string Display)> ReserveNextNumberAsync(int storeId)
     {
@@ -418,8 +418,11 @@ public class InvoiceService : IInvoiceService
 
             // Persisting number + 1 before returning means a reserved number is used up even if
             // creating the invoice fails afterwards.
+            // Only the number is written, where it was read from (the store's own value or the
+            // shared one), so the other settings keep following the configure page.
             settings.NextInvoiceNumber = number + 1;
-            await _settingService.SaveSettingAsync(settings, storeId);
+            var numberStoreId = await _settingService.SettingExistsAsync(settings, x => x.NextInvoiceNumber, storeId) ? storeId : 0;
+            await _settingService.SaveSettingAsync(settings, x => x.NextInvoiceNumber, numberStoreId);
 
             // The stored series is the mask with its dates filled in and cut off at the first "{0"
             // placeholder. For example, "FA{yyyy}{0:D4}" becomes "FA" followed by the four-digit
