@@ -204,7 +204,7 @@ public class EsIndex
         {
             filters[filterName] = (string?)definition?["type"] switch
             {
-                "stop" => Stop((string?)definition!["stopwords"] ?? "_english_"),
+                "stop" => Stop(definition!["stopwords"] is JsonArray words ? words.Select(w => (string)w!) : [(string?)definition["stopwords"] ?? "_english_"]),
                 "stemmer" => Stemmer((string?)definition!["language"] ?? "english"),
                 var type => throw new EsError(400, "illegal_argument_exception", $"Unknown filter type [{type}] for [{filterName}]")
             };
@@ -441,18 +441,20 @@ public class EsIndex
         new string(token.Normalize(NormalizationForm.FormD).Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).Normalize(NormalizationForm.FormC);
 
     /// <summary>
-    /// A stop filter of a language's list, named as "_czech_".
+    /// A stop filter of the given words, where a name such as "_czech_" stands for that language's
+    /// list and "_none_" for no words.
     /// </summary>
-    private static Func<List<string>, List<string>> Stop(string list)
+    private static Func<List<string>, List<string>> Stop(IEnumerable<string> list)
     {
-        var words = StopLists.Value.TryGetValue(list.Trim('_'), out var known) ? known
-            : throw new EsError(400, "illegal_argument_exception", $"unknown stopwords [{list}]");
+        var words = list.SelectMany<string, string>(w => w == "_none_" ? []
+            : w.Length > 2 && w[0] == '_' && w[^1] == '_' && StopLists.Value.TryGetValue(w[1..^1], out var named) ? named : [w]).ToHashSet();
         return tokens => tokens.Where(t => !words.Contains(t)).ToList();
     }
 
     /// <summary>
     /// A light stemmer: Czech loses its case and possessive endings, English its plural and verb
-    /// endings; a stem keeps at least three letters. Other languages are left unstemmed.
+    /// endings; a stem keeps at least three letters, and a long Czech stem then loses its possessive
+    /// suffix. Other languages are left unstemmed.
     /// </summary>
     private static Func<List<string>, List<string>> Stemmer(string language)
     {
@@ -467,7 +469,8 @@ public class EsIndex
         return tokens => tokens.Select(token =>
         {
             var ending = endings.FirstOrDefault(e => token.EndsWith(e, StringComparison.Ordinal) && token.Length - e.Length >= 3 && !(e == "s" && token.EndsWith("ss")));
-            return ending == null ? token : token[..^ending.Length] + (ending == "ies" ? "y" : "");
+            var stem = ending == null ? token : token[..^ending.Length] + (ending == "ies" ? "y" : "");
+            return language.ToLowerInvariant() == "czech" && stem.Length > 5 && (stem.EndsWith("ov") || stem.EndsWith("in") || stem.EndsWith("ův")) ? stem[..^2] : stem;
         }).ToList();
     }
 }

@@ -12,7 +12,7 @@ public class ElasticSearchTests
 {
     private const string Configure = "/Admin/ElasticFulltextSearch/Configure";
 
-    private static async Task<Browser> ConfigureAsync(Shop shop, bool searchActive, bool immediatelyUpdate = true)
+    private static async Task<Browser> ConfigureAsync(Shop shop, bool searchActive, bool immediatelyUpdate = true, string searchType = "2")
     {
         await OutsideServers.EnsureStartedAsync();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
@@ -20,9 +20,9 @@ public class ElasticSearchTests
         await admin.PostFormAsync(Configure, new()
         {
             ["SearchActive"] = searchActive ? "true" : "false", ["ServerAddress"] = OutsideServers.Address + "/elasticsearch",
-            ["ImmediatelyUpdate"] = immediatelyUpdate ? "true" : "false", ["ResultLimit"] = "20", ["SearchType"] = "2",
+            ["ImmediatelyUpdate"] = immediatelyUpdate ? "true" : "false", ["ResultLimit"] = "20", ["SearchType"] = searchType,
             ["RuleForMatching"] = "0", ["AuthType"] = "0", ["IndexName"] = indexName, ["Analyzer"] = "czech", ["Stemmer"] = "czech",
-            ["StopWords"] = "_czech_"
+            ["StopWords"] = "czech"
         });
         return admin;
     }
@@ -43,6 +43,15 @@ public class ElasticSearchTests
         var guest = shop.Browse();
         Assert.Equal(new[] { "Horský batoh 30 l" }, await SearchAsync(guest, "batohy"));
         Assert.Equal(new[] { "Čelovka 300 lm" }, await SearchAsync(guest, "cleovka"));
+    }
+
+    [Fact]
+    public async Task The_created_index_keeps_the_parts_analysis_so_a_plain_search_without_diacritics_finds_the_product()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop, searchActive: true, searchType: "0");
+        await admin.PostFormAsync(Configure, new(), "/Admin/ElasticFulltextSearch/CreateAndIndex");
+        Assert.Equal(new[] { "Trekové hole" }, await SearchAsync(shop.Browse(), "trekove"));
     }
 
     [Fact]
