@@ -145,12 +145,18 @@ public class EshopManagerTests
         Assert.Equal("True Categories removed.", Items(await PostAsync(api, "RemoveCategoriesFromProducts", new { productIds = new[] { 2 }, targetIds = new[] { 1 } }), "productId")[2]);
         var acl = Items(await PostAsync(api, "AssignProductsToRoles", new { productIds = new[] { 2, 50 }, targetIds = new[] { 2 } }), "productId");
         Assert.Equal(new Dictionary<int, string> { [50] = "False Product not found.", [2] = "True Roles added." }, acl);
+        // Limited to registered customers: a guest finds it neither by its page nor by search.
+        var guest = shop.Browse();
+        Assert.Equal(HttpStatusCode.NotFound, (await guest.GetAsync("/trekove-hole")).StatusCode);
+        Assert.DoesNotContain("/trekove-hole", await guest.GetPageAsync("/search?q=hole"));
         sticks = ById(await GetAsync(api, "getallproducts"), "id", 2);
         Assert.Equal(("Trekové hole Pro", "HOL-3", "Svítilny", "Registered"),
             (sticks.GetProperty("skuName").GetString(), sticks.GetProperty("skuNumber").GetString(), Names(sticks.GetProperty("categories")), Names(sticks.GetProperty("roles"))));
 
         Assert.Equal("True Roles removed.", Items(await PostAsync(api, "RemoveRolesFromProducts", new { productIds = new[] { 2 }, targetIds = new[] { 2 } }), "productId")[2]);
         Assert.Equal(0, ById(await GetAsync(api, "getallproducts"), "id", 2).GetProperty("roles").GetArrayLength());
+        Assert.Equal(HttpStatusCode.OK, (await guest.GetAsync("/trekove-hole")).StatusCode);
+        Assert.Contains("/trekove-hole", await guest.GetPageAsync("/search?q=hole"));
     }
 
     [Fact]
@@ -177,7 +183,10 @@ public class EshopManagerTests
 
         Assert.Equal("True Roles added.", Items(await PostAsync(api, "AssignRolesToCategories", new { categoryIds = new[] { 2 }, targetIds = new[] { 1 } }), "categoryId")[2]);
         Assert.Equal("Administrators", Names(ById(await GetAsync(api, "getallcategories"), "id", 2).GetProperty("roles")));
+        var guest = shop.Browse();
+        Assert.Equal(HttpStatusCode.NotFound, (await guest.GetAsync("/batohy")).StatusCode);
         Assert.Equal("True Roles removed.", Items(await PostAsync(api, "RemoveRolesFromCategories", new { categoryIds = new[] { 2 }, targetIds = new[] { 1 } }), "categoryId")[2]);
+        Assert.Equal(HttpStatusCode.OK, (await guest.GetAsync("/batohy")).StatusCode);
 
         var deleted = Items(await PostAsync(api, "deletecategories", new { categoryIds = new[] { 1, 3 } }), "categoryId");
         Assert.Equal("False Category has child categories and cannot be deleted (non-cascade).", deleted[1]);

@@ -15,6 +15,7 @@ using Nop.Services.Catalog;
 using Nop.Services.Customers;
 using Nop.Services.Localization;
 using Nop.Services.Media;
+using Nop.Services.Security;
 using Nop.Services.Seo;
 using Nop.Services.Orders;
 using Nop.Web.Models.Catalog;
@@ -91,14 +92,14 @@ public class CatalogController : Controller
         return View(await BoxesAsync(products, _urlRecordService));
     }
 
-    public async Task<IActionResult> Slug(string seName, [FromServices] IPriceCalculationService priceCalculationService)
+    public async Task<IActionResult> Slug(string seName, [FromServices] IPriceCalculationService priceCalculationService, [FromServices] IAclService aclService)
     {
         var urlRecord = _urlRecordRepository.Table.FirstOrDefault(u => u.IsActive &&
             string.Equals(u.Slug, seName, StringComparison.InvariantCultureIgnoreCase));
         if (urlRecord?.EntityName == nameof(Category))
         {
             var category = await _categoryService.GetCategoryByIdAsync(urlRecord.EntityId);
-            if (category == null || category.Deleted || !category.Published)
+            if (category == null || category.Deleted || !category.Published || !await aclService.AuthorizeAsync(category))
                 return NotFound();
             var store = await _storeContext.GetCurrentStoreAsync();
             ViewData["Title"] = category.Name;
@@ -108,7 +109,7 @@ public class CatalogController : Controller
         if (urlRecord?.EntityName != nameof(Product))
             return NotFound();
         var product = await _productService.GetProductByIdAsync(urlRecord.EntityId);
-        if (product == null || product.Deleted || !product.Published)
+        if (product == null || product.Deleted || !product.Published || !await aclService.AuthorizeAsync(product))
             return NotFound();
         // The price the customer pays, as the host's price calculation gives it.
         var (_, finalPrice, _, _) = await priceCalculationService.GetFinalPriceAsync(product,

@@ -31,8 +31,8 @@ public class EshopManagerCategoryRoleService : IEshopManagerCategoryRoleService
 
     /// <summary>
     /// Adds every valid role to every existing category and reports one result per requested
-    /// category id. Unknown role ids are silently dropped, and the category's SubjectToAcl flag is
-    /// not changed here.
+    /// category id. Unknown role ids are silently dropped, and each category that gets a role is
+    /// made subject to ACL.
     /// </summary>
     public async Task<CategoryBulkOperationResponseDto> AddRolesToCategoriesAsync(CategoryBulkOperationRequestDto request)
     {
@@ -117,6 +117,13 @@ public class EshopManagerCategoryRoleService : IEshopManagerCategoryRoleService
                     // Keeps the set current so a role is never queued twice for the same category.
                     currentRoleIds.Add(roleId);
                     affectedCount++;
+                }
+
+                // The host checks a category's ACL rows only when the category is subject to ACL.
+                if (!category.SubjectToAcl)
+                {
+                    category.SubjectToAcl = true;
+                    await _categoryRepository.UpdateAsync(category);
                 }
 
                 // A category that already has every role still counts as a success, with a count

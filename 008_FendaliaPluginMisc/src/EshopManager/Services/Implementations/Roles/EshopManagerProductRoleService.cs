@@ -109,6 +109,13 @@ public class EshopManagerProductRoleService : IEshopManagerProductRoleService
                     added++;
                 }
 
+                // The host checks a product's ACL rows only when the product is subject to ACL.
+                if (!product.SubjectToAcl)
+                {
+                    product.SubjectToAcl = true;
+                    await _productRepository.UpdateAsync(product);
+                }
+
                 // A product whose roles were all already present still counts as a success, with 0
                 // affected.
                 response.Items.Add(Build(product.Id, true,
