@@ -2,8 +2,9 @@
 // (BasicHttpBinding, SOAP 1.1): POST /geis/GService.svc, the operations InsertExport, GetLabel,
 // DeleteShipment, ShipmentStatus, StatusList, DeliveryRouting and RouteTable. Every call is checked
 // against the customer codes and passwords of Data/geis.json; shipments are kept in memory per
-// customer, routes and statuses come from the same file, and a shipment's status follows from its
-// age (each status of the file has its seconds after the export). Labels are PDFs written here.
+// customer, routes and statuses come from the same file. A shipment starts at the file's first
+// status; POST /geis/shipments/{number}/status?code=N moves it on as the carrier would (for tries
+// and tests). Labels are PDFs written here.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text;
@@ -19,7 +20,10 @@ public class Geis : IOutsideServer
     private static readonly XNamespace Contract = "http://schemas.datacontract.org/2004/07/GService.Manager";
     private static readonly XNamespace Xsi = "http://www.w3.org/2001/XMLSchema-instance";
 
-    private record Parcel(string Number, string Customer, DateTime CreatedUtc, XElement Export, JsonNode Route);
+    private record Parcel(string Number, string Customer, XElement Export, JsonNode Route)
+    {
+        public string StatusCode { get; set; } = "";
+    }
 
     private readonly ConcurrentDictionary<string, Parcel> _parcels = new();
     private int _lastNumber;
@@ -64,6 +68,17 @@ public class Geis : IOutsideServer
                 _ => Fault($"Operation {operation} is not served.")
             };
         });
+
+        app.MapPost("/geis/shipments/{number}/status", (string number, string code) =>
+        {
+            if (!_parcels.TryGetValue(number, out var parcel))
+                return Results.NotFound();
+            var statuses = JsonNode.Parse(File.ReadAllText(Program.DataFile("geis.json")))!["statuses"]!.AsArray();
+            if (!statuses.Any(s => (string?)s!["code"] == code))
+                return Results.BadRequest($"Unknown status code {code}.");
+            parcel.StatusCode = code;
+            return Results.Ok(new { number, code });
+        });
     }
 
     private IResult InsertExport(string operation, XElement? export, string customer, JsonNode data)
@@ -80,7 +95,7 @@ public class Geis : IOutsideServer
             return Answer(operation, null, "ROUTE", $"No delivery route serves {Text(delivery, "Country")} {Text(delivery, "ZipCode")}.");
 
         var number = $"{DateTime.UtcNow:yyMMdd}{Interlocked.Increment(ref _lastNumber):D6}";
-        _parcels[number] = new Parcel(number, customer, DateTime.UtcNow, export!, route);
+        _parcels[number] = new Parcel(number, customer, export!, route) { StatusCode = (string)data["statuses"]![0]!["code"]! };
         return Answer(operation, Obj("ResponseObject", Value("PackNumber", number)));
     }
 
@@ -143,13 +158,10 @@ public class Geis : IOutsideServer
     }
 
     /// <summary>
-    /// The last status of the file whose seconds have passed since the export.
+    /// The shipment's status as the file names it.
     /// </summary>
-    private static JsonNode Status(Parcel parcel, JsonNode data)
-    {
-        var age = (DateTime.UtcNow - parcel.CreatedUtc).TotalSeconds;
-        return data["statuses"]!.AsArray().Last(s => (double)s!["afterSeconds"]! <= age)!;
-    }
+    private static JsonNode Status(Parcel parcel, JsonNode data) =>
+        data["statuses"]!.AsArray().First(s => (string?)s!["code"] == parcel.StatusCode)!;
 
     private Parcel? Own(string number, string customer) =>
         _parcels.TryGetValue(number, out var parcel) && parcel.Customer == customer ? parcel : null;

@@ -5,8 +5,9 @@
 // Location; the batch status names each shipment's number), batch labels as a PDF naming each
 // shipment, shipment cancel, tracking with events, the status code list, collection orders and
 // their cancel. Accounts, status codes and parcel shops come from Data/ppl.json; shipments and
-// orders are kept in memory, and each tracking call moves a shipment one step on: taken over, on
-// the way, at the pickup point (parcel-shop products), delivered.
+// orders are kept in memory. POST /ppl/shipment/{shipmentNumber}/status?code=N moves a shipment on
+// as the carrier would (for tries and tests): 150 taken over, 500 on the way, 343 at the pickup
+// point, 450 delivered.
 using System.Globalization;
 using System.Text.Json.Nodes;
 
@@ -15,9 +16,7 @@ namespace Outside;
 public class Ppl : IOutsideServer
 {
     private const string Prefix = "/ppl";
-    private static readonly string[] HomeSteps = ["150", "500", "450"];
-    private static readonly string[] PickupSteps = ["150", "500", "343", "450"];
-    private const string CanceledCode = "999";
+    private const string DeliveredCode = "450", CanceledCode = "999";
 
     private class Parcel
     {
@@ -25,7 +24,6 @@ public class Ppl : IOutsideServer
         public string? ParcelShopCode, Cod;
         public bool Canceled;
         public List<(string Code, DateTime Date)> Events = new();
-        public string[] Steps => ParcelShopCode != null ? PickupSteps : HomeSteps;
     }
 
     private class CollectionOrder
@@ -165,7 +163,7 @@ public class Ppl : IOutsideServer
             {
                 if (!_parcels.TryGetValue(shipmentNumber, out var parcel))
                     return Problem(404, "Not found", $"Shipment {shipmentNumber} does not exist.");
-                if (parcel.Canceled || parcel.Events.Count == parcel.Steps.Length)
+                if (parcel.Canceled || parcel.Events.LastOrDefault().Code == DeliveredCode)
                     return Problem(400, "Cannot cancel", $"Shipment {shipmentNumber} is already {(parcel.Canceled ? "cancelled" : "delivered")}.");
                 parcel.Canceled = true;
                 parcel.Events.Add((CanceledCode, DateTime.UtcNow));
@@ -181,9 +179,6 @@ public class Ppl : IOutsideServer
             lock (_lock)
             {
                 var found = numbers.Where(_parcels.ContainsKey).Select(n => _parcels[n]).Skip(offset ?? 0).Take(limit ?? int.MaxValue).ToList();
-                // Each look-up moves a shipment on by one step until it is delivered or cancelled.
-                foreach (var parcel in found.Where(p => !p.Canceled && p.Events.Count < p.Steps.Length))
-                    parcel.Events.Add((parcel.Steps[parcel.Events.Count], DateTime.UtcNow));
                 return Results.Json(found.Select(p =>
                 {
                     var last = p.Events.LastOrDefault();
@@ -208,6 +203,19 @@ public class Ppl : IOutsideServer
                         }
                     };
                 }).ToList());
+            }
+        });
+
+        api.MapPost("/shipment/{shipmentNumber}/status", (string shipmentNumber, string code) =>
+        {
+            if (!Data()["statusCodes"]!.AsArray().Any(c => Text(c, "code") == code))
+                return Results.BadRequest($"Unknown status code {code}.");
+            lock (_lock)
+            {
+                if (!_parcels.TryGetValue(shipmentNumber, out var parcel))
+                    return Problem(404, "Not found", $"Shipment {shipmentNumber} does not exist.");
+                parcel.Events.Add((code, DateTime.UtcNow));
+                return Results.Ok(new { shipmentNumber, code });
             }
         });
 

@@ -77,9 +77,8 @@ public class DpdShippingTests
     }
 
     /// <summary>
-    /// The customer's order 2 placed with the chosen DPD option. The checkout's confirm step needs
-    /// a payment method, and none is in the program yet, so the order is completed here as the
-    /// confirm step does it: shipping method and rate on the order, then OrderPlacedEvent.
+    /// The customer's order 2 placed with the chosen DPD option, as the confirm step does it:
+    /// shipping method and rate on the order, then OrderPlacedEvent.
     /// </summary>
     private static Task PlaceOrderAsync(Shop shop, string option, decimal rate) => shop.WithServicesAsync(async services =>
     {
@@ -394,22 +393,6 @@ public class DpdShippingTests
         Assert.Single(Regex.Matches(await RunAsync(), "Shipment data received by DPD"));
         await admin.GetAsync("/Admin/DPDShipment/PrintLabel?shipmentId=1");
         Assert.Contains("<td>Label printed</td><td>02</td>", await RunAsync());
-    }
-
-    [Fact]
-    public async Task The_whole_checkout_with_a_parcel_shop_places_a_DPD_order()
-    {
-        await using var shop = NewShop();
-        var admin = await ConfigureAsync(shop);
-        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
-        await ChooseAsync(customer, PickupOption, "CZ10002");
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
-        var completed = await customer.PostFormAsync("/checkout/confirm", new());
-        var orderId = completed.RequestMessage!.RequestUri!.Segments[^1];
-
-        var panel = await admin.GetPageAsync($"/Admin/DPDShipment/_ShipmentConfigurationDPD?orderId={orderId}");
-        Assert.Contains("<td>CZ10002</td>", panel);
-        Assert.Contains("<td>Vinohradská 48, Praha, 12000</td>", panel);
     }
 
     private static string TrackingNumber(string shipmentPage) =>

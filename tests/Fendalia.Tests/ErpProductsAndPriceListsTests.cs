@@ -232,7 +232,7 @@ public class ErpProductSyncTests
             Categories = new[] { new { ProductId = Tent, CategoryId = "cat-batohy" } }
         });
         await Erp.EventuallyAsync(() => Erp.HostRowsAsync<ProductCategory>(shop), rows => rows.Any(pc => pc.ProductId == tentId && pc.CategoryId == 2));
-        await shop.Browse().GetPageAsync("/stan-vega-2");
+        Assert.Contains($"/addproducttocart/details/{tentId}/", await shop.Browse().GetPageAsync("/stan-vega-2"));
     }
 }
 

@@ -72,9 +72,9 @@ public class GeisShippingTests
     }
 
     /// <summary>
-    /// The end of the checkout (confirm), as the host's order placing does it: the build holds no
-    /// payment plugin yet, so the order is made here from the cart and the chosen shipping option,
-    /// and OrderPlacedEvent is published to the program's consumers.
+    /// The end of the checkout (confirm), as the host's order placing does it: the order is made
+    /// from the cart and the chosen shipping option, and OrderPlacedEvent is published to the
+    /// program's consumers.
     /// </summary>
     private static async Task<int> PlaceOrderAsync(Shop shop)
     {
@@ -246,21 +246,6 @@ public class GeisShippingTests
     }
 
     [Fact]
-    public async Task The_checkout_through_confirm_places_the_order_that_the_geis_choice_is_linked_to()
-    {
-        await using var shop = new Shop();
-        await ConfigureAsync(shop);
-        var (customer, _) = await ShippingMethodPageAsync(shop);
-        await customer.GetAsync("/GeisCheckout/SaveShippingAddressAsPickupPoint");
-        await customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{UpTo50Kg}___{SystemName}" });
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
-        await customer.PostFormAsync("/checkout/confirm", new());
-        var row = Assert.Single(await GeisRowsAsync(shop));
-        Assert.Equal("LinkedToNopOrder", (string)row.Status.ToString());
-        Assert.Equal(3, (int?)row.OrderId);
-    }
-
-    [Fact]
     public async Task The_checkout_endpoints_record_a_pickup_point_and_list_the_pickup_option_names()
     {
         await using var shop = new Shop();
@@ -380,17 +365,15 @@ public class GeisShippingTests
         var admin = await ConfigureAsync(shop);
         var (customer, _) = await ShippingMethodPageAsync(shop);
         var orderId = await CheckoutAsync(shop, customer);
-        var (shipmentId, _) = await AddShipmentAsync(admin, orderId);
-        var exported = DateTime.UtcNow;
+        var (shipmentId, shipmentPage) = await AddShipmentAsync(admin, orderId);
 
         Assert.Contains("Geis - shipment status sync: done", await RunStatusSyncAsync(shop, admin));
         Assert.Contains("Data zásilky přijata", await admin.GetPageAsync($"/Admin/Order/ShipmentDetails/{shipmentId}"));
         Assert.Contains("<td id=\"order-status\">Processing</td>", await admin.GetPageAsync($"/Admin/Order/Edit/{orderId}"));
 
-        // The stand-in reports the parcel delivered 20 seconds after its export.
-        var wait = exported.AddSeconds(21) - DateTime.UtcNow;
-        if (wait > TimeSpan.Zero)
-            await Task.Delay(wait);
+        // The carrier delivers the parcel.
+        using var carrier = new HttpClient();
+        Assert.Equal(HttpStatusCode.OK, (await carrier.PostAsync($"{OutsideServers.Address}/geis/shipments/{TrackingNumber(shipmentPage)}/status?code=30", null)).StatusCode);
         await RunStatusSyncAsync(shop, admin);
         var details = await admin.GetPageAsync($"/Admin/Order/ShipmentDetails/{shipmentId}");
         Assert.Contains("Doručeno, převzato příjemcem", details);

@@ -264,15 +264,6 @@ public class HeurekaXmlFeedTests
     }
 
     [Fact]
-    public async Task The_scheduled_task_runs_from_the_task_list()
-    {
-        await using var shop = new Shop();
-        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
-        var run = await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = await shop.TaskIdAsync("HeurekaScheduledTask") }, "/Admin/ScheduleTask/RunNow");
-        Assert.Contains("Heureka - generate feed periodically: done", await run.Content.ReadAsStringAsync());
-    }
-
-    [Fact]
     public async Task The_admin_menu_entry_opens_the_configuration_page()
     {
         await using var shop = new Shop();

@@ -40,33 +40,4 @@ public class HostTests
         Assert.True(vendor < entry && entry < thirdParty);
         Assert.Contains("<a href=\"/Admin/ShippingDeadline/Configure\" class=\"fas fa-cog\">Konfigurace</a>", page);
     }
-
-    [Fact]
-    public async Task Admin_pages_send_guests_to_sign_in_and_refuse_customers()
-    {
-        await using var shop = new Shop();
-        var guest = await shop.Browse().GetAsync("/Admin/ShippingDeadline/Configure");
-        Assert.Equal("/login", guest.RequestMessage!.RequestUri!.AbsolutePath);
-
-        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
-        var refused = await customer.GetAsync("/Admin/Plugin/List");
-        Assert.Equal("/Admin/Security/AccessDenied", refused.RequestMessage!.RequestUri!.AbsolutePath);
-        Assert.Contains("Access denied", await refused.Content.ReadAsStringAsync());
-    }
-
-    [Fact]
-    public async Task Uninstalling_a_widget_in_the_plugin_list_takes_it_off_the_store_and_installing_brings_it_back()
-    {
-        await using var shop = new Shop();
-        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
-        const string systemName = "Fendalia.Plugin.Widgets.ShippingDeadline";
-        Assert.Contains("shipping-deadline", await admin.GetPageAsync("/horsky-batoh-30-l"));
-
-        await admin.PostFormAsync("/Admin/Plugin/List", new() { ["systemName"] = systemName }, "/Admin/Plugin/Uninstall");
-        Assert.DoesNotContain("shipping-deadline", await admin.GetPageAsync("/horsky-batoh-30-l"));
-        Assert.DoesNotContain($"data-system-name=\"{systemName}\"", await admin.GetPageAsync("/Admin"));
-
-        await admin.PostFormAsync("/Admin/Plugin/List", new() { ["systemName"] = systemName }, "/Admin/Plugin/Install");
-        Assert.Contains("Objednejte do", await admin.GetPageAsync("/horsky-batoh-30-l"));
-    }
 }

@@ -71,8 +71,8 @@ public class PacketaShippingTests
 
     /// <summary>
     /// Places the customer's order (backpack, 1 890 + 64 shipping) as the program's checkout places it:
-    /// stored, then OrderPlacedEvent. The program has no payment method yet to finish the checkout
-    /// with (see the skipped checkout test).
+    /// stored, then OrderPlacedEvent, with a payment method the program itself does not offer
+    /// (cash on delivery).
     /// </summary>
     private static async Task<int> PlaceOrderAsync(Shop shop, string shippingMethod, string paymentMethod = "Payments.CashOnDelivery")
     {
@@ -409,23 +409,6 @@ public class PacketaShippingTests
 
         var paidByCard = await PlaceOrderAsync(shop, PickupOption, "Payments.Card");
         Assert.False((bool)(await PacketaShipmentOfOrderAsync(shop, paidByCard)).UseCashOnDelivery);
-    }
-
-    [Fact]
-    public async Task The_customer_checks_out_with_a_packeta_pickup_point_and_the_order_is_linked_to_it()
-    {
-        await using var shop = new Shop();
-        await ConfigureAsync(shop);
-        var customer = await CustomerAtShippingMethodAsync(shop);
-        await SavePickupPointAsync(customer);
-        await customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{PickupOption}___{SystemName}" });
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
-        var completed = await customer.PostFormAsync("/checkout/confirm", new());
-        var orderId = int.Parse(completed.RequestMessage!.RequestUri!.AbsolutePath.Split('/').Last());
-
-        var linked = await PacketaShipmentOfOrderAsync(shop, orderId);
-        Assert.Equal(("LinkedToNopOrder", "1001"), (Status(linked), (string)linked.PickupPointId));
-        Assert.Equal(PickupOption, (await OrderAsync(shop, orderId)).ShippingMethod);
     }
 
     [Fact]

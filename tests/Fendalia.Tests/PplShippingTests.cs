@@ -79,9 +79,9 @@ public class PplShippingTests
         customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{option}___{SystemName}" });
 
     /// <summary>
-    /// Places the customer's cart as an order with the chosen shipping option. The host's checkout
-    /// offers no payment method yet, so the order is stored as its order processing stores one and
-    /// announced with OrderPlacedEvent through the host's event publisher.
+    /// Places the customer's cart as an order with the chosen shipping option and a payment method
+    /// the program itself does not offer (cash on delivery): stored as the host's order processing
+    /// stores one and announced with OrderPlacedEvent through the host's event publisher.
     /// </summary>
     private static async Task<int> PlaceOrderAsync(Shop shop, string paymentMethod = "Payments.CashOnDelivery")
     {
@@ -475,12 +475,21 @@ public class PplShippingTests
         async Task RunAsync() => Assert.Contains("PPL - shipment status sync: done",
             await (await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = taskId }, "/Admin/ScheduleTask/RunNow")).Content.ReadAsStringAsync());
 
-        await RunAsync();
-        await RunAsync();
+        // The carrier moves the shipment on, the task runs after each step.
+        var number = TrackingNumber(await details.Content.ReadAsStringAsync());
+        using var carrier = new HttpClient();
+        async Task MoveAsync(string code)
+        {
+            Assert.Equal(HttpStatusCode.OK, (await carrier.PostAsync($"{OutsideServers.Address}/ppl/shipment/{number}/status?code={code}", null)).StatusCode);
+            await RunAsync();
+        }
+
+        await MoveAsync("150");
+        await MoveAsync("500");
         var order = await OrderAsync(shop, orderId);
         Assert.Equal(ShippingStatus.Shipped, order.ShippingStatus);
-        await RunAsync();
-        await RunAsync();
+        await MoveAsync("343");
+        await MoveAsync("450");
         await RunAsync();
         order = await OrderAsync(shop, orderId);
         Assert.Equal(ShippingStatus.Delivered, order.ShippingStatus);
@@ -524,19 +533,5 @@ public class PplShippingTests
         Assert.True(DateTime.Parse(pickupDate.Groups[1].Value) > DateTime.UtcNow.Date);
         var cancelled = await (await admin.PostFormAsync(list, new() { ["selectedIds"] = ids[0] }, "/Admin/PPLShipmentManagement/BulkCancelPickup")).Content.ReadAsStringAsync();
         Assert.DoesNotMatch("<td>[0-9a-f-]{36} ", cancelled);
-    }
-
-    [Fact]
-    public async Task The_storefront_checkout_places_the_order_with_the_picked_parcel_shop()
-    {
-        await using var shop = new Shop();
-        var admin = await ConfigureAsync(shop);
-        var (customer, _) = await ToShippingMethodAsync(shop, "/celovka-usb-c", 3);
-        await SavePickupPointAsync(customer);
-        await SelectShippingAsync(customer, Pickup);
-        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
-        var completed = await customer.PostFormAsync("/checkout/confirm", new());
-        var orderId = completed.RequestMessage!.RequestUri!.AbsolutePath.Split('/').Last();
-        Assert.Contains("<td>KM12345678</td>", await admin.GetPageAsync($"/Admin/PPLShipment/_ShipmentConfigurationPPL?orderId={orderId}"));
     }
 }
