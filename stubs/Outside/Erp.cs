@@ -5,7 +5,9 @@
 // shop's order list: each order with a customer and items whose quantities are positive is taken
 // (an ERP order number is given once per shop order), the others are refused with the reason; the
 // answer is the list with the ERP's number and status. The orders are kept in memory, and
-// GET {base}/{endpoint} reads back what was posted there.
+// GET {base}/{endpoint} reads back what was posted there. POST {base}/GetImageById answers the
+// image kept as Data/erp-images/{ImageId}.{extension} (an empty list for an unknown id); its
+// FileExtension carries the image's MIME type, which 035 stores as the category picture's type.
 using System.Text.Json.Nodes;
 
 namespace Outside;
@@ -34,6 +36,20 @@ public class Erp : IOutsideServer
                 return Results.Unauthorized();
             var data = Data();
             return Results.Json(new JsonObject { ["Connected"] = "true", ["agendaName"] = (string?)data["agendaName"], ["oLAPName"] = (string?)data["olapName"] });
+        });
+
+        app.MapPost(Base + "/GetImageById", async (HttpRequest request) =>
+        {
+            if (!Authorized(request))
+                return Results.Unauthorized();
+            var id = (await JsonNode.ParseAsync(request.Body))?["ImageId"]?.ToString();
+            var file = Directory.GetFiles(Program.DataFile("erp-images")).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == id);
+            if (file == null)
+                return Results.Json(new JsonArray());
+            return Results.Json(new[]
+            {
+                new { FileID = id, FileImage = File.ReadAllBytes(file), FileName = id, FileExtension = "image/" + Path.GetExtension(file).TrimStart('.') }
+            });
         });
 
         app.MapPost(Base + "/{endpoint}", async (string endpoint, HttpRequest request) =>

@@ -485,8 +485,8 @@ public class PriceListTests
         await using var shop = await ShopAsync();
         await SyncAsync(shop);
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
-        Assert.Equal("/Admin/PriceList/PriceLevelIndex",
-            await PostFormAsync(admin, "/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina B", ["Code"] = "B", ["Price"] = "0", ["save"] = "" }));
+        Assert.Equal("/Admin/PriceList/PriceLevelDetails/2",
+            await PostFormAsync(admin, "/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina B", ["Code"] = "B", ["Price"] = "0", ["save-continue"] = "" }));
         await PostFormAsync(admin, "/Admin/PriceList/PriceLevelIndex", new() { ["Id"] = "2", ["Name"] = "Hladina B2", ["Code"] = "B", ["Price"] = "0" }, "/Admin/PriceList/EditPriceLevel");
         Assert.Contains("value=\"Hladina B2\"", await admin.GetPageAsync("/Admin/PriceList/PriceLevelIndex"));
 
@@ -549,10 +549,13 @@ public class PriceListTests
     }
 
     [Fact]
-    public async Task A_price_level_whose_price_is_no_number_is_refused()
+    public async Task A_price_level_whose_price_is_no_number_or_a_price_list_form_that_does_not_bind_is_shown_again()
     {
         await using var shop = new Shop();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var list = await admin.PostFormAsync("/Admin/PriceList/Create", new() { ["Id"] = "nový", ["Name"] = "Akce", ["Code"] = "AKCE", ["save"] = "" });
+        Assert.Equal(HttpStatusCode.OK, list.StatusCode);
+        Assert.Contains("value=\"Akce\"", await list.Content.ReadAsStringAsync());
         var form = await admin.PostFormAsync("/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina C", ["Code"] = "C", ["Price"] = "levně", ["save"] = "" });
         Assert.Equal(HttpStatusCode.OK, form.StatusCode);
         Assert.Contains("value=\"Hladina C\"", await form.Content.ReadAsStringAsync());

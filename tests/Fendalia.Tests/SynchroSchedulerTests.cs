@@ -71,9 +71,9 @@ public class SynchroSchedulerTests
     {
         await using var shop = new Shop();
         var admin = await ErpSynchronizationTests.ConfigureAsync(shop);
-        var (horal, representative) = await ErpSynchronizationTests.CustomersWithUnitsAsync(shop);
+        var (horal, _) = await ErpSynchronizationTests.CustomersWithUnitsAsync(shop);
         var own = await ErpSynchronizationTests.OrderAsync(shop, horal, 1);
-        var placedByRepresentative = await ErpSynchronizationTests.OrderAsync(shop, horal, 2, representative);
+        var placedByRepresentative = await ErpSynchronizationTests.OrderAsync(shop, horal, 2, byRepresentative: true);
         var endpoint = "SaveOrders-" + Guid.NewGuid().ToString("N");
         await AddAsync(admin, OrdersJob(endpoint));
         await EditAsync(admin, 1, OrdersJob(endpoint), "00:00", "23:59", EveryDay);

@@ -432,12 +432,12 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
         }
 
         /// <summary>
-        /// The form flag is bound to contineEditin here. With "save-continue" the user goes to
-        /// PriceLevelDetails for the new id; otherwise back to the index.
+        /// With "save-continue" the user goes to PriceLevelDetails for the new id; otherwise back to
+        /// the index.
         /// </summary>
         [HttpPost]
         [ParameterBasedOnFormName("save-continue", "continueEditing")]
-        public async Task<IActionResult> CreatePriceLevel(PriceLevelModel model, bool contineEditin)
+        public async Task<IActionResult> CreatePriceLevel(PriceLevelModel model, bool continueEditing)
         {
             if (!ModelState.IsValid)
             {
@@ -458,7 +458,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             _notificationService.SuccessNotification("Price Level created");
 
             // display edit form
-            if (contineEditin)
+            if (continueEditing)
                 return RedirectToAction("PriceLevelDetails", new { id = newPriceLevel.Id });
 
             // redirect to the list
@@ -472,7 +472,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             if (!ModelState.IsValid)
             {
                 _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.DataSynchronization.PriceList.ValidatonError"), true);
-                return View(model);
+                return View(viewPath + "PriceListCreate.cshtml", model);
             }
 
             // insert new PriceList

@@ -92,7 +92,8 @@ public class CatalogController : Controller
         return View(await BoxesAsync(products, _urlRecordService));
     }
 
-    public async Task<IActionResult> Slug(string seName, [FromServices] IPriceCalculationService priceCalculationService, [FromServices] IAclService aclService)
+    public async Task<IActionResult> Slug(string seName, [FromServices] IPriceCalculationService priceCalculationService, [FromServices] IAclService aclService,
+        [FromServices] IProductAttributeService productAttributeService)
     {
         var urlRecord = _urlRecordRepository.Table.FirstOrDefault(u => u.IsActive &&
             string.Equals(u.Slug, seName, StringComparison.InvariantCultureIgnoreCase));
@@ -114,6 +115,12 @@ public class CatalogController : Controller
         // The price the customer pays, as the host's price calculation gives it.
         var (_, finalPrice, _, _) = await priceCalculationService.GetFinalPriceAsync(product,
             await _workContext.GetCurrentCustomerAsync(), await _storeContext.GetCurrentStoreAsync());
+        // The product's attributes, offered with their values at the add-to-cart button.
+        var attributes = new List<(ProductAttributeMapping Mapping, string Name, IList<ProductAttributeValue> Values)>();
+        foreach (var mapping in await productAttributeService.GetProductAttributeMappingsByProductIdAsync(product.Id))
+            attributes.Add((mapping, (await productAttributeService.GetProductAttributeByIdAsync(mapping.ProductAttributeId)).Name,
+                await productAttributeService.GetProductAttributeValuesAsync(mapping.Id)));
+        ViewData["Attributes"] = attributes;
         return View("ProductDetails", new ProductDetailsModel
         {
             Id = product.Id,
@@ -143,12 +150,18 @@ public class ShoppingCartController : Controller
 
     [HttpPost("addproducttocart/details/{productId:int}/{shoppingCartTypeId:int}")]
     [ValidateAntiForgeryToken]
-    public async Task<IActionResult> AddProductToCart(int productId, int shoppingCartTypeId, int quantity = 1)
+    public async Task<IActionResult> AddProductToCart(int productId, int shoppingCartTypeId, [FromServices] IProductAttributeService productAttributeService,
+        [FromServices] IProductAttributeParser productAttributeParser, int quantity = 1)
     {
         var product = await _productService.GetProductByIdAsync(productId);
         var store = await _storeContext.GetCurrentStoreAsync();
+        // The value chosen for each attribute (field product_attribute_{mapping id}).
+        var attributesXml = string.Empty;
+        foreach (var mapping in await productAttributeService.GetProductAttributeMappingsByProductIdAsync(productId))
+            if (int.TryParse(Request.Form[$"product_attribute_{mapping.Id}"], out var valueId) && valueId > 0)
+                attributesXml = productAttributeParser.AddProductAttribute(attributesXml, mapping, valueId.ToString());
         var warnings = await _shoppingCartService.AddToCartAsync(await _workContext.GetCurrentCustomerAsync(), product,
-            (ShoppingCartType)shoppingCartTypeId, store.Id, Math.Max(quantity, 1));
+            (ShoppingCartType)shoppingCartTypeId, store.Id, attributesXml, Math.Max(quantity, 1));
         if (warnings.Any())
             return BadRequest(string.Join(" ", warnings));
         return Redirect((ShoppingCartType)shoppingCartTypeId == ShoppingCartType.Wishlist ? "/wishlist" : "/cart");

@@ -1,4 +1,6 @@
 // Stand-in for the shop host's catalog services: products and categories.
+using System.Net;
+using System.Xml.Linq;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Domain.Catalog;
@@ -151,10 +153,48 @@ public partial class ProductService : IProductService
 
 public interface IProductAttributeParser
 {
+    string AddProductAttribute(string attributesXml, ProductAttributeMapping productAttributeMapping, string value);
+    Task<IList<ProductAttributeValue>> ParseProductAttributeValuesAsync(string attributesXml);
 }
 
+/// <summary>
+/// The attributes chosen for a cart item or order line, kept as XML:
+/// &lt;Attributes&gt;&lt;ProductAttribute ID="mapping id"&gt;&lt;ProductAttributeValue&gt;&lt;Value&gt;value id&lt;/Value&gt;...
+/// </summary>
 public partial class ProductAttributeParser : IProductAttributeParser
 {
+    private readonly IRepository<ProductAttributeValue> _productAttributeValueRepository;
+
+    public ProductAttributeParser(IRepository<ProductAttributeValue> productAttributeValueRepository)
+    {
+        _productAttributeValueRepository = productAttributeValueRepository;
+    }
+
+    public virtual string AddProductAttribute(string attributesXml, ProductAttributeMapping productAttributeMapping, string value)
+    {
+        var root = string.IsNullOrEmpty(attributesXml) ? new XElement("Attributes") : XElement.Parse(attributesXml);
+        var attribute = root.Elements("ProductAttribute").FirstOrDefault(a => (int?)a.Attribute("ID") == productAttributeMapping.Id);
+        if (attribute == null)
+            root.Add(attribute = new XElement("ProductAttribute", new XAttribute("ID", productAttributeMapping.Id)));
+        attribute.Add(new XElement("ProductAttributeValue", new XElement("Value", value)));
+        return root.ToString(SaveOptions.DisableFormatting);
+    }
+
+    /// <summary>
+    /// The chosen values that belong to the mapping they are filed under.
+    /// </summary>
+    public virtual async Task<IList<ProductAttributeValue>> ParseProductAttributeValuesAsync(string attributesXml)
+    {
+        var values = new List<ProductAttributeValue>();
+        if (string.IsNullOrEmpty(attributesXml))
+            return values;
+        foreach (var attribute in XElement.Parse(attributesXml).Elements("ProductAttribute"))
+            foreach (var element in attribute.Elements("ProductAttributeValue"))
+                if (int.TryParse(element.Element("Value")?.Value, out var id) && await _productAttributeValueRepository.GetByIdAsync(id) is { } value
+                    && value.ProductAttributeMappingId == (int?)attribute.Attribute("ID"))
+                    values.Add(value);
+        return values;
+    }
 }
 
 public interface IProductAttributeService
@@ -329,15 +369,36 @@ public partial class ProductTagService : IProductTagService
     }
 }
 
-/// <summary>
-/// Formats product attributes for display; the parts name it in constructors only.
-/// </summary>
 public interface IProductAttributeFormatter
 {
+    Task<string> FormatAttributesAsync(Product product, string attributesXml);
 }
 
+/// <summary>
+/// Chosen attributes for display: "Name: value" for each, HTML-encoded, joined by "&lt;br /&gt;".
+/// </summary>
 public partial class ProductAttributeFormatter : IProductAttributeFormatter
 {
+    private readonly IProductAttributeParser _productAttributeParser;
+    private readonly IProductAttributeService _productAttributeService;
+
+    public ProductAttributeFormatter(IProductAttributeParser productAttributeParser, IProductAttributeService productAttributeService)
+    {
+        _productAttributeParser = productAttributeParser;
+        _productAttributeService = productAttributeService;
+    }
+
+    public virtual async Task<string> FormatAttributesAsync(Product product, string attributesXml)
+    {
+        var mappings = await _productAttributeService.GetProductAttributeMappingsByProductIdAsync(product.Id);
+        var lines = new List<string>();
+        foreach (var value in await _productAttributeParser.ParseProductAttributeValuesAsync(attributesXml))
+        {
+            var attribute = await _productAttributeService.GetProductAttributeByIdAsync(mappings.First(m => m.Id == value.ProductAttributeMappingId).ProductAttributeId);
+            lines.Add($"{WebUtility.HtmlEncode(attribute.Name)}: {WebUtility.HtmlEncode(value.Name)}");
+        }
+        return string.Join("<br />", lines);
+    }
 }
 
 public interface ISpecificationAttributeService

@@ -79,7 +79,7 @@ public partial class OrderService : IOrderService
 public interface IShoppingCartService
 {
     Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Nop.Core.Domain.Customers.Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0, int? productId = null);
-    Task<IList<string>> AddToCartAsync(Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Catalog.Product product, ShoppingCartType shoppingCartType, int storeId, int quantity = 1);
+    Task<IList<string>> AddToCartAsync(Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Catalog.Product product, ShoppingCartType shoppingCartType, int storeId, string attributesXml = null, int quantity = 1);
 }
 
 public partial class ShoppingCartService : IShoppingCartService
@@ -99,9 +99,10 @@ public partial class ShoppingCartService : IShoppingCartService
     }
 
     /// <summary>
-    /// Adds the product, or raises the quantity of the item that holds it already.
+    /// Adds the product with the chosen attributes, or raises the quantity of the item that holds
+    /// it with the same attributes already.
     /// </summary>
-    public virtual async Task<IList<string>> AddToCartAsync(Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Catalog.Product product, ShoppingCartType shoppingCartType, int storeId, int quantity = 1)
+    public virtual async Task<IList<string>> AddToCartAsync(Nop.Core.Domain.Customers.Customer customer, Nop.Core.Domain.Catalog.Product product, ShoppingCartType shoppingCartType, int storeId, string attributesXml = null, int quantity = 1)
     {
         var warnings = new List<string>();
         if (product == null || product.Deleted || !product.Published)
@@ -109,7 +110,7 @@ public partial class ShoppingCartService : IShoppingCartService
             warnings.Add("The product is not available.");
             return warnings;
         }
-        var item = (await GetShoppingCartAsync(customer, shoppingCartType, storeId, product.Id)).FirstOrDefault();
+        var item = (await GetShoppingCartAsync(customer, shoppingCartType, storeId, product.Id)).FirstOrDefault(i => (i.AttributesXml ?? "") == (attributesXml ?? ""));
         if (item != null)
         {
             item.Quantity += quantity;
@@ -120,7 +121,7 @@ public partial class ShoppingCartService : IShoppingCartService
             await _sciRepository.InsertAsync(new ShoppingCartItem
             {
                 CustomerId = customer.Id, ProductId = product.Id, StoreId = storeId, ShoppingCartType = shoppingCartType,
-                Quantity = quantity, CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow
+                AttributesXml = attributesXml, Quantity = quantity, CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow
             });
         return warnings;
     }
@@ -161,6 +162,7 @@ public partial class OrderProcessingService : IOrderProcessingService
     private readonly Nop.Services.Messages.IWorkflowMessageService _workflowMessageService;
     private readonly Nop.Services.Catalog.IPriceCalculationService _priceCalculationService;
     private readonly Nop.Services.Stores.IStoreService _storeService;
+    private readonly Nop.Services.Catalog.IProductAttributeFormatter _productAttributeFormatter;
 
     public OrderProcessingService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository,
         IRepository<ShoppingCartItem> sciRepository, IRepository<Nop.Core.Domain.Catalog.Product> productRepository,
@@ -168,8 +170,10 @@ public partial class OrderProcessingService : IOrderProcessingService
         Nop.Services.Customers.ICustomerService customerService, Nop.Services.Common.IGenericAttributeService genericAttributeService,
         Nop.Services.Payments.IPaymentPluginManager paymentPluginManager, Nop.Services.Payments.IPaymentService paymentService,
         Nop.Core.Events.IEventPublisher eventPublisher, IWorkContext workContext, Nop.Services.Messages.IWorkflowMessageService workflowMessageService,
-        Nop.Services.Catalog.IPriceCalculationService priceCalculationService, Nop.Services.Stores.IStoreService storeService)
+        Nop.Services.Catalog.IPriceCalculationService priceCalculationService, Nop.Services.Stores.IStoreService storeService,
+        Nop.Services.Catalog.IProductAttributeFormatter productAttributeFormatter)
     {
+        _productAttributeFormatter = productAttributeFormatter;
         _priceCalculationService = priceCalculationService;
         _storeService = storeService;
         _workflowMessageService = workflowMessageService;
@@ -294,6 +298,7 @@ public partial class OrderProcessingService : IOrderProcessingService
             await _orderItemRepository.InsertAsync(new OrderItem
             {
                 OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
+                AttributesXml = item.AttributesXml, AttributeDescription = await _productAttributeFormatter.FormatAttributesAsync(product, item.AttributesXml),
                 UnitPriceInclTax = price, UnitPriceExclTax = Math.Round(price / vat, 2),
                 PriceInclTax = price * item.Quantity, PriceExclTax = Math.Round(price * item.Quantity / vat, 2),
                 ItemWeight = product.Weight * item.Quantity

@@ -110,6 +110,7 @@ public partial class ShoppingCartItem : BaseEntity
     public int ShoppingCartTypeId { get; set; }
     public int CustomerId { get; set; }
     public int ProductId { get; set; }
+    public string AttributesXml { get; set; }
     public int Quantity { get; set; }
     public DateTime CreatedOnUtc { get; set; }
     public DateTime UpdatedOnUtc { get; set; }
