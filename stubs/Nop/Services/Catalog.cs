@@ -154,7 +154,6 @@ public partial class ProductService : IProductService
 public interface IProductAttributeParser
 {
     string AddProductAttribute(string attributesXml, ProductAttributeMapping productAttributeMapping, string value);
-    Task<IList<ProductAttributeValue>> ParseProductAttributeValuesAsync(string attributesXml);
 }
 
 /// <summary>
@@ -163,13 +162,6 @@ public interface IProductAttributeParser
 /// </summary>
 public partial class ProductAttributeParser : IProductAttributeParser
 {
-    private readonly IRepository<ProductAttributeValue> _productAttributeValueRepository;
-
-    public ProductAttributeParser(IRepository<ProductAttributeValue> productAttributeValueRepository)
-    {
-        _productAttributeValueRepository = productAttributeValueRepository;
-    }
-
     public virtual string AddProductAttribute(string attributesXml, ProductAttributeMapping productAttributeMapping, string value)
     {
         var root = string.IsNullOrEmpty(attributesXml) ? new XElement("Attributes") : XElement.Parse(attributesXml);
@@ -178,22 +170,6 @@ public partial class ProductAttributeParser : IProductAttributeParser
             root.Add(attribute = new XElement("ProductAttribute", new XAttribute("ID", productAttributeMapping.Id)));
         attribute.Add(new XElement("ProductAttributeValue", new XElement("Value", value)));
         return root.ToString(SaveOptions.DisableFormatting);
-    }
-
-    /// <summary>
-    /// The chosen values that belong to the mapping they are filed under.
-    /// </summary>
-    public virtual async Task<IList<ProductAttributeValue>> ParseProductAttributeValuesAsync(string attributesXml)
-    {
-        var values = new List<ProductAttributeValue>();
-        if (string.IsNullOrEmpty(attributesXml))
-            return values;
-        foreach (var attribute in XElement.Parse(attributesXml).Elements("ProductAttribute"))
-            foreach (var element in attribute.Elements("ProductAttributeValue"))
-                if (int.TryParse(element.Element("Value")?.Value, out var id) && await _productAttributeValueRepository.GetByIdAsync(id) is { } value
-                    && value.ProductAttributeMappingId == (int?)attribute.Attribute("ID"))
-                    values.Add(value);
-        return values;
     }
 }
 
@@ -375,27 +351,28 @@ public interface IProductAttributeFormatter
 }
 
 /// <summary>
-/// Chosen attributes for display: "Name: value" for each, HTML-encoded, joined by "&lt;br /&gt;".
+/// Chosen attributes for display (the parser's XML): "Name: value" for each value of the
+/// product's attributes, HTML-encoded, joined by "&lt;br /&gt;".
 /// </summary>
 public partial class ProductAttributeFormatter : IProductAttributeFormatter
 {
-    private readonly IProductAttributeParser _productAttributeParser;
     private readonly IProductAttributeService _productAttributeService;
 
-    public ProductAttributeFormatter(IProductAttributeParser productAttributeParser, IProductAttributeService productAttributeService)
+    public ProductAttributeFormatter(IProductAttributeService productAttributeService)
     {
-        _productAttributeParser = productAttributeParser;
         _productAttributeService = productAttributeService;
     }
 
     public virtual async Task<string> FormatAttributesAsync(Product product, string attributesXml)
     {
-        var mappings = await _productAttributeService.GetProductAttributeMappingsByProductIdAsync(product.Id);
         var lines = new List<string>();
-        foreach (var value in await _productAttributeParser.ParseProductAttributeValuesAsync(attributesXml))
+        var chosen = string.IsNullOrEmpty(attributesXml) ? [] : XElement.Parse(attributesXml).Elements("ProductAttribute").ToList();
+        foreach (var mapping in await _productAttributeService.GetProductAttributeMappingsByProductIdAsync(product.Id))
         {
-            var attribute = await _productAttributeService.GetProductAttributeByIdAsync(mappings.First(m => m.Id == value.ProductAttributeMappingId).ProductAttributeId);
-            lines.Add($"{WebUtility.HtmlEncode(attribute.Name)}: {WebUtility.HtmlEncode(value.Name)}");
+            var valueIds = chosen.Where(a => (int?)a.Attribute("ID") == mapping.Id).Elements("ProductAttributeValue").Select(v => v.Element("Value")?.Value).ToList();
+            var name = (await _productAttributeService.GetProductAttributeByIdAsync(mapping.ProductAttributeId)).Name;
+            foreach (var value in (await _productAttributeService.GetProductAttributeValuesAsync(mapping.Id)).Where(v => valueIds.Contains(v.Id.ToString())))
+                lines.Add($"{WebUtility.HtmlEncode(name)}: {WebUtility.HtmlEncode(value.Name)}");
         }
         return string.Join("<br />", lines);
     }
