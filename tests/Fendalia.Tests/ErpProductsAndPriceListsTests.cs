@@ -485,8 +485,9 @@ public class PriceListTests
         await using var shop = await ShopAsync();
         await SyncAsync(shop);
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
-        Assert.Equal("/Admin/PriceList/PriceLevelDetails/2",
-            await PostFormAsync(admin, "/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina B", ["Code"] = "B", ["Price"] = "0", ["save-continue"] = "" }));
+        var created = await admin.PostFormAsync("/Admin/PriceList/CreatePriceLevel", new() { ["Name"] = "Hladina B", ["Code"] = "B", ["Price"] = "0", ["save"] = "" });
+        Assert.Equal("/Admin/PriceList/PriceLevelIndex", created.RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.Contains("value=\"Hladina B\"", await created.Content.ReadAsStringAsync());
         await PostFormAsync(admin, "/Admin/PriceList/PriceLevelIndex", new() { ["Id"] = "2", ["Name"] = "Hladina B2", ["Code"] = "B", ["Price"] = "0" }, "/Admin/PriceList/EditPriceLevel");
         Assert.Contains("value=\"Hladina B2\"", await admin.GetPageAsync("/Admin/PriceList/PriceLevelIndex"));
 

@@ -366,6 +366,7 @@ public class GeisShippingTests
         var (customer, _) = await ShippingMethodPageAsync(shop);
         var orderId = await CheckoutAsync(shop, customer);
         var (shipmentId, shipmentPage) = await AddShipmentAsync(admin, orderId);
+        var synced = DateTime.UtcNow;
 
         Assert.Contains("Geis - shipment status sync: done", await RunStatusSyncAsync(shop, admin));
         Assert.Contains("Data zásilky přijata", await admin.GetPageAsync($"/Admin/Order/ShipmentDetails/{shipmentId}"));
@@ -384,6 +385,11 @@ public class GeisShippingTests
         Assert.Equal("Delivered", (string)Assert.Single(await GeisRowsAsync(shop)).Status.ToString());
 
         await RunStatusSyncAsync(shop, admin);
-        Assert.Equal(3, (await GeisRowsAsync(shop, "GeisShipmentEvent")).Count);
+        var events = (await GeisRowsAsync(shop, "GeisShipmentEvent")).OrderBy(e => (int)e.Id).ToList();
+        Assert.Equal(3, events.Count);
+        // The sync's events carry the time of their run, so the tracking lists them after the export's event.
+        Assert.All(events.Skip(1), e => Assert.InRange((DateTime)e.CreatedOnUtc, synced, DateTime.UtcNow));
+        Assert.Equal(events.Select(e => (string)e.EventDesc), Regex.Matches(await admin.GetPageAsync($"/Admin/Order/ShipmentDetails/{shipmentId}"),
+            "<tr><td>[^<]*</td><td>([^<]*)</td>").Select(m => m.Groups[1].Value));
     }
 }

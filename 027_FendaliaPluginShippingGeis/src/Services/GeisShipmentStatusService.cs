@@ -212,7 +212,8 @@ namespace Fendalia.Plugin.Shipping.Geis.Services
                         CarrierShipmentId = geisShipment.Id,
                         NopShipmentId = nopShipment.Id,
                         StatusCode = statusCode,
-                        EventDesc = statusName
+                        EventDesc = statusName,
+                        CreatedOnUtc = DateTime.UtcNow
                     };
                     
                     // Failures here are logged inside the callee, so the parcel still counts as
