@@ -4,11 +4,9 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Services.Common;
-using Nop.Core.Events;
 
 namespace Fendalia.Tests;
 
@@ -61,55 +59,16 @@ public class GeisShippingTests
 
     /// <summary>
     /// Chooses the Geis option at the shipping method page as its script does (the shipping address
-    /// recorded as the Geis delivery choice first), then places the order.
+    /// recorded as the Geis delivery choice first), then pays by QR payment and confirms the order.
     /// </summary>
-    private static async Task<int> CheckoutAsync(Shop shop, Browser customer)
+    private static async Task<int> CheckoutAsync(Browser customer)
     {
         Assert.Equal(HttpStatusCode.OK, (await customer.GetAsync("/GeisCheckout/SaveShippingAddressAsPickupPoint")).StatusCode);
         var chosen = await customer.PostFormAsync("/checkout/shippingmethod", new() { ["shippingoption"] = $"{UpTo50Kg}___{SystemName}" });
         Assert.Equal("/checkout/paymentmethod", chosen.RequestMessage!.RequestUri!.AbsolutePath);
-        return await PlaceOrderAsync(shop);
-    }
-
-    /// <summary>
-    /// The end of the checkout (confirm), as the host's order placing does it: the order is made
-    /// from the cart and the chosen shipping option, and OrderPlacedEvent is published to the
-    /// program's consumers.
-    /// </summary>
-    private static async Task<int> PlaceOrderAsync(Shop shop)
-    {
-        var orderId = 0;
-        await shop.WithServicesAsync(async services =>
-        {
-            var customer = await services.GetRequiredService<IRepository<Customer>>().GetByIdAsync(2);
-            var option = await services.GetRequiredService<IGenericAttributeService>()
-                .GetAttributeAsync<ShippingOption>(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, 1);
-            var cartRepository = services.GetRequiredService<IRepository<ShoppingCartItem>>();
-            var cart = cartRepository.Table.Where(i => i.CustomerId == 2 && i.ShoppingCartTypeId == (int)ShoppingCartType.ShoppingCart).ToList();
-            var products = cart.Select(i => services.GetRequiredService<IRepository<global::Nop.Core.Domain.Catalog.Product>>().Table.First(p => p.Id == i.ProductId)).ToList();
-            var order = new Order
-            {
-                StoreId = 1, CustomerId = 2, BillingAddressId = customer.BillingAddressId!.Value, ShippingAddressId = customer.ShippingAddressId,
-                OrderStatus = OrderStatus.Pending, ShippingStatus = ShippingStatus.NotYetShipped, CustomerCurrencyCode = "CZK", CurrencyRate = 1,
-                OrderShippingInclTax = option.Rate, OrderTotal = cart.Zip(products).Sum(x => x.First.Quantity * x.Second.Price) + option.Rate,
-                ShippingMethod = option.Name, ShippingRateComputationMethodSystemName = option.ShippingRateComputationMethodSystemName,
-                CreatedOnUtc = DateTime.UtcNow
-            };
-            await services.GetRequiredService<IRepository<Order>>().InsertAsync(order, false);
-            order.CustomOrderNumber = order.Id.ToString();
-            foreach (var (item, product) in cart.Zip(products))
-            {
-                await services.GetRequiredService<IRepository<OrderItem>>().InsertAsync(new OrderItem
-                {
-                    OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity, UnitPriceInclTax = product.Price,
-                    PriceInclTax = product.Price * item.Quantity, ItemWeight = product.Weight * item.Quantity
-                });
-                await cartRepository.DeleteAsync(item);
-            }
-            await services.GetRequiredService<IEventPublisher>().PublishAsync(new OrderPlacedEvent(order));
-            orderId = order.Id;
-        });
-        return orderId;
+        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
+        var completed = await customer.PostFormAsync("/checkout/confirm", new());
+        return int.Parse(completed.RequestMessage!.RequestUri!.Segments.Last());
     }
 
     /// <summary>
@@ -238,7 +197,7 @@ public class GeisShippingTests
         Assert.Equal(("Created", null, "Kounicova 12", "602 00", "CZ"),
             ((string)draft.Status.ToString(), (int?)draft.OrderId, (string)draft.Street, (string)draft.Zip, (string)draft.Country));
 
-        var orderId = await CheckoutAsync(shop, customer);
+        var orderId = await CheckoutAsync(customer);
         var row = Assert.Single(await GeisRowsAsync(shop));
         Assert.Equal(("LinkedToNopOrder", orderId, 3, 36m, 844m, "CZK"), ((string)row.Status.ToString(), (int?)row.OrderId, (int?)row.ShippingMethodId,
             (decimal)row.Weight, (decimal)row.ShippingPrice, (string)row.Currency));
@@ -280,7 +239,7 @@ public class GeisShippingTests
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var (customer, _) = await ShippingMethodPageAsync(shop);
-        var orderId = await CheckoutAsync(shop, customer);
+        var orderId = await CheckoutAsync(customer);
 
         Assert.Contains($"/Plugins/{SystemName}/Scripts/geis-addshipment.js", await admin.GetPageAsync($"/Admin/Order/AddShipment/{orderId}"));
         var panel = await admin.GetPageAsync($"/Admin/GeisShipment/_ShipmentConfigurationGeis?orderId={orderId}");
@@ -322,7 +281,7 @@ public class GeisShippingTests
         // Geis serves no route to 21000 (the offline map still prices it), so the export is refused.
         var (customer, page) = await ShippingMethodPageAsync(shop, zip: "21000");
         Assert.Contains($"{UpTo50Kg} (488,00)", page);
-        var orderId = await CheckoutAsync(shop, customer);
+        var orderId = await CheckoutAsync(customer);
         var (_, refused) = await AddShipmentAsync(admin, orderId);
         Assert.Contains("Geis: Error creating shipment - Geis G-Service: ROUTE No delivery route serves CZ 21000.", refused);
         Assert.Equal("", TrackingNumber(refused));
@@ -342,7 +301,7 @@ public class GeisShippingTests
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var (customer, _) = await ShippingMethodPageAsync(shop);
-        var orderId = await CheckoutAsync(shop, customer);
+        var orderId = await CheckoutAsync(customer);
         var (shipmentId, details) = await AddShipmentAsync(admin, orderId);
         var number = TrackingNumber(details);
 
@@ -364,7 +323,7 @@ public class GeisShippingTests
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop);
         var (customer, _) = await ShippingMethodPageAsync(shop);
-        var orderId = await CheckoutAsync(shop, customer);
+        var orderId = await CheckoutAsync(customer);
         var (shipmentId, shipmentPage) = await AddShipmentAsync(admin, orderId);
         var synced = DateTime.UtcNow;
 
