@@ -43,8 +43,8 @@ namespace Fendalia.Nop.Utils.Extensions
         public static Guid SafeGetGuid(this IDataRecord reader, int colIndex)
         {
             // Guid.Parse throws on malformed text; only null or empty gives Guid.Empty.
-            if (!reader.IsDBNull(colIndex) && !string.IsNullOrEmpty(SafeGetString(reader, colIndex)))
-                return Guid.Parse(SafeGetString(reader, colIndex));
+            if (!reader.IsDBNull(colIndex) && !string.IsNullOrEmpty(reader.GetValue(colIndex).ToString()))
+                return Guid.Parse(reader.GetValue(colIndex).ToString()!);
             return Guid.Empty;
         }
 
@@ -92,7 +92,7 @@ namespace Fendalia.Nop.Utils.Extensions
             else if (dataType.Equals("double") || dataType.Equals("real") || dataType.Equals("float"))
                 return Convert.ToDecimal(reader.GetDouble(colIndex));
             else if (dataType.Equals("int") || dataType.Equals("bigint") || dataType.Equals("smallint") || dataType.Equals("tinyint"))
-                return Convert.ToDecimal(reader.GetInt64(colIndex));
+                return Convert.ToDecimal(reader.GetValue(colIndex));
             else if (dataType.Equals("varchar") || dataType.Equals("nvarchar") || dataType.Equals("char") || dataType.Equals("text"))
             {
                 if (decimal.TryParse(reader.GetString(colIndex), out var ret))
@@ -139,7 +139,7 @@ namespace Fendalia.Nop.Utils.Extensions
         {
             bool ret = false;
             if (!reader.IsDBNull(colIndex))
-                ret = Convert.ToBoolean(reader.GetString(colIndex));
+                ret = Convert.ToBoolean(reader.GetValue(colIndex));
 
             return ret;
         }
