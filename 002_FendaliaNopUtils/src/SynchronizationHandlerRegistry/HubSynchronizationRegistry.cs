@@ -12,8 +12,7 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
     {
         /// <summary>
         /// Each key maps to a list of handlers run in registration order. The lists are plain List
-        /// instances, so Register and Unregister do not guard them against concurrent change or
-        /// against a dispatch enumerating the same list.
+        /// instances; every method locks the list it uses, and the dispatches run over a copy of it.
         /// </summary>
         private static readonly ConcurrentDictionary<string, List<SyncHandlerDelegate>> _handlers = 
             new ConcurrentDictionary<string, List<SyncHandlerDelegate>>();
@@ -29,7 +28,10 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
                 _ => new List<SyncHandlerDelegate> { handler },
                 (k, list) =>
                 {
-                    list.Add(handler);
+                    lock (list)
+                    {
+                        list.Add(handler);
+                    }
                     return list;
                 });
         }
@@ -40,7 +42,10 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
             {
                 // An emptied list stays in the dictionary, so a later dispatch finds the key and
                 // writes no "not registered" message.
-                list.Remove(handler);
+                lock (list)
+                {
+                    list.Remove(handler);
+                }
             }
         }
 
@@ -52,7 +57,12 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
         {
             if (_handlers.TryGetValue(key, out var handlerList))
             {
-                foreach (var handler in handlerList)
+                SyncHandlerDelegate[] snapshot;
+                lock (handlerList)
+                {
+                    snapshot = handlerList.ToArray();
+                }
+                foreach (var handler in snapshot)
                 {
                     try
                     {
@@ -76,7 +86,10 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
                 _ => new List<SyncQueryHandlerDelegate> { handler },
                 (k, list) =>
                 {
-                    list.Add(handler);
+                    lock (list)
+                    {
+                        list.Add(handler);
+                    }
                     return list;
                 });
         }
@@ -85,7 +98,10 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
         {
             if (_queryHandlers.TryGetValue(key, out var list))
             {
-                list.Remove(handler);
+                lock (list)
+                {
+                    list.Remove(handler);
+                }
             }
         }
 
@@ -98,7 +114,12 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
         {
             if (_queryHandlers.TryGetValue(key, out var handlerList))
             {
-                foreach (var handler in handlerList)
+                SyncQueryHandlerDelegate[] snapshot;
+                lock (handlerList)
+                {
+                    snapshot = handlerList.ToArray();
+                }
+                foreach (var handler in snapshot)
                 {
                     try
                     {
