@@ -6,6 +6,7 @@ using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Interfaces;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Elasticsearch.Net;
 using Nest;
 using Nop.Core;
 using Nop.Core.Configuration;
@@ -26,6 +27,8 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.PluginStartu
         /// registration below overrides the default one.
         /// </summary>
         public int Order => int.MaxValue;
+
+        private static readonly IConnection SharedConnection = new HttpConnection();
 
         public void Configure(IApplicationBuilder application)
         {
@@ -56,7 +59,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.PluginStartu
                 if (!Uri.TryCreate(serverAddress, UriKind.Absolute, out var baseUri))
                     baseUri = new Uri("http://localhost:9200");
 
-                var connectionSettings = new ConnectionSettings(baseUri)
+                var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(baseUri), SharedConnection)
                     .DefaultIndex(settings.IndexName);
 
                 return new ElasticClient(connectionSettings);
