@@ -165,8 +165,13 @@ public class ElasticProductService : ProductService
         var settings = await _settingService.LoadSettingAsync<ElasticFulltextSearchSettings>();
         
         // Searches without keywords, such as category listings and the full reindex, always use
-        // the database search.
-        if (!settings.SearchActive || string.IsNullOrWhiteSpace(keywords))
+        // the database search, as do keyword searches with filters or a non-default sort order.
+        var hasDatabaseFilters = (categoryIds?.Any(id => id != 0) ?? false) ||
+            (manufacturerIds?.Any(id => id != 0) ?? false) ||
+            vendorId > 0 || warehouseId > 0 || productType.HasValue || excludeFeaturedProducts ||
+            priceMin.HasValue || priceMax.HasValue || productTagId > 0 ||
+            (filteredSpecOptions?.Any() ?? false) || orderBy != ProductSortingEnum.Position;
+        if (!settings.SearchActive || string.IsNullOrWhiteSpace(keywords) || hasDatabaseFilters)
         {
             return await base.SearchProductsAsync(
                 pageIndex,
@@ -194,8 +199,8 @@ public class ElasticProductService : ProductService
                 overridePublished);
         }
 
-        // Paging is done by Elasticsearch, so category, price, vendor and sorting arguments are
-        // ignored on this path.
+        // Paging is done by Elasticsearch; this path is only taken without category, price, vendor
+        // or sorting arguments.
         var searchResult = await _elasticUtilsService.SearchProductIdsAsync(keywords, pageIndex, pageSize, storeId, !searchDescriptions);
         var productIds = searchResult.ProductIds.Select(item => item.ProductId).ToList();
         var totalCount = searchResult.TotalCount;
