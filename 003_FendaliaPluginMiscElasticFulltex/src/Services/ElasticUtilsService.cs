@@ -142,6 +142,9 @@ public class ElasticUtilsService
             )
         );
 
+        if (!response.IsValid)
+            throw new Exception($"ElasticUtilsService: Vyhledávání selhalo: {response.ServerError?.ToString() ?? response.OriginalException?.Message}", response.OriginalException);
+
         // Naplním seznam ProductId z výsledků
         var productIds = response.Hits
             .Select(hit => hit.Source.ProductId)
