@@ -5,6 +5,7 @@ using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Helpers;
 using Nest;
 using Nop.Services.Configuration;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -16,6 +17,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
     public class ElasticUtilsService
     {
         private readonly ISettingService _settingService;
+        private static readonly ConcurrentDictionary<string, ElasticClient> _clients = new ConcurrentDictionary<string, ElasticClient>();
 
         public ElasticUtilsService(ISettingService settingService)
         {
@@ -44,11 +46,10 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
                 }
             }
             var indexName = string.IsNullOrWhiteSpace(esSetting.IndexName) ? "products" : esSetting.IndexName;
-            var settings = new ConnectionSettings(new Uri(serverAddress))
-                           .DefaultIndex(indexName);
-            // A new client is built on every call, so setting changes take effect without a
+            // One client is kept per server address and index, so setting changes take effect without a
             // restart.
-            return new ElasticClient(settings);
+            return _clients.GetOrAdd(serverAddress + "|" + indexName, _ => new ElasticClient(new ConnectionSettings(new Uri(serverAddress))
+                           .DefaultIndex(indexName)));
         }
 
         public async Task<bool> IndexExistsAsync(string indexName, int storeId)
