@@ -11,6 +11,12 @@ public static partial class StandardPermission
     {
         public const string ORDERS_VIEW = "Orders.View";
     }
+
+    public static partial class Configuration
+    {
+        public const string MANAGE_PLUGINS = "Configuration.ManagePlugins";
+        public const string MANAGE_PAYMENT_METHODS = "Configuration.ManagePaymentMethods";
+    }
 }
 
 public interface IPermissionService

@@ -23,9 +23,13 @@ namespace Fendalia.Plugin.Misc.AddressAutocomplete.Presentation.Controllers
         private readonly IAddressAutocompleteAdminService _adminService = adminService;
         private readonly INotificationService _notificationService = notificationService;
         private readonly ILocalizationService _localizationService = localizationService;
+        private readonly IPermissionService _permissionService = permissionService;
 
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             var model = await _adminService.PrepareConfigurationModelAsync();
             return View("~/Plugins/Fendalia.Plugin.Misc.AddressAutocomplete/Presentation/Views/Configure.cshtml", model);
         }
@@ -33,6 +37,9 @@ namespace Fendalia.Plugin.Misc.AddressAutocomplete.Presentation.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             if (!ModelState.IsValid)
                 return await Configure();
 
