@@ -6,12 +6,14 @@ using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Shipping;
+using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Services.Catalog;
 using Nop.Services.Configuration;
 using Nop.Services.Directory;
 using Nop.Services.Media;
 using Nop.Services.Seo;
+using Nop.Services.Stores;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -109,17 +111,19 @@ public class GeneralFeedService : IGeneralFeedService
         var workingCurrency = await _workContext.GetWorkingCurrencyAsync();
         var currencies = await _currencyService.GetAllCurrenciesAsync();
         var eurCurrency = currencies.FirstOrDefault(c => c.CurrencyCode == "EUR");
-        // Ratio of the EUR rate to the working currency rate, both relative to the primary
-        // currency. With EUR at 0.04 and working at 1.0, a price of 250 gives 10.00 EUR. Zero
+        // EUR rate relative to the primary currency, in which final prices are calculated.
+        // With EUR at 0.04, a price of 250 gives 10.00 EUR. Zero
         // means no EUR price could be derived.
-        var eurRate = eurCurrency != null && workingCurrency != null && workingCurrency.Rate != 0
-            ? eurCurrency.Rate / workingCurrency.Rate
+        var eurRate = eurCurrency != null
+            ? eurCurrency.Rate
             : 0;
 
         foreach (var p in products)
         {
             // Re-fetch full product for price calculation
             var productEntity = await _productService.GetProductByIdAsync(p.Id);
+            if (!await EngineContext.Current.Resolve<IStoreMappingService>().AuthorizeAsync(productEntity, store.Id))
+                continue;
             // The final flag includes discounts; quantity 0 is passed as given. Only the final
             // price is used.
             var (_, final, _, _) = await _priceCalculationService.GetFinalPriceAsync(productEntity, customer, store, 0, true);
