@@ -67,9 +67,8 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Controllers
         [AllowAnonymous]
         public async Task<IActionResult> Feed()
         {
-            // Loads the settings for the store scope chosen in admin. This can differ from the
-            // store that serves the request.
-            var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+            // Loads the settings for the store that serves the request.
+            var storeId = (await _storeContext.GetCurrentStoreAsync()).Id;
             var settings = await _settingService.LoadSettingAsync<HeurekaXMLFeedSettings>(storeId);
             // While the feed is switched off, the URL returns 404 rather than an empty document.
             if (!settings.EnableFeed)
@@ -106,10 +105,10 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Controllers
                 var pictures = await _pictureService.GetPicturesByProductIdAsync(product.Id);
                 // A product with no pictures gives an empty IMGURL element rather than leaving the
                 // element out.
-                var mainPictureUrl = (await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault())).Item1 ?? "";
+                var mainPictureUrl = (await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault(), showDefaultPicture: false)).Item1 ?? "";
                 // The second picture, if any, becomes the alternative image. Only the first two
                 // pictures are used.
-                var altPictureUrl = (await _pictureService.GetPictureUrlAsync(pictures.Skip(1).FirstOrDefault())).Item1 ?? "";
+                var altPictureUrl = (await _pictureService.GetPictureUrlAsync(pictures.Skip(1).FirstOrDefault(), showDefaultPicture: false)).Item1 ?? "";
 
                 // Manufacturer
                 string manufacturerName = "";
