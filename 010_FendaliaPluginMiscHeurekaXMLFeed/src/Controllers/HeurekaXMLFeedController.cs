@@ -228,6 +228,9 @@ public class HeurekaXMLFeedController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> Configure(ConfigurationModel model)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+            return AccessDeniedView();
+
         if (!ModelState.IsValid)
         {
             // An invalid post is answered by re-rendering from stored settings, so the admin's
