@@ -33,7 +33,8 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Events
         public async Task HandleEventAsync(EntityUpdatedEvent<Category> eventMessage)
         {
             var category = eventMessage.Entity;
-            var form = _httpContextAccessor.HttpContext?.Request?.Form;
+            var request = _httpContextAccessor.HttpContext?.Request;
+            var form = request != null && request.HasFormContentType ? request.Form : null;
             // Updates with no HTTP request, such as background tasks, have no form to read, so
             // nothing is saved.
             if (form == null) return;
