@@ -30,7 +30,8 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed.Events
         public async Task HandleEventAsync(EntityUpdatedEvent<Product> eventMessage)
         {
             var product = eventMessage.Entity;
-            var form = _httpContextAccessor.HttpContext?.Request?.Form;
+            var request = _httpContextAccessor.HttpContext?.Request;
+            var form = request != null && request.HasFormContentType ? request.Form : null;
             // Updates with no HTTP request, such as imports or background tasks, have no form, so
             // they are skipped.
             if (form == null) return;
