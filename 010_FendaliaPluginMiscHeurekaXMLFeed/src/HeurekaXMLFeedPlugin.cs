@@ -47,14 +47,14 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed
         {
             // Install and update run the same two steps. Both can be repeated: locale texts are
             // added or overwritten, and the task is only inserted when none with this type exists.
-            CreateLocalizedStrings();
-            RegisterScheduledTasks();
+            await CreateLocalizedStrings();
+            await RegisterScheduledTasks();
             await base.InstallAsync();
         }
         public override async Task UpdateAsync(string currentVersion, string targetVersion)
         {
-            CreateLocalizedStrings();
-            RegisterScheduledTasks();
+            await CreateLocalizedStrings();
+            await RegisterScheduledTasks();
             await base.UpdateAsync(currentVersion, targetVersion);
         }
         public override async Task UninstallAsync()
@@ -88,7 +88,7 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed
             // GetStoreLocation already ends with a slash, so the admin path is appended directly.
             return $"{_webHelper.GetStoreLocation()}Admin/HeurekaXMLFeed/Configure";
         }
-        public async void RegisterScheduledTasks()
+        public async Task RegisterScheduledTasks()
         {
            // The lookup by type string keeps repeated installs and updates from creating a second
            // task.
@@ -108,7 +108,7 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed
                 });
             }
         }
-        public async void CreateLocalizedStrings()
+        public async Task CreateLocalizedStrings()
         {
             // Existing keys are overwritten with these Czech texts. Any wording changed in the
             // admin is replaced on every install or update. Keys are grouped by admin section:
