@@ -42,11 +42,14 @@ public class CategoryUpdateConsumer : IConsumer<global::Nop.Core.Events.EntityUp
             await _genericAttributeService.SaveAttributeAsync(category, HeurekaXMLFeedDefaults.HeurekaCategoryCategoryAttributeName, heurekaCategory.ToString());
         }
         
-        // Checkboxes post nothing when unchecked, so a missing key means false and any update with
-        // a form resets the flag.
-        bool heurekaCategoryDisableInFeed = form.ContainsKey(HeurekaXMLFeedDefaults.HeurekaCategoryDisableInFeedAttributeName);
-        await _genericAttributeService.SaveAttributeAsync(category,
-            HeurekaXMLFeedDefaults.HeurekaCategoryDisableInFeedAttributeName,
-            heurekaCategoryDisableInFeed);
+        // Checkboxes post nothing when unchecked, so a missing key means false, but only on a form
+        // that carries the Heureka fields; other forms keep the stored flag.
+        if (form.ContainsKey(HeurekaXMLFeedDefaults.HeurekaCategoryCategoryAttributeName))
+        {
+            bool heurekaCategoryDisableInFeed = form.ContainsKey(HeurekaXMLFeedDefaults.HeurekaCategoryDisableInFeedAttributeName);
+            await _genericAttributeService.SaveAttributeAsync(category,
+                HeurekaXMLFeedDefaults.HeurekaCategoryDisableInFeedAttributeName,
+                heurekaCategoryDisableInFeed);
+        }
     }
 }
