@@ -40,8 +40,13 @@ public class ProductUpdateConsumer : IConsumer<global::Nop.Core.Events.EntityUpd
             await _genericAttributeService.SaveAttributeAsync(product, HeurekaXMLFeedDefaults.HeurekaProductCategoryAttributeName, heurekaCategory.ToString());
         }
         
-        // Unchecked checkboxes are not posted, so both flags become false on any update with a
-        // form lacking them, even a form from elsewhere.
+        // Unchecked checkboxes are not posted, so the flags are read only from a form that carries
+        // the Heureka fields; other forms that update the product keep the stored flags.
+        if (!form.ContainsKey(HeurekaXMLFeedDefaults.HeurekaProductCategoryAttributeName))
+        {
+            return;
+        }
+        
         bool heurekaProductBazar = form.ContainsKey(HeurekaXMLFeedDefaults.HeurekaProductBazarAttributeName);
         await _genericAttributeService.SaveAttributeAsync(product,
             HeurekaXMLFeedDefaults.HeurekaProductBazarAttributeName,
