@@ -48,9 +48,9 @@ public class HeurekaXMLFeedPlugin : BasePlugin, IWidgetPlugin
         await _settingService.SaveSettingAsync(settings);
         await LocalizationHelper.AddOrUpdateLocalizationAsync<HeurekaXMLFeedPlugin>(_localizationService,_languageService);
 
-        // Not awaited because the method is async void; install can finish before the task row is
-        // written, and its errors are not passed back to this method.
-        RegisterScheduledTasks();
+        // Awaited so install finishes only after the task row is written, and its errors are
+        // passed back to this method.
+        await RegisterScheduledTasksAsync();
         await base.InstallAsync();
     }
 
@@ -59,7 +59,7 @@ public class HeurekaXMLFeedPlugin : BasePlugin, IWidgetPlugin
         await LocalizationHelper.AddOrUpdateLocalizationAsync<HeurekaXMLFeedPlugin>(_localizationService, _languageService);
         // Runs on every update so a task deleted by hand is inserted again; an existing one is
         // left as it is.
-        RegisterScheduledTasks();
+        await RegisterScheduledTasksAsync();
         await base.UpdateAsync(currentVersion, targetVersion);
     }
 
@@ -111,6 +111,11 @@ public class HeurekaXMLFeedPlugin : BasePlugin, IWidgetPlugin
     /// duplicates. Seconds = 30 makes it run every half minute.
     /// </summary>
     public async void RegisterScheduledTasks()
+    {
+        await RegisterScheduledTasksAsync();
+    }
+
+    private async Task RegisterScheduledTasksAsync()
     {
         if (await _heurekaScheduledTask.GetTaskByTypeAsync(HeurekaXMLFeedDefaults.HeurekaXMLFeedServiceType) == null)
         {
