@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;       // IFormFile
 using Microsoft.AspNetCore.Hosting;    // IWebHostEnvironment
 using Microsoft.AspNetCore.Mvc;
+using System.Globalization;
 using System.Xml.Xsl;                  // XSLT
 using System.Xml.Linq;                 // XDocument
 using Nop.Core;
@@ -163,9 +164,9 @@ public class ImportShoptetController : BasePluginController
             {
                 var name = (string)el.Element("Name") ?? "";
                 var sku = (string)el.Element("Sku") ?? "";
-                // Price uses the server's current culture; a missing or unparsable price becomes
+                // Price uses the invariant culture; a missing or unparsable price becomes
                 // 0.
-                var price = decimal.TryParse((string)el.Element("Price"), out var p) ? p : 0m;
+                var price = decimal.TryParse((string)el.Element("Price"), NumberStyles.Number, CultureInfo.InvariantCulture, out var p) ? p : 0m;
                 // Only the exact lowercase text "true" publishes; anything else, including
                 // missing, unpublishes.
                 var published = (string)el.Element("Published") == "true";
@@ -197,6 +198,8 @@ public class ImportShoptetController : BasePluginController
                             Sku = sku,
                             Price = price,
                             Published = published,
+                            ProductTypeId = (int)ProductType.SimpleProduct,
+                            VisibleIndividually = true,
                             CreatedOnUtc = DateTime.UtcNow,
                             UpdatedOnUtc = DateTime.UtcNow
                         };
