@@ -79,6 +79,11 @@ public class ImportShoptetController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> ImportProducts(IFormFile importFile)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+        {
+            return AccessDeniedView();
+        }
+
         if (importFile is null || importFile.Length == 0)
         {
             _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Misc.ImportShoptet.Import.NoFile"));
@@ -121,6 +126,11 @@ public class ImportShoptetController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> ImportCategories(IFormFile importFile)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+        {
+            return AccessDeniedView();
+        }
+
         if (importFile is null || importFile.Length == 0)
         {
             _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Misc.ImportShoptet.Import.NoFile"));
