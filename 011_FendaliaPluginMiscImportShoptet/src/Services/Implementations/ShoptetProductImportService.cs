@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -86,7 +87,7 @@ namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations
                     var name = (string)e.Element("Name") ?? "";
                     var sku = (string)e.Element("Sku") ?? "";
                     // A missing or unparseable price becomes 0 rather than skipping the product.
-                    var price = decimal.TryParse((string)e.Element("Price"), out var p) ? p : 0m;
+                    var price = decimal.TryParse((string)e.Element("Price"), NumberStyles.Number, CultureInfo.InvariantCulture, out var p) ? p : 0m;
 
                     // The SKU is the only key for finding an existing product, so rows without one
                     // are skipped and not counted.
