@@ -157,8 +157,10 @@ public class EmailProcessorService
         var newProcessedEmails = new List<ProcessedEmail>();
 
         var successStatus = EmailProcessingStatus.Processed.ToStatusString().ToLower();
+        var failedStatus = EmailProcessingStatus.Failed.ToStatusString().ToLower();
         var processedUids = await _processedEmailRepository.Table
-            .Where(e => uids.Contains(e.Uid) && e.Status.ToLower() == successStatus)
+            .Where(e => uids.Contains(e.Uid) &&
+                        (e.Status.ToLower() == successStatus || e.Status.ToLower() == failedStatus))
             .Select(e => e.Uid)
             .ToListAsync();
 
