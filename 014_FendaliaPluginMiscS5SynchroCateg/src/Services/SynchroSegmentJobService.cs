@@ -84,9 +84,8 @@ public class SynchroSegmentJobService : ISynchroSegmentJobService
         {
             var response = _createApiRequest.CallApi<List<CategoryDTO>>(endpointName, null);
 
-            // A null response or null DataObjects yields an error string. An empty list is still
-            // passed on to processing.
-            return response?.DataObjects == null
+            // A null response, null DataObjects or an empty list yields an error string.
+            return response?.DataObjects == null || !response.DataObjects.Any()
                 ? LogError("The API response or its data is null.")
                 : ProcessSegments(response.DataObjects);
         }
@@ -105,9 +104,12 @@ public class SynchroSegmentJobService : ISynchroSegmentJobService
         var stopwatch = Stopwatch.StartNew();
 
         var updateTask = _updator.UpdateSegments(segments);
+        updateTask.GetAwaiter().GetResult();
         var insertTask = _inserter.InsertSegments(segments);
+        insertTask.GetAwaiter().GetResult();
 
         var deleteTask = _deletor.DeleteSegmentsAsync(segments);
+        deleteTask.GetAwaiter().GetResult();
         
         stopwatch.Stop();
 
@@ -120,7 +122,7 @@ public class SynchroSegmentJobService : ISynchroSegmentJobService
                 Insert result: {insertTask.Result}
                 Delete result: {deleteTask.Result}";
 
-        return result;
+        return resPotential;
     }
 
     private string LogError(string message)
