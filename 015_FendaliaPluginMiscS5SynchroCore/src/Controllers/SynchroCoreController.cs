@@ -73,9 +73,9 @@ namespace Fendalia.Plugin.Misc.S5SynchroCore.Controllers
             // shown when the page was opened.
             var settings = await this._settingService.LoadSettingAsync<CreateApiRequestSettings>(storeScope);
             settings.MS5ApiUrl = model.MS5ApiUrl;
-            // Saved without a store id, so the shared record is written even when a single store
-            // is chosen.
-            await _settingService.SaveSettingAsync(settings);
+            // Saved under the active store scope, so a chosen store gets its own value and a
+            // scope of zero writes the shared record.
+            await _settingService.SaveSettingAsync(settings, storeScope);
 
 
             _notificationService.SuccessNotification(await _localizationService.GetResourceAsync("Admin.Plugins.Saved"));
