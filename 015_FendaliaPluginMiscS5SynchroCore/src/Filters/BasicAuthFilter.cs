@@ -8,16 +8,18 @@ namespace Fendalia.Plugin.Misc.S5SynchroCore.Filters
 {
 
 	/// <summary>
-	/// Rejects calls unless the Authorization header carries Basic credentials matching the fixed
-	/// username and password.
+	/// Rejects calls unless the Authorization header carries Basic credentials matching the configured
+	/// username and password (the built-in account when none is configured).
 	/// </summary>
 	public class BasicAuthFilter : IAuthorizationFilter
 	{
-		private readonly string _username = "YOUR_USERNAME";
-		private readonly string _password = "YOUR_PASSWORD";
+		private readonly string _username;
+		private readonly string _password;
 
 		public BasicAuthFilter(IConfiguration configuration)
 		{
+			_username = configuration["BasicAuth:Username"] ?? "YOUR_USERNAME";
+			_password = configuration["BasicAuth:Password"] ?? "YOUR_PASSWORD";
 		}
 
 		public void OnAuthorization(AuthorizationFilterContext context)
