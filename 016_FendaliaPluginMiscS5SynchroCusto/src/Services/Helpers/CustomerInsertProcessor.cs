@@ -70,10 +70,10 @@ namespace Fendalia.Plugin.Misc.S5SynchroCustomer.Services.Helpers
 
                 foreach (var dto in sortedDTOs)
                 {
-                    // A DTO is skipped when an existing extender's ExternalERPParentID matches its
+                    // A DTO is skipped when an existing extender's ExternalERPID matches its
                     // ID. The extender list is read once before the loop, so extenders created
                     // during this run are not seen by this check.
-                    if (!customerExtenders.Any(pe => pe.ExternalERPParentID.Equals(dto.ID.ToString(), StringComparison.InvariantCultureIgnoreCase)))
+                    if (!customerExtenders.Any(pe => string.Equals(pe.ExternalERPID, dto.ID.ToString(), StringComparison.InvariantCultureIgnoreCase)))
                     {
                         try
                         {
