@@ -79,8 +79,8 @@ namespace Fendalia.Plugin.Misc.S5SynchroOrder.Services
         }
 
         /// <summary>
-        /// Always returns true, even when the update step fails, because SyncOrdersAsync turns
-        /// exceptions into a message that is discarded here.
+        /// Returns false when the update step fails; SyncOrdersAsync turns exceptions into a
+        /// message, which is checked here.
         /// </summary>
         public async Task<bool> UpdateOrderExtendersAsync(IEnumerable<OrderDTO> updatedOrderDTOlist)
         {
@@ -92,8 +92,8 @@ namespace Fendalia.Plugin.Misc.S5SynchroOrder.Services
             }
             // A null endpoint skips the interface call, so the given orders are applied as if they
             // were the reply.
-            await SyncOrdersAsync(endpointName: null, updatedOrderDTOlist, logOnlyToFilelLogger: false);
-            return true;
+            var result = await SyncOrdersAsync(endpointName: null, updatedOrderDTOlist, logOnlyToFilelLogger: false);
+            return !result.StartsWith("Error during order synchronization: ");
         }
 
         /// <summary>
