@@ -39,14 +39,17 @@ public class SchemaMigrationUpdate : Migration
             Rename.Table("ProductExtender").To(productTable);
         }
 
-        // Renames the existing unit table, or creates it when it is missing.
-        if (Schema.Table("ProductAttributeValueUnitBaseAmount").Exists())
+        // Renames the existing unit table, or creates it when neither name is present.
+        if (!Schema.Table(productUnitTable).Exists())
         {
-            Rename.Table("ProductAttributeValueUnitBaseAmount").To(productUnitTable);
-        }
-        else
-        {
-            Create.TableFor<ProductAttributeValueUnitBaseAmount>();
+            if (Schema.Table("ProductAttributeValueUnitBaseAmount").Exists())
+            {
+                Rename.Table("ProductAttributeValueUnitBaseAmount").To(productUnitTable);
+            }
+            else
+            {
+                Create.TableFor<ProductAttributeValueUnitBaseAmount>();
+            }
         }
 
         // Widens or narrows the identifier to an 80-character non-null string; this fails if any
