@@ -146,7 +146,7 @@ namespace Fendalia.Plugin.Misc.S5SynchroProduct.Services.Helpers
                     return "No mapped nopCommerce Products found for the given ProductExtenders.";
 
                 // 3) Build DTO lookup by ERP ID
-                var dtoByErp = dtoList.ToDictionary(d => d.ExternalERPID.ToString(), d => d);
+                var dtoByErp = dtoList.GroupBy(d => d.ExternalERPID.ToString()).ToDictionary(g => g.Key, g => g.Last());
 
                 // 4) Prepare category working sets
                 var categoryErpIds = dtoList
@@ -275,6 +275,7 @@ namespace Fendalia.Plugin.Misc.S5SynchroProduct.Services.Helpers
                                 // The two flags are passed through as given to the URL record
                                 // service.
                                 var se = await _urlRecordService.GetSeNameAsync(row.NewName!, true, true);
+                                se = await _urlRecordService.ValidateSeNameAsync(new Product { Id = row.ProductId }, se, row.NewName!, true);
                                 // A stub Product carrying only the Id is enough for SaveSlugAsync
                                 // to key the record. Language 0 targets the standard slug.
                                 await _urlRecordService.SaveSlugAsync(new Product { Id = row.ProductId }, se, 0);
@@ -591,9 +592,9 @@ WHERE Id = @Id;";
                 var attachmentResult = await ProcessAttachments(extenderKP.NOPCProductID, productFiles.ProductFiles.ToList());
                 var newAttachmentIds = attachmentResult.NewAttachmentIds;
                 var currentAttachments = attachmentResult.CurrentAttachments;
-                // Besides needing an ExternalID, only attachments that were not kept or created in
-                // this pass can be deleted.
-                var filteredProductAttachments = currentAttachments.Where(a => !newAttachmentIds.Contains(a.Id) && ((a.ExternalID != null) && a.ExternalID.Equals(System.Guid.Empty.ToString(), StringComparison.InvariantCultureIgnoreCase))).ToList();
+                // Besides needing an ExternalID other than the all-zero GUID (documents added by hand),
+                // only attachments that were not kept or created in this pass can be deleted.
+                var filteredProductAttachments = currentAttachments.Where(a => !newAttachmentIds.Contains(a.Id) && !string.IsNullOrEmpty(a.ExternalID) && !a.ExternalID.Equals(System.Guid.Empty.ToString(), StringComparison.InvariantCultureIgnoreCase)).ToList();
 
                 foreach (var attachment in filteredProductAttachments)
                 {
