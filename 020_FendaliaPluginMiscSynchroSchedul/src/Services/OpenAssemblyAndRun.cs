@@ -39,7 +39,7 @@ public sealed class OpenAssemblyAndRun
 
             
             object instance = null;
-            using (var scope = EngineContext.Current.Resolve<ILifetimeScope>().BeginLifetimeScope())
+            using var scope = EngineContext.Current.Resolve<ILifetimeScope>().BeginLifetimeScope();
             {
                 if (scope.IsRegistered(type))
                 {
