@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Reflection;
 using Fendalia.Plugin.Misc.SynchroScheduledTask.Domain;
 using Microsoft.AspNetCore.Hosting;
@@ -13,6 +14,9 @@ public class ScheduledTaskTask : IScheduleTask
     private readonly IRepository<SynchronizationTask> _synchronizationTaskRepository;
     private readonly ILogger _logger;
     private readonly IWebHostEnvironment _webHostEnvironment;
+    // Ids of the tasks a run in this process has started and not finished; a row flagged running
+    // that none of them holds was left so by a stop mid-run and counts as free
+    private static readonly ConcurrentDictionary<int, bool> _runningTaskIds = new();
 
     public ScheduledTaskTask(IWebHostEnvironment webHostEnvironment, IRepository<SynchronizationTask>
 synchronizationTaskRepository, ILogger logger)
@@ -27,14 +31,14 @@ synchronizationTaskRepository, ILogger logger)
         var executor = new OpenAssemblyAndRun();
 
         var synchronizationTasks = await _synchronizationTaskRepository.Table.ToListAsync();
-        // Filter tasks that are not running and are enabled
+        // Filter tasks that are not running in this process and are enabled
         var filteredSynchronizationTasks = new List<SynchronizationTask>();
 
         foreach (var task in synchronizationTasks)
         {
             try
             {
-                if (task.TaskEnabled && !task.IsRunning && CanRun(task))
+                if (task.TaskEnabled && CanRun(task) && _runningTaskIds.TryAdd(task.Id, true))
                 {
                     filteredSynchronizationTasks.Add(task);
 
@@ -79,8 +83,12 @@ executor.Execute(assemblyFile, assemblyName, className, methodName, task.EndPoin
             }
             finally
             {
-                task.IsRunning = false;
-                _synchronizationTaskRepository.Update(task);
+                if (filteredSynchronizationTasks.Contains(task))
+                {
+                    _runningTaskIds.TryRemove(task.Id, out _);
+                    task.IsRunning = false;
+                    _synchronizationTaskRepository.Update(task);
+                }
             }
 
         }
