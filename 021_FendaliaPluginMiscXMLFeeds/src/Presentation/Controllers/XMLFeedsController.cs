@@ -31,6 +31,9 @@ namespace Fendalia.Plugin.Misc.XMLFeeds.Presentation.Controllers
 
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             var model = await _adminService.PrepareConfigurationModelAsync();
             return View("~/Plugins/Fendalia.Plugin.Misc.XMLFeeds/Presentation/Views/Configure.cshtml", model);
         }
@@ -38,6 +41,8 @@ namespace Fendalia.Plugin.Misc.XMLFeeds.Presentation.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(Models.ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
             // On invalid input the page is rebuilt from stored settings, so posted values are not
             // shown again.
             if (!ModelState.IsValid)
