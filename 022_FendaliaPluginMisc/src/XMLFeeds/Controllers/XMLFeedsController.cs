@@ -33,6 +33,9 @@ public class XMLFeedsController : BasePluginController
 
     public async Task<IActionResult> Configure()
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+            return AccessDeniedView();
+
         var model = await _adminService.PrepareConfigurationModelAsync();
         return View("~/Plugins/Fendalia.Plugin.Misc.XMLFeeds/Views/Configure.cshtml", model);
     }
@@ -40,6 +43,8 @@ public class XMLFeedsController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> Configure(ConfigurationModel model)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+            return AccessDeniedView();
         // On invalid input the form is rebuilt from saved settings, so the posted values are
         // discarded.
         if (!ModelState.IsValid)
