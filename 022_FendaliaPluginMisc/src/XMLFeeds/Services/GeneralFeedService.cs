@@ -422,9 +422,9 @@ XMLFeedsSettings settings)
         if (eur == null || primary == null)
             return 0;
 
-        // Rates are relative to the primary currency, so dividing gives EUR per working-currency
-        // unit, e.g. 1 / 0.5 = 2.
-        return primary.Rate / eur.Rate;
+        // Rates are relative to the primary currency, so dividing the EUR rate by the working rate
+        // gives EUR per working-currency unit, e.g. 0.5 / 1 = 0.5.
+        return eur.Rate / primary.Rate;
     }
 
     private string StripHtml(string input)
