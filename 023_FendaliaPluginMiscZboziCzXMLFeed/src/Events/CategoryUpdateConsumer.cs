@@ -29,11 +29,12 @@ public class CategoryUpdateConsumer : IConsumer<EntityUpdatedEvent<Category>>
         var category = eventMessage.Entity;
         // Updates raised outside a request, such as from background tasks, have no form, so there
         // is nothing to store.
-        var form = _httpContextAccessor.HttpContext?.Request?.Form;
-        if (form == null)
+        var request = _httpContextAccessor.HttpContext?.Request;
+        if (request == null || !request.HasFormContentType)
         {
             return;
         }
+        var form = request.Form;
 
         // A missing field leaves the stored value unchanged, while an empty field stores an empty
         // title.
