@@ -43,11 +43,10 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         /// <returns>A task that represents the asynchronous operation</returns>
         public override async Task InstallAsync()
         {
-            // These helpers are async void, so they are not awaited: base.InstallAsync can finish
-            // before the resources and task are written, and exceptions they throw are not caught
-            // here.
-            CreateLocalizedStrings();
-            RegisterScheduledTasks();
+            // The resources and the task are written before base.InstallAsync runs, and exceptions
+            // they throw reach the installer.
+            await CreateLocalizedStringsAsync();
+            await RegisterScheduledTasksAsync();
 
             await base.InstallAsync();
         }
@@ -62,8 +61,8 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         {
             // Re-running both steps on update is harmless: resources are added or overwritten, and
             // the task is inserted only when no task of this type exists.
-            CreateLocalizedStrings();
-            RegisterScheduledTasks();
+            await CreateLocalizedStringsAsync();
+            await RegisterScheduledTasksAsync();
 
             await base.UpdateAsync(currentVersion, targetVersion);
         }
@@ -126,6 +125,15 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         /// Create localized strings
         /// </summary>
         public async void CreateLocalizedStrings()
+        {
+            await CreateLocalizedStringsAsync();
+        }
+
+        /// <summary>
+        /// Create localized strings
+        /// </summary>
+        /// <returns>A task that represents the asynchronous operation</returns>
+        private async Task CreateLocalizedStringsAsync()
         {
             var resources = new Dictionary<string, string>
             {
@@ -205,7 +213,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
                 { "Plugins.Misc.ZboziCzXMLFeed.Fields.RetargetingScript.Hint", "JavaScriptový kód, který se vloží na stránku pro retargeting." },
             };
 
-            // Runs inside async void, so a failure here surfaces outside the caller's await.
+            // A failure here surfaces to the awaiting caller.
             await _localizationService.AddOrUpdateLocaleResourceAsync(resources);
         }
 
@@ -213,6 +221,15 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         /// Register scheduled tasks
         /// </summary>
         public async void RegisterScheduledTasks()
+        {
+            await RegisterScheduledTasksAsync();
+        }
+
+        /// <summary>
+        /// Register scheduled tasks
+        /// </summary>
+        /// <returns>A task that represents the asynchronous operation</returns>
+        private async Task RegisterScheduledTasksAsync()
         {
             var scheduleTask = await _zboziCzScheduledTask.GetTaskByTypeAsync(ZboziCzXMLFeedDefaults.ZboziCzXMLFeedServiceType);
             if (scheduleTask == null)
