@@ -247,15 +247,11 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
             string storeLanguageCode = currentLanguage.UniqueSeoCode;
 
             Currency activeCurrency = await _workContext.GetWorkingCurrencyAsync();
-            string currencyCode = activeCurrency.CurrencyCode;
+            string currencyCode = postProcessPaymentRequest.Order.CustomerCurrencyCode;
 
 
-            // The total is the sum of the order items' PriceExclTax. An order with no items gives
-            // "0".
-            foreach (var orderItem in await _orderService.GetOrderItemsAsync(postProcessPaymentRequest.Order.Id))
-            {
-                cartTotal += orderItem.PriceExclTax;
-            }
+            // The total is the order total converted to the currency the customer ordered in.
+            cartTotal = postProcessPaymentRequest.Order.OrderTotal * postProcessPaymentRequest.Order.CurrencyRate;
             // Converts the amount to minor units and truncates rather than rounds, so 12.345
             // becomes 1234. A total outside the int range makes the decimal-to-int cast throw
             // OverflowException.
@@ -273,7 +269,7 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
             var data = new
             {
                 merchant = merchantID,
-                test = "1",
+                test = test ? "1" : "0",
                 price = price,
                 curr = currencyCode,
                 refId = orderId,
@@ -303,6 +299,11 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
                 _logger.Information("Stav založení platby Comgate: " + responseContent);
                 var payment = await ParseResponseAsync(responseContent);
                 var redirectUri = payment.Redirect;
+                if (payment.Code != 0 || string.IsNullOrEmpty(redirectUri))
+                {
+                    _logger.Error("Založení platby Comgate selhalo: " + responseContent);
+                    return;
+                }
                 // Sends the buyer to the gateway page by setting a redirect on the current HTTP
                 // response. The Redirect value comes from ParseResponseAsync, so its content
                 // depends on the gateway reply.
