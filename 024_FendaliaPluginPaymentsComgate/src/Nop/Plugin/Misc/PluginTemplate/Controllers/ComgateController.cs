@@ -59,6 +59,8 @@ namespace Nop.Plugin.Misc.PluginTemplate.Controllers
 
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PAYMENT_METHODS))
+                return AccessDeniedView();
 
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var myPluginSettings = await _settingService.LoadSettingAsync<ComgateSettings>(storeScope);
@@ -121,6 +123,9 @@ namespace Nop.Plugin.Misc.PluginTemplate.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PAYMENT_METHODS))
+                return AccessDeniedView();
+
             // An invalid post re-renders from stored settings, so the values the user typed are
             // discarded rather than echoed back.
             if (!ModelState.IsValid)
