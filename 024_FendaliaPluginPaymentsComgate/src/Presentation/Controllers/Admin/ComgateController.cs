@@ -49,6 +49,9 @@ public class ComgateController : BasePluginController
     /// </summary>
     public async Task<IActionResult> Configure()
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PAYMENT_METHODS))
+            return AccessDeniedView();
+
 		//load settings for a chosen store scope
 		var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var myPluginSettings = await _settingService.LoadSettingAsync<ComgateSettings>(storeScope);
@@ -98,6 +101,8 @@ public class ComgateController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> Configure(ConfigurationModel model)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PAYMENT_METHODS))
+            return AccessDeniedView();
 
         if (!ModelState.IsValid)
         {
