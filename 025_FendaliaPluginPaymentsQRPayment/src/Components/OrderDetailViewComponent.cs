@@ -38,9 +38,9 @@ public class OrderDetailViewComponent : NopViewComponent
         if (order == null)
             return Content("Objednávka nenalezena");
 
-        // The total is the order's stored total and is paired with the customer's currency code
-        // below.
-        decimal amount = order.OrderTotal;
+        // The total is the order's stored total converted at the order's currency rate, so it matches
+        // the customer's currency code below.
+        decimal amount = order.OrderTotal * order.CurrencyRate;
         PaymentStatus paymentStatus = order.PaymentStatus;
 
         string paymentSystemName = order.PaymentMethodSystemName;
