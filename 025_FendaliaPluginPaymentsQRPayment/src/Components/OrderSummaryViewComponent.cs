@@ -36,7 +36,7 @@ public class OrderSummaryViewComponent : NopViewComponent
             return Content("Objednávka nenalezena");
 
         PaymentStatus paymentStatus = order.PaymentStatus;
-        decimal amount = order.OrderTotal;
+        decimal amount = order.OrderTotal * order.CurrencyRate;
 
         string paymentSystemName = order.PaymentMethodSystemName;
         bool correctMethod = false;
