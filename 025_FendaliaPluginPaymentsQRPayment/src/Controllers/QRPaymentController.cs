@@ -134,6 +134,9 @@ public class QRPaymentController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> Configure(ConfigurationModel model)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PAYMENT_METHODS))
+            return AccessDeniedView();
+
         // On validation errors the posted input is dropped and the stored values are shown again.
         if (!ModelState.IsValid)
             return await Configure();
