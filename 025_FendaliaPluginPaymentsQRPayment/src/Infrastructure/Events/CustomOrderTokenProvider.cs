@@ -112,7 +112,7 @@ public class CustomOrderTokenProvider : MessageTokenProvider
             var qrSize = _qrPaymentSettings.QRSize;
             // Fixed two decimals and the invariant culture give a dot separator whatever the
             // server culture is, e.g. 100.5 becomes "100.50".
-            var amount = order.OrderTotal.ToString("0.00", CultureInfo.InvariantCulture);
+            var amount = (order.OrderTotal * order.CurrencyRate).ToString("0.00", CultureInfo.InvariantCulture);
             // The custom order number serves as the variable symbol, so it matches the number
             // quoted in the payment message.
             var vs = order.CustomOrderNumber;
