@@ -52,7 +52,7 @@ public class OrderDetailViewComponent : NopViewComponent
         }
 
 
-        decimal total = order.OrderTotal;
+        decimal total = order.OrderTotal * order.CurrencyRate;
 
         var OrderPaymentStatus = order.PaymentStatus;
 
