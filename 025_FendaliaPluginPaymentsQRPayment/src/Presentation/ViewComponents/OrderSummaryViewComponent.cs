@@ -95,7 +95,7 @@ namespace Fendalia.Plugin.Payments.QRPayment.Presentation.ViewComponents
             {
                 AccountNumber = _qrPaymentSettings.BankAccountNumber,
                 BankCode = _qrPaymentSettings.BankCode,
-                Amount = amount.ToString("0.00", CultureInfo.InvariantCulture),
+                Amount = (amount * order.CurrencyRate).ToString("0.00", CultureInfo.InvariantCulture),
                 Currency = order.CustomerCurrencyCode,
                 VS = vsString,
                 Message = _qrPaymentSettings.QRMessage,
