@@ -24,7 +24,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Consumers
     /// <summary>
     /// Handles every newly inserted nopCommerce shipment and forwards it to the DPD API only when
     /// the order uses the DPD shipping method and the plugin is enabled and configured for the
-    /// active store scope.
+    /// order's store.
     /// </summary>
     public class DPDAddShipmentConsumer : IConsumer<EntityInsertedEvent<Shipment>>
     {
@@ -92,9 +92,9 @@ namespace Fendalia.Plugin.Shipping.DPD.Consumers
             if (!await _dpdShippingOptionService.IsDPDShippingMethodByOrderIdAsync(shipment.OrderId))
                 return;
 
-            // Settings are loaded for the active store scope, which can differ from the current
+            // Settings are loaded for the order's store, which can differ from the current
             // store used below for the sender fallbacks.
-            var scope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+            var scope = (await _orderService.GetOrderByIdAsync(shipment.OrderId))?.StoreId ?? 0;
             var dpdSettings = await _settingService.LoadSettingAsync<DPDSettings>(scope);
 
             if (!dpdSettings.ShippingEnabled)
