@@ -181,6 +181,13 @@ namespace Fendalia.Plugin.Shipping.DPD.Controllers.Admin
                 settings, x => x.ClientNumber, model.ClientNumber_OverrideForStore, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(
                 settings, x => x.ApiKey, model.ApiKey_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.ShippingEnabled, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultWeight, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultHeight, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultWidth, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultLength, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.CashOnDeliveryPaymentMethod, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.CheckoutWidget, storeScope, false);
 
             // The plugin's widget zones render only while its system name is active in
             // WidgetSettings. Enabling shipping adds the name, and disabling it removes the name,
