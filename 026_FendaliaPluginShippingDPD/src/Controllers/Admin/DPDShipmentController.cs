@@ -141,7 +141,7 @@ public class DPDShipmentController : BasePluginController
             DPDShippingPrice = Math.Round(shipment.ShippingPrice, 2),
             DPDCurrency = shipment.Currency ?? order.CustomerCurrencyCode,
             DPDUseCashOnDelivery = shipment.UseCashOnDelivery,
-            DPDCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+            DPDCashOnDeliveryAmount = Math.Round(shipment.CashOnDeliveryAmount != 0 ? shipment.CashOnDeliveryAmount : order.OrderTotal, 2),
             DPDWeight = shipment.Weight,
             DPDSpecifyDimensions = shipment.SpecifyDimensions,
             DPDLength = pkg.Length,
