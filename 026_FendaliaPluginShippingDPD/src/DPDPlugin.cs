@@ -185,11 +185,11 @@ public class DPDPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputationMeth
             return response;
 
         // Only the tier with the smallest MaxWeight is offered, e.g. with caps 5, 10 and 20 kg all
-        // fitting a 3 kg cart, only the 5 kg options are shown. Min throws if every matching
-        // option has a null MaxWeight.
-        decimal minMaxWeight = filteredOptions
+        // fitting a 3 kg cart, only the 5 kg options are shown. If every matching option has a
+        // null MaxWeight, the uncapped options are offered.
+        decimal? minMaxWeight = filteredOptions
             .Where(x => x.MaxWeight.HasValue)
-            .Min(x => x.MaxWeight.Value);
+            .Min(x => x.MaxWeight);
 
         // Options without a MaxWeight never equal the minimum, so they are dropped once any capped
         // option matches.
