@@ -52,9 +52,9 @@ public class DPDApiService : IDPDApiService
         return JsonConvert.DeserializeObject<List<DPDGetAccountResponse>>(responseBody);
     }
 
-    public async Task<List<DPDCreateShipmentResponse>> CreateShipmentAsync(DPDCreateShipmentRequest shipment)
+    public async Task<List<DPDCreateShipmentResponse>> CreateShipmentAsync(DPDCreateShipmentRequest shipment, int? storeId = null)
     {
-        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var storeScope = storeId ?? await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var dpdSettings = await _settingService.LoadSettingAsync<DPDSettings>(storeScope);
 
         _httpClient.DefaultRequestHeaders.Clear();

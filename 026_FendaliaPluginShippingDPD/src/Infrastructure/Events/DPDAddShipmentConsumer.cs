@@ -78,9 +78,10 @@ public class DPDAddShipmentConsumer : global::Nop.Services.Events.IConsumer<Enti
             return;
         }
         
-        // Settings are loaded for the active store scope, so each store can enable or configure
+        // Settings are loaded for the order's store, so each store can enable or configure
         // the carrier on its own.
-        var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var storeId = (await _orderService.GetOrderByIdAsync(shipment.OrderId))?.StoreId
+            ?? await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var settings = await _settingService.LoadSettingAsync<DPDSettings>(storeId);
 
         if (!settings.ShippingEnabled)
@@ -330,7 +331,7 @@ public class DPDAddShipmentConsumer : global::Nop.Services.Events.IConsumer<Enti
         
         try
         {
-            var responseUnformatted = await _dpdApiService.CreateShipmentAsync(dpdCreateShipmentRequest);
+            var responseUnformatted = await _dpdApiService.CreateShipmentAsync(dpdCreateShipmentRequest, storeId);
             var response = responseUnformatted?.FirstOrDefault();
 
             var mainParcelNumber = response?.Parcels?.FirstOrDefault()?.ParcelNumbers?.Main;

@@ -13,9 +13,10 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Interfaces
     public interface IDPDApiService
     {
         /// <summary>
-        /// Creates a shipment (parcel and label) using the DPD API.
+        /// Creates a shipment (parcel and label) using the DPD API, with the settings of the given
+        /// store, else of the active store scope.
         /// </summary>
-        Task<List<DPDCreateShipmentResponse>> CreateShipmentAsync(DPDCreateShipmentRequest request);
+        Task<List<DPDCreateShipmentResponse>> CreateShipmentAsync(DPDCreateShipmentRequest request, int? storeId = null);
 
         /// <summary>
         /// Retrieves all registered DPD accounts associated with the current API credentials.
