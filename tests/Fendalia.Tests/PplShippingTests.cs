@@ -122,7 +122,7 @@ public class PplShippingTests
                 await services.GetRequiredService<IRepository<OrderItem>>().InsertAsync(new OrderItem
                 {
                     OrderId = order.Id, ProductId = product.Id, Quantity = item.Quantity,
-                    UnitPriceInclTax = product.Price, PriceInclTax = product.Price * item.Quantity, ItemWeight = product.Weight * item.Quantity
+                    UnitPriceInclTax = product.Price, PriceInclTax = product.Price * item.Quantity, ItemWeight = product.Weight
                 });
             await services.GetRequiredService<IEventPublisher>().PublishAsync(new OrderPlacedEvent(order));
             orderId = order.Id;

@@ -301,7 +301,7 @@ public partial class OrderProcessingService : IOrderProcessingService
                 AttributesXml = item.AttributesXml, AttributeDescription = await _productAttributeFormatter.FormatAttributesAsync(product, item.AttributesXml),
                 UnitPriceInclTax = price, UnitPriceExclTax = Math.Round(price / vat, 2),
                 PriceInclTax = price * item.Quantity, PriceExclTax = Math.Round(price * item.Quantity / vat, 2),
-                ItemWeight = product.Weight * item.Quantity
+                ItemWeight = product.Weight
             });
             await _sciRepository.DeleteAsync(item);
         }

@@ -103,8 +103,9 @@ public class DPDOrderPlacedConsumer : IConsumer<OrderPlacedEvent>
         // The full order total is stored even when cash on delivery is off; UseCashOnDelivery
         // decides whether it applies.
         pickup.CashOnDeliveryAmount = order.OrderTotal;
-        // Each order item without a weight counts as 1, e.g. weights 2.5, null and 0.4 sum to 3.9.
-        pickup.Weight = orderItems.Sum(i => i.ItemWeight ?? 1);
+        // Each unit without a weight counts as 1 and weights are multiplied by quantity, e.g. single
+        // units weighing 2.5, null and 0.4 sum to 3.9.
+        pickup.Weight = orderItems.Sum(i => (i.ItemWeight ?? 1) * i.Quantity);
         pickup.Length = dimensions.Length;
         pickup.Width = dimensions.Width;
         pickup.Height = dimensions.Height;

@@ -76,7 +76,7 @@ public class OrderController : BaseAdminController
         var items = await _orderService.GetOrderItemsAsync(order.Id);
         var shipment = new Shipment
         {
-            OrderId = order.Id, TrackingNumber = model.TrackingNumber, TotalWeight = items.Sum(i => i.ItemWeight ?? 0), CreatedOnUtc = DateTime.UtcNow
+            OrderId = order.Id, TrackingNumber = model.TrackingNumber, TotalWeight = items.Sum(i => (i.ItemWeight ?? 0) * i.Quantity), CreatedOnUtc = DateTime.UtcNow
         };
         await _shipmentService.InsertShipmentAsync(shipment);
         return RedirectToAction(nameof(ShipmentDetails), new { id = shipment.Id });
