@@ -49,6 +49,7 @@ public class DPDShipmentController : BasePluginController
     }
 
     [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> SaveDpdShipmentData(ShipmentModel model, IFormCollection form)
     {
         try
