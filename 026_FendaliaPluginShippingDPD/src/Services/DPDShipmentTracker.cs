@@ -35,12 +35,12 @@ namespace Fendalia.Plugin.Shipping.DPD.Services
 
         public Task<string> GetUrlAsync(string trackingNumber, Nop.Core.Domain.Shipping.Shipment shipment = null) 
         {
-            // Reads the number from the shipment, not the trackingNumber argument, so a null
-            // shipment throws here.
-            if (string.IsNullOrWhiteSpace(shipment.TrackingNumber))
+            // Uses the trackingNumber argument, falling back to the shipment's number when it is empty.
+            var number = string.IsNullOrWhiteSpace(trackingNumber) ? shipment?.TrackingNumber : trackingNumber;
+            if (string.IsNullOrWhiteSpace(number))
                 return Task.FromResult<string>(null);
 
-            return Task.FromResult(DPDDefaults.DPDTrackingUrl + shipment.TrackingNumber);
+            return Task.FromResult(DPDDefaults.DPDTrackingUrl + number);
         }
 
         public async Task<IList<ShipmentStatusEvent>> GetShipmentEventsAsync(string trackingNumber, Nop.Core.Domain.Shipping.Shipment shipment = null)
