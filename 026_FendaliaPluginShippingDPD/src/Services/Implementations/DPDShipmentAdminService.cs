@@ -275,7 +275,7 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                 DPDShippingPrice = Math.Round(shipment.ShippingPrice, 2),
                 DPDCurrency =  shipment.Currency ?? order.CustomerCurrencyCode,
                 DPDUseCashOnDelivery = shipment.UseCashOnDelivery,
-                DPDCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+                DPDCashOnDeliveryAmount = Math.Round(shipment.CashOnDeliveryAmount > 0 ? shipment.CashOnDeliveryAmount : order.OrderTotal, 2),
                 DPDWeight = shipment.Weight,
                 DPDSpecifyDimensions = shipment.SpecifyDimensions,
                 DPDLength = packageDimensions.Length,
