@@ -59,10 +59,10 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
             foreach (var locale in model.Locales)
             {
                 locale.PublicName = await _localizationService
-                    .GetLocalizedAsync(entity, e => e.PublicName, locale.LanguageId);
+                    .GetLocalizedAsync(entity, e => e.PublicName, locale.LanguageId, false, false);
 
                 locale.PublicDescription = await _localizationService
-                    .GetLocalizedAsync(entity, e => e.PublicDescription, locale.LanguageId);
+                    .GetLocalizedAsync(entity, e => e.PublicDescription, locale.LanguageId, false, false);
             }
 
             return model;
