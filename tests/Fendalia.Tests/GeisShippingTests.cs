@@ -248,10 +248,14 @@ public class GeisShippingTests
         var form = new Dictionary<string, string>
         {
             ["OrderId"] = orderId.ToString(), ["GeisWeight"] = "42,5", ["GeisShippingPrice"] = "844", ["GeisCurrency"] = "CZK", ["GeisUseCashOnDelivery"] = "true",
-            ["GeisCashOnDeliveryAmount"] = "57544", ["GeisSpecifyDimensions"] = "true", ["GeisLength"] = "1200", ["GeisWidth"] = "800", ["GeisHeight"] = "900", ["GeisNote"] = "Zvonit u brány"
+            ["GeisCashOnDeliveryAmount"] = "50000", ["GeisSpecifyDimensions"] = "true", ["GeisLength"] = "1200", ["GeisWidth"] = "800", ["GeisHeight"] = "900", ["GeisNote"] = "Zvonit u brány"
         };
-        Assert.True((await admin.PostAsync("/Admin/GeisShipment/SaveGeisShipmentData", new FormUrlEncodedContent(form))).GetProperty("success").GetBoolean());
-        Assert.Contains("value=\"1200\"", await admin.GetPageAsync($"/Admin/GeisShipment/_ShipmentConfigurationGeis?orderId={orderId}"));
+        var saved = await admin.PostFormAsync($"/Admin/Order/AddShipment/{orderId}", form, "/Admin/GeisShipment/SaveGeisShipmentData");
+        Assert.Contains("\"success\":true", await saved.Content.ReadAsStringAsync());
+        var reopened = await admin.GetPageAsync($"/Admin/GeisShipment/_ShipmentConfigurationGeis?orderId={orderId}");
+        Assert.Contains("value=\"1200\"", reopened);
+        // The saved amount, not the order total (57544).
+        Assert.Contains("name=\"GeisCashOnDeliveryAmount\" value=\"50000\"", reopened);
 
         var (shipmentId, details) = await AddShipmentAsync(admin, orderId);
         var number = TrackingNumber(details);
@@ -270,7 +274,7 @@ public class GeisShippingTests
         Assert.StartsWith("%PDF", pdf);
         Assert.Contains($"(GEIS  {number})", pdf);
         Assert.Contains("(Weight: 42.5 kg   Ref: " + orderId + ")", pdf);
-        Assert.Contains("(Cash on delivery: 57544 CZK)", pdf);
+        Assert.Contains("(Cash on delivery: 50000 CZK)", pdf);
     }
 
     [Fact]

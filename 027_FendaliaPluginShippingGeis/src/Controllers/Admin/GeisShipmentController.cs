@@ -43,6 +43,7 @@ public class GeisShipmentController : BasePluginController
     }
 
     [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> SaveGeisShipmentData(ShipmentModel model, IFormCollection form)
     {
         await _geisShipmentAdminService.SaveGeisShipmentDataAsync(model.OrderId, form);
