@@ -127,7 +127,7 @@ public class GeisShipmentAdminService : IGeisShipmentAdminService
             GeisShippingPrice = Math.Round(shipment.ShippingPrice, 2),
             GeisCurrency = shipment.Currency ?? order.CustomerCurrencyCode,
             GeisUseCashOnDelivery = shipment.UseCashOnDelivery,
-            GeisCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+            GeisCashOnDeliveryAmount = Math.Round(shipment.CashOnDeliveryAmount, 2),
             GeisWeight = shipment.Weight,
             GeisSpecifyDimensions = shipment.SpecifyDimensions,
             GeisLength = dimension.Length,
