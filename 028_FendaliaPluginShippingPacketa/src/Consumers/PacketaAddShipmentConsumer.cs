@@ -189,7 +189,7 @@ public class PacketaAddShipmentConsumer : IConsumer<EntityInsertedEvent<Nop.Core
             if (!string.IsNullOrEmpty(packetId))
             {
                 // Update sister NOP Shipment for Admin UI
-                var nopShipment = (await _shipmentService.GetShipmentsByOrderIdAsync(packetaShipment.OrderId.Value)).FirstOrDefault();
+                var nopShipment = shipment;
                 if (nopShipment != null)
                 {
                     nopShipment.TotalWeight = packetaShipment.Weight;
