@@ -99,7 +99,7 @@ public class PacketaOrderPlacedConsumer : IConsumer<OrderPlacedEvent>
         // even when cash on delivery is off.
         pickup.CashOnDeliveryAmount = order.OrderTotal;
         // An item with no weight counts as 1, so three such items weigh 3.
-        pickup.Weight = orderItems.Sum(i => i.ItemWeight ?? 1);
+        pickup.Weight = orderItems.Sum(i => (i.ItemWeight ?? 1) * i.Quantity);
         pickup.Length = dimensions.Length;
         pickup.Width = dimensions.Width;
         pickup.Height = dimensions.Height;
