@@ -253,6 +253,17 @@ namespace Fendalia.Plugin.Shipping.Packeta.Controllers.Admin
                 settings, x => x.ApiPassword, model.ApiPassword_OverrideForStore, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(
                 settings, x => x.ShopIdentifier, model.ShopIdentifier_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.ShippingEnabled, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultWeight, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultHeight, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultWidth, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultLength, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DefaultCountryId, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.UseDimensions, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.DeleteOnCancel, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.LabelFormat, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.CashOnDeliveryPaymentMethod, storeScope, false);
+            await _settingService.SaveSettingAsync(settings, x => x.CheckoutWidget, storeScope, false);
 
             // register/unregister pickup-points widget for checkout
             if (model.ShippingEnabled)
