@@ -122,7 +122,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Controllers.Admin
                 PacketaShippingPrice = Math.Round(shipment.ShippingPrice, 2),
                 PacketaCurrency = shipment.Currency ?? order.CustomerCurrencyCode,
                 PacketaUseCashOnDelivery = shipment.UseCashOnDelivery,
-                PacketaCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+                PacketaCashOnDeliveryAmount = Math.Round((decimal?)shipment.CashOnDeliveryAmount ?? order.OrderTotal, 2),
                 PacketaWeight = shipment.Weight,
                 PacketaSpecifyDimensions = shipment.SpecifyDimensions,
                 PacketaLength = sizesCm.Length,
