@@ -165,10 +165,10 @@ public class PacketaShippingOptionController : BasePluginController
         // Fill Localized values
         foreach (var localized in model.Locales)
         {
-            // The two trues ask for the stored value for that exact language, so empty locale
+            // The two falses ask for the stored value for that exact language, so empty locale
             // fields show as empty rather than inheriting the default text.
-            localized.PublicName = await _localizationService.GetLocalizedAsync(entity, x => x.PublicName, localized.LanguageId, true, true);
-            localized.PublicDescription = await _localizationService.GetLocalizedAsync(entity, x => x.PublicDescription, localized.LanguageId, true, true);
+            localized.PublicName = await _localizationService.GetLocalizedAsync(entity, x => x.PublicName, localized.LanguageId, false, false);
+            localized.PublicDescription = await _localizationService.GetLocalizedAsync(entity, x => x.PublicDescription, localized.LanguageId, false, false);
         }
 
         return View("~" + PacketaDefaults.PluginPath + "/Views/Admin/ShippingOptions/Edit.cshtml", model);
@@ -329,10 +329,12 @@ public class PacketaShippingOptionController : BasePluginController
     private async Task PrepareLocalesAsync(PacketaShippingOptionModel model)
     {
         // Hidden languages are included so their translations can be edited too. Locales is
-        // appended to, not cleared, so the caller must pass a model whose list holds no rows yet.
+        // appended to, not cleared; languages that already have a row (e.g. posted back) are skipped.
         var languages = await _languageService.GetAllLanguagesAsync(showHidden: true);
         foreach (var lang in languages)
         {
+            if (model.Locales.Any(l => l.LanguageId == lang.Id))
+                continue;
             model.Locales.Add(new PacketaShippingOptionLocalizedModel
             {
                 LanguageId = lang.Id
