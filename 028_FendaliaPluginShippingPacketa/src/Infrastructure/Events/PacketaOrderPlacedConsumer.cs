@@ -110,8 +110,8 @@ public class PacketaOrderPlacedConsumer : IConsumer<OrderPlacedEvent>
         // The cash-on-delivery amount is the full order total, set even when cash on delivery is
         // not used.
         pickup.CashOnDeliveryAmount = order.OrderTotal;
-        // An item with no recorded weight counts as 1, so two such items plus one of 2.5 give 4.5.
-        pickup.Weight = orderItems.Sum(i => i.ItemWeight ?? decimal.One);
+        // A unit with no recorded weight counts as 1, so two such units plus one of 2.5 give 4.5.
+        pickup.Weight = orderItems.Sum(i => (i.ItemWeight ?? decimal.One) * i.Quantity);
         pickup.Length = dimensions.Length;
         pickup.Width = dimensions.Width;
         pickup.Height = dimensions.Height;
