@@ -203,10 +203,10 @@ public class PacketaPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputation
 
         // Among the suitable options, only those with the smallest MaxWeight are offered. For
         // example, caps of 5, 10 and 30 with a 3 kg cart offer only the 5 kg options. If none of
-        // the suitable options has a MaxWeight, Min throws on the empty sequence.
+        // the suitable options has a MaxWeight, Min gives null and all of them are offered.
         var minMaxWeight = suitableOptions
             .Where(x => x.MaxWeight.HasValue)
-            .Min(x => x.MaxWeight!.Value);
+            .Min(x => x.MaxWeight);
 
         var cheapestHighCapOptions = suitableOptions
             .Where(x => x.MaxWeight == minMaxWeight)
