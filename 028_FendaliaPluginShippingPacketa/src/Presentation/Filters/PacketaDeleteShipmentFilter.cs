@@ -122,6 +122,12 @@ public sealed class PacketaDeleteShipmentFilter : IAsyncActionFilter
 
         // This is reached only when the shipment was recognised as a carrier shipment.
         // packetaShipment is null when recognition came from the order's shipping method alone.
+        if (packetaShipment == null)
+        {
+            await next();
+            return;
+        }
+
         await _packetaShipmentAdminService.CancelPacketaShipmentAsync(packetaShipment);
         _notificationService.WarningNotification(
             "Packeta shipment is cancelled, but NopCommerce shipment was not deleted. Delete on cancel option is disabled in Packeta plugin configuration.",
