@@ -380,7 +380,7 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                 PacketaShippingPrice = Math.Round(packetaOrder.ShippingPrice, 2),
                 PacketaCurrency = packetaOrder.Currency ?? order.CustomerCurrencyCode,
                 PacketaUseCashOnDelivery = packetaOrder.UseCashOnDelivery,
-                PacketaCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+                PacketaCashOnDeliveryAmount = Math.Round(packetaOrder.CashOnDeliveryAmount, 2),
                 PacketaWeight = packetaOrder.Weight,
                 PacketaSpecifyDimensions = packetaOrder.SpecifyDimensions,
                 PacketaLength = dimsMm.Length,
