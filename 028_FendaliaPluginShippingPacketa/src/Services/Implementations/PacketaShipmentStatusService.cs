@@ -123,16 +123,17 @@ public class PacketaShipmentStatusService : IPacketaShipmentStatusService, ICarr
                                 code = ((uint)response.packetStatusResult.statusCode).ToString();
                                 status = response.packetStatusResult.statusText;
                             }
+                            else
+                                continue;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error($"Packeta: Error fetching packet status. PacketID: {shipment.CarrierShipmentId}", ex);
+                            continue;
                         }
 
                         // When the carrier call fails or returns a code missing from StatusMap,
-                        // newStatus stays Unknown, so a previously mapped status is overwritten
-                        // with Unknown and an event with empty code and text is skipped by the
-                        // overload's empty check.
+                        // the shipment is skipped above and its stored status is kept.
                         if (shipment.Status == newStatus)
                             continue;
 
