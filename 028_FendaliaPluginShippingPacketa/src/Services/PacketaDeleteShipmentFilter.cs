@@ -121,8 +121,13 @@ public sealed class PacketaDeleteShipmentFilter : IAsyncActionFilter
             return;
         }
         
-        // If only the order check matched, packetaShipment is null here and the cancel call gets a
-        // null argument.
+        // If only the order check matched, packetaShipment is null here and there is nothing to
+        // cancel, so the deletion proceeds.
+        if (packetaShipment is null)
+        {
+            await next();
+            return;
+        }
         await _packetaShipmentService.CancelPacketaShipmentAsync(packetaShipment!);
 
         // The message persists for the next request because the response is a redirect.
