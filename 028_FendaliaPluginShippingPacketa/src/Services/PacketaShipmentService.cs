@@ -128,6 +128,11 @@ public class PacketaShipmentService : IPacketaShipmentService
                     _logger.Error($"{PacketaDefaults.PluginName}: Could not find nopcommerce shipment for packeta shipment. PacketaShipmentID {packetaShipment.Id} PacketID: {packetaShipment.PacketaPacketId}");
                     continue;
                 }
+                if (order == null)
+                {
+                    _logger.Error($"{PacketaDefaults.PluginName}: Could not find nopcommerce order for packeta shipment. PacketaShipmentID {packetaShipment.Id} PacketID: {packetaShipment.PacketaPacketId}");
+                    continue;
+                }
 
                 // Each date is stamped with the time the change was detected by this poll, not the
                 // time the carrier recorded it, so the value depends on how often the sync runs.
