@@ -43,14 +43,15 @@ public class PacketaShipmentTracker : IShipmentTracker
     /// <returns>URL of tracking page</returns>
     public Task<string> GetUrlAsync(string trackingNumber, Shipment? shipment = null)
     {
-        // The link is built from shipment.TrackingNumber, not the trackingNumber argument; a null
-        // shipment throws here despite the optional parameter.
-        if (string.IsNullOrWhiteSpace(shipment!.TrackingNumber))
+        // The link is built from the trackingNumber argument, falling back to shipment.TrackingNumber
+        // when the argument is empty.
+        var number = string.IsNullOrWhiteSpace(trackingNumber) ? shipment?.TrackingNumber : trackingNumber;
+        if (string.IsNullOrWhiteSpace(number))
             return Task.FromResult<string>(null)!;
 
         // The tracking number is appended directly after the base URL, so the base must end where
         // the number belongs.
-        var url = PacketaDefaults.PacketaTrackingUrl + shipment.TrackingNumber;
+        var url = PacketaDefaults.PacketaTrackingUrl + number;
         return Task.FromResult(url);
     }
 
