@@ -190,8 +190,15 @@ public class PPLController : BasePluginController
         settings.CashOnDeliveryPaymentMethod = model.CashOnDeliveryPaymentMethod;
         settings.CheckoutWidget = model.CheckoutWidget;
 
-        // Only these three fields are saved per store, and only when their override flag is set.
-        // The other fields changed above are not written by this action.
+        // These three fields are saved per store only when their override flag is set.
+        // The other fields changed above are saved for the active store scope.
+        await _settingService.SaveSettingAsync(settings, x => x.ShippingEnabled, storeScope, false);
+        await _settingService.SaveSettingAsync(settings, x => x.DefaultWeight, storeScope, false);
+        await _settingService.SaveSettingAsync(settings, x => x.DefaultHeight, storeScope, false);
+        await _settingService.SaveSettingAsync(settings, x => x.DefaultWidth, storeScope, false);
+        await _settingService.SaveSettingAsync(settings, x => x.DefaultLength, storeScope, false);
+        await _settingService.SaveSettingAsync(settings, x => x.CashOnDeliveryPaymentMethod, storeScope, false);
+        await _settingService.SaveSettingAsync(settings, x => x.CheckoutWidget, storeScope, false);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.ApiUrl, model.ApiUrl_OverrideForStore, storeScope);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.ClientSecret, model.ClientSecret_OverrideForStore, storeScope);
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.ClientID, model.ClientID_OverrideForStore, storeScope);
