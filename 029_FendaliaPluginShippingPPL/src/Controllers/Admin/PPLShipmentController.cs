@@ -131,7 +131,7 @@ namespace Fendalia.Plugin.Shipping.PPL.Controllers.Admin
                 PPLShippingPrice = Math.Round(shipment.ShippingPrice, 2),
                 PPLCurrency = shipment.Currency ?? order.CustomerCurrencyCode,
                 PPLUseCashOnDelivery = shipment.UseCashOnDelivery,
-                PPLCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+                PPLCashOnDeliveryAmount = Math.Round(shipment.CashOnDeliveryAmount, 2),
                 PPLWeight = shipment.Weight,
                 PPLSpecifyDimensions = shipment.SpecifyDimensions,
                 PPLLength = convertedDimensions.Length,
