@@ -317,7 +317,9 @@ namespace Fendalia.Plugin.Shipping.PPL.Infrastructure.Events
             // logged and shown to the admin, and the store shipment keeps no tracking number.
             try
             {
-                string? batchID = await _PPLApiService.CreateShipmentAsync(requestBody);
+                string? batchID = string.IsNullOrWhiteSpace(pplShipment.PPLBatchId)
+                    ? await _PPLApiService.CreateShipmentAsync(requestBody)
+                    : pplShipment.PPLBatchId;
 
                 if (string.IsNullOrWhiteSpace(batchID))
                 {
@@ -331,11 +333,14 @@ namespace Fendalia.Plugin.Shipping.PPL.Infrastructure.Events
                 }
 
                 // Polls for the shipment number with the arguments 5 and 1000. A null result means
-                // no number arrived in time. The batch already exists at PPL at that point, but it
-                // is not recorded locally.
+                // no number arrived in time. The batch already exists at PPL at that point, so its
+                // id is kept on the PPL record and reused by the next attempt.
                 var batchResponse = await _PPLApiService.WaitForShipmentNumberAsync(batchID, 5, 1000);
                 if (batchResponse == null)
                 {
+                    pplShipment.PPLBatchId = batchID;
+                    pplShipment.ShipmentId = shipment.Id;
+                    await _PPLShipmentRepository.UpdateAsync(pplShipment);
                     var warningMessage = "Error creating shipment, API did not return shipment number in time.";
                     _notificationService.ErrorNotification(warningMessage, true);
                     if (settings.AdvancedLoggingEnabled)
