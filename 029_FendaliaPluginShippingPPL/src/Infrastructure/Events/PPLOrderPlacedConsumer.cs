@@ -126,7 +126,7 @@ namespace Fendalia.Plugin.Shipping.PPL.Infrastructure.Events
             pickup.CashOnDeliveryAmount = order.OrderTotal;
             // Each item without a weight counts as 1; for example, two items weighing 2.5 and null
             // give 3.5.
-            pickup.Weight = orderItems.Sum(i => i.ItemWeight ?? 1);
+            pickup.Weight = orderItems.Sum(i => (i.ItemWeight ?? 1) * i.Quantity);
             pickup.Length = dimensions.Length;
             pickup.Width = dimensions.Width;
             pickup.Height = dimensions.Height;
