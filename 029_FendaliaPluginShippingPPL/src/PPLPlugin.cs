@@ -197,7 +197,7 @@ public class PPLPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputationMeth
         
         // Only options in the tightest weight band are offered. For example, caps of 5, 10 and 30
         // kg leave just the 5 kg options.
-        var minMaxWeight = filtered.Where(x => x.MaxWeight.HasValue).Min(x => x.MaxWeight!.Value);
+        var minMaxWeight = filtered.Min(x => x.MaxWeight);
 
         var minOptions = filtered.Where(x => x.MaxWeight == minMaxWeight).ToList();
 
