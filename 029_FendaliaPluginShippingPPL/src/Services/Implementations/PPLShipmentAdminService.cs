@@ -263,9 +263,8 @@ public class PPLShipmentAdminService : IPPLShipmentAdminService
             Length = shipment.Length
         });
 
-        // The cash-on-delivery amount comes from the order total rounded to 2 places, not from the
-        // stored CashOnDeliveryAmount, so a saved amount is replaced each time the form is
-        // prepared.
+        // The cash-on-delivery amount is the stored CashOnDeliveryAmount (main currency, converted
+        // when the shipment is sent), rounded to 2 places.
         var model = new PPLShipmentModel
         {
             OrderId = orderId,
@@ -279,7 +278,7 @@ public class PPLShipmentAdminService : IPPLShipmentAdminService
             PPLShippingPrice = Math.Round(shipment.ShippingPrice, 2),
             PPLCurrency = shipment.Currency ?? order.CustomerCurrencyCode,
             PPLUseCashOnDelivery = shipment.UseCashOnDelivery,
-            PPLCashOnDeliveryAmount = Math.Round(order.OrderTotal, 2),
+            PPLCashOnDeliveryAmount = Math.Round(shipment.CashOnDeliveryAmount, 2),
             PPLWeight = shipment.Weight,
             PPLSpecifyDimensions = shipment.SpecifyDimensions,
             PPLLength = mm.Length,
