@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Security;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 using Fendalia.Plugin.Widget.Invoice.Interfaces;
@@ -32,6 +33,7 @@ namespace Fendalia.Plugin.Widget.Invoice.Controllers.Admin
 
         // POST /Admin/InvoiceOrder/CreateForOrder
         [HttpPost]
+        [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
         public async Task<IActionResult> CreateForOrder(int orderId)
         {
             // The lookup runs first so that an order gets at most one invoice; two requests at the
@@ -55,6 +57,7 @@ namespace Fendalia.Plugin.Widget.Invoice.Controllers.Admin
 
         // GET /Admin/InvoiceOrder/DownloadByOrder
         [HttpGet]
+        [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
         public async Task<IActionResult> DownloadByOrder(int orderId)
         {
             // This may generate and store the PDF when it is missing.
