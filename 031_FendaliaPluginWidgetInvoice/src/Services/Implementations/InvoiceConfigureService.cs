@@ -178,9 +178,13 @@ public class InvoiceConfigureService : IInvoiceConfigureService
         settings.AutoCreateOnOrderCompleted = model.AutoCreateOnOrderCompleted;
 
         settings.InvoiceNumberFormatMask = model.InvoiceNumberFormatMask;
-        // The number typed in the form is saved as-is, so saving replaces the stored counter with
-        // whatever the form held, including the candidate the page was loaded with.
-        settings.NextInvoiceNumber = model.NextInvoiceNumber;
+        // The number typed in the form is raised above the highest number already issued in the
+        // mask's series, so numbers issued since the page was loaded are not handed out again,
+        // while a new series may still start low.
+        settings.NextInvoiceNumber = _invoiceService.ComputeNextNumberCandidate(
+            settings.InvoiceNumberFormatMask,
+            model.NextInvoiceNumber,
+            storeScope);
 
         settings.SupplierCompanyName = model.SupplierCompanyName;
         settings.SupplierFirstName = model.SupplierFirstName;
