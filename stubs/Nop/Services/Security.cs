@@ -12,6 +12,12 @@ public static partial class StandardPermission
         public const string ORDERS_VIEW = "Orders.View";
     }
 
+    public static partial class Catalog
+    {
+        public const string PRODUCTS_CREATE_EDIT_DELETE = "Catalog.ProductsCreateEditDelete";
+        public const string CATEGORIES_CREATE_EDIT_DELETE = "Catalog.CategoriesCreateEditDelete";
+    }
+
     public static partial class Configuration
     {
         public const string MANAGE_PLUGINS = "Configuration.ManagePlugins";

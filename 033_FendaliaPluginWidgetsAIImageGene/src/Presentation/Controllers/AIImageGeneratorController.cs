@@ -63,6 +63,9 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Presentation.Controllers
         /// </summary>
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var settings = await _settingService.LoadSettingAsync<AIImageGeneratorSettings>(storeScope);
 
@@ -109,6 +112,9 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Presentation.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             // On a validation error the page is rebuilt from the stored settings, so any values
             // the user typed are not shown again.
             if (!ModelState.IsValid)
@@ -145,6 +151,9 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Presentation.Controllers
         /// </summary>
         public async Task<IActionResult> GenerateCategoryImageUsingOpenAI(int categoryId, string prompt)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.CATEGORIES_CREATE_EDIT_DELETE))
+                return AccessDeniedView();
+
             // An unknown id gives success false rather than an HTTP error, so the modal script has
             // a single response shape to handle.
             var category = await _categoryService.GetCategoryByIdAsync(categoryId);
@@ -172,6 +181,9 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Presentation.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> ConfirmCategoryImage(int categoryId, string imageBase64)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.CATEGORIES_CREATE_EDIT_DELETE))
+                return AccessDeniedView();
+
             var category = await _categoryService.GetCategoryByIdAsync(categoryId);
             if (category == null)
                 return NotFound();
@@ -211,6 +223,9 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Presentation.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> GenerateImagesForAllCategories()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.CATEGORIES_CREATE_EDIT_DELETE))
+                return AccessDeniedView();
+
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var settings = await _settingService.LoadSettingAsync<AIImageGeneratorSettings>(storeScope);
             var prompt = settings.PromptTemplate ?? string.Empty;
@@ -271,6 +286,9 @@ namespace Fendalia.Plugin.Widgets.AIImageGenerator.Presentation.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> GenerateImageForCategoryByIndex(int index)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.CATEGORIES_CREATE_EDIT_DELETE))
+                return AccessDeniedView();
+
             var allCategories = (await _categoryService.GetAllCategoriesAsync())
                 .OrderBy(c => c.Id)
                 .ToList();
