@@ -146,7 +146,8 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Controllers
             // falls back to the current customer.
             int ozCustomerId = currentCustomer.Id;
             string sessionOzCustomerId = HttpContext.Session.GetString(ozErpIdKey);
-            if (!string.IsNullOrEmpty(sessionOzCustomerId) && int.TryParse(sessionOzCustomerId, out var originalOzCustomerId))
+            if (!string.IsNullOrEmpty(sessionOzCustomerId) && int.TryParse(sessionOzCustomerId, out var originalOzCustomerId)
+                && _customerOzMappingRepository.Table.Any(m => m.OzCustomerID == originalOzCustomerId && m.CustomerID == currentCustomer.Id))
                 ozCustomerId = originalOzCustomerId;
 
             if (!_customerOzMappingRepository.Table.Any(m => m.OzCustomerID == ozCustomerId && m.CustomerID == newCustomer.Id))
@@ -157,7 +158,7 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Controllers
 
             // Only the first switch stores the id. Chained switches keep pointing back to the
             // original representative.
-            if (HttpContext.Session.GetString(ozErpIdKey) == null)
+            if (ozCustomerId == currentCustomer.Id)
             {
                 HttpContext.Session.SetString(ozErpIdKey, currentCustomer.Id.ToString());
             }
@@ -203,6 +204,10 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Controllers
             // With no usable stored id there is nothing to return to, so the request goes to the
             // home page.
             if (string.IsNullOrEmpty(originalCustomerId) || !int.TryParse(originalCustomerId, out var origId))
+                return RedirectToAction("Index", "Home");
+
+            var switchedCustomer = await _workContext.GetCurrentCustomerAsync();
+            if (switchedCustomer == null || !_customerOzMappingRepository.Table.Any(m => m.OzCustomerID == origId && m.CustomerID == switchedCustomer.Id))
                 return RedirectToAction("Index", "Home");
 
             var originalCustomer = await _customerRepository.GetByIdAsync(origId);
