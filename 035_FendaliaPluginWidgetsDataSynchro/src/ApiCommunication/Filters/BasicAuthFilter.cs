@@ -12,10 +12,15 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Filters
     /// </summary>
     public class BasicAuthFilter : IAuthorizationFilter
     {
-        private readonly string _username = "API_USERNAME_PLACEHOLDER";
-        private readonly string _password = "API_PASSWORD_PLACEHOLDER";
+        private readonly string _username;
+        private readonly string _password;
 
-        public BasicAuthFilter(IConfiguration configuration) { }
+        public BasicAuthFilter(IConfiguration configuration)
+        {
+            // The built-in account is used when none is configured.
+            _username = configuration["BasicAuth:Username"] ?? "API_USERNAME_PLACEHOLDER";
+            _password = configuration["BasicAuth:Password"] ?? "API_PASSWORD_PLACEHOLDER";
+        }
 
         public void OnAuthorization(AuthorizationFilterContext context)
         {
