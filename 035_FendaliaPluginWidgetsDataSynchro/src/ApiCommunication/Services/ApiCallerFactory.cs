@@ -36,9 +36,12 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Services
                 apiUrl = "https://localhost:44370/api/MS5Api";
             }
 
-            // Every caller gets the same fixed Authorization header; only the endpoint name
-            // changes from one call to the next.
-            return new ApiCaller<T>(apiUrl, "Basic API_CREDENTIALS_PLACEHOLDER", apiendpoint);
+            // The Authorization header is read from settings per store scope (the built-in one when
+            // none is set); only the endpoint name changes from one call to the next.
+            var apiAuthorization = _settingService.GetSettingByKey<string>(
+                "DataSynchronizationSettings.MS5ApiAuthorization",
+                storeId: storeScope) ?? "Basic API_CREDENTIALS_PLACEHOLDER";
+            return new ApiCaller<T>(apiUrl, apiAuthorization, apiendpoint);
         }
     }
 }
