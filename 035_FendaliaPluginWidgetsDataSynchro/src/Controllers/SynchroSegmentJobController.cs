@@ -2,6 +2,7 @@ using Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Filters;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.Services;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
 using Nop.Services.Logging;
 using Nop.Web.Framework.Controllers;
 
@@ -58,20 +59,24 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Controllers
             }
 
             // Spouštění synchronizace na pozadí
+            var scopeFactory = HttpContext.RequestServices.GetRequiredService<IServiceScopeFactory>();
             _ = Task.Run(async () =>
             {
+                using var scope = scopeFactory.CreateScope();
+                var synchroService = scope.ServiceProvider.GetRequiredService<ISynchroSegmentJobService>();
+                var nopLogger = scope.ServiceProvider.GetRequiredService<ILogger>();
                 // The sync runs after the response has been sent, so failures can only reach the
                 // log; the caller always gets 200 once validation passes.
                 try
                 {
-                    // The work runs outside the request, while the service and logger were
-                    // injected from the request scope.
-                    var result = await _synchroService.Execute(envelope.Categories);
-                    await _nopLogger.InformationAsync($"Background sync result: {result}");
+                    // The work runs outside the request, so the service and logger are
+                    // resolved from a scope of its own.
+                    var result = await synchroService.Execute(envelope.Categories);
+                    await nopLogger.InformationAsync($"Background sync result: {result}");
                 }
                 catch (Exception ex)
                 {
-                    await _nopLogger.ErrorAsync($"Background sync failed: {ex.Message}; {ex.StackTrace}");
+                    await nopLogger.ErrorAsync($"Background sync failed: {ex.Message}; {ex.StackTrace}");
                 }
             });
 
