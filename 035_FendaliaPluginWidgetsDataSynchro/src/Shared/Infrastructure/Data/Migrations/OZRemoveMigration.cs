@@ -33,8 +33,8 @@ public class OZRemoveMigration : Migration
         // compatibility override.
         if (Schema.Table(tableName).Exists() && !Schema.Table(tableName).Column(ISOZCOLUMNNAME).Exists())
         {
-            // The restored column is added without a nullability or default setting.
-            Alter.Table(tableName).AddColumn(ISOZCOLUMNNAME).AsBoolean();
+            // The restored column is non-nullable with a default of false, so existing rows get false.
+            Alter.Table(tableName).AddColumn(ISOZCOLUMNNAME).AsBoolean().NotNullable().WithDefaultValue(false);
         }
 
     }
