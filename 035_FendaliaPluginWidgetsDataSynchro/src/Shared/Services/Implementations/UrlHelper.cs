@@ -30,6 +30,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Services.Implementa
 
             var currentSlug = await _urlRecordService.GetActiveSlugAsync(entity.Id, name, 0);
             var targetSlug = await _urlRecordService.GetSeNameAsync(name, true, true);
+            targetSlug = await _urlRecordService.ValidateSeNameAsync(entity, targetSlug, name, true);
 
             // Compared ignoring case, so a slug that differs only in letter case is not saved
             // again. SaveSlugAsync runs only when the slug really changes.
