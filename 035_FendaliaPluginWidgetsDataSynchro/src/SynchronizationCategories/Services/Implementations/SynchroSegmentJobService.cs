@@ -115,9 +115,10 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.
             var insertResult = _inserter.InsertSegments(uniqueCategories);
             var deleteResult = _deletor.DeleteSegmentsAsync(uniqueCategories);
 
+            await Task.WhenAll(updateResult, insertResult, deleteResult);
 
-            // Categories and extenders are read while the processors may still be writing, so rows
-            // they add in this run might not be mapped until a later run.
+            // Categories and extenders are read after the processors have finished, so rows
+            // they add in this run are mapped in the same run.
             var allCategories = await _categoryService.GetAllCategoriesAsync();
             var allCategoriesDictionary = allCategories.ToDictionary(c => c.Id, c => c);
 
@@ -173,8 +174,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCategories.
             string segmentProcessStatus = $"Processed unique {uniqueCategories.Count()} segments. " +
                                          $"Time taken: {stopwatch.Elapsed} Datetime: {DateTime.Now:yyyy-MM-dd HH:mm:ss}.";
 
-            // Reading Result blocks until each processor task has finished; if one faulted, this
-            // throws an AggregateException that Execute catches and logs.
+            // Each processor task has already finished here; if one faulted, the earlier await
+            // threw and Execute caught and logged the exception.
             string segmentProcessResult = $"\r\n                {segmentProcessStatus}\r\n                \r\n                " +
                 $"Update result: {updateResult.Result}\r\n                " +
                 $"Insert result: {insertResult.Result}\r\n                " +
