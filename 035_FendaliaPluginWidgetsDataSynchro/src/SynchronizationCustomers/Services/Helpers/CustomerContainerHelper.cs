@@ -1,6 +1,7 @@
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Api.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using System;
 using System.Threading.Tasks;
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Services.Helpers
@@ -25,15 +26,15 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
             Task.Run(async () =>
             {
                 using var scope = jobScope;
-                // Exceptions from the job are swallowed here; nothing reaches the caller or any
-                // log.
+                // Exceptions from the job are logged here; nothing reaches the caller.
                 try
                 {
                     var syncService = scope.ServiceProvider.GetRequiredService<ISynchroCustomerJobService>();
                     await syncService.Execute(envelopeDTO);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    scope.ServiceProvider.GetService<ILogger<CustomerContainerHelper>>()?.LogError(ex, "Customer synchronization job failed.");
                 }
             });
 #pragma warning restore CS4014
