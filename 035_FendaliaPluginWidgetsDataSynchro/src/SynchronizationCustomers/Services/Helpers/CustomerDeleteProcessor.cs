@@ -57,9 +57,9 @@ internal sealed class CustomerDeleteProcessor
             })
             .ToListAsync();
 
-        // Runs all lookups and updates concurrently on the same services and the same
+        // Runs all lookups and updates one after another on the same services and the same
         // StringBuilder.
-        await Task.WhenAll(customerExtendersToDelete.Select(async customerExtender =>
+        foreach (var customerExtender in customerExtendersToDelete)
         {
             try
             {
@@ -84,7 +84,7 @@ internal sealed class CustomerDeleteProcessor
             {
                 _stringBuilder.AppendLine($"Error during customer deletion. CustomerID: {customerExtender.NOPCCustomerID}: {ex.Message}");
             }
-        }));
+        }
         stopWatch.Stop();
         _stringBuilder.AppendLine($"____________________________________________________");
         // Counts every candidate found, including ones that were missing, already deleted or
