@@ -102,17 +102,20 @@ internal sealed class CustomerUpdateProcessor
     {
         try
         {
-            await UpdateCustomerBasicInfo(extender.NOPCCustomerID, dto);
             await UpdateCustomerExtender(extender, dto);
             // Existing address links are removed before the new ones are written, so the customer
             // ends up with exactly the addresses in the DTO. If UpdateAddresses then fails, the
             // customer is left with no linked addresses.
             await _customerAddressMapper.DeleteAsync(ca => ca.CustomerId == extender.NOPCCustomerID);
             await _addressHelper.UpdateAddresses(extender.NOPCCustomerID, dto, _stringBuilder);
+            // The raw-SQL step runs last, so the ERP link and the addresses are written even when
+            // it fails; its error still reaches the caller, which counts the customer as an error.
+            await UpdateCustomerBasicInfo(extender.NOPCCustomerID, dto);
         }
         catch (Exception ex)
         {
             _stringBuilder.AppendLine($"Customer update failed. Customer ERP ID: {dto.ID}. CustomerExtender nopCom ID: {extender.Id} Exception: {ex.StackTrace}");
+            throw;
         }
     }
 
@@ -157,6 +160,7 @@ internal sealed class CustomerUpdateProcessor
         catch (Exception ex)
         {
             _stringBuilder.AppendLine($"Customer basic info update failed. Customer ERP ID: {dto.ID}. CustomerID: {customerID}. Exception: {ex.StackTrace}");
+            throw;
         }
     }
 
