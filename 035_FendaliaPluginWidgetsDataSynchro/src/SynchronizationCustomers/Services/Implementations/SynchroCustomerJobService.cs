@@ -111,16 +111,18 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
                 // to its own list.
                 var customersList = customers.Customers.Concat(customers.OZs).ToList();
 
+                // Update, insert and delete run one after another and finish before the mapping
+                // runs, so that extenders for new customers and OZs can be found.
                 var updateTask = _Updator.UpdateCustomers(customersList);
+                await updateTask;
                 // The inserter receives the whole envelope, not the merged list.
                 var insertTask = _Inserter.InsertCustomers(customers);
+                await insertTask;
                 var deleteTask = _Deletor.DeleteCustomersAsync(customersList, customers.ShippingAddresses);
-                // Update, insert and delete are started but not awaited here; this call runs while
-                // they may still be in progress.
+                await deleteTask;
                 var SalesRepresentativeResult = await _customerSalesRepresentativeMapper.ProcessSalesRepresentatives(customers.OZMapping, new StringBuilder());
 
-                // Elapsed time covers only the awaited sales-representative step plus task
-                // start-up, not completion of the other three tasks.
+                // Elapsed time covers update, insert, delete and the sales-representative step.
                 stopwatch.Stop();
 
                 // The count is taken after the AddRange, so it includes the OZs.
@@ -130,8 +132,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
 
           
 
-                // .Result blocks until each task finishes; a faulted task throws an
-                // AggregateException here, caught below.
+                // Each task has finished here; a faulted one already threw at its await, caught
+                // below.
                 var resultInfoLog =
             $@"
                 {shortResult}
