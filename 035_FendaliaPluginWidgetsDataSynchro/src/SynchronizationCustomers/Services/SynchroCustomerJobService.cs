@@ -97,12 +97,14 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
             // Update runs before insert, so customers inserted in this pass are not updated again
             // in the same pass.
             var updatedCustomers = _Updator.UpdateCustomers(customers.Customers);
+            updatedCustomers.Wait();
             var insertedCustomers = _Inserter.InsertCustomers(customers);
-            // The three calls are started in sequence without awaiting; their .Result reads below
-            // block until each one finishes.
+            insertedCustomers.Wait();
+            // The three calls run one after another; each one finishes before the next starts.
             var deletedCustomers = _Deletor.DeleteCustomersAsync(customers.Customers);
+            deletedCustomers.Wait();
             stopwatch.Stop();
-            // The stopwatch stops before the results are read, so the elapsed time may not include
+            // The stopwatch stops after all three calls have finished, so the elapsed time includes
             // the asynchronous work.
             string result = $"Processed {customers.Customers.Count()} customers. Time taken: {stopwatch.Elapsed} Datetime: {DateTime.Now:yyyy-MM-dd HH:mm:ss}.";
             string resultInfo = $@"
