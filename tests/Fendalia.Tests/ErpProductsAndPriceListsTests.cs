@@ -296,7 +296,7 @@ public class ErpFileSyncTests
     public async Task Uploaded_files_are_kept_when_their_SHA256_matches_and_refused_when_not()
     {
         await using var shop = new Shop();
-        var client = shop.CreateClient();
+        var client = Erp.Client(shop);
         var folder = Path.Combine(Directory.GetCurrentDirectory(), "Uploads");
         var name = $"cenik-{Guid.NewGuid():N}.csv";
         var bytes = Encoding.UTF8.GetBytes("kod;cena\nBAT-30;1890\n");
@@ -309,6 +309,8 @@ public class ErpFileSyncTests
         Assert.Equal(bytes, await System.IO.File.ReadAllBytesAsync(kept));
         System.IO.File.Delete(kept);
 
+        var anonymous = await shop.CreateClient().PostAsync("/api/SynchroFileJob/sync/upload-files", Upload(name, bytes, hash));
+        Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
         var refused = await client.PostAsync("/api/SynchroFileJob/sync/upload-files", Upload(name, bytes, Convert.ToBase64String(new byte[32])));
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
         Assert.Equal("Hash mismatch for file " + name, await refused.Content.ReadAsStringAsync());

@@ -38,6 +38,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Contr
         }
 
         [HttpPost("sync/upload-files")]
+        [ServiceFilter(typeof(BasicAuthFilter))]
         [RequestSizeLimit(long.MaxValue)]
         public async Task<IActionResult> UploadFiles()
         {
