@@ -260,7 +260,7 @@ public class ErpFileSyncTests
         var pdf = Encoding.UTF8.GetBytes("%PDF manual of the backpack");
         var files = new[]
         {
-            File(Backpack, "Product", "Image", "batoh-zezadu", "png", Png), File(Lamps, "Category", "Image", "svitilny", "image/png", Png),
+            File(Backpack, "Product", "Image", "batoh-zezadu", "png", Png), File(Lamps, "Category", "Image", "svitilny", "png", Png),
             File(Backpack, "Product", "Attachment", "navod.pdf", ".pdf", pdf)
         };
         await Erp.PostAsync(shop, "/api/SynchroFileJob/syncFiles", new { Files = files });
@@ -272,6 +272,7 @@ public class ErpFileSyncTests
         var binaries = await Erp.HostRowsAsync<global::Nop.Core.Domain.Media.PictureBinary>(shop);
         var category = (await Erp.HostRowsAsync<Category>(shop)).Single(c => c.Id == 3);
         Assert.Equal(Png, binaries.Single(b => b.PictureId == category.PictureId).BinaryData);
+        Assert.Equal("image/png", pictures.Single(p => p.Id == category.PictureId).MimeType);
         var added = pictures.Single(p => p.SeoFilename == "batoh-zezadu");
         Assert.Equal("image/png", added.MimeType);
         Assert.Contains(await Erp.HostRowsAsync<ProductPicture>(shop), pp => pp.ProductId == 1 && pp.PictureId == added.Id);

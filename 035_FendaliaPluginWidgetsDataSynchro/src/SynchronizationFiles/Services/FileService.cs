@@ -176,7 +176,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
                     }
                 }
 
-                var picture = await _pictureService.InsertPictureAsync(fileDTO.ByteArray, fileDTO.FileExtension, fileDTO.FileName);
+                var picture = await _pictureService.InsertPictureAsync(fileDTO.ByteArray, ImageExtension.GetMimeTypeFromExtension(fileDTO.FileExtension), fileDTO.FileName);
                 _logger.LogInfo($"Inserted picture {picture.Id} for category {category.Id}.");
                 if (picture != null)
                 {
