@@ -99,11 +99,11 @@ public class SynchroOrderJobService : ISynchroOrderJobService
         }
 
         // A null endpoint skips the API call and applies the given orders directly.
-        await SyncOrdersAsync(null, updatedOrderDTOlist);
+        var syncResult = await SyncOrdersAsync(null, updatedOrderDTOlist);
 
-        // Always returns true. Failures are caught inside SyncOrdersAsync and only end up in the
-        // log message.
-        return true;
+        // Failures are caught inside SyncOrdersAsync and end up in the log message, which is
+        // checked here so that a failed update returns false.
+        return !syncResult.StartsWith("Error during order synchronization", StringComparison.Ordinal);
     }
 
     #endregion
