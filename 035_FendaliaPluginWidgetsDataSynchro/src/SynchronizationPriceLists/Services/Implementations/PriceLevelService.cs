@@ -150,9 +150,9 @@ public sealed class PriceLevelService : IPriceLevelService
                     allPriceLevelsDictionary.TryGetValue(priceDTO.PriceLevelID, out var priceLevel))
                 {
                     var priceMappingTuple = Tuple.Create(plp.Id, priceLevel.Id);
-                    // A found mapping gets its Price overwritten; newly inserted mappings are not
-                    // added to the dictionary, so a repeated pair in one envelope is inserted
-                    // twice.
+                    // A found mapping gets its Price overwritten; newly inserted mappings are
+                    // added to the dictionary, so a repeated pair in one envelope updates the
+                    // mapping just inserted.
                     if (allPriceLevelPriceMappings.TryGetValue(priceMappingTuple, out var existingPriceMapping))
                     {
                         await FillPriceLevelPriceMappingProperties(existingPriceMapping, priceDTO,
@@ -167,6 +167,7 @@ public sealed class PriceLevelService : IPriceLevelService
                     {
                         await _priceLevelPriceRepository.InsertAsync(mapping, true);
                     }, plp.Id, priceLevel.Id);
+                    allPriceLevelPriceMappings[priceMappingTuple] = newMapping;
                 }
             }
             catch (Exception exc)
@@ -210,10 +211,12 @@ public sealed class PriceLevelService : IPriceLevelService
             .Where(pl => !string.IsNullOrEmpty(pl.PriceLevelExternalId))
             .ToDictionary(pl => pl.PriceLevelExternalId, pl => pl);
 
-        // The customer extender lookup has no filter on empty external ids, so two extenders
-        // sharing an ExternalID, or a null one, make ToDictionary throw, and the whole step fails
-        // before the loop.
-        var allCustomerExtendersDictionary = _customerExtender.GetAll().ToDictionary(ce => ce.ExternalID, ce => ce);
+        // Customer extenders with an empty external id are left out, and when several share an
+        // ExternalID only the first one is used.
+        var allCustomerExtendersDictionary = _customerExtender.GetAll()
+            .Where(ce => !string.IsNullOrEmpty(ce.ExternalID))
+            .GroupBy(ce => ce.ExternalID)
+            .ToDictionary(g => g.Key, g => g.First());
 
         foreach (var dto in priceListCustomerMappingsDTOs)
         {
@@ -293,8 +296,8 @@ public sealed class PriceLevelService : IPriceLevelService
             try
             {
                 // Matching uses the external id only; a level not yet in the shop is inserted. New
-                // levels are not added to this dictionary, so a repeated id in one envelope
-                // creates duplicates.
+                // levels are added to this dictionary, so a repeated id in one envelope updates
+                // the level just inserted.
                 if (allPriceLevels.TryGetValue(dto.PriceLevelID, out var priceList))
                 {
                     await FillPriceLevelProperties(priceList, dto, async (priceList) =>
@@ -310,6 +313,7 @@ public sealed class PriceLevelService : IPriceLevelService
                 {
                     await _priceLevelRepository.InsertAsync(priceList, true);
                 });
+                allPriceLevels[dto.PriceLevelID] = priceLevel;
             }
             catch (Exception exc)
             {
