@@ -149,10 +149,13 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             var allPriceListsDictionary = _priceListRepository.GetAll()
                 .Where(pl => !string.IsNullOrEmpty(pl.PriceListExternalId))
                 .ToDictionary(pl => pl.PriceListExternalId, pl => pl);
-            // Unlike the other lookups, this one does not filter out empty external ids. Duplicate
-            // or null ids make ToDictionary throw before any assignment is saved.
+            // Empty external ids are skipped and DistinctBy keeps the first extender for each id,
+            // so duplicates don't throw.
             var allCustomerExtendersDictionary = _customerExtender
-                .GetAll().ToDictionary(ce => ce.ExternalID, ce => ce);
+                .GetAll()
+                .Where(ce => !string.IsNullOrEmpty(ce.ExternalID))
+                .DistinctBy(ce => ce.ExternalID)
+                .ToDictionary(ce => ce.ExternalID, ce => ce);
             StaticLogger.LogError("Processing Price lists customer mapping");
             foreach (var mappingDTO in priceListCustomerMappingsDTOs)
             {
@@ -218,9 +221,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             {
                 try
                 {
-                    // A stored list with a null code would throw here. The error is caught below,
-                    // so only this one item is skipped.
-                    var priceList = allPriceLists.FirstOrDefault(pl => pl.PriceListCode.Equals(priceListDTO.Code, StringComparison.OrdinalIgnoreCase));
+                    // A stored list with a null code does not throw here; it simply matches no
+                    // non-null incoming code.
+                    var priceList = allPriceLists.FirstOrDefault(pl => string.Equals(pl.PriceListCode, priceListDTO.Code, StringComparison.OrdinalIgnoreCase));
                     if (priceList != null)
                     {
                         await FillPriceListProperties(priceList, priceListDTO, async (priceList) =>
