@@ -174,7 +174,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         /// </summary>
         private async Task FillPriceLevelPriceMappingProperties(PriceLevelPriceListPriceMapping mapping,
             PriceLevelPricePriceListPriceMappingDTO priceLevelPriceDTO,
-            Action<PriceLevelPriceListPriceMapping> saveFunction,
+            Func<PriceLevelPriceListPriceMapping, Task> saveFunction,
             int priceListPriceId, int priceLevelId)
         {
             mapping.PriceLevelId = priceLevelId;
@@ -183,7 +183,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
 
             try
             {
-                saveFunction(mapping);
+                await saveFunction(mapping);
             }
             catch (Exception ex)
             {
@@ -259,7 +259,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         /// </summary>
         private async Task FillPriceLevelCustomerMappingProperties(PriceLevelCustomerMapping mapping,
             PriceLevelCustomerMappingDTO mappingDTO,
-            Action<PriceLevelCustomerMapping> saveFunction,
+            Func<PriceLevelCustomerMapping, Task> saveFunction,
             int nopCustomerId, int priceLevelId)
         {
             // A missing Order is stored as 0.
@@ -269,7 +269,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
 
             try
             {
-                saveFunction(mapping);
+                await saveFunction(mapping);
             }
             catch (Exception ex)
             {
@@ -307,6 +307,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
                         var newPriceLevel = new PriceLevel();
                         await FillPriceLevelProperties(newPriceLevel, priceLevelsDTO,
                             async priceList => await _priceLevelRepository.InsertAsync(priceList, true));
+                        allPriceLevels[priceLevelsDTO.PriceLevelID] = newPriceLevel;
                     }
                 }
                 catch (Exception ex)
@@ -321,7 +322,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         /// set again so that new levels can be found by it in later steps.
         /// </summary>
         private async Task FillPriceLevelProperties(PriceLevel priceLevel, PriceLevelDTO priceLevelDTO,
-            Action<PriceLevel> saveFunction)
+            Func<PriceLevel, Task> saveFunction)
         {
             priceLevel.PriceLevelCode = priceLevelDTO.Code;
             priceLevel.PriceLevelName = priceLevelDTO.Name;
@@ -329,7 +330,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
 
             try
             {
-                saveFunction(priceLevel);
+                await saveFunction(priceLevel);
             }
             catch (Exception ex)
             {
