@@ -130,7 +130,7 @@ public sealed class ProductUpdateProcessorTest
             if (productIdMap.Count == 0) return "No mapped nopCommerce Products found for the given ProductExtenders.";
 
             // Pre-lookup DTOs by ERP (avoid repeated LINQ search in loops)
-            var dtoByErp = productDTOs.ToDictionary(d => d.ExternalERPID.ToString(), d => d);
+            var dtoByErp = productDTOs.GroupBy(d => d.ExternalERPID.ToString()).ToDictionary(g => g.Key, g => g.Last());
 
             // -------- Preload category map once --------
             var categoryErpIds = (envelope?.Categories
@@ -227,8 +227,10 @@ public sealed class ProductUpdateProcessorTest
                         if (!string.IsNullOrWhiteSpace(u.NewName))
                         {
                             // The two true flags are passed to GetSeNameAsync as given; the
-                            // resulting name is then saved for the product with language id 0.
+                            // resulting name is made unique and then saved for the product with
+                            // language id 0.
                             var seName = await _urlRecordService.GetSeNameAsync(u.NewName, true, true);
+                            seName = await _urlRecordService.ValidateSeNameAsync(new Product { Id = u.ProductId }, seName, u.NewName, true);
                             // A bare Product carrying only the Id is enough here, because
                             // SaveSlugAsync keys the URL record by entity id and entity name, not
                             // by the loaded entity.
