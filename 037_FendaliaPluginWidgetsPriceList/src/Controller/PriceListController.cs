@@ -481,13 +481,13 @@ public class PriceListController : BasePluginController
     }
 
     [HttpPost]
-    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [ParameterBasedOnFormName("save-continue", "contineEditin")]
     public async Task<IActionResult> CreatePriceLevel(PriceLevelModel model, bool contineEditin)
     {
         if (!ModelState.IsValid)
         {
             _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.PriceList.ValidatonError"));
-            return View(model);
+            return View(viewPath + "PriceLevelCreate.cshtml", model);
         }
 
         var newPriceLevel = new PriceLevel();
@@ -515,7 +515,7 @@ public class PriceListController : BasePluginController
         if (!ModelState.IsValid)
         {
             _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.PriceList.ValidatonError"));
-            return View(model);
+            return View(viewPath + "PriceListCreate.cshtml", model);
         }
 
         var newPriceList = new Domain.PriceList();
@@ -570,7 +570,7 @@ public class PriceListController : BasePluginController
         if (!ModelState.IsValid)
         {
             _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.PriceList.ValidatonError"));
-            return View(viewPath + "PriceLevelIndex.cshtml", model);
+            return RedirectToAction("PriceLevelIndex");
         }
 
         var priceLevel = await _priceLevelRepository.GetByIdAsync(model.Id);
@@ -1271,11 +1271,14 @@ public class PriceListController : BasePluginController
         var products = await _productService.SearchProductsAsync(
             keywords: searchModel.SearchProductName);
 
-        var productIds = products.Select(p => p.Id);
+        var productIds = products.Select(p => p.Id).ToList();
 
         // Price rows are read page by page straight from the repository.
         var prices = await _priceListPriceRepository.GetAllPagedAsync(query =>
         {
+            query = query.Where(p => p.PriceListId == searchModel.PriceListId);
+            if (!string.IsNullOrEmpty(searchModel.SearchProductName))
+                query = query.Where(p => productIds.Contains(p.ProductId));
             return query;
         }, pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
 
