@@ -63,8 +63,8 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
         /// </summary>
         private async Task InsertOrUpdatePriceLevelPriceListMappings(IEnumerable<PriceLevelPriceListMappingDTO> priceLevelPriceListMappings)
         {
-            // This is a snapshot taken before the loop. If the batch repeats the same new pair, it
-            // is inserted once for each occurrence.
+            // This is a snapshot taken before the loop; inserted links are added to it, so a new
+            // pair repeated in the batch is inserted once.
             var allMappings = _priceLevelPriceListMappingRepository.GetAll().ToList();
 
 
@@ -96,6 +96,7 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
                             PriceListId = priceList.Id
                         };
                         await _priceLevelPriceListMappingRepository.InsertAsync(newMapping);
+                        allMappings.Add(newMapping);
                     }
                 }
             }
@@ -128,8 +129,8 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
                     if (allPriceLevelsDictionary.TryGetValue(p.PriceLevelID.ToString(), out var currentPriceLevel))
                     {
                         var key = Tuple.Create(currentProduct.Id, currentPriceLevel.Id);
-                        // The dictionary is not updated after an insert. A pair repeated in the
-                        // batch is inserted again rather than updated.
+                        // The dictionary is updated after an insert. A pair repeated in the
+                        // batch is updated rather than inserted again.
                         if (allPriceLevelPriceMappings.TryGetValue(key, out var currentPriceLevelPrice))
                         {
                             await FillPriceLevelPriceMappingProperties(currentPriceLevelPrice, p, async mapping =>
@@ -144,6 +145,7 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
                             {
                                 await _priceLevelPriceRepository.InsertAsync(mapping);
                             }, currentProduct.Id, currentPriceLevel.Id);
+                            allPriceLevelPriceMappings[key] = newMapping;
                         }
                     }
                 }
@@ -176,9 +178,12 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
         {
             var allMappings = _priceLevelCustomerMappingRepository.GetAll().ToList();
             var allPriceLevelsDictionary = _priceLevelRepository.GetAll().Where(pl => !string.IsNullOrEmpty(pl.PriceLevelExternalId)).ToDictionary(pl => pl.PriceLevelExternalId, pl => pl);
-            // Unlike the other lookups, this one does not filter out empty IDs. A null
-            // ExternalERPID makes ToDictionary throw, and so does a duplicate ERP ID.
-            var allCustomerExtendersDictionary = _customerExtender.GetAll().ToDictionary(ce => ce.ExternalERPID, ce => ce);
+            // Empty ERP IDs are left out. When several extenders share an ERP ID, the first one is used.
+            var allCustomerExtendersDictionary = _customerExtender.GetAll()
+                .Where(ce => !string.IsNullOrEmpty(ce.ExternalERPID))
+                .AsEnumerable()
+                .GroupBy(ce => ce.ExternalERPID)
+                .ToDictionary(g => g.Key, g => g.First());
 
             foreach (var mappingDTO in priceListCustomerMappingsDTOs)
             {
@@ -188,8 +193,8 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
                     if (allCustomerExtendersDictionary.TryGetValue(mappingDTO.CustomerID.ToString(), out CustomerExtender? customer))
                     {
 
-                        // Matching is done on the (customer, level) pair. Against the snapshot, a
-                        // pair repeated in the batch produces a second insert.
+                        // Matching is done on the (customer, level) pair. Inserted mappings are added
+                        // to the snapshot, so a pair repeated in the batch updates that mapping.
                         var existingMapping = allMappings
                             .FirstOrDefault(m => m.CustomerId == customer.NOPCCustomerID && m.PriceLevelId == priceLevel.Id);
                         if (existingMapping != null)
@@ -204,6 +209,7 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
                             await FillPriceLevelCustomerMappingProperties(new PriceLevelCustomerMapping(), mappingDTO, async mapping =>
                             {
                                 await _priceLevelCustomerMappingRepository.InsertAsync(mapping);
+                                allMappings.Add(mapping);
                             }, customer.NOPCCustomerID, priceLevel.Id);
 
                         }
@@ -230,7 +236,7 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
 
         /// <summary>
         /// Upserts price levels keyed by the ERP ID as a string. A new ID repeated in the batch is
-        /// inserted twice, because the dictionary is not refreshed.
+        /// inserted once and then updated, because the dictionary is refreshed after an insert.
         /// </summary>
         private async Task InsertOrUpdatePriceLevels(IEnumerable<PriceLevelDTO> priceLevelsDTOs)
         {
@@ -258,6 +264,7 @@ namespace Fendalia.Plugin.Widgets.PriceList.Services
                     {
                         await _priceLevelRepository.InsertAsync(priceList);
                     });
+                    allPriceLevels[p.PriceLevelID.ToString()] = newPriceLevel;
                 }
             }
         }
