@@ -121,8 +121,8 @@ public sealed class PriceListService : IPriceListService
 
     private async Task InserOrUpdatePriceListsCustomerMappings(IEnumerable<PriceListCustomerMappingDTO> priceListCustomerMappingsDTOs)
     {
-        // Existing mappings are loaded once before the loop. Rows inserted during this run are not
-        // added to the list, so a repeated customer/list pair in one envelope is inserted again.
+        // Existing mappings are loaded once before the loop. Rows inserted during this run are
+        // added to the list, so a repeated customer/list pair in one envelope updates that row.
         var allMappings = _priceListCustomerMappingRepository.GetAll().ToList();
 
         var allPriceListsDictionary = _priceListRepository.GetAll()
@@ -150,7 +150,7 @@ public sealed class PriceListService : IPriceListService
                     }
                     else
                     {
-                        await FillPriceListCustomerMappingProperties(new Domain.PriceListCustomerMapping(), priceListMappingDTO, async mapping => { await _priceListCustomerMappingRepository.InsertAsync(mapping); }, customer.NOPCCustomerID, priceList.Id);
+                        await FillPriceListCustomerMappingProperties(new Domain.PriceListCustomerMapping(), priceListMappingDTO, async mapping => { await _priceListCustomerMappingRepository.InsertAsync(mapping); allMappings.Add(mapping); }, customer.NOPCCustomerID, priceList.Id);
                     }
                 }
             }
@@ -179,13 +179,14 @@ public sealed class PriceListService : IPriceListService
 
     private async Task InsertOrUpdatePriceLists(IEnumerable<PriceListDTO> priceListsDTOs)
     {
-        // Stored lists are matched by code, ignoring case, instead of by external id. This means a
+        // Stored lists are matched by code, ignoring case, and otherwise by external id. This means a
         // list whose ERP id changed is updated in place and takes the new external id.
         var allPriceLists = _priceListRepository.GetAll().ToList();
 
         foreach (var priceListDTO in priceListsDTOs)
         {
-            var existingPriceList = allPriceLists.FirstOrDefault(pl => pl.PriceListCode.Equals(priceListDTO.Code, StringComparison.OrdinalIgnoreCase));
+            var existingPriceList = allPriceLists.FirstOrDefault(pl => pl.PriceListCode.Equals(priceListDTO.Code, StringComparison.OrdinalIgnoreCase))
+                ?? allPriceLists.FirstOrDefault(pl => pl.PriceListExternalId == priceListDTO.PriceListId.ToString());
             if (existingPriceList != null)
             {
                 await FillPriceListProperties(existingPriceList, priceListDTO, async priceList => { await _priceListRepository.UpdateAsync(priceList); });
@@ -196,7 +197,7 @@ public sealed class PriceListService : IPriceListService
                 // nothing behind except a log entry.
                 var newPriceList = new Domain.PriceList();
 
-                await FillPriceListProperties(newPriceList, priceListDTO, async priceList => { await _priceListRepository.InsertAsync(priceList); });
+                await FillPriceListProperties(newPriceList, priceListDTO, async priceList => { await _priceListRepository.InsertAsync(priceList); allPriceLists.Add(priceList); });
             }
         }
     }
