@@ -85,6 +85,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Controllers
         /// <returns>Generated JSON</returns>
         public async Task<IActionResult> EditAttachment(int id, string fileName, string description, int displayOrder)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_CREATE_EDIT_DELETE))
+                return Json(new { Success = false, Message = "Access denied." });
+
             try
             {
                 if (string.IsNullOrWhiteSpace(fileName))
@@ -123,6 +126,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Controllers
         [ValidateAntiForgeryToken]
         public virtual async Task<IActionResult> ProductAttachmentAdd(int productId, IFormCollection form)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_CREATE_EDIT_DELETE))
+                return Json(new { Success = false, Message = "Access denied." });
+
             // All files are read before the first save so an empty upload is rejected early.
             var files = form.Files.ToList();
 
@@ -189,6 +195,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteAttachment(int id)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_CREATE_EDIT_DELETE))
+                return Json(new { Success = false, Message = "Access denied." });
+
             try
             {
                 // A failure is logged and shown as a generic message; the success reply is sent
