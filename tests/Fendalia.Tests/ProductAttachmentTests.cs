@@ -26,7 +26,11 @@ public class ProductAttachmentTests
 {
     private static async Task<JsonElement> UploadAsync(Browser admin, int productId, string fileName, string content)
     {
-        var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(content)), "files", fileName } };
+        var form = new MultipartFormDataContent
+        {
+            { new ByteArrayContent(Encoding.UTF8.GetBytes(content)), "files", fileName },
+            { new StringContent(await TokenAsync(admin, productId)), "__RequestVerificationToken" }
+        };
         return await admin.PostAsync($"/Admin/ProductAttachment/ProductAttachmentAdd?productId={productId}", form);
     }
 
@@ -143,6 +147,33 @@ public class ProductAttachmentTests
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         var id = await UploadAndDownloadAsync(shop, admin);
         Assert.Null(await StoredBytesAsync(shop, id));
+    }
+
+    [Fact]
+    public async Task With_Azure_Blob_storage_two_files_of_one_name_keep_their_own_bytes_and_deleting_one_keeps_the_other()
+    {
+        await OutsideServers.EnsureStartedAsync();
+        await using var shop = new Shop(("AzureBlobConfig:Enabled", "true"));
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        // A name already in use is skipped, so the first file is renamed before the second comes.
+        await UploadAsync(admin, 1, "navod.pdf", "%PDF first manual");
+        await admin.PostAsync("/Admin/ProductAttachment/EditAttachment", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["id"] = Assert.Single(await ListAsync(admin, 1)).GetProperty("id").GetInt32().ToString(), ["fileName"] = "navod-stary",
+            ["description"] = "", ["displayOrder"] = "1", ["__RequestVerificationToken"] = await TokenAsync(admin, 1)
+        }));
+        await UploadAsync(admin, 1, "navod.pdf", "%PDF second manual");
+        var ids = (await ListAsync(admin, 1)).Select(a => a.GetProperty("id").GetInt32()).Order().ToList();
+        var guest = shop.Browse();
+        Assert.Equal("%PDF first manual", await guest.GetPageAsync($"/Attachment/Download?attachmentId={ids[0]}"));
+        Assert.Equal("%PDF second manual", await guest.GetPageAsync($"/Attachment/Download?attachmentId={ids[1]}"));
+
+        var deleted = await admin.PostAsync("/Admin/ProductAttachment/DeleteAttachment", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["id"] = ids[0].ToString(), ["__RequestVerificationToken"] = await TokenAsync(admin, 1)
+        }));
+        Assert.True(deleted.GetProperty("result").GetBoolean());
+        Assert.Equal("%PDF second manual", await guest.GetPageAsync($"/Attachment/Download?attachmentId={ids[1]}"));
     }
 
     [Fact]

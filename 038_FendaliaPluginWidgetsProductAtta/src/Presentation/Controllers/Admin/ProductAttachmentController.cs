@@ -94,7 +94,7 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Presentation.Controllers.Ad
         }
 
         [HttpPost]
-        [IgnoreAntiforgeryToken]
+        [ValidateAntiForgeryToken]
         public virtual async Task<IActionResult> ProductAttachmentAdd(int productId, IFormCollection form)
         {
             var files = form.Files.ToList();
