@@ -57,8 +57,8 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Services
             string extension,
             string description)
         {
-            // The key depends only on product and file name, so two uploads with the same name for
-            // one product resolve to the same blob.
+            // The key includes a unique segment per upload, so two uploads with the same name for
+            // one product resolve to different blobs.
             var objectKey = BuildObjectKey(productID, fileName);
             var blobClient = _blobContainerClient.GetBlobClient(objectKey);
 
@@ -153,9 +153,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Services
 
         private static string BuildObjectKey(int productId, string fileName)
         {
-            // A blank name falls back to "file", e.g. product 7 gives "pa/7/file".
+            // A blank name falls back to "file", e.g. product 7 gives "pa/7/{unique id}/file".
             var safeFileName = string.IsNullOrWhiteSpace(fileName) ? "file" : fileName.Trim();
-            return $"pa/{productId}/{safeFileName}";
+            return $"pa/{productId}/{Guid.NewGuid():N}/{safeFileName}";
         }
 
         private static string ResolveContentType(string extension)
