@@ -66,7 +66,7 @@ public class ShippingDeadlineAdminService : IShippingDeadlineAdminService
             model.DefaultDeadline_OverrideForStore = await _settingService.SettingExistsAsync(settings, x => x.DefaultDeadline, storeScope);
 
         // Each warehouse shows its store value if one is set, otherwise the global value,
-        // otherwise "16:00", so the form is never blank.
+        // otherwise blank, so an unset warehouse keeps using the default cutoff.
         foreach (var wh in warehouses)
         {
             var storeDeadline = await _genericAttributeService.GetAttributeAsync<string>(wh, storeKey);
@@ -83,7 +83,7 @@ public class ShippingDeadlineAdminService : IShippingDeadlineAdminService
                 WarehouseId = wh.Id,
                 WarehouseName = wh.Name,
                 AddressId = wh.AddressId,
-                Deadline = string.IsNullOrWhiteSpace(effectiveDeadline) ? "16:00" : effectiveDeadline,
+                Deadline = string.IsNullOrWhiteSpace(effectiveDeadline) ? string.Empty : effectiveDeadline,
                 Deadline_OverrideForStore = hasStoreOverride
             });
         }
