@@ -27,6 +27,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Controllers
     {
         private readonly ILocalizationService _localizationService;
         private readonly INotificationService _notificationService;
+        private readonly IPermissionService _permissionService;
         private readonly ISettingService _settingService;
         private readonly IStoreContext _storeContext;
         private readonly ElasticIndexCreationService _indexCreationService;
@@ -49,6 +50,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Controllers
         {
             this._localizationService = localizationService;
             this._notificationService = notificationService;
+            this._permissionService = permissionService;
             this._settingService = settingService;
             this._storeContext = storeContext;
             this._indexCreationService = indexCreationService;
@@ -60,6 +62,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Controllers
 
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var settings   = await _settingService.LoadSettingAsync<ElasticFulltextSearchSettings>(storeScope);
 
@@ -125,6 +130,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             // With invalid input, the page is rebuilt from stored settings, so the values just
             // posted are not shown again.
             if (!ModelState.IsValid)
@@ -157,6 +165,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Controllers
         [HttpPost]
         public async Task<IActionResult> CreateAndIndex()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             // The index must exist before products are sent to it. Any error from either step is
             // shown to the admin, and the page redirects back to Configure.
             try

@@ -9,6 +9,7 @@ using Nop.Services.Configuration;
 using Nop.Services.Events;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Events;
+using Elasticsearch.Net;
 using Nest;
 using System;
 
@@ -21,6 +22,8 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure
         /// registration is the one that applies.
         /// </summary>
         public int Order => int.MaxValue;
+
+        private static readonly IConnection SharedConnection = new HttpConnection();
 
         public void Configure(IApplicationBuilder application)
         {
@@ -51,7 +54,7 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure
                     // Fallback pokud není správně nastaveno
                     uri = new Uri("http://localhost:9200");
                 }
-                var connectionSettings = new ConnectionSettings(uri)
+                var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(uri), SharedConnection)
                     .DefaultIndex(settings.IndexName);
                 return new ElasticClient(connectionSettings);
             });

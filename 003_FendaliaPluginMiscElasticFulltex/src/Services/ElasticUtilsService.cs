@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Linq;
@@ -10,14 +11,15 @@ using Fendalia.Plugin.Misc.ElasticFulltextSearch.Models;
 namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services;
 
 /// <summary>
-/// Builds one search client lazily and keeps it for the life of this instance, so later changes to
-/// ServerAddress or IndexName take effect only in a new scope.
+/// Takes one search client lazily from a cache shared per server address and index, and keeps it for
+/// the life of this instance, so later changes to ServerAddress or IndexName take effect only in a new scope.
 /// </summary>
 public class ElasticUtilsService
 {
     private readonly ISettingService _settingService;
 
     private ElasticClient? _client;
+    private static readonly ConcurrentDictionary<string, ElasticClient> _clients = new ConcurrentDictionary<string, ElasticClient>();
 
     public ElasticUtilsService(ISettingService settingService)
     {
@@ -46,11 +48,8 @@ public class ElasticUtilsService
                     throw new Exception($"ElasticUtilsService: Neplatná URL v ServerAddress: '{settings.ServerAddress}'");
             }
 
-            var uri = new Uri(serverUrl);
-            var connection = new ConnectionSettings(uri)
-                .DefaultIndex(settings.IndexName);
-
-            _client = new ElasticClient(connection);
+            _client = _clients.GetOrAdd(serverUrl + "|" + settings.IndexName, _ => new ElasticClient(new ConnectionSettings(new Uri(serverUrl))
+                .DefaultIndex(settings.IndexName)));
 
             return _client;
         }

@@ -46,6 +46,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Presentation.Controllers
         /// </summary>
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             var model = await _adminService.PrepareModelAsync();
             return View("~/Plugins/Fendalia.Plugin.Misc.ElasticFulltextSearch/Presentation/Views/Configure.cshtml", model);
         }
@@ -56,6 +59,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Presentation.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             // An invalid post re-renders from freshly loaded settings, so the admin's unsaved
             // input is discarded rather than echoed back.
             if (!ModelState.IsValid)
@@ -76,6 +82,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Presentation.Controllers
         [HttpPost]
         public async Task<IActionResult> CreateAndIndex()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             // The service reports failure through the tuple, and its message is shown to the admin
             // verbatim.
             var (success, message) = await _adminService.CreateAndIndexAsync();

@@ -11,6 +11,7 @@ using Nop.Services.Stores;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Settings;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Presentation.Models;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Helpers;
+using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 
 namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations;
@@ -26,6 +27,9 @@ public class ElasticIndexingService
     private readonly ILogger _logger;
     private readonly ISettingService _settingService;
     private readonly IStoreMappingService _storeMappingService;
+    // One client is kept per server address and shared by every call, so its connection pool is
+    // reused instead of being built anew each time.
+    private static readonly ConcurrentDictionary<string, ElasticClient> _clients = new();
 
     public ElasticIndexingService(
         IProductService productService,
@@ -73,7 +77,7 @@ public class ElasticIndexingService
                     continue;
                 }
 
-                var client = new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)));
+                var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
 
                 // The name must come from the same helper and arguments as in index creation, or
                 // documents would land in an index that has no custom mapping.
@@ -172,8 +176,7 @@ public class ElasticIndexingService
                     continue;
                 }
 
-                var client = new ElasticClient(
-                    new ConnectionSettings(new Uri(settings.ServerAddress)));
+                var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
 
                 var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
                 // The delete result is not checked; deleting a document that does not exist is
@@ -200,8 +203,7 @@ public class ElasticIndexingService
                         continue;
                     }
 
-                    var client = new ElasticClient(
-                        new ConnectionSettings(new Uri(settings.ServerAddress)));
+                    var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
 
                     var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
 
@@ -271,7 +273,7 @@ public class ElasticIndexingService
                     continue;
                 }
 
-                var client = new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)));
+                var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
 
                 var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
                 // Delete by document Id

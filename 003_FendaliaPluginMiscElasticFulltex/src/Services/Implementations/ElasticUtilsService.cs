@@ -178,6 +178,9 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
                 })
             );
 
+            if (!searchResponse.IsValid)
+                throw new Exception($"ElasticUtilsService: Vyhledávání selhalo: {searchResponse.ServerError?.ToString() ?? searchResponse.OriginalException?.Message}", searchResponse.OriginalException);
+
             var productIds = searchResponse.Hits.Select(hit => new ElasticSearchProductItem
             {
                 ProductId = hit.Source.ProductId,
