@@ -50,6 +50,9 @@ namespace Fendalia.Plugin.Misc.GeneralExport.Controllers
         [HttpGet]
         public async Task<IActionResult> Configure()
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var pluginSettings = await _settingService.LoadSettingAsync<GeneralExportSettings>(storeScope);
             
@@ -76,6 +79,9 @@ namespace Fendalia.Plugin.Misc.GeneralExport.Controllers
         [HttpPost]
         public async Task<IActionResult> Configure(ConfigurationModel model)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+                return AccessDeniedView();
+
             // An invalid post redisplays the saved settings instead of the posted values.
             if (!ModelState.IsValid)
                 return await Configure();
