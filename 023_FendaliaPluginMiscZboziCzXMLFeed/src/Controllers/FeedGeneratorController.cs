@@ -64,8 +64,9 @@ public class FeedGeneratorController : BasePluginController
     [AllowAnonymous]
     public async Task<IActionResult> Feed()
     {
-        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-        var settings = await _settingService.LoadSettingAsync<ZboziCzXMLFeedSettings>(storeScope);
+        // Loads the settings for the store that serves the request.
+        var storeId = (await _storeContext.GetCurrentStoreAsync()).Id;
+        var settings = await _settingService.LoadSettingAsync<ZboziCzXMLFeedSettings>(storeId);
         // While the feed is disabled, its URL returns 404, so it looks as though it does not
         // exist.
         if (!settings.EnableFeed)
@@ -99,8 +100,9 @@ public class FeedGeneratorController : BasePluginController
 
 
             var pictures = await _pictureService.GetPicturesByProductIdAsync(product.Id);
-            // Only the first picture is used. A product without pictures passes null here.
-            var (mainPictureUrl, _) = await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault());
+            // Only the first picture is used. A product without pictures gets an empty URL, not
+            // the default picture.
+            var (mainPictureUrl, _) = await _pictureService.GetPictureUrlAsync(pictures.FirstOrDefault(), showDefaultPicture: false);
             mainPictureUrl ??= "";
 
             string categoryText = await GetCategoryTextAsync(product);

@@ -28,8 +28,9 @@ public class ProductUpdateConsumer : IConsumer<EntityUpdatedEvent<Product>>
     public async Task HandleEventAsync(EntityUpdatedEvent<Product> eventMessage)
     {
         var product = eventMessage.Entity;
-        // Updates raised outside a request have no form and are ignored.
-        var form = _httpContextAccessor.HttpContext?.Request?.Form;
+        // Updates raised outside a request or by a request without a form are ignored.
+        var request = _httpContextAccessor.HttpContext?.Request;
+        var form = request != null && request.HasFormContentType ? request.Form : null;
         if (form == null)
         {
             return;

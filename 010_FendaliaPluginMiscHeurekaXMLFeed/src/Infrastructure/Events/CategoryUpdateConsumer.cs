@@ -29,7 +29,8 @@ public class CategoryUpdateConsumer : IConsumer<global::Nop.Core.Events.EntityUp
         
         // Updates that come without an HTTP form, such as from tasks or imports, leave the
         // attributes untouched.
-        var form = _httpContextAccessor.HttpContext?.Request?.Form;
+        var request = _httpContextAccessor.HttpContext?.Request;
+        var form = request != null && request.HasFormContentType ? request.Form : null;
         if (form == null)
         {
             return;

@@ -28,7 +28,8 @@ public class ProductUpdateConsumer : IConsumer<global::Nop.Core.Events.EntityUpd
         Product product = eventMessage.Entity;
         
         // No request form means the update did not come from an admin form, so nothing is saved.
-        var form = _httpContextAccessor.HttpContext?.Request?.Form;
+        var request = _httpContextAccessor.HttpContext?.Request;
+        var form = request != null && request.HasFormContentType ? request.Form : null;
         if (form == null)
         {
             return;

@@ -27,8 +27,9 @@ public class CategoryUpdateConsumer : IConsumer<EntityUpdatedEvent<Category>>
     {
         var category = eventMessage.Entity;
         // Null when the update happens outside an HTTP request (for example from a scheduled
-        // task), so the method returns early.
-        var form = _httpContextAccessor.HttpContext?.Request?.Form;
+        // task) or on a request without a form, so the method returns early.
+        var request = _httpContextAccessor.HttpContext?.Request;
+        var form = request != null && request.HasFormContentType ? request.Form : null;
 
         if (form == null)
             return;

@@ -27,8 +27,10 @@ public class ProductUpdateConsumer : IConsumer<EntityUpdatedEvent<Product>>
     public async System.Threading.Tasks.Task HandleEventAsync(EntityUpdatedEvent<Product> eventMessage)
     {
         var product = eventMessage.Entity;
-        // Null outside an HTTP request, so updates made there change nothing here.
-        var form = _httpContextAccessor.HttpContext?.Request?.Form;
+        // Null outside an HTTP request or on a request without a form, so updates made there change
+        // nothing here.
+        var request = _httpContextAccessor.HttpContext?.Request;
+        var form = request != null && request.HasFormContentType ? request.Form : null;
 
         if (form == null)
             return;
