@@ -29,6 +29,7 @@ public class ImportShoptetController : BasePluginController
 
     private readonly ILocalizationService _localizationService;
     private readonly INotificationService _notificationService;
+    private readonly IPermissionService _permissionService;
     private readonly ISettingService _settingService;
     private readonly IStoreContext _storeContext;
     private readonly ILogger _logger;
@@ -51,6 +52,7 @@ public class ImportShoptetController : BasePluginController
     {
         _localizationService = localizationService;
         _notificationService = notificationService;
+        _permissionService = permissionService;
         _settingService = settingService;
         _storeContext = storeContext;
         _logger = logger;
@@ -107,6 +109,9 @@ public class ImportShoptetController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> ImportProducts(IFormFile importFile)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PLUGINS))
+            return AccessDeniedView();
+
         // A missing or empty upload sends the user back with an error instead of throwing.
         if (importFile == null || importFile.Length == 0)
         {

@@ -128,6 +128,7 @@ namespace Fendalia.Plugin.Misc.ImportShoptet.Services.Implementations
                         product = new Product();
                         FillProductProps(product, name, price);
                         product.Sku = sku;
+                        product.ProductTypeId = (int)ProductType.SimpleProduct;
                         // The product is inserted before its slug and category mappings because
                         // both need the generated Id.
                         await _productService.InsertProductAsync(product);
