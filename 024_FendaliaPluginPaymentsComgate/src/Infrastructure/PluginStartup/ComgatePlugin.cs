@@ -227,12 +227,12 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
             var language = await _workContext.GetWorkingLanguageAsync();
             string storeLanguageCode = language.UniqueSeoCode;
             
-            var currency = await _workContext.GetWorkingCurrencyAsync();
-            string currencyCode = currency.CurrencyCode;
+            string currencyCode = postProcessPaymentRequest.Order.CustomerCurrencyCode;
 
             // The amount is the placed order's total, not the live cart's, because the cart has
-            // already been cleared once the order is placed.
-            cartTotal = postProcessPaymentRequest.Order.OrderTotal;
+            // already been cleared once the order is placed; it is converted to the currency the
+            // customer ordered in.
+            cartTotal = postProcessPaymentRequest.Order.OrderTotal * postProcessPaymentRequest.Order.CurrencyRate;
 
             // The gateway takes the amount in minor units; for example 123.456 becomes 12345,
             // because the cast to int truncates instead of rounding.
@@ -282,6 +282,11 @@ public class ComgatePlugin : BasePlugin, IPaymentMethod
 
                 // Redirect URL
                 string redirectUrl = parsedResponse.Redirect;
+                if (parsedResponse.Code != 0 || string.IsNullOrEmpty(redirectUrl))
+                {
+                    _logger.Error("Založení platby Comgate selhalo: " + responseContent);
+                    return;
+                }
                 // Redirect only sets the response; nopCommerce sends it when checkout finishes,
                 // which takes the customer to the gateway page.
                 _httpContextAccessor.HttpContext.Response.Redirect(redirectUrl);

@@ -5,6 +5,7 @@ using Fendalia.Plugin.Payments.QRPayment.Presentation.Models;
 using Fendalia.Plugin.Payments.QRPayment.Services.Interfaces;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Security;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
@@ -19,14 +20,17 @@ public class QRPaymentController : BasePluginController
     private readonly IQRPaymentService _qrPaymentService;
     private readonly INotificationService _notificationService;
     private readonly ILocalizationService _localizationService;
+    private readonly IPermissionService _permissionService;
 
     public QRPaymentController(IQRPaymentService qrPaymentService,
         INotificationService notificationService,
-        ILocalizationService localizationService)
+        ILocalizationService localizationService,
+        IPermissionService permissionService)
     {
         _qrPaymentService = qrPaymentService;
         _notificationService = notificationService;
         _localizationService = localizationService;
+        _permissionService = permissionService;
     }
 
     public async Task<IActionResult> Configure()
@@ -42,6 +46,9 @@ public class QRPaymentController : BasePluginController
     [HttpPost]
     public async Task<IActionResult> Configure(ConfigurationModel model)
     {
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_PAYMENT_METHODS))
+            return AccessDeniedView();
+
         if (!ModelState.IsValid)
             return await Configure();
 
