@@ -106,7 +106,9 @@ public class GeisAddShipmentConsumer : IConsumer<EntityInsertedEvent<Shipment>>
         if (!isGeisOrder)
             return;
 
-        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        // Settings are loaded for the order's store, not the admin's store scope.
+        var storeScope = (await _orderService.GetOrderByIdAsync(shipment.OrderId))?.StoreId
+            ?? await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var settings = await _settingService.LoadSettingAsync<GeisSettings>(storeScope);
 
         if (!settings.ShippingEnabled)

@@ -79,8 +79,8 @@ public class GeisOrderPlacedConsumer : IConsumer<OrderPlacedEvent>
         geisShipment.ShippingPrice = order.OrderShippingInclTax;
         geisShipment.Currency = ShipmentCurrencyResolver.Resolve(order, targetCountryIso2, "CZK", "CZ", "EUR");
         geisShipment.CashOnDeliveryAmount = order.OrderTotal;
-        // Each order item without a weight counts as 1.
-        geisShipment.Weight = orderItems.Sum(i => i.ItemWeight ?? 1);
+        // Each unit without a weight counts as 1, and weights are multiplied by quantity.
+        geisShipment.Weight = orderItems.Sum(i => (i.ItemWeight ?? 1) * i.Quantity);
         geisShipment.Length = dimensions.Length;
         geisShipment.Width = dimensions.Width;
         geisShipment.Height = dimensions.Height;

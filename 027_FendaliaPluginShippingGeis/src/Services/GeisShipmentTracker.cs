@@ -31,14 +31,14 @@ namespace Fendalia.Plugin.Shipping.Geis.Services
 
         public Task<string> GetUrlAsync(string trackingNumber, Shipment shipment = null)
         {
-            // The trackingNumber argument is ignored; the link uses the shipment's own number, so
-            // a null shipment or blank number yields a null URL.
-            if (string.IsNullOrWhiteSpace(shipment?.TrackingNumber))
+            // Uses the trackingNumber argument, falling back to the shipment's number when it is empty.
+            var number = string.IsNullOrWhiteSpace(trackingNumber) ? shipment?.TrackingNumber : trackingNumber;
+            if (string.IsNullOrWhiteSpace(number))
             {
                 return Task.FromResult<string>(null);
             }
 
-            return Task.FromResult(GeisDefaults.GeisTrackingUrl + shipment.TrackingNumber);
+            return Task.FromResult(GeisDefaults.GeisTrackingUrl + number);
         }
 
 

@@ -157,6 +157,7 @@ public class DPDShipmentController : BasePluginController
 
 
     [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> SaveDpdShipmentData(ShipmentModel model, IFormCollection form)
     {
         var dpdNote = form["DPDNote"].FirstOrDefault();

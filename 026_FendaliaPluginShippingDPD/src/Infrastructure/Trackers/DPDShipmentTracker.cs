@@ -30,13 +30,13 @@ public class DPDShipmentTracker : IShipmentTracker
 
     public Task<string> GetUrlAsync(string trackingNumber, Shipment shipment = null)
     {
-        // The URL is built from shipment.TrackingNumber; the trackingNumber parameter is ignored,
-        // so a null shipment gives no link.
-        if (string.IsNullOrWhiteSpace(shipment?.TrackingNumber))
+        // Uses the trackingNumber argument, falling back to the shipment's number when it is empty.
+        var number = string.IsNullOrWhiteSpace(trackingNumber) ? shipment?.TrackingNumber : trackingNumber;
+        if (string.IsNullOrWhiteSpace(number))
         {
             return Task.FromResult<string>(null);
         }
-        return Task.FromResult<string>(DPDDefaults.DPDTrackingUrl + shipment.TrackingNumber);
+        return Task.FromResult<string>(DPDDefaults.DPDTrackingUrl + number);
     }
 
     public async Task<IList<ShipmentStatusEvent>> GetShipmentEventsAsync(string trackingNumber, Shipment shipment = null)
