@@ -104,15 +104,16 @@ public class PacketaShipmentService : IPacketaShipmentService
                         pktStatusCodeStr = statusCodeNo.ToString();
                         pktStatusMessage = pktStatusRequest.packetStatusResult.statusText;
                     }
+                    else
+                        continue;
                 } catch (Exception ex)
                 {
                     _logger.Error($"{PacketaDefaults.PluginName}: Error fetching packet status. PacketID: {packetaShipment.PacketaPacketId}", ex);
+                    continue;
                 }
 
-                // When the status call fails or returns an unmapped code, pktStatus stays Unknown,
-                // so a shipment not already Unknown is moved to Unknown and an event with empty
-                // code and text is attempted; that event is then dropped by the empty-field check
-                // in AddPacketaShipmentEventAsync.
+                // When the status call fails or returns an unmapped code, the shipment is skipped
+                // above and its stored status is kept.
                 if (packetaShipment.Status == pktStatus)
                     continue;
 

@@ -47,12 +47,13 @@ public class PacketaShipmentTracker : IShipmentTracker
     /// <returns>Packeta tracking URL</returns>
     public Task<string> GetUrlAsync(string trackingNumber, Shipment shipment = null)
     {
-        // The URL is built from shipment.TrackingNumber and the trackingNumber argument is not
-        // used, so a call with no shipment yields null even when a number is passed.
-        if (string.IsNullOrWhiteSpace(shipment?.TrackingNumber))
+        // The URL is built from the trackingNumber argument, falling back to
+        // shipment.TrackingNumber when the argument is empty.
+        var number = string.IsNullOrWhiteSpace(trackingNumber) ? shipment?.TrackingNumber : trackingNumber;
+        if (string.IsNullOrWhiteSpace(number))
             return Task.FromResult<string>(null);
 
-        return Task.FromResult(PacketaDefaults.PacketaTrackingUrl + shipment.TrackingNumber);
+        return Task.FromResult(PacketaDefaults.PacketaTrackingUrl + number);
     }
 
     /// <summary>

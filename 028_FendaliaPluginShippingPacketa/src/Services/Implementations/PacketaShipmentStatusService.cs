@@ -137,9 +137,9 @@ public class PacketaShipmentStatusService : IPacketaShipmentStatusService, ICarr
                         if (shipment.Status == newStatus)
                             continue;
 
-                        // The status is set before the nopCommerce shipment is loaded; if that
-                        // load fails the loop skips the save, so the same change is detected again
-                        // on the next run.
+                        // The status is set before the nopCommerce shipment and order are loaded; if
+                        // either is missing the loop skips the save, so the same change is detected
+                        // again on the next run.
                         shipment.Status = newStatus;
                         var nopShipment = await _shipmentService.GetShipmentByIdAsync(shipment.ShipmentId.Value);
                         var order = await _orderService.GetOrderByIdAsync(shipment.OrderId.Value);
@@ -147,6 +147,11 @@ public class PacketaShipmentStatusService : IPacketaShipmentStatusService, ICarr
                         if (nopShipment == null)
                         {
                             _logger.Error($"Packeta: Could not find nopcommerce shipment for packeta shipment. CarrierShipmentId {shipment.Id} PacketID: {shipment.CarrierShipmentId}");
+                            continue;
+                        }
+                        if (order == null)
+                        {
+                            _logger.Error($"Packeta: Could not find nopcommerce order for packeta shipment. CarrierShipmentId {shipment.Id} PacketID: {shipment.CarrierShipmentId}");
                             continue;
                         }
 

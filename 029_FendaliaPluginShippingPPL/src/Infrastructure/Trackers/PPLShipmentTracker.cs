@@ -24,14 +24,15 @@ public class PPLShipmentTracker : IShipmentTracker
 
     public Task<string> GetUrlAsync(string trackingNumber, Shipment shipment = null)
     {
-        // The tracking number is read from the shipment, not from the trackingNumber argument, so
-        // a call without a shipment always gives null.
-        if (string.IsNullOrWhiteSpace(shipment?.TrackingNumber))
+        // The tracking number is the trackingNumber argument, falling back to the shipment's
+        // when the argument is empty.
+        var number = string.IsNullOrWhiteSpace(trackingNumber) ? shipment?.TrackingNumber : trackingNumber;
+        if (string.IsNullOrWhiteSpace(number))
         {
             return Task.FromResult<string>(null);
         }
 
-        return Task.FromResult($"{PPLDefaults.PPLTrackingUrl}{shipment.TrackingNumber}");
+        return Task.FromResult($"{PPLDefaults.PPLTrackingUrl}{number}");
     }
 
     public async Task<IList<ShipmentStatusEvent>> GetShipmentEventsAsync(string trackingNumber, Shipment shipment = null)

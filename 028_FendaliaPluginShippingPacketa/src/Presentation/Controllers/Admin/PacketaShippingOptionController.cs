@@ -115,13 +115,14 @@ public class PacketaShippingOptionController : BasePluginController
         await _optionModelService.PrepareLocalesAsync(model);
 
         // Each language row is filled from stored translations; PrepareLocalesAsync supplies the
-        // rows, and this loop gives them their values.
+        // rows, and this loop gives them their values (empty where a language has none, not the
+        // default text).
         foreach (var localized in model.Locales)
         {
             localized.PublicName = await _localizationService
-                .GetLocalizedAsync(entity, e => e.PublicName, localized.LanguageId);
+                .GetLocalizedAsync(entity, e => e.PublicName, localized.LanguageId, false, false);
             localized.PublicDescription = await _localizationService
-                .GetLocalizedAsync(entity, e => e.PublicDescription, localized.LanguageId);
+                .GetLocalizedAsync(entity, e => e.PublicDescription, localized.LanguageId, false, false);
         }
         ViewBag.Countries = await _optionModelService.GetCountrySelectListAsync();
 
