@@ -168,9 +168,9 @@ namespace Fendalia.Plugin.Widget.Invoice.Services
             settings.AllowManualCreation = model.AllowManualCreation;
             settings.AutoCreateOnOrderCompleted = model.AutoCreateOnOrderCompleted;
             settings.InvoiceNumberFormatMask = model.InvoiceNumberFormatMask;
-            // The submitted number is stored as typed; the candidate shown when the form loaded is
-            // not applied again here.
-            settings.NextInvoiceNumber = model.NextInvoiceNumber;
+            // The submitted number is raised above the highest number already issued in the mask's
+            // series, so numbers issued since the form loaded are not handed out again.
+            settings.NextInvoiceNumber = _invoiceService.ComputeNextNumberCandidate(model.InvoiceNumberFormatMask, model.NextInvoiceNumber, storeScope);
 
             settings.SupplierCompanyName = model.SupplierCompanyName;
             settings.SupplierFirstName = model.SupplierFirstName;

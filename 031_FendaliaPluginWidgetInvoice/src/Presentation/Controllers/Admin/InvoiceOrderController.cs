@@ -2,6 +2,7 @@ using Fendalia.Plugin.Widget.Invoice.Services.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Security;
 using Nop.Web.Framework.Mvc.Filters;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
@@ -21,17 +22,20 @@ namespace Fendalia.Plugin.Widget.Invoice.Presentation.Controllers.Admin
         private readonly INotificationService _notificationService;
         private readonly ILocalizationService _localizationService;
         private readonly IInvoiceFileService _invoiceFileService;
+        private readonly IPermissionService _permissionService;
 
         public InvoiceOrderController(
             IInvoiceService invoiceService,
             INotificationService notificationService,
             ILocalizationService localizationService,
-            IInvoiceFileService invoiceFileService)
+            IInvoiceFileService invoiceFileService,
+            IPermissionService permissionService)
         {
             _invoiceService = invoiceService;
             _notificationService = notificationService;
             _localizationService = localizationService;
             _invoiceFileService = invoiceFileService;
+            _permissionService = permissionService;
         }
 
         /// <summary>
@@ -42,6 +46,9 @@ namespace Fendalia.Plugin.Widget.Invoice.Presentation.Controllers.Admin
         [HttpPost]
         public async Task<IActionResult> CreateForOrder(int orderId)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Orders.ORDERS_VIEW))
+                return AccessDeniedView();
+
             var existing = await _invoiceService.GetByOrderIdAsync(orderId);
             if (existing is null)
             {
@@ -57,12 +64,15 @@ namespace Fendalia.Plugin.Widget.Invoice.Presentation.Controllers.Admin
         }
 
         /// <summary>
-        /// Unlike the public download, this does not check who owns the order; any admin may fetch
-        /// any order's invoice.
+        /// Unlike the public download, this does not check who owns the order; anyone allowed to
+        /// view orders may fetch any order's invoice.
         /// </summary>
         [HttpGet]
         public async Task<IActionResult> DownloadByOrder(int orderId)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Orders.ORDERS_VIEW))
+                return AccessDeniedView();
+
             var result = await _invoiceFileService.GetInvoicePdfForOrderAsync(orderId);
             // On a missing file the admin is sent back to the order page with an error instead of
             // getting a 404.
