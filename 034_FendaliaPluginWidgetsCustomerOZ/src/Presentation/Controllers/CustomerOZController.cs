@@ -199,12 +199,18 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Presentation.Controllers
             // While already switched, the session holds the representative's id, so assignment is
             // checked against the representative rather than the customer currently signed in.
             // Example: rep 10 is switched to customer 25 and asks for 31. The check uses owner 10,
-            // not 25.
+            // not 25. The stored id counts only while the signed-in customer is that representative
+            // or one of their customers; a key left by another account is removed.
             var ownerCustomerId = currentCustomer.Id;
             var ownerCustomerSessionIdString = HttpContext.Session.GetString(ozErpIdKey);
-            if (ownerCustomerSessionIdString != null && int.TryParse(ownerCustomerSessionIdString, out var sessionOwnerId))
+            if (ownerCustomerSessionIdString != null && int.TryParse(ownerCustomerSessionIdString, out var sessionOwnerId)
+                && (sessionOwnerId == currentCustomer.Id || _customerOzMappingRepository.Table.Any(m => m.CustomerId == sessionOwnerId && m.TargetCustomerId == currentCustomer.Id)))
             {
                 ownerCustomerId = sessionOwnerId;
+            }
+            else
+            {
+                HttpContext.Session.Remove(ozErpIdKey);
             }
 
             // Both checks use the owner id, so a switched session can reach only customers mapped
@@ -224,7 +230,7 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Presentation.Controllers
             // The owner id is written only on the first switch. Later switches between customers
             // keep the representative's id, so SwitchBack returns to the representative and not to
             // an earlier customer.
-            if (ownerCustomerSessionIdString == null) {
+            if (ownerCustomerId == currentCustomer.Id) {
                 HttpContext.Session.SetString(ozErpIdKey, currentCustomer.Id.ToString());
             }
 
@@ -250,8 +256,8 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Presentation.Controllers
 
         /// <summary>
         /// Restores the representative whose id was saved in session. Without a stored, parseable
-        /// id, or if that customer no longer exists, it goes home and leaves the current sign-in
-        /// unchanged.
+        /// id of the signed-in customer's representative, or if that customer no longer exists, it
+        /// goes home and leaves the current sign-in unchanged.
         /// </summary>
         [HttpGet]
         public async Task<IActionResult> SwitchBack()
@@ -267,9 +273,13 @@ namespace Fendalia.Plugin.Widgets.CustomerOZ.Presentation.Controllers
                 });
             }
             string ownerCustomerSessionIdString = HttpContext.Session.GetString(ozErpIdKey);
+            var currentCustomer = await _workContext.GetCurrentCustomerAsync();
 
-            if (string.IsNullOrEmpty(ownerCustomerSessionIdString) || !int.TryParse(ownerCustomerSessionIdString, out int ownerId))
+            // A key left by another account (e.g. a representative who signed out) is removed.
+            if (string.IsNullOrEmpty(ownerCustomerSessionIdString) || !int.TryParse(ownerCustomerSessionIdString, out int ownerId)
+                || (ownerId != currentCustomer.Id && !_customerOzMappingRepository.Table.Any(m => m.CustomerId == ownerId && m.TargetCustomerId == currentCustomer.Id)))
             {
+                HttpContext.Session.Remove(ozErpIdKey);
                 return RedirectToAction("Index", "Home");
             }
 
