@@ -14,6 +14,7 @@ public interface IUrlRecordService
     Task<string> GetActiveSlugAsync(int entityId, string entityName, int languageId = 0);
     Task SaveSlugAsync<T>(T entity, string slug, int languageId = 0) where T : BaseEntity, ISlugSupported;
     Task DeleteUrlRecordsAsync(IList<UrlRecord> urlRecords);
+    Task<string> ValidateSeNameAsync<T>(T entity, string seName, string name, bool ensureNotEmpty) where T : BaseEntity, ISlugSupported;
 }
 
 public partial class UrlRecordService : IUrlRecordService
@@ -88,5 +89,20 @@ public partial class UrlRecordService : IUrlRecordService
         while (result.Contains("--"))
             result = result.Replace("--", "-");
         return Task.FromResult(result);
+    }
+
+    /// <summary>
+    /// The slug made from seName (else name, else the entity's id when ensureNotEmpty), with "-2",
+    /// "-3", ... appended while another entity holds it.
+    /// </summary>
+    public virtual async Task<string> ValidateSeNameAsync<T>(T entity, string seName, string name, bool ensureNotEmpty) where T : BaseEntity, ISlugSupported
+    {
+        seName = await GetSeNameAsync(string.IsNullOrWhiteSpace(seName) ? name : seName, true);
+        if (string.IsNullOrEmpty(seName) && ensureNotEmpty)
+            seName = entity.Id.ToString();
+        var candidate = seName;
+        for (var i = 2; _urlRecordRepository.Table.Any(u => u.Slug == candidate && !(u.EntityId == entity.Id && u.EntityName == typeof(T).Name)); i++)
+            candidate = $"{seName}-{i}";
+        return candidate;
     }
 }

@@ -67,7 +67,8 @@ public class SynchroSegmentJobService : ISynchroSegmentJobService
         try
         {
             var response = _createApiRequest.CallApi<List<CategoryDTO>>(endpointName);
-            return response?.DataObjects != null
+            // An empty list is refused like a missing one.
+            return response?.DataObjects != null && response.DataObjects.Any()
                 ? ProcessSegments(response.DataObjects)
                 : LogError("The API response or its data is null.");
         }
@@ -80,21 +81,24 @@ public class SynchroSegmentJobService : ISynchroSegmentJobService
     private string ProcessSegments(IEnumerable<CategoryDTO> segments)
     {
         var stopwatch = System.Diagnostics.Stopwatch.StartNew();
-        // The same order as for customers: update, then insert, then delete, with each result
-        // waited on below through .Result.
+        // The same order as for customers: update, then insert, then delete, each one finished
+        // before the next starts.
         var updateResult = _updator.UpdateSegments(segments);
+        updateResult.GetAwaiter().GetResult();
         var insertResult = _inserter.InsertSegments(segments);
+        insertResult.GetAwaiter().GetResult();
         var deleteResult = _deletor.DeleteSegmentsAsync(segments);
+        deleteResult.GetAwaiter().GetResult();
         stopwatch.Stop();
         string result = $"Processed {segments.Count()} segments. Time taken: {stopwatch.Elapsed} Datetime: {DateTime.Now:yyyy-MM-dd HH:mm:ss}.";
-        // This detailed text is built but never logged or returned.
+        // The detailed text, with each step's result, is returned.
         string resultInfo = $@"
                 {result}
                 
                 Update result: {updateResult.Result}
                 Insert result: {insertResult.Result}
                 Delete result: {deleteResult.Result}";
-        return result;
+        return resultInfo;
     }
 
     private string LogError(string message)

@@ -102,11 +102,10 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         }
 
         /// <summary>
-        /// The save delegate is an Action, so an async lambda becomes async void. The try below
-        /// cannot catch errors raised after the delegate's first await, and the save is not awaited
+        /// The save delegate is awaited, so the try below catches its errors and the save ends
         /// before the next record.
         /// </summary>
-        private async Task FillPriceListPriceProperties(PriceListPrice existingPrice, PriceListPriceDTO priceDTO, Action<PriceListPrice> saveFunction, int priceListId, int existingProductId)
+        private async Task FillPriceListPriceProperties(PriceListPrice existingPrice, PriceListPriceDTO priceDTO, Func<PriceListPrice, Task> saveFunction, int priceListId, int existingProductId)
         {
             existingPrice.PriceListId = priceListId;
             existingPrice.ProductId = existingProductId;
@@ -114,7 +113,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             existingPrice.PriceListPriceExternalID = priceDTO.PriceListPriceID;
             try
             {
-                saveFunction(existingPrice);
+                await saveFunction(existingPrice);
             }
             catch (Exception ex)
             {
@@ -160,7 +159,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             }
         }
 
-        private async Task FillPriceListCustomerMappingProperties(PriceListCustomerMapping mapping, PriceListCustomerMappingDTO mappingDTO, Action<PriceListCustomerMapping> saveFunction, int nopCustomerId, int priceListId)
+        private async Task FillPriceListCustomerMappingProperties(PriceListCustomerMapping mapping, PriceListCustomerMappingDTO mappingDTO, Func<PriceListCustomerMapping, Task> saveFunction, int nopCustomerId, int priceListId)
         {
             // A missing order is stored as 0.
             mapping.Order = mappingDTO.Order.HasValue ? mappingDTO.Order.Value : 0;
@@ -168,7 +167,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             mapping.PriceListId = priceListId;
             try
             {
-                saveFunction(mapping);
+                await saveFunction(mapping);
             }
             catch (Exception ex)
             {
@@ -208,7 +207,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
 
         #region Private Methods
 
-        private async Task FillPriceListProperties(PriceList priceList, PriceListDTO priceListDTO, Action<PriceList> saveFunction)
+        private async Task FillPriceListProperties(PriceList priceList, PriceListDTO priceListDTO, Func<PriceList, Task> saveFunction)
         {
             priceList.PriceListCode = priceListDTO.Code;
             priceList.PriceListName = priceListDTO.Name;
@@ -218,7 +217,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
             priceList.IsDefault = priceListDTO.IsDefault;
             try
             {
-                saveFunction(priceList);
+                await saveFunction(priceList);
             }
             catch (Exception ex)
             {

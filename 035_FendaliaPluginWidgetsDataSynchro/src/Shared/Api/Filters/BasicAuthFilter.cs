@@ -9,14 +9,17 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Filters;
 /// </summary>
 public class BasicAuthFilter : IAuthorizationFilter
 {
-    private readonly string _username = "<username>";
-    private readonly string _password = "<password>";
+    private readonly string _username;
+    private readonly string _password;
 
     /// <summary>
-    /// The configuration is accepted but never read, so the credentials come only from the fields.
+    /// The credentials come from BasicAuth:Username/Password in the configuration, else the
+    /// built-in account.
     /// </summary>
     public BasicAuthFilter(IConfiguration configuration)
     {
+        _username = configuration["BasicAuth:Username"] ?? "<username>";
+        _password = configuration["BasicAuth:Password"] ?? "<password>";
     }
 
     public void OnAuthorization(AuthorizationFilterContext context)

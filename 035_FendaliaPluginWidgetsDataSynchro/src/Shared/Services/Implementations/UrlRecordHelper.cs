@@ -32,9 +32,10 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Services.Implementa
 
             var currentSlug = await _urlRecordService.GetActiveSlugAsync(entity.Id, entityName);
 
-            // The slug is derived from name, then compared case-insensitively so a casing-only
-            // difference does not save a new slug.
+            // The slug is derived from name and made unique, then compared case-insensitively so a
+            // casing-only difference does not save a new slug.
             var newSlug = await _urlRecordService.GetSeNameAsync(name);
+            newSlug = await _urlRecordService.ValidateSeNameAsync(entity, newSlug, name, true);
 
             // Update URL if needed
             if (!string.Equals(currentSlug, newSlug, System.StringComparison.OrdinalIgnoreCase))

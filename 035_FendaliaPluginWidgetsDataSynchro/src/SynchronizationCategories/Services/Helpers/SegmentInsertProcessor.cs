@@ -258,8 +258,9 @@ public sealed class SegmentInsertProcessor
         }
 
         // The two true flags ask nopCommerce to convert non-ASCII characters and allow Unicode in
-        // the slug.
+        // the slug; it is then made unique among existing slugs.
         var seName = await _urlRecordService.GetSeNameAsync(category.Name, true, true);
+        seName = await _urlRecordService.ValidateSeNameAsync(category, seName, category.Name, true);
         await _urlRecordService.SaveSlugAsync(category, seName);
     }
 }

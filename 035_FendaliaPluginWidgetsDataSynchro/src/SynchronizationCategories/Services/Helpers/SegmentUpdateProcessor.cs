@@ -227,6 +227,7 @@ public sealed class SegmentUpdateProcessor
         // Store ID 0 and the "Category" entity name select the slug shared by all stores.
         var currentSlug = await _urlRecordService.GetActiveSlugAsync(category.Id, "Category", 0);
         var newSlug = await _urlRecordService.GetSeNameAsync(category.Name, true, true);
+        newSlug = await _urlRecordService.ValidateSeNameAsync(category, newSlug, category.Name, true);
 
         // A new slug is saved only when it differs, ignoring case.
         if (!string.Equals(currentSlug, newSlug, StringComparison.OrdinalIgnoreCase))

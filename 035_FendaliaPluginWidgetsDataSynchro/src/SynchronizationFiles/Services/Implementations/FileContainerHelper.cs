@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.DTOs;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
 using Nop.Core;
@@ -45,9 +46,9 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
                     await fileService.ProcessFiles(envelopeFileDTO.Files);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    scope.ServiceProvider.GetService<ILogger<FileContainerHelper>>()?.LogError(ex, "File synchronization job failed.");
                 }
             });
 

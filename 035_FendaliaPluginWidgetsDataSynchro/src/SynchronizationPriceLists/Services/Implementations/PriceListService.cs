@@ -109,6 +109,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
                             await FillPriceListPriceProperties(existingPrice, priceDTO, async (price) => {
                                 await _priceListPriceRepository.InsertAsync(price);
                             }, existingPriceList.Id, existingProduct.NOPCProductID);
+                            // Added to the lookup, so a repeated id in one envelope updates this row.
+                            allPrices[priceDTO.PriceListPriceID] = existingPrice;
                         }
                     }
                 }
@@ -214,8 +216,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
         /// </summary>
         private async Task InsertOrUpdatePriceLists(IEnumerable<PriceListDTO> priceListsDTOs)
         {
-            // The list is loaded once. A list inserted here is not added to it, so a code repeated
-            // in the same envelope creates a second row.
+            // The list is loaded once. A list inserted here is added to it, so a code repeated in
+            // the same envelope updates the row just inserted.
             var allPriceLists = _priceListRepository.GetAll().ToList();
             foreach (var priceListDTO in priceListsDTOs)
             {
@@ -238,6 +240,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.
                         {
                             await _priceListRepository.InsertAsync(priceList);
                         });
+                        allPriceLists.Add(priceList);
                     }
                 }
                 catch (Exception ex)

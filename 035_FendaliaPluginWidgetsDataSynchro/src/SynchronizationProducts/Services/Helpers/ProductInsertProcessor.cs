@@ -157,6 +157,7 @@ public sealed class ProductInsertProcessor
 
         // vygenerování SEO slugu podle názvu
         var seName = await _urlRecordService.GetSeNameAsync(product.Name, true, true);
+        seName = await _urlRecordService.ValidateSeNameAsync(product, seName, product.Name, true);
 
         // uložení slugu pro produkt
         await _urlRecordService.SaveSlugAsync(product, seName, 0);

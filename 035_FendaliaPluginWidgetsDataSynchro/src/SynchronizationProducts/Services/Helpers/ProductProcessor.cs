@@ -76,11 +76,14 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Se
 
             var nopComProductsDictionary = _productRepository.GetAll(selector: null, getCacheKey: null, includeDeleted: true).ToDictionary(p => p.Id, p => p);
 
-            var groupedProducts = envelope.Products
+            // A product repeated in one envelope (same ERP id) is taken once, the first time.
+            var envelopeProducts = envelope.Products.DistinctBy(p => p.ExternalERPID).ToList();
+
+            var groupedProducts = envelopeProducts
                 .Where(p => !string.IsNullOrEmpty(p.PairCode))
                 .GroupBy(p => p.PairCode);
 
-            var ungroupedProducts = envelope.Products.Where(p => string.IsNullOrEmpty(p.PairCode));
+            var ungroupedProducts = envelopeProducts.Where(p => string.IsNullOrEmpty(p.PairCode));
 
             // A PairCode group with a single member is handled as a plain product. Only groups of
             // two or more become grouped products in the loop further down.
@@ -150,11 +153,12 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Se
             foreach (var product in productsToCreate)
             {
                 // A product without a name gets no slug. GetSeNameAsync turns the name into a
-                // URL-safe name that is unique among existing slugs, and the slug is saved for
-                // language 0.
+                // URL-safe name, ValidateSeNameAsync makes it unique among existing slugs, and the
+                // slug is saved for language 0.
                 if (!string.IsNullOrWhiteSpace(product.Name))
                 {
                     var se = await _urlRecordService.GetSeNameAsync(product.Name, true, true);
+                    se = await _urlRecordService.ValidateSeNameAsync(product, se, product.Name, true);
                     await _urlRecordService.SaveSlugAsync(product, se, 0);
                 }
             }
