@@ -72,6 +72,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Presentation.Controllers.Ad
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> EditAttachment(int id, string fileName, string description, int displayOrder)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_CREATE_EDIT_DELETE))
+                return Json(new { Result = false, ErrorMessage = "Access denied." });
+
             try
             {
                 if (string.IsNullOrWhiteSpace(fileName))
@@ -97,6 +100,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Presentation.Controllers.Ad
         [ValidateAntiForgeryToken]
         public virtual async Task<IActionResult> ProductAttachmentAdd(int productId, IFormCollection form)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_CREATE_EDIT_DELETE))
+                return Json(new { success = false, message = "Access denied." });
+
             var files = form.Files.ToList();
 
             if (!files.Any())
@@ -146,6 +152,9 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Presentation.Controllers.Ad
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteAttachment(int id)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_CREATE_EDIT_DELETE))
+                return Json(new { Result = false, ErrorMessage = "Access denied." });
+
             try
             {
                 await _productAttachmentService.DeleteProductAttachmentAsync(id);
