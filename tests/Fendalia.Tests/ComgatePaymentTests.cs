@@ -79,6 +79,17 @@ public class ComgatePaymentTests
     }
 
     [Fact]
+    public async Task A_customer_shopping_in_EUR_is_charged_the_converted_total_in_EUR()
+    {
+        await using var shop = new Shop();
+        await ConfigureAsync(shop);
+        await QRPaymentTests.InEurAsync(shop);
+        var (gateway, _) = await CheckoutAsync(shop);
+        // 1 989 CZK at 0.04
+        Assert.Contains("<dt>Amount</dt><dd>79.56 EUR</dd>", await Outside.GetStringAsync(gateway));
+    }
+
+    [Fact]
     public async Task The_gateways_callback_for_a_paid_payment_marks_the_order_paid()
     {
         await using var shop = new Shop();

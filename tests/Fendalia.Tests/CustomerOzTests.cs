@@ -206,6 +206,19 @@ public class CustomerOzTests
     }
 
     [Fact]
+    public async Task After_a_switched_representative_signs_out_the_next_user_of_the_browser_cannot_switch_back_into_him()
+    {
+        await using var shop = new Shop();
+        var browser = await RepresentativeAsync(shop);
+        await SwitchAsync(browser, 4);
+        await browser.GetAsync("/logout");
+        await browser.PostFormAsync("/login", new() { ["Email"] = Shop.AdminEmail, ["Password"] = Shop.AdminPassword });
+        var back = await browser.GetAsync("/CustomerOZ/SwitchBack");
+        Assert.Equal("/", back.RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.Contains($"<a href=\"/customer/info\">{Shop.AdminEmail}</a>", await back.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task An_order_placed_while_switched_carries_the_representatives_id()
     {
         await using var shop = new Shop();

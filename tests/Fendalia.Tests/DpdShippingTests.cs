@@ -65,9 +65,9 @@ public class DpdShippingTests
     /// The customer chooses the option on the shipping-method step, as dpd-shipping.js does:
     /// a parcel shop by its id for a pickup option, else the shipping address.
     /// </summary>
-    private static async Task ChooseAsync(Browser customer, string option, string? parcelShop = null)
+    private static async Task ChooseAsync(Browser customer, string option, string? parcelShop = null, int productId = 3, int quantity = 1)
     {
-        await ToShippingMethodAsync(customer);
+        await ToShippingMethodAsync(customer, productId, quantity);
         if (parcelShop != null)
             Assert.Equal(HttpStatusCode.OK, (await SavePickupPointAsync(customer, parcelShop)).StatusCode);
         else
@@ -169,7 +169,7 @@ public class DpdShippingTests
     public async Task Rates_follow_the_parcel_size_the_lightest_tier_and_the_shipping_switch()
     {
         await using var shop = NewShop();
-        await ConfigureAsync(shop);
+        var admin = await ConfigureAsync(shop);
         var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
         // Two backpacks make a 1.2 m long parcel of 2.4 kg: too long for the pickup options, and of
         // the address options only the 5 kg tier is offered, not the 31.5 kg one.
@@ -177,6 +177,15 @@ public class DpdShippingTests
         Assert.DoesNotContain(PickupOption, longParcel);
         Assert.Contains($"{AddressOption} (230,00)", longParcel);
         Assert.DoesNotContain("(410,00)", longParcel);
+
+        // 30 backpacks (36 kg) exceed every capped option: an option without a max weight is offered.
+        await admin.PostFormAsync("/Admin/DPDShippingOption/Create", new()
+        {
+            ["InternalName"] = "Česko - paleta", ["PublicName"] = "DPD - paleta (CZ)", ["TargetCountryIso2"] = "CZ", ["Price"] = "990", ["Enabled"] = "true"
+        });
+        var heavy = await ToShippingMethodAsync(customer, 1, 28);
+        Assert.Contains("DPD - paleta (CZ) (990,00)", heavy);
+        Assert.DoesNotContain(AddressOption, heavy);
 
         var settings = Settings();
         settings.Remove("ShippingEnabled");
@@ -239,6 +248,19 @@ public class DpdShippingTests
     }
 
     [Fact]
+    public async Task The_parcel_weight_of_an_order_placed_at_the_checkout_counts_every_unit()
+    {
+        await using var shop = NewShop();
+        var admin = await ConfigureAsync(shop);
+        var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+        // Two backpacks of 1.2 kg, paid and confirmed at the checkout.
+        await ChooseAsync(customer, AddressOption, productId: 1, quantity: 2);
+        await customer.PostFormAsync("/checkout/paymentmethod", new() { ["paymentmethod"] = "Fendalia.Plugin.Payments.QRPayment" });
+        var orderId = (await customer.PostFormAsync("/checkout/confirm", new())).RequestMessage!.RequestUri!.Segments.Last();
+        Assert.Contains("name=\"DPDWeight\" value=\"2,40\"", await admin.GetPageAsync($"/Admin/DPDShipment/_ShipmentConfigurationDPD?orderId={orderId}"));
+    }
+
+    [Fact]
     public async Task A_shipment_added_to_a_DPD_order_is_sent_to_DPD_and_tracked()
     {
         await using var shop = NewShop();
@@ -288,18 +310,20 @@ public class DpdShippingTests
 
         var saved = await admin.PostFormAsync("/Admin/Order/AddShipment/2", new()
         {
-            ["OrderId"] = "2", ["DPDWeight"] = "2,5", ["DPDUseCashOnDelivery"] = "true", ["DPDCashOnDeliveryAmount"] = "879", ["DPDCurrency"] = "CZK",
+            ["OrderId"] = "2", ["DPDWeight"] = "2,5", ["DPDUseCashOnDelivery"] = "true", ["DPDCashOnDeliveryAmount"] = "500", ["DPDCurrency"] = "CZK",
             ["DPDShippingPrice"] = "230", ["DPDSpecifyDimensions"] = "true", ["DPDLength"] = "400", ["DPDWidth"] = "300", ["DPDHeight"] = "200", ["DPDNote"] = "Křehké"
         }, "/Admin/DPDShipment/SaveDpdShipmentData");
         Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
         var panel = await admin.GetPageAsync("/Admin/DPDShipment/_ShipmentConfigurationDPD?orderId=2");
         Assert.Contains("name=\"DPDWeight\" value=\"2,5", panel);
         Assert.Contains("name=\"DPDLength\" value=\"400", panel);
+        // The saved amount, not the order total (879).
+        Assert.Contains("name=\"DPDCashOnDeliveryAmount\" value=\"500,00\"", panel);
 
         await admin.PostFormAsync("/Admin/Order/AddShipment/2", new() { ["OrderId"] = "2" });
         var pdf = Pdf(await (await admin.GetAsync("/Admin/DPDShipment/PrintLabel?shipmentId=1")).Content.ReadAsByteArrayAsync());
         Assert.Contains("(Weight: 2.500 kg   Ref: 2)", pdf);
-        Assert.Contains("(COD: 879.00 CZK)", pdf);
+        Assert.Contains("(COD: 500.00 CZK)", pdf);
     }
 
     [Fact]

@@ -364,6 +364,21 @@ public class PriceListTests
     }
 
     [Fact]
+    public async Task A_price_list_repeated_in_one_envelope_is_stored_once_and_later_syncs_still_run()
+    {
+        await using var shop = await ShopAsync();
+        var wholesale = new { PriceListId = "PL-VO", Name = "Velkoobchod", Code = "VO" };
+        await Erp.PostAsync(shop, "/api/SynchroPriceList/SynchroPriceList",
+            new { PriceLists = new[] { wholesale, wholesale }, PriceLevels = new[] { new { PriceLevelID = "LV-A", Name = "Hladina A", Code = "A" } } });
+        // The price levels come after the price lists.
+        Assert.Single(await Erp.EventuallyAsync(() => Erp.RowsAsync(shop, Lists + "PriceLevel"), rows => rows.Count == 1));
+
+        await SyncAsync(shop);
+        Assert.Single(await Erp.RowsAsync(shop, Lists + "PriceLevelPriceListMapping"));
+        Assert.Equal(new[] { "VO", "AKCE" }, (await Erp.RowsAsync(shop, Lists + "PriceList")).Select(l => (string)l.PriceListCode));
+    }
+
+    [Fact]
     public async Task Price_lists_prices_levels_and_customer_mappings_are_stored()
     {
         await using var shop = await ShopAsync();

@@ -135,6 +135,42 @@ public class GeneralExportTests
         Assert.Empty(tent["ean"]);
         Assert.Equal(("1", "1-2 dny"), (tent["deliveryInDays"].Single(), tent["deliveryText"].Single()));
     }
+
+    [Fact]
+    public async Task A_product_limited_to_a_second_store_is_only_in_that_stores_feed()
+    {
+        await using var shop = new Shop();
+        await Feeds.AddStoreAsync(shop, "http://second.local/");
+        await shop.WithServicesAsync(async services =>
+        {
+            var products = services.GetRequiredService<IRepository<Product>>();
+            var poles = await products.GetByIdAsync(2);
+            poles.LimitedToStores = true;
+            await products.UpdateAsync(poles);
+            await services.GetRequiredService<IStoreMappingService>().InsertStoreMappingAsync(poles, 2);
+        });
+
+        Assert.Equal(["1", "3"], Feeds.Products(await Feeds.XmlAsync(shop, "/GeneralExport/feeds/products")).Keys);
+        Assert.Equal(["1", "2", "3"], Feeds.Products(await Feeds.XmlAsync(shop, "/GeneralExport/feeds/products", "second.local")).Keys);
+    }
+
+    [Fact]
+    public async Task A_customer_shopping_in_EUR_gets_the_same_EUR_price_as_a_visitor_in_CZK()
+    {
+        await using var shop = new Shop();
+        await shop.WithServicesAsync(async services =>
+        {
+            var customers = services.GetRequiredService<IRepository<Customer>>();
+            var customer = await customers.GetByIdAsync(2);
+            customer.CurrencyId = 2;
+            await customers.UpdateAsync(customer);
+        });
+        var inEur = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
+
+        var seenInEur = Feeds.Products(XElement.Parse(await inEur.GetPageAsync("/GeneralExport/feeds/products")))["1"]["priceEurVat"].Single();
+        var seenInCzk = Feeds.Products(await Feeds.XmlAsync(shop, "/GeneralExport/feeds/products"))["1"]["priceEurVat"].Single();
+        Assert.Equal(("75.60", "75.60"), (seenInCzk, seenInEur));
+    }
 }
 
 /// <summary>

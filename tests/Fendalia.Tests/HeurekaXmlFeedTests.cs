@@ -244,6 +244,17 @@ public class HeurekaXmlFeedTests
     }
 
     [Fact]
+    public async Task A_product_import_keeps_the_products_disable_in_feed_flag()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop, Configure, new());
+        await SaveEditPageAsync(admin, "Product", 1, new() { ["HeurekaProductDisableInFeed"] = "true" });
+        // The Shoptet export updates product 1 (SKU BAT-30) through the import form.
+        Assert.Contains("Updated: 1", await ImportShoptetTests.UploadAsync(await ImportShoptetTests.AdminAsync(shop), "ImportProducts", ImportShoptetTests.Products));
+        Assert.DoesNotContain("1", (await FeedItemsAsync(shop.Browse(), Feed)).Keys);
+    }
+
+    [Fact]
     public async Task The_conversion_code_is_on_the_product_and_order_completed_pages_while_tracking_is_on()
     {
         await using var shop = new Shop();

@@ -15,9 +15,9 @@ public class ImportShoptetTests
 {
     private const string Configure = "/Admin/ImportShoptet/Configure";
 
-    private const string Products = """
+    internal const string Products = """
         <SHOP>
-          <SHOPITEM><NAME>Horský batoh 30 l Plus</NAME><CODE>BAT-30</CODE><PRICE_VAT>2190</PRICE_VAT><CATEGORIES><CATEGORY>Outdoor &gt; Batohy</CATEGORY></CATEGORIES></SHOPITEM>
+          <SHOPITEM><NAME>Horský batoh 30 l Plus</NAME><CODE>BAT-30</CODE><PRICE_VAT>2190.50</PRICE_VAT><CATEGORIES><CATEGORY>Outdoor &gt; Batohy</CATEGORY></CATEGORIES></SHOPITEM>
           <SHOPITEM><NAME>Spacák Alpin</NAME><CODE>SPA-1</CODE><PRICE_VAT>3490</PRICE_VAT><CATEGORIES><CATEGORY>Outdoor &gt; Batohy</CATEGORY><CATEGORY>Outdoor</CATEGORY></CATEGORIES></SHOPITEM>
           <SHOPITEM><NAME>Bez kódu</NAME><CODE></CODE><PRICE_VAT>10</PRICE_VAT></SHOPITEM>
         </SHOP>
@@ -37,7 +37,7 @@ public class ImportShoptetTests
     /// <summary>
     /// Signs the administrator in on a client of its own, which can post files.
     /// </summary>
-    private static async Task<(HttpClient Client, Browser Browser)> AdminAsync(Shop shop)
+    internal static async Task<(HttpClient Client, Browser Browser)> AdminAsync(Shop shop)
     {
         var client = shop.CreateClient();
         var browser = new Browser(client);
@@ -48,7 +48,7 @@ public class ImportShoptetTests
     /// <summary>
     /// Uploads the file (none when null) with the page's form and returns the notification shown after it.
     /// </summary>
-    private static async Task<string> UploadAsync((HttpClient Client, Browser Browser) admin, string action, string? xml)
+    internal static async Task<string> UploadAsync((HttpClient Client, Browser Browser) admin, string action, string? xml)
     {
         var token = Regex.Match(await admin.Browser.GetPageAsync(Configure), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         var form = new MultipartFormDataContent { { new StringContent(token), "__RequestVerificationToken" } };
@@ -72,7 +72,7 @@ public class ImportShoptetTests
             var sleepingBag = await products.GetProductBySkuAsync("SPA-1");
             Assert.Equal(("Spacák Alpin", 3490m, true), (sleepingBag.Name, sleepingBag.Price, sleepingBag.Published));
             var backpack = await products.GetProductBySkuAsync("BAT-30");
-            Assert.Equal((1, "Horský batoh 30 l Plus", 2190m), (backpack.Id, backpack.Name, backpack.Price));
+            Assert.Equal((1, "Horský batoh 30 l Plus", 2190.50m), (backpack.Id, backpack.Name, backpack.Price));
             Assert.Single(services.GetRequiredService<IRepository<Product>>().Table, p => p.Sku == "SPA-1");
             var categories = services.GetRequiredService<ICategoryService>();
             var mapped = (await categories.GetProductCategoriesByProductIdAsync(sleepingBag.Id, true)).Select(pc => pc.CategoryId).Order();

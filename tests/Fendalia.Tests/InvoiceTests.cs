@@ -8,7 +8,7 @@ public class InvoiceTests
 {
     private static string Number(int sequence) => $"{DateTime.UtcNow.Year}{sequence:D4}";
 
-    private static async Task<Browser> ConfigureAsync(Shop shop, Browser? admin = null, string mask = "{yyyy}{0:D4}", int next = 42)
+    private static async Task<Browser> ConfigureAsync(Shop shop, Browser? admin = null, string mask = "{yyyy}{0:D4}", int next = 42, int? shown = null)
     {
         await OutsideServers.EnsureStartedAsync();
         admin ??= await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
@@ -20,7 +20,7 @@ public class InvoiceTests
             ["SupplierCountryId"] = "1", ["SupplierTaxId"] = "27604977", ["SupplierVatId"] = "CZ27604977", ["SupplierIsVatPayer"] = "true",
             ["SupplierBankAccount"] = "19-2000145399/0800"
         });
-        Assert.Contains($"<span class=\"next-invoice-preview\">{string.Format(mask.Replace("{yyyy}", DateTime.UtcNow.Year.ToString()), next)}</span>", await saved.Content.ReadAsStringAsync());
+        Assert.Contains($"<span class=\"next-invoice-preview\">{string.Format(mask.Replace("{yyyy}", DateTime.UtcNow.Year.ToString()), shown ?? next)}</span>", await saved.Content.ReadAsStringAsync());
         return admin;
     }
 
@@ -58,6 +58,26 @@ public class InvoiceTests
         await admin.PostFormAsync($"/Admin/Order/Edit/{order.Id}", new(), $"/Admin/InvoiceOrder/CreateForOrder?orderId={order.Id}");
         pdf = await admin.GetAsync($"/Admin/InvoiceOrder/DownloadByOrder?orderId={order.Id}");
         Assert.Equal($"FV{DateTime.UtcNow.Year}-050.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
+    }
+
+    [Fact]
+    public async Task A_stale_configure_page_reuses_no_issued_number_and_a_new_mask_starts_its_series_low()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop);
+        await admin.PostFormAsync("/Admin/Order/Edit/1", new(), "/Admin/InvoiceOrder/CreateForOrder?orderId=1");
+
+        // The form loaded before invoice 42 was issued still holds 42 when it is saved.
+        await ConfigureAsync(shop, admin, shown: 43);
+        await admin.PostFormAsync("/Admin/Order/Edit/2", new(), "/Admin/InvoiceOrder/CreateForOrder?orderId=2");
+        var pdf = await admin.GetAsync("/Admin/InvoiceOrder/DownloadByOrder?orderId=2");
+        Assert.Equal($"{Number(43)}.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
+
+        await ConfigureAsync(shop, admin, "FV{yyyy}-{0:D3}", 1);
+        var (_, order) = await HeurekaXmlFeedTests.CheckoutAsync(shop);
+        await admin.PostFormAsync($"/Admin/Order/Edit/{order.Id}", new(), $"/Admin/InvoiceOrder/CreateForOrder?orderId={order.Id}");
+        pdf = await admin.GetAsync($"/Admin/InvoiceOrder/DownloadByOrder?orderId={order.Id}");
+        Assert.Equal($"FV{DateTime.UtcNow.Year}-001.pdf", pdf.Content.Headers.ContentDisposition!.FileName);
     }
 
     [Fact]

@@ -613,19 +613,34 @@ public class PacketaShippingTests
         var packetId = TrackingNumber(details);
         var taskId = await shop.TaskIdAsync("UpdatePacketaStatusesTask");
         using var carrier = new HttpClient();
+        Task RunAsync() => admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = taskId }, "/Admin/ScheduleTask/RunNow");
+        Task<Shipment> ShipmentAsync() =>
+            ReadAsync(shop, services => services.GetRequiredService<IRepository<Shipment>>().Table.Single(s => s.OrderId == orderId));
 
         await carrier.PostAsync($"{OutsideServers.Address}/packeta/packets/{packetId}/status?code=4", null);
-        await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = taskId }, "/Admin/ScheduleTask/RunNow");
+        await RunAsync();
         Assert.Equal(ShippingStatus.Shipped, (await OrderAsync(shop, orderId)).ShippingStatus);
         Assert.Equal("Departed", Status(await PacketaShipmentOfOrderAsync(shop, orderId)));
         var shipped = await admin.GetPageAsync($"/Admin/Order/ShipmentDetails/{ShipmentId(details)}");
         Assert.Contains("Packet is on its way to the destination.", shipped);
 
+        // A run whose status calls fail (wrong API password) keeps the status, and the next good
+        // run does not stamp the shipped date again.
+        var shippedOn = (await ShipmentAsync()).ShippedDateUtc;
+        var wrong = Configuration();
+        wrong["ApiPassword"] = "wrong-password";
+        await admin.PostFormAsync("/Admin/Packeta/Configure", wrong);
+        await RunAsync();
+        Assert.Equal("Departed", Status(await PacketaShipmentOfOrderAsync(shop, orderId)));
+        await admin.PostFormAsync("/Admin/Packeta/Configure", Configuration());
+        await RunAsync();
+        Assert.Equal(shippedOn, (await ShipmentAsync()).ShippedDateUtc);
+
         await carrier.PostAsync($"{OutsideServers.Address}/packeta/packets/{packetId}/status?code=7", null);
-        await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = taskId }, "/Admin/ScheduleTask/RunNow");
+        await RunAsync();
         var order = await OrderAsync(shop, orderId);
         Assert.Equal((ShippingStatus.Delivered, OrderStatus.Complete), (order.ShippingStatus, order.OrderStatus));
-        var shipment = await ReadAsync(shop, services => services.GetRequiredService<IRepository<Shipment>>().Table.Single(s => s.OrderId == orderId));
+        var shipment = await ShipmentAsync();
         Assert.NotNull(shipment.ShippedDateUtc);
         Assert.NotNull(shipment.DeliveryDateUtc);
     }

@@ -39,8 +39,12 @@ public class PairingPaymentTests
         });
         Assert.Contains("Nastavení pluginu bylo uloženo.", await saved.Content.ReadAsStringAsync());
 
-        var run = await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = await shop.TaskIdAsync("PaymentEmailConfirmationTask") }, "/Admin/ScheduleTask/RunNow");
-        Assert.Contains("Payment Email Confirmation Processor: done", await run.Content.ReadAsStringAsync());
+        // The second run finds the same messages in the mailbox; none is processed or reported again.
+        for (var i = 0; i < 2; i++)
+        {
+            var run = await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = await shop.TaskIdAsync("PaymentEmailConfirmationTask") }, "/Admin/ScheduleTask/RunNow");
+            Assert.Contains("Payment Email Confirmation Processor: done", await run.Content.ReadAsStringAsync());
+        }
 
         await shop.WithServicesAsync(async services =>
         {
@@ -52,6 +56,11 @@ public class PairingPaymentTests
             Assert.Equal("Fendalia demo shop  Order payment mismatch for order 2", email.Subject);
             Assert.Contains("Expected: 649,00 Kč", email.Body);
             Assert.Contains("Received: 600,00 Kč", email.Body);
+            var type = AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType("Fendalia.Plugin.Misc.PairingPaymentsCeskaSporitelna.Core.Domain.ProcessedEmail")).First(t => t != null)!;
+            var repository = services.GetRequiredService(typeof(IRepository<>).MakeGenericType(type));
+            var uids = ((IQueryable<object>)repository.GetType().GetProperty("Table")!.GetValue(repository)!).ToList<dynamic>().Select(e => (string)e.Uid).ToList();
+            Assert.Equal(uids.Distinct(), uids);
         });
     }
 }

@@ -347,6 +347,25 @@ public class PplShippingTests
     }
 
     [Fact]
+    public async Task The_panel_weighs_every_unit_and_shows_the_cash_on_delivery_amount_saved_in_it()
+    {
+        await using var shop = new Shop();
+        var admin = await ConfigureAsync(shop);
+        var (customer, _) = await ToShippingMethodAsync(shop, "/celovka-usb-c", 3, quantity: 3);
+        await SavePickupPointAsync(customer);
+        await SelectShippingAsync(customer, Pickup);
+        var orderId = await PlaceOrderAsync(shop);
+        var panel = $"/Admin/PPLShipment/_ShipmentConfigurationPPL?orderId={orderId}";
+        Assert.Matches("id=\"PPLWeight\" name=\"PPLWeight\" value=\"0,3\"", await admin.GetPageAsync(panel));
+
+        await admin.PostFormAsync($"/Admin/Order/AddShipment/{orderId}", new()
+        {
+            ["OrderId"] = orderId.ToString(), ["PPLUseCashOnDelivery"] = "true", ["PPLCashOnDeliveryAmount"] = "500", ["PPLWeight"] = "0,3"
+        }, "/Admin/PPLShipment/SavePPLShipmentData");
+        Assert.Matches("id=\"PPLCashOnDeliveryAmount\" name=\"PPLCashOnDeliveryAmount\" value=\"500\"", await admin.GetPageAsync(panel));
+    }
+
+    [Fact]
     public async Task Adding_a_shipment_sends_it_to_PPL_with_the_panels_values_and_prints_its_label()
     {
         await using var shop = new Shop();

@@ -49,6 +49,17 @@ public class QRPaymentTests
         return await customer.PostFormAsync("/checkout/confirm", new());
     }
 
+    /// <summary>
+    /// The customer shops in EUR (0.04 to the CZK).
+    /// </summary>
+    internal static Task InEurAsync(Shop shop) => shop.WithServicesAsync(async services =>
+    {
+        var customers = services.GetRequiredService<IRepository<Customer>>();
+        var customer = await customers.GetByIdAsync(2);
+        customer.CurrencyId = 2;
+        await customers.UpdateAsync(customer);
+    });
+
     internal static async Task<Order> OrderAsync(Shop shop, int id)
     {
         Order order = null!;
@@ -176,6 +187,17 @@ public class QRPaymentTests
 
         Assert.Contains("<dd class=\"vs\">2026-0042</dd>", await customer.GetPageAsync($"/checkout/completed/{orderId}"));
         Assert.Contains("<dd class=\"vs\">2026-0042</dd>", await customer.GetPageAsync($"/orderdetails/{orderId}"));
+    }
+
+    [Fact]
+    public async Task A_customer_shopping_in_EUR_is_asked_for_the_converted_total_in_EUR_after_checkout_and_on_the_order_page()
+    {
+        await using var shop = new Shop();
+        await InEurAsync(shop);
+        var (customer, orderId) = await QrOrderAsync(shop);
+        // 2 014.50 CZK at 0.04
+        Assert.Contains("<dd class=\"amount\">80.58 EUR</dd>", await customer.GetPageAsync($"/checkout/completed/{orderId}"));
+        Assert.Contains("<dd class=\"amount\">80.58 EUR</dd>", await customer.GetPageAsync($"/orderdetails/{orderId}"));
     }
 
     [Fact]

@@ -44,6 +44,21 @@ public class ShippingDeadlineTests
     }
 
     [Fact]
+    public async Task Saving_the_form_as_shown_with_a_new_default_keeps_unset_warehouses_on_the_default()
+    {
+        await using var shop = new Shop();
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var fields = System.Text.RegularExpressions.Regex.Matches(await admin.GetPageAsync(Configure), "<input [^>]*name=\"(Warehouses[^\"]+)\"[^>]*value=\"([^\"]*)\"")
+            .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+        fields["DefaultDeadline"] = "23:59";
+        await admin.PostFormAsync(Configure, fields);
+
+        var guest = shop.Browse();
+        Assert.Contains(BannerFor("23:59"), await guest.GetPageAsync(Backpack));
+        Assert.Contains(BannerFor("23:59"), await guest.GetPageAsync(Poles));
+    }
+
+    [Fact]
     public async Task The_product_page_uses_the_cutoffs_saved_for_its_own_store()
     {
         await using var shop = new Shop();

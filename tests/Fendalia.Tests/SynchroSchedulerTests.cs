@@ -2,6 +2,8 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Data;
 
 namespace Fendalia.Tests;
 
@@ -106,6 +108,27 @@ public class SynchroSchedulerTests
         var results = await LastResultsAsync(admin);
         Assert.Matches("^DLL file not found: .*/Plugins/Fendalia.Plugin.Missing/Fendalia.Plugin.Widgets.DataSynchronization.dll$", results[0]);
         Assert.Equal(new[] { "", "", "" }, results.Skip(1));
+    }
+
+    [Fact]
+    public async Task A_task_left_flagged_running_by_a_stop_mid_run_still_runs()
+    {
+        await using var shop = new Shop();
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        var missing = OrdersJob("SaveOrders", folder: "Fendalia.Plugin.Missing");
+        await AddAsync(admin, missing);
+        await EditAsync(admin, 1, missing, "00:00", "23:59", EveryDay);
+        await shop.WithServicesAsync(async services =>
+        {
+            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Fendalia.Plugin.Misc.SynchroScheduledTask.Domain.SynchronizationTask")).First(t => t != null)!;
+            dynamic tasks = services.GetRequiredService(typeof(IRepository<>).MakeGenericType(type));
+            dynamic task = await tasks.GetByIdAsync(1);
+            task.IsRunning = true;
+            await tasks.UpdateAsync(task);
+        });
+
+        await RunSchedulerAsync(shop, admin);
+        Assert.StartsWith("DLL file not found: ", Assert.Single(await LastResultsAsync(admin)));
     }
 
     [Fact]
