@@ -125,7 +125,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.S
                 // Elapsed time covers update, insert, delete and the sales-representative step.
                 stopwatch.Stop();
 
-                // The count is taken after the AddRange, so it includes the OZs.
+                // The count is of the envelope's customers; the OZs are not in it.
                 shortResult = $"Processed {customers.Customers.Count()} customers. " +
                         $"Time taken: {stopwatch.Elapsed} " +
                         $"Datetime: {DateTime.Now:yyyy-MM-dd HH:mm:ss}.";
