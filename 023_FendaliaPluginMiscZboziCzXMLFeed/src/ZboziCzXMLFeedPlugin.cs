@@ -45,8 +45,8 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         {
             // The resources and the task are written before base.InstallAsync runs, and exceptions
             // they throw reach the installer.
-            await CreateLocalizedStringsAsync();
-            await RegisterScheduledTasksAsync();
+            await CreateLocalizedStrings();
+            await RegisterScheduledTasks();
 
             await base.InstallAsync();
         }
@@ -61,8 +61,8 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         {
             // Re-running both steps on update is harmless: resources are added or overwritten, and
             // the task is inserted only when no task of this type exists.
-            await CreateLocalizedStringsAsync();
-            await RegisterScheduledTasksAsync();
+            await CreateLocalizedStrings();
+            await RegisterScheduledTasks();
 
             await base.UpdateAsync(currentVersion, targetVersion);
         }
@@ -124,16 +124,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         /// <summary>
         /// Create localized strings
         /// </summary>
-        public async void CreateLocalizedStrings()
-        {
-            await CreateLocalizedStringsAsync();
-        }
-
-        /// <summary>
-        /// Create localized strings
-        /// </summary>
-        /// <returns>A task that represents the asynchronous operation</returns>
-        private async Task CreateLocalizedStringsAsync()
+        public async Task CreateLocalizedStrings()
         {
             var resources = new Dictionary<string, string>
             {
@@ -220,16 +211,7 @@ namespace Fendalia.Plugin.Misc.ZboziCzXMLFeed
         /// <summary>
         /// Register scheduled tasks
         /// </summary>
-        public async void RegisterScheduledTasks()
-        {
-            await RegisterScheduledTasksAsync();
-        }
-
-        /// <summary>
-        /// Register scheduled tasks
-        /// </summary>
-        /// <returns>A task that represents the asynchronous operation</returns>
-        private async Task RegisterScheduledTasksAsync()
+        public async Task RegisterScheduledTasks()
         {
             var scheduleTask = await _zboziCzScheduledTask.GetTaskByTypeAsync(ZboziCzXMLFeedDefaults.ZboziCzXMLFeedServiceType);
             if (scheduleTask == null)

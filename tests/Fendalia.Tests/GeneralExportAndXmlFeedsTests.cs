@@ -15,6 +15,22 @@ namespace Fendalia.Tests;
 /// </summary>
 internal static class Feeds
 {
+    /// <summary>
+    /// Adds the store second.local and sells the trekking poles (product 2) there only.
+    /// </summary>
+    public static async Task LimitPolesToASecondStoreAsync(Shop shop)
+    {
+        await AddStoreAsync(shop, "http://second.local/");
+        await shop.WithServicesAsync(async services =>
+        {
+            var products = services.GetRequiredService<IRepository<Product>>();
+            var poles = await products.GetByIdAsync(2);
+            poles.LimitedToStores = true;
+            await products.UpdateAsync(poles);
+            await services.GetRequiredService<IStoreMappingService>().InsertStoreMappingAsync(poles, 2);
+        });
+    }
+
     public static async Task<(HttpStatusCode Status, string Body)> GetAsync(Shop shop, string path, string host = "localhost")
     {
         var response = await shop.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri($"http://{host}/") }).GetAsync(path);
@@ -140,15 +156,7 @@ public class GeneralExportTests
     public async Task A_product_limited_to_a_second_store_is_only_in_that_stores_feed()
     {
         await using var shop = new Shop();
-        await Feeds.AddStoreAsync(shop, "http://second.local/");
-        await shop.WithServicesAsync(async services =>
-        {
-            var products = services.GetRequiredService<IRepository<Product>>();
-            var poles = await products.GetByIdAsync(2);
-            poles.LimitedToStores = true;
-            await products.UpdateAsync(poles);
-            await services.GetRequiredService<IStoreMappingService>().InsertStoreMappingAsync(poles, 2);
-        });
+        await Feeds.LimitPolesToASecondStoreAsync(shop);
 
         Assert.Equal(["1", "3"], Feeds.Products(await Feeds.XmlAsync(shop, "/GeneralExport/feeds/products")).Keys);
         Assert.Equal(["1", "2", "3"], Feeds.Products(await Feeds.XmlAsync(shop, "/GeneralExport/feeds/products", "second.local")).Keys);
@@ -158,13 +166,7 @@ public class GeneralExportTests
     public async Task A_customer_shopping_in_EUR_gets_the_same_EUR_price_as_a_visitor_in_CZK()
     {
         await using var shop = new Shop();
-        await shop.WithServicesAsync(async services =>
-        {
-            var customers = services.GetRequiredService<IRepository<Customer>>();
-            var customer = await customers.GetByIdAsync(2);
-            customer.CurrencyId = 2;
-            await customers.UpdateAsync(customer);
-        });
+        await QRPaymentTests.InEurAsync(shop);
         var inEur = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
 
         var seenInEur = Feeds.Products(XElement.Parse(await inEur.GetPageAsync("/GeneralExport/feeds/products")))["1"]["priceEurVat"].Single();
@@ -330,15 +332,7 @@ public class XmlFeedsGeneralTests
     public async Task A_feed_for_some_stores_lists_only_their_products_and_a_disabled_feed_answers_404()
     {
         await using var shop = new Shop();
-        await Feeds.AddStoreAsync(shop, "http://second.local/");
-        await shop.WithServicesAsync(async services =>
-        {
-            var products = services.GetRequiredService<IRepository<Product>>();
-            var poles = await products.GetByIdAsync(2);
-            poles.LimitedToStores = true;
-            await products.UpdateAsync(poles);
-            await services.GetRequiredService<IStoreMappingService>().InsertStoreMappingAsync(poles, 2);
-        });
+        await Feeds.LimitPolesToASecondStoreAsync(shop);
         var admin = await CreateFeedAsync(shop, Feed("prvni", "1", "1", storeId: "1"));
         await admin.PostFormAsync("/Admin/XMLFeedsGeneral/Create", Feed("druhy", "1", "1", storeId: "2"));
         var disabled = Feed("vypnuty", "1", "1");

@@ -108,7 +108,6 @@ public class GeneralFeedService : IGeneralFeedService
             new XElement("generatedUtc", DateTime.UtcNow.ToString("o"))
         );
 
-        var workingCurrency = await _workContext.GetWorkingCurrencyAsync();
         var currencies = await _currencyService.GetAllCurrenciesAsync();
         var eurCurrency = currencies.FirstOrDefault(c => c.CurrencyCode == "EUR");
         // EUR rate relative to the primary currency, in which final prices are calculated.

@@ -50,7 +50,7 @@ public class HeurekaXMLFeedPlugin : BasePlugin, IWidgetPlugin
 
         // Awaited so install finishes only after the task row is written, and its errors are
         // passed back to this method.
-        await RegisterScheduledTasksAsync();
+        await RegisterScheduledTasks();
         await base.InstallAsync();
     }
 
@@ -59,7 +59,7 @@ public class HeurekaXMLFeedPlugin : BasePlugin, IWidgetPlugin
         await LocalizationHelper.AddOrUpdateLocalizationAsync<HeurekaXMLFeedPlugin>(_localizationService, _languageService);
         // Runs on every update so a task deleted by hand is inserted again; an existing one is
         // left as it is.
-        await RegisterScheduledTasksAsync();
+        await RegisterScheduledTasks();
         await base.UpdateAsync(currentVersion, targetVersion);
     }
 
@@ -110,12 +110,7 @@ public class HeurekaXMLFeedPlugin : BasePlugin, IWidgetPlugin
     /// Inserts the task only when none with the same type exists, so repeated calls never create
     /// duplicates. Seconds = 30 makes it run every half minute.
     /// </summary>
-    public async void RegisterScheduledTasks()
-    {
-        await RegisterScheduledTasksAsync();
-    }
-
-    private async Task RegisterScheduledTasksAsync()
+    public async Task RegisterScheduledTasks()
     {
         if (await _heurekaScheduledTask.GetTaskByTypeAsync(HeurekaXMLFeedDefaults.HeurekaXMLFeedServiceType) == null)
         {

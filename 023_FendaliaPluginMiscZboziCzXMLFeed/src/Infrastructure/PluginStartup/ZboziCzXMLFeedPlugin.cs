@@ -78,7 +78,7 @@ public class ZboziCzXMLFeedPlugin : BasePlugin, IWidgetPlugin
 
         // The task is inserted only if one with the same type is absent, so repeated calls from
         // UpdateAsync create no duplicates.
-        await RegisterScheduledTasksAsync();
+        await RegisterScheduledTasks();
         await base.InstallAsync();
     }
     
@@ -89,7 +89,7 @@ public class ZboziCzXMLFeedPlugin : BasePlugin, IWidgetPlugin
     public override async Task UpdateAsync(string currentVersion, string targetVersion)
     {
         await LocalizationHelper.AddOrUpdateLocalizationAsync<ZboziCzXMLFeedPlugin>(_localizationService, _languageService);
-        await RegisterScheduledTasksAsync();
+        await RegisterScheduledTasks();
         await base.UpdateAsync(currentVersion, targetVersion);
     }
 
@@ -167,16 +167,7 @@ public class ZboziCzXMLFeedPlugin : BasePlugin, IWidgetPlugin
     /// <summary>
     /// Register scheduled tasks
     /// </summary>
-    public async void RegisterScheduledTasks()
-    {
-        await RegisterScheduledTasksAsync();
-    }
-
-    /// <summary>
-    /// Register scheduled tasks
-    /// </summary>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    private async Task RegisterScheduledTasksAsync()
+    public async Task RegisterScheduledTasks()
     {
             // Looks the task up by type to keep registration idempotent.
             var scheduledTask = await _zboziCzScheduledTask.GetTaskByTypeAsync
