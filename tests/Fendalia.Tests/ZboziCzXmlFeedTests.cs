@@ -95,6 +95,16 @@ public class ZboziCzXmlFeedTests
             await products.UpdateAsync(poles);
         });
         Assert.Equal(new[] { "1", "3" }, (await FeedItemsAsync(shop.Browse(), Feed)).Keys);
+
+        // "do 30" is dispatch within 30 days, not "do 3" (1–3 days).
+        await shop.WithServicesAsync(async services =>
+        {
+            var deliveryDates = services.GetRequiredService<IRepository<global::Nop.Core.Domain.Shipping.DeliveryDate>>();
+            var threeDays = await deliveryDates.GetByIdAsync(1);
+            threeDays.Name = "Expedice do 30 dní";
+            await deliveryDates.UpdateAsync(threeDays);
+        });
+        Assert.Contains("DELIVERY_DATE=30", (await FeedItemsAsync(shop.Browse(), Feed))["3"]);
     }
 
     [Fact]

@@ -274,7 +274,7 @@ public class ZboziCzFeedGeneratorService : IZboziCzFeedGeneratorService
             return 0;
 
         // Both ASCII hyphen and en dash are accepted between the numbers, with optional spaces.
-        if (Regex.IsMatch(name, @"1\s*[-–]\s*3") || Regex.IsMatch(name, @"1\s*[-–]\s*2") || name.Contains("do 3"))
+        if (Regex.IsMatch(name, @"1\s*[-–]\s*3") || Regex.IsMatch(name, @"1\s*[-–]\s*2") || Regex.IsMatch(name, @"do 3\b"))
             return 1;
 
         if (Regex.IsMatch(name, @"3\s*[-–]\s*5") || Regex.IsMatch(name, @"4\s*[-–]\s*7") || name.Contains("týden"))
