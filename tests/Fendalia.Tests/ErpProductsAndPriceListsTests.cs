@@ -213,6 +213,13 @@ public class ErpProductSyncTests
         Assert.Equal(2, (await Erp.HostRowsAsync<ProductCategory>(shop)).Single(pc => pc.ProductId == ProductId(Tent)).CategoryId);
         Assert.Equal(2m, (decimal)Assert.Single(await Erp.RowsAsync(shop, "SynchronizationProducts.Core.Domain.ProductAttributeValueUnitBaseAmount")).AmountPerBasicUnit);
         Assert.DoesNotContain(await Erp.HostRowsAsync<StoreMapping>(shop), m => m.EntityName == "Product");
+
+        // A deleted product sent again comes back as a new product with its extender and address.
+        await Erp.PostAsync(shop, "/api/SynchroProductJob/syncProducts", new { Products = new[] { Product(Tent, "Stan Vega 2", "STAN-2", 5190), Product(Mat, "Karimatka", "KAR-1", 590) } });
+        var mat = await Erp.EventuallyAsync(() => ExtendersAsync(shop), rows => rows.Any(e => e.ExternalID == Mat));
+        var matId = (int)mat.Single(e => e.ExternalID == Mat).NOPCProductID;
+        Assert.NotEqual(ProductId(Mat), matId);
+        Assert.Contains($"/addproducttocart/details/{matId}/", await guest.GetPageAsync("/karimatka"));
     }
 
     [Fact]

@@ -52,11 +52,11 @@ public class SchemaMigrationUpdate : Migration
             }
         }
 
-        // Widens or narrows the identifier to an 80-character non-null string; this fails if any
-        // row holds null or a longer value.
+        // Brings the identifier to the installation schema's nullable 128-character string, which
+        // the database also accepts on a column that installation has already indexed.
         Alter.Column(nameof(ProductExtender.ExternalERPID))
             .OnTable(productTable)
-            .AsString(80)
-            .NotNullable();
+            .AsString(128)
+            .Nullable();
     }
 }

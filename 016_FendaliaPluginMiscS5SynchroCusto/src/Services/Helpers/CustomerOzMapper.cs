@@ -18,8 +18,8 @@ public sealed class CustomerOzMapper
     }
 
     /// <summary>
-    /// Rebuilds all OZ links from scratch. The table is emptied first, so if the build or the
-    /// insert fails, no mappings remain.
+    /// Rebuilds all OZ links from scratch. The table is emptied only once the new links are built,
+    /// so a failing build leaves the old mappings in place.
     /// </summary>
     public async Task MapCustomersToOz(IEnumerable<CustomerDTO> customerDTOs, StringBuilder logBuilder)
     {
@@ -31,10 +31,8 @@ public sealed class CustomerOzMapper
 
         try
         {
-            await _customerOzMappingRepository.TruncateAsync(resetIdentity: false);
-
-            // ToDictionary throws on a duplicate ERP ID. That aborts the whole mapping, and it
-            // happens after the truncate.
+            // ToDictionary throws on a duplicate ERP ID. That aborts the whole mapping before the
+            // table is emptied.
             var idToNopDict = (await _customerExtenderRepository.Table
                 .Select(c => new { c.ExternalERPID, c.NOPCCustomerID, c.IsOZ })
                 .ToListAsync())
@@ -48,9 +46,7 @@ public sealed class CustomerOzMapper
 
             foreach (var oz in ozDataList)
             {
-                // This is a substring match. An OZ identifier that is contained in another one
-                // also picks up that one's customers.
-                var assignedCustomers = customerDataList.Where(c => c.OzPrirazeni.Contains(oz.OzIdentifikace)).ToList();
+                var assignedCustomers = customerDataList.Where(c => c.OzPrirazeni == oz.OzIdentifikace).ToList();
 
                 // Customers of an OZ with no extender are skipped without a log line of their own.
                 if (!oz.ID.HasValue || !idToNopDict.TryGetValue(oz.ID.ToString(), out var ozMapping))
@@ -77,6 +73,8 @@ public sealed class CustomerOzMapper
                     mappingList.Add(mapping);
                 }
             }
+
+            await _customerOzMappingRepository.TruncateAsync(resetIdentity: false);
 
             if (mappingList.Any())
             {

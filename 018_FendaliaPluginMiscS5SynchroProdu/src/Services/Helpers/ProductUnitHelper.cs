@@ -82,9 +82,9 @@ public class ProductUnitHelper
 
     /// <summary>
     /// Inserts sent units, updates their conversions, removes units no longer sent, and marks one
-    /// value as preselected. Problems go to log.
+    /// value as preselected. Problems go to log, and errorCounter comes back raised by one for each.
     /// </summary>
-    public async Task SetOrUpdateProductUnitsAsync(int productId, IEnumerable<UnitDTO> unitDTOs, StringBuilder log, int errorCounter)
+    public async Task<int> SetOrUpdateProductUnitsAsync(int productId, IEnumerable<UnitDTO> unitDTOs, StringBuilder log, int errorCounter)
     {
         try
         {
@@ -94,7 +94,7 @@ public class ProductUnitHelper
             {
                 errorCounter++;
                 log.AppendLine($"Error: ProductDTO has no units. ProductID: {productId}");
-                return;
+                return errorCounter;
             }
 
             // Filter out unallowed units
@@ -104,7 +104,7 @@ public class ProductUnitHelper
             if (!validUnitDTOs.Any())
             {
                 log.AppendLine($"All units for ProductID {productId} are unallowed. Skipping..");
-                return;
+                return errorCounter;
             }
 
             // Create attribute and mapping
@@ -235,5 +235,7 @@ public class ProductUnitHelper
             // logged.
             log.AppendLine($"Error updating product units. ProductID: {productId}. Exception: {ex.Message} - {ex.StackTrace}");
         }
+
+        return errorCounter;
     }
 }

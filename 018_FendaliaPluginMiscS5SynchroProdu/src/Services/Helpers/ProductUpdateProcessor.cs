@@ -473,7 +473,7 @@ public sealed class ProductUpdateProcessor
     private async Task UpdateProductUnitsAsync(IEnumerable<UnitDTO> unitDTOs, int nopProductID)
     {
         Stopwatch stopwatch = Stopwatch.StartNew();
-        await _productUnitHelper.SetOrUpdateProductUnitsAsync(nopProductID, unitDTOs, _stringBuilder, _updateErrors);
+        _updateErrors = await _productUnitHelper.SetOrUpdateProductUnitsAsync(nopProductID, unitDTOs, _stringBuilder, _updateErrors);
 
         stopwatch.Stop();
 

@@ -297,7 +297,7 @@ namespace Fendalia.Plugin.Misc.S5SynchroProduct.Services.Helpers
                     {
                         try
                         {
-                            await _productUnitHelper.SetOrUpdateProductUnitsAsync(row.ProductId, row.Units, _sb, _updateErrors);
+                            _updateErrors = await _productUnitHelper.SetOrUpdateProductUnitsAsync(row.ProductId, row.Units, _sb, _updateErrors);
                         }
                         catch (Exception exU)
                         {

@@ -1,4 +1,5 @@
 using Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.DTOs;
+using Nop.Core.Infrastructure;
 using System;
 using System.Threading.Tasks;
 
@@ -14,8 +15,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Services
             _apiCallerFactory = apiCallerFactory;
         }
 
-        // explicit constructor for tasks
-        public CreateApiRequest() { }
+        // explicit constructor for tasks, which takes the factory from the engine
+        public CreateApiRequest() : this(EngineContext.Current.Resolve<ApiCallerFactory>()) { }
 
         /// <summary>
         /// A non-null obj is POSTed through Insert; null or default sends a GET. For a value-type

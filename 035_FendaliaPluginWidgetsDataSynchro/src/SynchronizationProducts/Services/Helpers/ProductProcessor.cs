@@ -124,9 +124,10 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationProducts.Se
             await _productRepository.InsertAsync(productsToCreate);
 
             // New products are matched back to their database rows by ManufacturerPartNumber,
-            // which the insert step fills with the part number. ToDictionary throws if two stored
-            // products share a part number, and that aborts the whole import.
-            var createdProducts = _productRepository.GetAll(selector: null, getCacheKey: null, includeDeleted: true)
+            // which the insert step fills with the part number. Deleted products are left out, so a
+            // product deleted earlier and sent again does not clash with its new row; ToDictionary
+            // throws if two live products share a part number, and that aborts the whole import.
+            var createdProducts = _productRepository.GetAll(selector: null, getCacheKey: null, includeDeleted: false)
                 .Where(p => !string.IsNullOrEmpty(p.ManufacturerPartNumber))
                 .ToDictionary(p => p.ManufacturerPartNumber, p => p);
 

@@ -6,6 +6,7 @@ using Nop.Data;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
+using Nop.Services.Stores;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Mvc.Filters;
 using Nop.Web.Framework.Controllers;
@@ -20,8 +21,7 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Pres
     [Area(AreaNames.ADMIN)]
     public class StoreExtenderController : BasePluginController
     {
-        // obalka kolem store
-        private readonly IStoreContext _storeContext;
+        private readonly IStoreService _storeService;
         // localizationService je nutný pro překlady ve view
         // uložení translite textu do displayname u modelu
         private readonly ILocalizationService _localizationService;
@@ -31,13 +31,13 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Pres
         private readonly ILogger _logger;
 
         public StoreExtenderController(
-            IStoreContext storeContext,
+            IStoreService storeService,
             ILocalizationService localizationService,
             INotificationService notificationService,
             IRepository<StoreExtender> storeExtenderRepository,
             ILogger logger)
         {
-            _storeContext = storeContext;
+            _storeService = storeService;
             _localizationService = localizationService;
             _notificationService = notificationService;
             _storeExtenderRepository = storeExtenderRepository;
@@ -54,8 +54,8 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Pres
                 _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("Plugins.Fendalia.Plugin.Widgets.DataSynchronization.PriceList.ValidatonError"), true);
                 return View(model);
             }
-            // ziskame aktualni store z kontextu
-            var store = await _storeContext.GetCurrentStoreAsync();
+            // ziskame editovany store (jeho id posila formular)
+            var store = await _storeService.GetStoreByIdAsync(model.StoreId);
 
             // a nalezneme odpovidajici storeExtend z modelu (vybrany v dropdownu v zobrazeneem front endu)
             // model.SelectedStoreExtenderId = je to externalId u StoreExtendera

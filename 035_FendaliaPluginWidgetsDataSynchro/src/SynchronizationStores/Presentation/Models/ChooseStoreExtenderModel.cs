@@ -10,6 +10,11 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Pres
     /// </summary>
     public record ChooseStoreExtenderModel : BaseNopModel
     {
+        /// <summary>
+        /// The shop store whose edit page shows the picker.
+        /// </summary>
+        public int StoreId { get; set; }
+
         [NopResourceDisplayName("SelectedStoreExtenderId")]
         public string? SelectedStoreExtenderId { get; set; }
 

@@ -3,6 +3,7 @@ using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Presenta
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Data;
+using Nop.Services.Stores;
 using Nop.Web.Framework.Components;
 using System.Threading.Tasks;
 using System.Linq;
@@ -13,14 +14,14 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Pres
     public class StoreExtenderViewComponent : NopViewComponent
     {
         private readonly IRepository<StoreExtender> _storeExtenders;
-        private readonly IStoreContext _storeContext;
+        private readonly IStoreService _storeService;
 
         public StoreExtenderViewComponent(
             IRepository<StoreExtender> storeExtenders,
-            IStoreContext storeContext)
+            IStoreService storeService)
         {
             _storeExtenders = storeExtenders;
-            _storeContext = storeContext;
+            _storeService = storeService;
         }
 
         /// <summary>
@@ -46,15 +47,16 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationStores.Pres
                 })
                 .ToList();
 
-            // 3) Zjistíme aktuální NopCommerce store
-            var currentStore = await _storeContext.GetCurrentStoreAsync();
-            // The current store may be null; then nothing is preselected and the picker shows only
+            // 3) Zjistíme editovaný NopCommerce store (additionalData je model editované stránky)
+            var editedStore = await _storeService.GetStoreByIdAsync((int)((dynamic)additionalData).Id);
+            // The edited store may be null; then nothing is preselected and the picker shows only
             // the list.
-            if (currentStore != null)
+            if (editedStore != null)
             {
+                model.StoreId = editedStore.Id;
                 // najdi StoreExtender, ktery patri k naši NOP store
                 var existingExtend = allStoreExtenders
-                    .FirstOrDefault(se => se.NOPCStoreID == currentStore.Id);
+                    .FirstOrDefault(se => se.NOPCStoreID == editedStore.Id);
 
                 // Only the first extender whose NOPCStoreID matches is used; the controller keeps
                 // at most one linked per shop.

@@ -1,6 +1,7 @@
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.DTOs;
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Factories;
 using Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Services.Interfaces;
+using Nop.Core.Infrastructure;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Services.Implementations;
 
@@ -9,10 +10,6 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.Shared.Api.Services.Implem
 /// </summary>
 public class ApiRequestExecutor : IApiRequestExecutor
 {
-    /// <summary>
-    /// Stays null when the parameterless constructor is used; every call then fails inside the try
-    /// block and returns an error status.
-    /// </summary>
     private readonly MS5ExternalApiClientFactory _apiCallerFactory;
 
     public ApiRequestExecutor(MS5ExternalApiClientFactory apiCallerFactory)
@@ -20,7 +17,10 @@ public class ApiRequestExecutor : IApiRequestExecutor
         _apiCallerFactory = apiCallerFactory;
     }
 
-    public ApiRequestExecutor()
+    /// <summary>
+    /// For tasks that build the executor themselves; the factory comes from the engine.
+    /// </summary>
+    public ApiRequestExecutor() : this(EngineContext.Current.Resolve<MS5ExternalApiClientFactory>())
     {
     }
 

@@ -19,14 +19,8 @@ public class StoreUpdateMigration : Migration
     /// </summary>
     public override void Down()
     {
-        // Down drops the whole store table together with any data in it, including a table that
-        // the base schema created.
-        var storeTableName = NameCompatibilityManager.GetTableName(typeof(StoreExtender));
-        if (Schema.Table(storeTableName).Exists())
-        {
-            //delete the entity table
-            Delete.Table(storeTableName);
-        }
+        // The store table is left to the base schema migration, whose reversal drops it after
+        // this one.
     }
 
     /// <summary>
