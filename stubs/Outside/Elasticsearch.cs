@@ -4,7 +4,8 @@
 // (must, should), match, multi_match (with AUTO fuzziness) and wildcard queries. Documents stay in
 // memory; text is analysed as the index settings say (standard tokenizer, lowercase, stop words, a
 // light stemmer, ASCII folding) and hits are scored with BM25. The stop word lists are in
-// Data/elasticsearch-stopwords.json.
+// Data/elasticsearch-stopwords.json. Under /elasticsearch-secured the same cluster has security
+// turned on: each request needs a user (Basic) or an API key from Data/elasticsearch-users.json.
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
@@ -20,7 +21,22 @@ public class Elasticsearch : IOutsideServer
 
     public void Map(WebApplication app)
     {
-        var es = app.MapGroup("/elasticsearch");
+        Map(app.MapGroup("/elasticsearch"));
+        Map(app.MapGroup("/elasticsearch-secured").AddEndpointFilter(async (context, next) => Authenticated(context.HttpContext.Request)
+            ? await next(context)
+            : Reply(context.HttpContext, () => throw new EsError(401, "security_exception", "missing authentication credentials for REST request"))));
+    }
+
+    private static bool Authenticated(HttpRequest request)
+    {
+        var data = JsonNode.Parse(File.ReadAllText(Program.DataFile("elasticsearch-users.json")))!;
+        var header = request.Headers.Authorization.ToString();
+        return data["users"]!.AsObject().Any(user => header == "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{user.Key}:{user.Value}")))
+            || data["apiKeys"]!.AsArray().Any(key => header == $"ApiKey {key}");
+    }
+
+    private void Map(RouteGroupBuilder es)
+    {
         es.MapGet("/", (HttpContext http) => Reply(http, () => new JsonObject
         {
             ["name"] = "outside",

@@ -12,23 +12,26 @@ public class ElasticSearchTests
 {
     private const string Configure = "/Admin/ElasticFulltextSearch/Configure";
 
-    private static async Task<Browser> ConfigureAsync(Shop shop, bool searchActive, bool immediatelyUpdate = true, string searchType = "2")
+    private static async Task<Browser> ConfigureAsync(Shop shop, bool searchActive, bool immediatelyUpdate = true, string searchType = "2", Dictionary<string, string>? more = null)
     {
         await OutsideServers.EnsureStartedAsync();
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
         var indexName = Regex.Match(await admin.GetPageAsync(Configure), "name=\"IndexName\" value=\"([^\"]+)\"").Groups[1].Value;
-        await admin.PostFormAsync(Configure, new()
+        var form = new Dictionary<string, string>
         {
             ["SearchActive"] = searchActive ? "true" : "false", ["ServerAddress"] = OutsideServers.Address + "/elasticsearch",
             ["ImmediatelyUpdate"] = immediatelyUpdate ? "true" : "false", ["ResultLimit"] = "20", ["SearchType"] = searchType,
             ["RuleForMatching"] = "0", ["AuthType"] = "0", ["IndexName"] = indexName, ["Analyzer"] = "czech", ["Stemmer"] = "czech",
             ["StopWords"] = "czech"
-        });
+        };
+        foreach (var (key, value) in more ?? new())
+            form[key] = value;
+        await admin.PostFormAsync(Configure, form);
         return admin;
     }
 
-    private static async Task<List<string>> SearchAsync(Browser browser, string query) =>
-        Regex.Matches(await browser.GetPageAsync("/search?q=" + Uri.EscapeDataString(query)), "class=\"product-title\"><a href=\"[^\"]*\">([^<]+)</a>")
+    private static async Task<List<string>> SearchAsync(Browser browser, string query, bool descriptions = false) =>
+        Regex.Matches(await browser.GetPageAsync("/search?q=" + Uri.EscapeDataString(query) + (descriptions ? "&sid=true" : "")), "class=\"product-title\"><a href=\"[^\"]*\">([^<]+)</a>")
             .Select(m => m.Groups[1].Value).ToList();
 
     [Fact]
@@ -43,6 +46,28 @@ public class ElasticSearchTests
         var guest = shop.Browse();
         Assert.Equal(new[] { "Horský batoh 30 l" }, await SearchAsync(guest, "batohy"));
         Assert.Equal(new[] { "Čelovka 300 lm" }, await SearchAsync(guest, "cleovka"));
+
+        // Contains with the Must rule needs the keyword, in any of name, description and SKU.
+        await ConfigureAsync(shop, searchActive: true, searchType: "1", more: new() { ["RuleForMatching"] = "1" });
+        Assert.Equal(new[] { "Horský batoh 30 l" }, await SearchAsync(guest, "batoh", descriptions: true));
+    }
+
+    [Fact]
+    public async Task A_secured_cluster_is_reached_with_the_configured_user_or_api_key()
+    {
+        await using var shop = new Shop();
+        var secured = new Dictionary<string, string> { ["ServerAddress"] = OutsideServers.Address + "/elasticsearch-secured" };
+        // First without credentials, which the cluster turns away; the user set afterwards is used.
+        var admin = await ConfigureAsync(shop, searchActive: true, more: secured);
+        await admin.GetPageAsync(Configure);
+
+        await ConfigureAsync(shop, searchActive: true, more: new(secured) { ["AuthType"] = "1", ["UserName"] = "elastic", ["Password"] = "fendalia-es" });
+        await admin.PostFormAsync(Configure, new(), "/Admin/ElasticFulltextSearch/CreateAndIndex");
+        Assert.Contains("<td id=\"IndexedProductsCount\">3</td>", await admin.GetPageAsync(Configure));
+        Assert.Equal(new[] { "Horský batoh 30 l" }, await SearchAsync(shop.Browse(), "batohy"));
+
+        await ConfigureAsync(shop, searchActive: true, more: new(secured) { ["AuthType"] = "2", ["ApiKey"] = "VnVhQ2ZHY0JDZGJrUW0tZTVhT3g6dWkybHAyYXhUTm1zeWFrdzl0dk5udw==" });
+        Assert.Equal(new[] { "Horský batoh 30 l" }, await SearchAsync(shop.Browse(), "batohy"));
     }
 
     [Fact]

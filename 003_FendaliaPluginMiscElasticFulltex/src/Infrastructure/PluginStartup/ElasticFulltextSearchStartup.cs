@@ -1,6 +1,7 @@
 using Fendalia.Nop.Utils;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Events;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.Settings;
+using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Helpers;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations;
 using Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Interfaces;
 using Microsoft.AspNetCore.Builder;
@@ -46,8 +47,8 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.PluginStartu
             services.AddScoped<IProductService, ElasticProductService>();
             services.AddScoped<ElasticProductService>();
 
-            // Runs once per scope, so a changed server address or index name takes effect on the
-            // next request with no restart.
+            // Runs once per scope, so a changed server address, index name or credentials take
+            // effect on the next request with no restart.
             services.AddScoped<IElasticClient>(serviceProvider =>
             {
                 var settingService = serviceProvider.GetRequiredService<ISettingService>();
@@ -60,7 +61,8 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Infrastructure.PluginStartu
                     baseUri = new Uri("http://localhost:9200");
 
                 var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(baseUri), SharedConnection)
-                    .DefaultIndex(settings.IndexName);
+                    .DefaultIndex(settings.IndexName)
+                    .Authenticate(settings);
 
                 return new ElasticClient(connectionSettings);
             });

@@ -60,7 +60,8 @@ public class ElasticIndexCreationService
                 // the server is reachable.
                 var config = new ConnectionSettings(new Uri(esHost))
                     .DisablePing()
-                    .EnableApiVersioningHeader();
+                    .EnableApiVersioningHeader()
+                    .Authenticate(settings);
 
                 var client = new ElasticClient(config);
 

@@ -27,8 +27,8 @@ public class ElasticIndexingService
     private readonly ILogger _logger;
     private readonly ISettingService _settingService;
     private readonly IStoreMappingService _storeMappingService;
-    // One client is kept per server address and shared by every call, so its connection pool is
-    // reused instead of being built anew each time.
+    // One client is kept per server address and credentials and shared by every call, so its
+    // connection pool is reused instead of being built anew each time.
     private static readonly ConcurrentDictionary<string, ElasticClient> _clients = new();
 
     public ElasticIndexingService(
@@ -77,7 +77,7 @@ public class ElasticIndexingService
                     continue;
                 }
 
-                var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
+                var client = _clients.GetOrAdd(ElasticIndexHelper.ClientKey(settings), _ => new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)).Authenticate(settings)));
 
                 // The name must come from the same helper and arguments as in index creation, or
                 // documents would land in an index that has no custom mapping.
@@ -176,7 +176,7 @@ public class ElasticIndexingService
                     continue;
                 }
 
-                var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
+                var client = _clients.GetOrAdd(ElasticIndexHelper.ClientKey(settings), _ => new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)).Authenticate(settings)));
 
                 var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
                 // The delete result is not checked; deleting a document that does not exist is
@@ -203,7 +203,7 @@ public class ElasticIndexingService
                         continue;
                     }
 
-                    var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
+                    var client = _clients.GetOrAdd(ElasticIndexHelper.ClientKey(settings), _ => new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)).Authenticate(settings)));
 
                     var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
 
@@ -273,7 +273,7 @@ public class ElasticIndexingService
                     continue;
                 }
 
-                var client = _clients.GetOrAdd(settings.ServerAddress, address => new ElasticClient(new ConnectionSettings(new Uri(address))));
+                var client = _clients.GetOrAdd(ElasticIndexHelper.ClientKey(settings), _ => new ElasticClient(new ConnectionSettings(new Uri(settings.ServerAddress)).Authenticate(settings)));
 
                 var indexName = ElasticIndexHelper.GetIndexName(settings.IndexName, store.Id);
                 // Delete by document Id

@@ -46,10 +46,10 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
                 }
             }
             var indexName = string.IsNullOrWhiteSpace(esSetting.IndexName) ? "products" : esSetting.IndexName;
-            // One client is kept per server address and index, so setting changes take effect without a
-            // restart.
-            return _clients.GetOrAdd(serverAddress + "|" + indexName, _ => new ElasticClient(new ConnectionSettings(new Uri(serverAddress))
-                           .DefaultIndex(indexName)));
+            // One client is kept per server address, credentials and index, so setting changes take
+            // effect without a restart.
+            return _clients.GetOrAdd(ElasticIndexHelper.ClientKey(esSetting) + "|" + indexName, _ => new ElasticClient(new ConnectionSettings(new Uri(serverAddress))
+                           .DefaultIndex(indexName).Authenticate(esSetting)));
         }
 
         public async Task<bool> IndexExistsAsync(string indexName, int storeId)
@@ -155,10 +155,10 @@ namespace Fendalia.Plugin.Misc.ElasticFulltextSearch.Services.Implementations
                                     k => k.Wildcard(w => w.Field(p => p.Sku).Value($"*{safeKeywords.ToLower()}*"))
                                 };
 
-                                // Must requires the term in all three fields; Should needs any
-                                // one.
+                                // Must requires the term in at least one of the three fields, not
+                                // in all three; Should with no must clause beside it needs one too.
                                 if (settings.RuleForMatching == ElasticMatchingRule.Must)
-                                    return b.Must(conditions);
+                                    return b.Should(conditions).MinimumShouldMatch(1);
                                 else
                                     return b.Should(conditions);
                             });
