@@ -287,10 +287,12 @@ public class ErpFileSyncTests
         var link = System.Text.RegularExpressions.Regex.Match(page, "href=\"(/Attachment/Download\\?attachmentId=\\d+)\"").Groups[1].Value;
         Assert.Equal(pdf, await (await guest.GetAsync(link)).Content.ReadAsByteArrayAsync());
 
-        // Sent again, the same picture is kept once.
-        await Erp.PostAsync(shop, "/api/SynchroFileJob/syncFiles", new { Files = files.Take(1) });
+        // Sent again, the same picture and the same attachment are kept once.
+        await Erp.PostAsync(shop, "/api/SynchroFileJob/syncFiles", new { Files = new[] { files[0], files[2] } });
         await Task.Delay(1000);
         Assert.Single(await Erp.HostRowsAsync<global::Nop.Core.Domain.Media.Picture>(shop), p => p.SeoFilename == "batoh-zezadu");
+        Assert.Equal(new[] { link }, System.Text.RegularExpressions.Regex.Matches(await guest.GetPageAsync("/horsky-batoh-30-l"),
+            "/Attachment/Download\\?attachmentId=\\d+").Select(m => m.Value).Distinct());
     }
 
     private static MultipartFormDataContent Upload(string name, byte[] bytes, string claimedHash)

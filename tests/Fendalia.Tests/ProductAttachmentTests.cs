@@ -115,10 +115,12 @@ public class ProductAttachmentTests
         Assert.Empty(await ListAsync(admin, 1));
     }
 
-    [Fact]
-    public async Task The_hub_handler_adds_a_file_to_the_product_and_replaces_it_when_its_bytes_change()
+    [Theory]
+    [InlineData("false")]
+    [InlineData("true")]
+    public async Task The_hub_handler_adds_a_file_to_the_product_and_replaces_it_when_its_bytes_change(string azureBlobStorage)
     {
-        await using var shop = new Shop();
+        await using var shop = new Shop(("AzureBlobConfig:Enabled", azureBlobStorage));
         var fileId = Guid.NewGuid();
         async Task DispatchAsync(string content) => await shop.WithServicesAsync(async services =>
         {
@@ -127,15 +129,15 @@ public class ProductAttachmentTests
             var data = JsonSerializer.Serialize(new { FileId = fileId, FileName = "katalog", FileExtension = ".pdf", Description = "Katalog", ByteArray = Encoding.UTF8.GetBytes(content) });
             await (Task)hub.GetMethod("DispatchAsync")!.Invoke(null, ["ProductAttachments", 1, data, services])!;
         });
-        async Task<string> DownloadAsync()
-        {
-            var guest = shop.Browse();
-            var ids = Regex.Matches(await guest.GetPageAsync("/horsky-batoh-30-l"), "/Attachment/Download\\?attachmentId=(\\d+)").Select(m => m.Groups[1].Value).Distinct();
-            return await guest.GetPageAsync($"/Attachment/Download?attachmentId={Assert.Single(ids)}");
-        }
+        async Task<string> IdAsync() => Assert.Single(Regex.Matches(await shop.Browse().GetPageAsync("/horsky-batoh-30-l"), "/Attachment/Download\\?attachmentId=(\\d+)").Select(m => m.Groups[1].Value).Distinct());
+        async Task<string> DownloadAsync() => await shop.Browse().GetPageAsync($"/Attachment/Download?attachmentId={await IdAsync()}");
 
         await DispatchAsync("%PDF catalogue 2026");
         Assert.Equal("%PDF catalogue 2026", await DownloadAsync());
+        // Sent again unchanged, the file is kept as it is.
+        var id = await IdAsync();
+        await DispatchAsync("%PDF catalogue 2026");
+        Assert.Equal(id, await IdAsync());
         await DispatchAsync("%PDF catalogue 2027");
         Assert.Equal("%PDF catalogue 2027", await DownloadAsync());
     }

@@ -38,20 +38,21 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.Services
 
                 if (currentProductAttachment is not null)
                 {
-                    // Compares against BinaryData held on the row; with the external stores that
-                    // field is null.
-                    if (!currentProductAttachment.BinaryData.SequenceEqual(file.ByteArray))
+                    // Compares against the content read through the service, so files held in the
+                    // external stores, whose rows keep no BinaryData, are compared too.
+                    if (!(await _productAttachmentService.GetProductAttachmentBinaryDataAsync(currentProductAttachment.Id)).SequenceEqual(file.ByteArray))
                     {
                         await _productAttachmentService.DeleteProductAttachmentAsync(currentProductAttachment.Id);
                     }
                     else
                     {
                         _logger.LogInfo($"Attachment is same for product {productId}");
+                        return;
                     }
                 }
 
                 // Runs both when the content changed (after the delete) and when no match exists;
-                // when the content is unchanged, the save still runs after the log line.
+                // an unchanged file has returned above.
                 await _productAttachmentService.SaveProductAttachmentAsync(productId,
                     file.FileId.ToString(), file.FileName,
                     file.ByteArray, file.FileExtension,

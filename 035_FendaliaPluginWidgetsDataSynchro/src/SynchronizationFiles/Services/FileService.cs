@@ -128,13 +128,14 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationFiles.Servi
                 int newDisplayOrder = _productAttachmentService.GetNewNextDisplayOrder(product.Id).Result;
                 if (existingAttachment != null)
                 {
-                    if (existingAttachment.BinaryData != fileDTO.ByteArray)
+                    if (!(await _productAttachmentService.GetProductAttachmentBinaryDataAsync(existingAttachment.Id)).SequenceEqual(fileDTO.ByteArray))
                     {
                         await _productAttachmentService.DeleteProductAttachmentAsync(existingAttachment.Id);
                     }
                     else
                     {
                         _logger.LogInfo($"Attachment is same for product {product.Id}");
+                        return;
                     }
                 }
 

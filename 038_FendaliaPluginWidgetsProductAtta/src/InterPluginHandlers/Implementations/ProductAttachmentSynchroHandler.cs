@@ -31,7 +31,7 @@ namespace Fendalia.Plugin.Widgets.ProductAttachments.InterPluginHandlers.Impleme
                 if (currentProductAttachment != null)
                 {
 
-                    if (!currentProductAttachment.BinaryData.SequenceEqual(tmpObject.ByteArray))
+                    if (!(await _productAttachmentService.GetProductAttachmentBinaryDataAsync(currentProductAttachment.Id)).SequenceEqual(tmpObject.ByteArray))
                     {
                         //udpate
                         await _productAttachmentService.DeleteProductAttachmentAsync(currentProductAttachment.Id);
