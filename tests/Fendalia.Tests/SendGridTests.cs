@@ -1,15 +1,18 @@
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Messages;
 using Nop.Data;
+using Nop.Services.Common;
 using Nop.Services.Configuration;
 
 namespace Fendalia.Tests;
 
 /// <summary>
 /// 019: the shop's queued e-mails sent through the SendGrid API (its stand-in), to the recipient or
-/// in test mode to the test addresses; failures logged, never thrown; the admin page per store.
+/// in test mode to the test addresses, with the settings of the store it is sent from; failures logged
+/// and the e-mail left queued for another try; the admin page per store.
 /// </summary>
 public class SendGridTests
 {
@@ -27,10 +30,10 @@ public class SendGridTests
 
     /// <summary>
     /// Saves the settings, places the customer's order (which queues its e-mail) and runs "Send
-    /// emails"; returns the messages the stand-in accepted meanwhile. Only this class's tests,
-    /// which run one at a time, send through the stand-in.
+    /// emails"; checks whether the e-mail counts as sent and returns the messages the stand-in
+    /// accepted meanwhile. Only this class's tests, which run one at a time, send through the stand-in.
     /// </summary>
-    private static async Task<List<JsonNode>> SendOrderEmailAsync(Shop shop, Dictionary<string, string> settings)
+    private static async Task<List<JsonNode>> SendOrderEmailAsync(Shop shop, Dictionary<string, string> settings, bool sent = true)
     {
         var before = (await AcceptedAsync()).Count;
         var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
@@ -41,7 +44,7 @@ public class SendGridTests
         Assert.Contains("Send emails: done", await run.Content.ReadAsStringAsync());
         await shop.WithServicesAsync(services =>
         {
-            Assert.NotNull(Assert.Single(services.GetRequiredService<IRepository<QueuedEmail>>().Table).SentOnUtc);
+            Assert.Equal(sent, Assert.Single(services.GetRequiredService<IRepository<QueuedEmail>>().Table).SentOnUtc != null);
             return Task.CompletedTask;
         });
         return (await AcceptedAsync()).Skip(before).ToList();
@@ -87,14 +90,38 @@ public class SendGridTests
     }
 
     [Fact]
-    public async Task A_refused_key_is_logged_and_the_email_counts_as_sent()
+    public async Task A_refused_key_is_logged_and_the_email_stays_queued()
     {
         await using var shop = new Shop();
-        Assert.Empty(await SendOrderEmailAsync(shop, Settings(apiKey: "SG.wrong")));
-        var error = Assert.Single(await LogAsync(shop, LogLevel.Error));
+        Assert.Empty(await SendOrderEmailAsync(shop, Settings(apiKey: "SG.wrong"), sent: false));
+        var error = Assert.Single(await LogAsync(shop, LogLevel.Error), l => l.ShortMessage.StartsWith("Unsuccessful attempt"));
         Assert.StartsWith("Unsuccessful attempt to send email to jan.novak@example.cz", error.ShortMessage);
         Assert.Contains("Status code: Unauthorized", error.ShortMessage);
         Assert.Contains("The provided authorization grant is invalid", error.ShortMessage);
+    }
+
+    [Fact]
+    public async Task Without_an_api_key_the_email_stays_queued()
+    {
+        await using var shop = new Shop();
+        Assert.Empty(await SendOrderEmailAsync(shop, Settings(apiKey: ""), sent: false));
+        Assert.Contains(await LogAsync(shop, LogLevel.Error), l => l.ShortMessage.StartsWith("Unsuccessful attempt to send email to jan.novak@example.cz"));
+    }
+
+    [Fact]
+    public async Task The_email_goes_with_the_settings_of_the_store_it_is_sent_from_not_of_the_admin_scope()
+    {
+        await using var shop = new Shop();
+        await shop.UseStoreScopeOfFirstStoreAsync();
+        static Dictionary<string, string> ForStore(Dictionary<string, string> settings) =>
+            settings.Concat(settings.Keys.Select(key => KeyValuePair.Create(key + "_OverrideForStore", "true"))).ToDictionary();
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        await admin.PostFormAsync(Configure, ForStore(Settings()));
+        // The administrator turns to the second store and puts it in test mode.
+        await shop.WithServicesAsync(async services => await services.GetRequiredService<IGenericAttributeService>().SaveAttributeAsync(
+            await services.GetRequiredService<IRepository<Customer>>().GetByIdAsync(1), "AdminAreaStoreScopeConfiguration", 2));
+        var message = Assert.Single(await SendOrderEmailAsync(shop, ForStore(Settings(test: true, testEmail: "test@fendalia.local"))));
+        Assert.Equal("jan.novak@example.cz", (string?)message["personalizations"]![0]!["to"]![0]!["email"]);
     }
 
     [Fact]

@@ -61,12 +61,11 @@ public class SendGridService : EmailSender
         int attachedDownloadId = 0,
         IDictionary<string, string> headers = null)
     {
-        // No exception escapes; failures are only logged, so callers cannot tell a failed send
-        // from a successful one.
+        // Failures are logged and thrown, so the caller keeps the message queued and tries again.
         try
         {
-            // Settings follow the admin store scope, not the store that queued the message.
-            var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+            // Settings follow the store the message is sent from, not the admin store scope.
+            var storeScope = (await _storeContext.GetCurrentStoreAsync()).Id;
             var sendGridSettings = await _settingService.LoadSettingAsync<SendGridSettings>(storeScope);
             var apiKey = sendGridSettings.ApiKey;
             var client = new SendGridClient(_httpClientFactory.CreateClient(), apiKey);
@@ -109,8 +108,8 @@ public class SendGridService : EmailSender
             {
                 var bodyContent =  response.Body.ReadAsStringAsync().Result;
                 
-                // Failures are logged only when error logging is on; otherwise the message
-                // vanishes with no trace.
+                // Failures are logged here only when error logging is on; the exception below
+                // reaches the caller either way.
                 if (sendGridSettings.ErrorLogEnabled)
                 {
                     await _logger.ErrorAsync($"Unsuccessful attempt to send email to {toAddress}\n" +
@@ -121,7 +120,7 @@ public class SendGridService : EmailSender
                                              $"Body: {bodyContent}");
                 }
 
-                return;
+                throw new NopException($"SendGrid refused the email to {toAddress}: {response.StatusCode} {bodyContent}");
             }
             
             // The success entry logs the e-mail body, not the response body.
@@ -135,13 +134,14 @@ public class SendGridService : EmailSender
                                                $"Body: {body}");
             }
         }
-        catch (Exception e)
+        catch (Exception e) when (e is not NopException)
         {
             // Exceptions are always logged, whatever ErrorLogEnabled says.
             await _logger.ErrorAsync($"Unsuccessful attempt to send email to {toAddress}\n" +
                                      $"Response Details.\n" +
                                      $"DateTime: {DateTime.Now}\n" +
                                      $"Error message:{e}");
+            throw;
         }
     }
 }
