@@ -1,5 +1,5 @@
-// Replaces the address and company suggest API that the storefront scripts call from the
-// browser: POST {base}/api/address/suggest and {base}/api/company/suggest with a bearer token and
+// Replaces the address and company suggest API that parts 005 and 007 call for their storefront
+// scripts: POST {base}/api/address/suggest and {base}/api/company/suggest with a bearer token and
 // {query, limit}, answering the entries of Data/suggest.json whose text holds every word of the
 // query (case and accents ignored), at most limit of them.
 using System.Globalization;

@@ -1,18 +1,17 @@
-using System.Net;
-using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 
 namespace Fendalia.Tests;
 
 /// <summary>
 /// 005 and 007: configured with the suggest API's address and token, the storefront pages carry
-/// the script that asks the API from the browser.
+/// the script that asks the API through the plug-in's own storefront action, which holds the token.
 /// </summary>
 public class AutocompleteTests
 {
     private static readonly string ApiUrl = OutsideServers.Address + "/suggest";
     private const string Token = "suggest-demo-token";
+    private const string AddressSuggest = "/AddressAutocompletePublic/Suggest";
+    private const string CompanySuggest = "/CompanyAutocompletePublic/Suggest";
 
     private static async Task<Browser> ConfigureAsync(Shop shop, string controller, bool enabled, string token)
     {
@@ -28,18 +27,14 @@ public class AutocompleteTests
     }
 
     /// <summary>
-    /// Calls the suggest API the way the page's script does, with the address and token it holds.
+    /// Asks for suggestions the way the page's script does: the page holds no token, only the
+    /// shop's action that the script posts its JSON body to.
     /// </summary>
-    private static async Task<JsonElement> SuggestFromPageAsync(string page, string kind, string query)
+    private static async Task<JsonElement> SuggestFromPageAsync(Browser visitor, string page, string action, string query)
     {
-        var script = Regex.Match(page, $"fetch\\('([^']+/api/{kind}/suggest)'.*?'Authorization': 'Bearer ([^']+)'", RegexOptions.Singleline);
-        Assert.True(script.Success);
-        using var client = new HttpClient();
-        var request = new HttpRequestMessage(HttpMethod.Post, script.Groups[1].Value) { Content = JsonContent.Create(new { query, limit = 15 }) };
-        request.Headers.Add("Authorization", "Bearer " + script.Groups[2].Value);
-        var response = await client.SendAsync(request);
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        return await response.Content.ReadFromJsonAsync<JsonElement>();
+        Assert.DoesNotContain(Token, page);
+        Assert.Contains($"fetch('{action}'", page);
+        return await visitor.PostJsonAsync(action, new { query, limit = 15 });
     }
 
     [Fact]
@@ -51,12 +46,12 @@ public class AutocompleteTests
         var customer = await shop.SignInAsync(Shop.CustomerEmail, Shop.CustomerPassword);
         await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
 
-        Assert.DoesNotContain("/api/address/suggest", await customer.GetPageAsync("/"));
-        Assert.Contains("/api/address/suggest", await customer.GetPageAsync("/customer/addressadd"));
+        Assert.DoesNotContain(AddressSuggest, await customer.GetPageAsync("/"));
+        Assert.Contains(AddressSuggest, await customer.GetPageAsync("/customer/addressadd"));
         var checkout = await customer.GetPageAsync("/checkout/billingaddress");
         Assert.Contains("id=\"BillingNewAddress_Address1\"", checkout);
 
-        var suggestion = (await SuggestFromPageAsync(checkout, "address", "kounicova brno"))[0];
+        var suggestion = (await SuggestFromPageAsync(customer, checkout, AddressSuggest, "kounicova brno"))[0];
         Assert.Equal("602 00", suggestion.GetProperty("zipCode").GetString());
         Assert.Equal("Brno", suggestion.GetProperty("city").GetString());
         Assert.Equal("Jihomoravský kraj", suggestion.GetProperty("region").GetString());
@@ -69,10 +64,11 @@ public class AutocompleteTests
         await OutsideServers.EnsureStartedAsync();
         await using var shop = new Shop();
         var admin = await ConfigureAsync(shop, "CompanyAutocomplete", true, Token);
-        Assert.DoesNotContain("/api/company/suggest", await admin.GetPageAsync("/Admin/Plugin/List"));
+        Assert.DoesNotContain(CompanySuggest, await admin.GetPageAsync("/Admin/Plugin/List"));
 
-        var page = await shop.Browse().GetPageAsync("/horsky-batoh-30-l");
-        var suggestion = (await SuggestFromPageAsync(page, "company", "horská"))[0];
+        var visitor = shop.Browse();
+        var page = await visitor.GetPageAsync("/horsky-batoh-30-l");
+        var suggestion = (await SuggestFromPageAsync(visitor, page, CompanySuggest, "horská"))[0];
         Assert.Equal("Horská výstroj s.r.o.", suggestion.GetProperty("name").GetString());
         Assert.Equal("27604977", suggestion.GetProperty("ico").GetString());
     }
@@ -87,7 +83,7 @@ public class AutocompleteTests
         await customer.AddToCartAsync("/horsky-batoh-30-l", 1, 1);
 
         var page = await customer.GetPageAsync("/checkout/billingaddress");
-        Assert.DoesNotContain("/api/address/suggest", page);
-        Assert.DoesNotContain("/api/company/suggest", page);
+        Assert.DoesNotContain(AddressSuggest, page);
+        Assert.DoesNotContain(CompanySuggest, page);
     }
 }

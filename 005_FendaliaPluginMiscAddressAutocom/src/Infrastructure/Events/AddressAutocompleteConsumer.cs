@@ -118,11 +118,10 @@ document.addEventListener('DOMContentLoaded', function() {{
 
         timeout = setTimeout(async () => {{
             try {{
-                const response = await fetch('{settings.ApiUrl}/api/address/suggest', {{
+                const response = await fetch('/AddressAutocompletePublic/Suggest', {{
                     method: 'POST',
                     headers: {{
-                        'Content-Type': 'application/json',
-                        'Authorization': 'Bearer {settings.AuthorizationToken}'
+                        'Content-Type': 'application/json'
                     }},
                     body: JSON.stringify({{ query: query, limit: 15 }})
                 }});

@@ -102,11 +102,10 @@ document.addEventListener('DOMContentLoaded', function() {{
 
                 try {{
 
-                    const response = await fetch('{setting.ApiUrl}/api/company/suggest', {{
+                    const response = await fetch('/CompanyAutocompletePublic/Suggest', {{
                         method: 'POST',
                         headers: {{
-                            'Content-Type': 'application/json',
-                            'Authorization': 'Bearer {setting.AuthorizationToken}'
+                            'Content-Type': 'application/json'
                         }},
                         body: JSON.stringify({{ query: query, limit: 15 }})
                     }});
