@@ -149,10 +149,10 @@ public class DPDPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputationMeth
 
         var options = await _dpdShippingOptionService.GetAllAsync();
 
-        // If any product has zero or negative weight, the whole cart uses the default weight
-        // instead of the summed weight, even if other items carry real weights.
+        // If any product has zero or negative weight, the default weight is added to the summed
+        // weight of the cart.
         var totalWeight = request.Items.Any(i => i.Product != null && i.Product.Weight <= 0)
-            ? settings.DefaultWeight
+            ? settings.DefaultWeight + await _shippingService.GetTotalWeightAsync(request)
             : await _shippingService.GetTotalWeightAsync(request);
 
         var countryId = request.ShippingAddress?.CountryId;

@@ -166,10 +166,10 @@ namespace Fendalia.Plugin.Shipping.Geis
                 return response;
             }
 
-            // If any product has zero or negative weight, the whole shipment is priced at
-            // DefaultWeight instead of the summed weight, even when the other items weigh more.
+            // If any product has zero or negative weight, DefaultWeight is added to the summed
+            // weight of the shipment.
             var totalWeight = request.Items.Any(i => i.Product != null && i.Product.Weight <= decimal.Zero)
-                    ? settings.DefaultWeight
+                    ? settings.DefaultWeight + await _shippingService.GetTotalWeightAsync(request, true, false)
                     : await _shippingService.GetTotalWeightAsync(request, true, false);
 
             var shipAddr = request.ShippingAddress;

@@ -160,11 +160,11 @@ public class PacketaPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputation
         var options = await _packetaShippingOptionService.GetAllAsync();
 
         decimal totalWeight;
-        // If even one product has no weight, the whole cart counts as DefaultWeight. For example,
-        // items of 2 kg and 0 kg give a weight of 1, not 2.
+        // If even one product has no weight, DefaultWeight is added to the cart weight. For example,
+        // items of 2 kg and 0 kg give a weight of 3.
         if (request.Items.Any(i => i.Product != null && i.Product.Weight <= 0))
         {
-            totalWeight = settings.DefaultWeight;
+            totalWeight = settings.DefaultWeight + await _shippingService.GetTotalWeightAsync(request);
         }
         else
         {

@@ -14,7 +14,7 @@ public class PacketaSettings : ISettings
     public string? ApiPassword { get; set; }
     public string? ShopIdentifier { get; set; }
     /// <summary>
-    /// DefaultWeight is whole units only, and it replaces the whole cart weight when any product
+    /// DefaultWeight is whole units only, and it is added to the cart weight when any product
     /// weighs zero or less.
     /// </summary>
     public int DefaultWeight { get; set; }

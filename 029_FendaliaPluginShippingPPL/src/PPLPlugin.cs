@@ -165,10 +165,10 @@ public class PPLPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputationMeth
         
         var options = await _pplShippingOptionService.GetAllAsync();
         
-        // If any product has zero or negative weight, the whole cart is treated as the default
-        // weight instead of a partial sum. For example, items of 3 and 0 give 1, not 3.
+        // If any product has zero or negative weight, the default weight is added to the summed
+        // weight. For example, items of 3 and 0 give 4.
         var totalWeight = request.Items.Any(i => i.Product != null && i.Product.Weight <= 0)
-            ? settings.DefaultWeight
+            ? settings.DefaultWeight + await _shippingService.GetTotalWeightAsync(request)
             : await _shippingService.GetTotalWeightAsync(request);
         // With no shipping address, id 0 is looked up, and without a country code the filter below
         // matches no options.

@@ -186,6 +186,10 @@ public class DpdShippingTests
         var heavy = await ToShippingMethodAsync(customer, 1, 28);
         Assert.Contains("DPD - paleta (CZ) (990,00)", heavy);
         Assert.DoesNotContain(AddressOption, heavy);
+        // A product of the admin pages has no weight: it counts the default 1 kg beside the backpacks.
+        await admin.PostFormAsync("/Admin/Product/Create", new() { ["Name"] = "Skladová paleta", ["Price"] = "4900", ["Published"] = "true" });
+        await customer.PostFormAsync("/horsky-batoh-30-l", new() { ["quantity"] = "1" }, "/addproducttocart/details/4/1");
+        Assert.DoesNotContain(AddressOption, await customer.GetPageAsync("/checkout/shippingmethod"));
 
         var settings = Settings();
         settings.Remove("ShippingEnabled");

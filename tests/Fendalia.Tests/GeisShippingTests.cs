@@ -153,10 +153,15 @@ public class GeisShippingTests
         var (_, light) = await ShippingMethodPageAsync(shop, quantity: 1);
         Assert.DoesNotContain("Geis ČR", light);
 
-        // A product of the admin pages has no weight: the whole cart counts the default 60 kg.
+        // A product of the admin pages has no weight: it counts the default 60 kg beside the backpack.
         await admin.PostFormAsync("/Admin/Product/Create", new() { ["Name"] = "Skladová paleta", ["Price"] = "4900", ["Published"] = "true" });
-        var (_, page) = await ShippingMethodPageAsync(shop, quantity: 1, productId: 4);
+        var (customer, page) = await ShippingMethodPageAsync(shop, quantity: 1, productId: 4);
         Assert.Contains("Geis ČR - 1/2 paleta (967,00)", page);
+        // Twenty more backpacks (25,2 kg in all) take the cart past the 80 kg of the half pallet.
+        await customer.PostFormAsync("/horsky-batoh-30-l", new() { ["quantity"] = "20" }, "/addproducttocart/details/1/1");
+        var heavier = await customer.GetPageAsync("/checkout/shippingmethod");
+        Assert.Contains("Geis ČR - paleta (", heavier);
+        Assert.DoesNotContain("Geis ČR - 1/2 paleta (", heavier);
 
         await admin.PostFormAsync("/Admin/Geis/Configure", new() { ["ShippingEnabled"] = "false", ["DefaultWeight"] = "60" });
         var (_, off) = await ShippingMethodPageAsync(shop, quantity: 1, productId: 4);

@@ -61,12 +61,12 @@ public class PacketaShippingTests
     /// <summary>
     /// What packeta-shipping.js posts when the widget hands it a pickup point.
     /// </summary>
-    private static async Task SavePickupPointAsync(Browser customer, string id = "1001") =>
+    private static async Task SavePickupPointAsync(Browser customer, string id = "1001", string isPickupPoint = "true") =>
         Assert.True((await customer.PostAsync("/PacketaCheckout/SavePickupPoint", new FormUrlEncodedContent(new Dictionary<string, string>
         {
             ["Id"] = id, ["Name"] = "Praha 1, Vodičkova 14 (Papírnictví U Nováků)", ["Street"] = "Vodičkova 14", ["City"] = "Praha",
             ["Zip"] = "11000", ["Country"] = "CZ", ["CarrierId"] = "0", ["CarrierPickupPointId"] = "",
-            ["FormattedAddress"] = "Praha 1, Vodičkova 14, Praha", ["IsPickupPoint"] = "true"
+            ["FormattedAddress"] = "Praha 1, Vodičkova 14, Praha", ["IsPickupPoint"] = isPickupPoint
         }))).GetProperty("success").GetBoolean());
 
     /// <summary>
@@ -276,7 +276,7 @@ public class PacketaShippingTests
     public async Task Checkout_offers_the_tightest_packeta_pickup_and_home_options_for_the_cart()
     {
         await using var shop = new Shop();
-        await ConfigureAsync(shop);
+        var admin = await ConfigureAsync(shop);
         var customer = await CustomerAtShippingMethodAsync(shop);
         var page = await customer.GetPageAsync("/checkout/shippingmethod");
         Assert.Contains($"value=\"{PickupOption}___{SystemName}\"", page);
@@ -284,6 +284,15 @@ public class PacketaShippingTests
         Assert.Contains($"{HomeOption} (89,00)", page);
         Assert.DoesNotContain("nadměrný", page);
         Assert.DoesNotContain("(SK)", page);
+
+        // Four backpacks (4,8 kg) and a product of the admin pages without weight, counted at the
+        // default 1 kg: over the 5 kg of the standard options.
+        await admin.PostFormAsync("/Admin/Product/Create", new() { ["Name"] = "Skladová paleta", ["Price"] = "4900", ["Published"] = "true" });
+        await customer.PostFormAsync("/horsky-batoh-30-l", new() { ["quantity"] = "3" }, "/addproducttocart/details/1/1");
+        await customer.PostFormAsync("/horsky-batoh-30-l", new() { ["quantity"] = "1" }, "/addproducttocart/details/4/1");
+        var heavier = await customer.GetPageAsync("/checkout/shippingmethod");
+        Assert.Contains("Zásilkovna - nadměrný balík - osobní odběr (CZ) (120,00)", heavier);
+        Assert.DoesNotContain($"{PickupOption} (", heavier);
     }
 
     [Fact]
@@ -490,6 +499,10 @@ public class PacketaShippingTests
         Assert.Matches("^\\d{10}$", TrackingNumber(details));
         var label = PdfText(await (await admin.GetAsync($"/Admin/PacketaShipment/PrintLabel?shipmentId={ShipmentId(details)}")).Content.ReadAsByteArrayAsync());
         Assert.Contains("(CZ Zasilkovna domu HD: Kounicova 12", label);
+
+        // A delivery address posted with an id that is no number goes out the same way.
+        await SavePickupPointAsync(customer, "adresa", isPickupPoint: "false");
+        Assert.Matches("^\\d{10}$", TrackingNumber(await AddShipmentAsync(admin, await PlaceOrderAsync(shop, HomeOption))));
     }
 
     [Fact]

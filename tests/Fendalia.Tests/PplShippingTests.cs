@@ -195,12 +195,19 @@ public class PplShippingTests
     public async Task The_checkout_offers_the_tightest_pickup_and_home_tiers_that_fit_the_cart()
     {
         await using var shop = new Shop();
-        await ConfigureAsync(shop);
-        var (_, page) = await ToShippingMethodAsync(shop, "/celovka-usb-c", 3);
+        var admin = await ConfigureAsync(shop);
+        var (customer, page) = await ToShippingMethodAsync(shop, "/celovka-usb-c", 3);
         Assert.Equal(new[] { $"{Pickup} (75,00)", $"{Home} (212,00)" }, PplOptions(page));
         Assert.Contains("<link href=\"https://www.ppl.cz/sources/map/main.css\"", page);
         Assert.Contains($"<script src=\"/Plugins/{SystemName}/Presentation/Scripts/ppl-shipping.js\"></script>", page);
         Assert.Contains($"window.pplIconUrl = \"/Plugins/{SystemName}/Resources/pplThumb.png\";", page);
+
+        // A product of the admin pages has no weight: it counts the default 1 kg beside 46
+        // headlamps (4,6 kg), over the 5 kg of the home tier above.
+        await admin.PostFormAsync("/Admin/Product/Create", new() { ["Name"] = "Skladová paleta", ["Price"] = "4900", ["Published"] = "true" });
+        await customer.PostFormAsync("/celovka-usb-c", new() { ["quantity"] = "45" }, "/addproducttocart/details/3/1");
+        await customer.PostFormAsync("/celovka-usb-c", new() { ["quantity"] = "1" }, "/addproducttocart/details/4/1");
+        Assert.DoesNotContain($"{Home} (212,00)", PplOptions(await customer.GetPageAsync("/checkout/shippingmethod")));
     }
 
     [Fact]

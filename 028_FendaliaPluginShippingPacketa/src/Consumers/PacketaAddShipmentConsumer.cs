@@ -103,9 +103,9 @@ public class PacketaAddShipmentConsumer : IConsumer<EntityInsertedEvent<Nop.Core
                 .OrderByDescending(p => p.CreatedOnUtc)
                 .FirstOrDefaultAsync();
             
-            // The pickup point id must parse as an unsigned integer, because the carrier field
+            // A pickup point id must parse as an unsigned integer, because the carrier field
             // addressId is unsigned; otherwise nothing is sent and no message is shown.
-            if (packetaShipment == null || !packetaShipment.OrderId.HasValue || !uint.TryParse(packetaShipment.PickupPointId, out var pickupPointId))
+            if (packetaShipment == null || !packetaShipment.OrderId.HasValue || (!uint.TryParse(packetaShipment.PickupPointId, out var pickupPointId) && packetaShipment.IsPickupPoint))
             {
                 return;
             }

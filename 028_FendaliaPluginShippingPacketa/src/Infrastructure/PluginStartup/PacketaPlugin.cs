@@ -157,9 +157,9 @@ public class PacketaPlugin(
 
         var options = (await _packetaShippingOptionService.GetAllAsync()).ToList();
 
-        // If any product has zero or negative weight, the default weight is used for the whole package
+        // If any product has zero or negative weight, the default weight is added to the package weight
         decimal totalWeight = request.Items.Any(i => i.Product is { Weight: <= 0 })
-            ? (decimal)settings.DefaultWeight
+            ? settings.DefaultWeight + await _shippingService.GetTotalWeightAsync(request, true)
             : await _shippingService.GetTotalWeightAsync(request, true);
 
         // A missing address or country gives id 0, which leaves country null; the filter below

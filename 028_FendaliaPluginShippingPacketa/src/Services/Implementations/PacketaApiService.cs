@@ -138,10 +138,9 @@ namespace Fendalia.Plugin.Shipping.Packeta.Services.Implementations
                     return;
                 }
 
-                // The pickup point id must parse as a non-negative integer even for home delivery,
-                // because this check runs before the pickup or home branch. An empty or
-                // non-numeric id stops the request for both kinds.
-                if (!uint.TryParse(packetaShipment.PickupPointId, out var addressId))
+                // The pickup point id must parse as a non-negative integer for a pickup point. Home
+                // delivery sends a fixed address id, so its stored id may be anything.
+                if (!uint.TryParse(packetaShipment.PickupPointId, out var addressId) && packetaShipment.IsPickupPoint)
                 {
                     await log.WarningAsync($"Cannot parse PickupPointId='{packetaShipment.PickupPointId}' to uint for OrderId={order.Id}, ShipmentId={shipment.Id}. Request is not sent.");
                     return;

@@ -208,11 +208,10 @@ public class PPLPlugin : BasePlugin, IWidgetPlugin, IShippingRateComputationMeth
 
         var options = await _pplShippingOptionService.GetAllAsync();
 
-        // If any item has a product with zero or negative weight, the whole cart is priced at the
-        // configured default weight instead of the summed weight, so one unweighted product
-        // overrides every real weight in the cart.
+        // If any item has a product with zero or negative weight, the configured default weight is
+        // added to the summed weight of the cart.
         var totalWeight = request.Items.Any(i => i.Product is not null && i.Product.Weight <= decimal.Zero)
-            ? settings.DefaultWeight
+            ? settings.DefaultWeight + await _shippingService.GetTotalWeightAsync(request)
             : await _shippingService.GetTotalWeightAsync(request);
 
 
