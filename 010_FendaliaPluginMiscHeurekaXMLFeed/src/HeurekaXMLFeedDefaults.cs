@@ -19,6 +19,7 @@ namespace Fendalia.Plugin.Misc.HeurekaXMLFeed
 {
     public class HeurekaXMLFeedDefaults
     {
+        public static string PluginSystemName => System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
         public static string HeurekaXMLFeedServiceType
         {
             get

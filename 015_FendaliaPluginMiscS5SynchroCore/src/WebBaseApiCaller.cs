@@ -44,22 +44,20 @@ namespace Fendalia.Plugin.Misc.S5SynchroCore
 			request.ContentType = "application/json";
 			// Zero by default so requests without a body still send a valid length.
 			request.ContentLength = 0;
-			if (objectToSend != null)
-			{
-				//REQUEST BODY
-				string postData = JsonConvert.SerializeObject(objectToSend);
-				var data = Encoding.UTF8.GetBytes(postData);
-				// The length must be set before writing the body; it counts UTF-8 bytes, not
-				// characters.
-				request.ContentLength = data.Length;
-				// This runs outside the try, so a failure while sending the body reaches the
-				// caller as an exception.
-				request.GetRequestStream().Write(data, 0, data.Length);
-			}
 			string response = string.Empty;
 
 			try
 			{
+				if (objectToSend != null)
+				{
+					//REQUEST BODY
+					string postData = JsonConvert.SerializeObject(objectToSend);
+					var data = Encoding.UTF8.GetBytes(postData);
+					// The length must be set before writing the body; it counts UTF-8 bytes, not
+					// characters.
+					request.ContentLength = data.Length;
+					request.GetRequestStream().Write(data, 0, data.Length);
+				}
 				using (WebResponse webResponse = request.GetResponse())
 				{
 					var headers = webResponse.Headers;

@@ -2,8 +2,10 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Events;
+using Nop.Data;
 using Nop.Services.Orders;
 
 namespace Fendalia.Tests;
@@ -404,23 +406,40 @@ public class DpdShippingTests
     }
 
     [Fact]
-    public async Task The_status_task_records_each_new_DPD_event_once()
+    public async Task The_status_task_records_each_new_DPD_event_once_and_counts_the_changed_shipments()
     {
         await using var shop = NewShop();
         var admin = await ConfigureAsync(shop);
+        // An earlier shipment that DPD no longer knows: its tracking call fails, and the run goes on.
+        await shop.WithServicesAsync(async services =>
+        {
+            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType($"{SystemName}.Core.Domain.DPDShipment")).First(t => t != null)!;
+            var row = Activator.CreateInstance(type)!;
+            foreach (var (name, value) in new Dictionary<string, object> { ["ShipmentId"] = 99, ["OrderId"] = 99, ["CarrierShipmentId"] = "6999999" })
+                type.GetProperty(name)!.SetValue(row, value);
+            type.GetProperty("Status")!.SetValue(row, Enum.Parse(type.GetProperty("Status")!.PropertyType, "OrderCreatedByDPD"));
+            dynamic repository = services.GetRequiredService(typeof(IRepository<>).MakeGenericType(type));
+            await repository.InsertAsync((dynamic)row, true);
+        });
         await ShipAsync(shop, admin);
         var task = await shop.TaskIdAsync("UpdateDpdShipmentStatusesTask");
-        async Task<string> RunAsync()
+        async Task<string> RunAsync(int updated)
         {
             var run = await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = task }, "/Admin/ScheduleTask/RunNow");
             Assert.Contains("DPD - shipment status sync: done", await run.Content.ReadAsStringAsync());
+            await shop.WithServicesAsync(services =>
+            {
+                var finished = services.GetRequiredService<IRepository<Log>>().Table.Last(l => l.ShortMessage.Contains("Shipment tracking sync finished"));
+                Assert.Contains($"Updated {updated} shipment(s)", finished.ShortMessage);
+                return Task.CompletedTask;
+            });
             return await admin.GetPageAsync("/Admin/Order/ShipmentDetails/1");
         }
 
-        Assert.Single(Regex.Matches(await RunAsync(), "Shipment data received by DPD"));
-        Assert.Single(Regex.Matches(await RunAsync(), "Shipment data received by DPD"));
+        Assert.Single(Regex.Matches(await RunAsync(1), "Shipment data received by DPD"));
+        Assert.Single(Regex.Matches(await RunAsync(0), "Shipment data received by DPD"));
         await admin.GetAsync("/Admin/DPDShipment/PrintLabel?shipmentId=1");
-        Assert.Contains("<td>Label printed</td><td>02</td>", await RunAsync());
+        Assert.Contains("<td>Label printed</td><td>02</td>", await RunAsync(1));
     }
 
     private static string TrackingNumber(string shipmentPage) =>

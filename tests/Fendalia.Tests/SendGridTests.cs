@@ -77,6 +77,26 @@ public class SendGridTests
         Assert.Equal("Objednávka č. 3 přijata", (string?)message["personalizations"]![0]!["subject"]);
         Assert.Contains("děkujeme za objednávku č. 3", (string?)message["content"]![1]!["value"]);
         Assert.Contains(await LogAsync(shop, LogLevel.Information), l => l.ShortMessage.StartsWith("E-mail sent successfully to jan.novak@example.cz") && l.ShortMessage.Contains("Status code: Accepted"));
+
+        // A queued e-mail's reply-to address and attached file go with it.
+        var file = Path.GetTempFileName();
+        await File.WriteAllTextAsync(file, "faktura");
+        await shop.WithServicesAsync(async services =>
+        {
+            var queue = services.GetRequiredService<IRepository<QueuedEmail>>();
+            var sent = queue.Table.Single();
+            await queue.InsertAsync(new QueuedEmail
+            {
+                From = sent.From, To = sent.To, ToName = sent.ToName, ReplyTo = "podpora@fendalia.local", Subject = "Faktura", Body = "<p>Faktura</p>",
+                AttachmentFilePath = file, AttachmentFileName = "faktura.pdf", EmailAccountId = sent.EmailAccountId, CreatedOnUtc = DateTime.UtcNow
+            });
+        });
+        var admin = await shop.SignInAsync(Shop.AdminEmail, Shop.AdminPassword);
+        await admin.PostFormAsync("/Admin/ScheduleTask/List", new() { ["id"] = await shop.TaskIdAsync("QueuedMessagesSendTask") }, "/Admin/ScheduleTask/RunNow");
+        var invoice = (await AcceptedAsync()).Last();
+        Assert.Equal("podpora@fendalia.local", (string?)invoice["reply_to"]?["email"]);
+        var attachment = Assert.Single(invoice["attachments"]?.AsArray() ?? []);
+        Assert.Equal(("faktura.pdf", Convert.ToBase64String("faktura"u8.ToArray())), ((string?)attachment!["filename"], (string?)attachment["content"]));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -18,8 +19,8 @@ using SendGrid.Helpers.Mail;
 namespace Fendalia.Plugin.Misc.SendGrid.Services;
 
 /// <summary>
-/// Replaces the platform's SMTP sender; every outgoing message goes through the hosted service. Cc,
-/// bcc, reply-to, attachments and headers are accepted but not passed on.
+/// Replaces the platform's SMTP sender; every outgoing message goes through the hosted service,
+/// with its reply-to, cc, bcc, attachments and headers.
 /// </summary>
 public class SendGridService : EmailSender
 {
@@ -29,6 +30,7 @@ public class SendGridService : EmailSender
     private readonly IQueuedEmailService _queuedEmailService;
     private readonly ILogger _logger;
     private readonly IHttpClientFactory _httpClientFactory;
+    private readonly IDownloadService _downloadService;
     public SendGridService(
         IDownloadService downloadService, 
         INopFileProvider fileProvider, 
@@ -47,6 +49,7 @@ public class SendGridService : EmailSender
         _queuedEmailService = queuedEmailService;
         _logger = logger;
         _httpClientFactory = httpClientFactory;
+        _downloadService = downloadService;
     }
 
     public override async Task SendEmailAsync(EmailAccount emailAccount,
@@ -100,6 +103,24 @@ public class SendGridService : EmailSender
             {
                 msg = MailHelper.CreateSingleEmail(from, to, subject1, body, body1);
             }
+
+            if (!string.IsNullOrEmpty(replyTo))
+                msg.SetReplyTo(new EmailAddress(replyTo, replyToName));
+            // Copies go to real addresses, so test mode leaves them out.
+            if (!sendGridSettings.IsTest)
+            {
+                foreach (var address in cc ?? [])
+                    msg.AddCc(address);
+                foreach (var address in bcc ?? [])
+                    msg.AddBcc(address);
+            }
+            if (headers?.Count > 0)
+                msg.AddHeaders(new Dictionary<string, string>(headers));
+            if (!string.IsNullOrEmpty(attachmentFilePath) && File.Exists(attachmentFilePath))
+                msg.AddAttachment(string.IsNullOrEmpty(attachmentFileName) ? Path.GetFileName(attachmentFilePath) : attachmentFileName,
+                    Convert.ToBase64String(await File.ReadAllBytesAsync(attachmentFilePath)));
+            if (attachedDownloadId > 0 && await _downloadService.GetDownloadByIdAsync(attachedDownloadId) is { DownloadBinary: not null } download)
+                msg.AddAttachment(download.Filename + download.Extension, Convert.ToBase64String(download.DownloadBinary), download.ContentType);
 
             var response = await client.SendEmailAsync(msg);
             // The service answers 202 Accepted when it queues a message; any other code counts as

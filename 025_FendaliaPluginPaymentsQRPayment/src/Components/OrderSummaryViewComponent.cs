@@ -27,9 +27,9 @@ public class OrderSummaryViewComponent : NopViewComponent
     public async Task<IViewComponentResult> InvokeAsync(string widgetZone, CheckoutCompletedModel additionalData)
     {
         int orderId = additionalData.OrderId;
-        // The variable symbol here is the numeric order id, so it can differ from the number shown
-        // on the order page when custom numbering is used.
-        string VSinString = orderId.ToString();
+        // The variable symbol is the order number shown on the order page, custom numbering
+        // included.
+        string VSinString = additionalData.CustomOrderNumber;
 
         Order order = await _orderService.GetOrderByIdAsync(orderId);
         if (order == null)

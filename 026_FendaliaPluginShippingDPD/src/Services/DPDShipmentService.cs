@@ -111,8 +111,8 @@ namespace Fendalia.Plugin.Shipping.DPD.Services
             var stopwatch = Stopwatch.StartNew();
             int updatedCount = 0;
 
-            // The stopwatch and count are logged only when the loop completes; an exception logs
-            // the error without timing.
+            // The stopwatch and count are logged only when the loop completes; a failed tracking
+            // call skips its shipment, and any other exception logs the error without timing.
             try
             {
                 // Get relevant DPD shipments
@@ -131,7 +131,16 @@ namespace Fendalia.Plugin.Shipping.DPD.Services
                 {
 
                     // Fetch Shipment status from the DPD API
-                    var parcelStatusResponse = await _dpdApiService.FetchShipmentStatusFromApiAsync(shipment.DPDPacketId);
+                    DPDSingleParcelTrackingResponse parcelStatusResponse;
+                    try
+                    {
+                        parcelStatusResponse = await _dpdApiService.FetchShipmentStatusFromApiAsync(shipment.DPDPacketId);
+                    }
+                    catch (Exception ex)
+                    {
+                        await _logger.ErrorAsync($"{nameof(DPDShipmentService)}: Error fetching tracking of shipment {shipment.DPDPacketId}.", ex);
+                        continue;
+                    }
 
                     // A response without a parcel number is skipped silently, with no log entry.
                     if (!string.IsNullOrEmpty(parcelStatusResponse.ParcelInfo?.ParcelNumber))
@@ -151,7 +160,6 @@ namespace Fendalia.Plugin.Shipping.DPD.Services
                             {
                                 var newStatusCode = latestEvent.Status?.StatusCode ?? String.Empty;
                                 var newEventDesc = latestEvent.Status?.Description ?? String.Empty;
-                                var oldStatus = correspondingShipment.Status.ToString();
 
                                 // The last stored event for this shipment is the baseline; this
                                 // query runs synchronously inside the async loop.
@@ -184,10 +192,9 @@ namespace Fendalia.Plugin.Shipping.DPD.Services
                                         await AddDPDShipmentEventAsync(eventEntity);
                                     }
 
-                                    // Compares the API status code with the enum name of the
-                                    // stored status; the shipment entity is saved unchanged, so
-                                    // the count reflects mismatches rather than changed fields.
-                                    if (newStatusCode != oldStatus)
+                                    // The carrier's codes map to no stored status, so a shipment
+                                    // counts as updated when its carrier status code changes.
+                                    if (newStatusCode != lastEvent.StatusCode)
                                     {
                                         await _dpdShipmentRepository.UpdateAsync(correspondingShipment);
                                         updatedCount++;

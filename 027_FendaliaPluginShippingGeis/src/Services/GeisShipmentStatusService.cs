@@ -128,7 +128,16 @@ namespace Fendalia.Plugin.Shipping.Geis.Services
                         }
                     }
                     };
-                    var shipmentStatuses = await _geisApiService.ShipmentStatusAsync(shipmentStatusRequest);
+                    ShipmentStatusResponse[] shipmentStatuses;
+                    try
+                    {
+                        shipmentStatuses = await _geisApiService.ShipmentStatusAsync(shipmentStatusRequest);
+                    }
+                    catch (Exception exc)
+                    {
+                        await _logger.ErrorAsync($"Geis: Error fetching status info for shipment {geisShipment.CarrierShipmentId}", exc);
+                        continue;
+                    }
                     if (shipmentStatuses is null)
                     {
                         await _logger.WarningAsync($"Geis: No status info for shipment {geisShipment.CarrierShipmentId}");
@@ -230,8 +239,8 @@ namespace Fendalia.Plugin.Shipping.Geis.Services
             }
             catch (Exception exc)
             {
-                // Any exception aborts the remaining parcels of this run. Updates already saved
-                // stay saved.
+                // Any exception but a failed status call aborts the remaining parcels of this run.
+                // Updates already saved stay saved.
                 stopwatch.Stop();
 
                 await _logger.ErrorAsync("Geis: Fatal error during shipment sync.", exc);

@@ -81,12 +81,21 @@ public partial class PictureService : IPictureService
 }
 
 /// <summary>
-/// Downloads of the host; the parts name it in constructors only.
+/// Downloads of the host (files attached to e-mails among them).
 /// </summary>
 public interface IDownloadService
 {
+    Task<Download> GetDownloadByIdAsync(int downloadId);
 }
 
 public partial class DownloadService : IDownloadService
 {
+    private readonly IRepository<Download> _downloadRepository;
+
+    public DownloadService(IRepository<Download> downloadRepository)
+    {
+        _downloadRepository = downloadRepository;
+    }
+
+    public virtual Task<Download> GetDownloadByIdAsync(int downloadId) => _downloadRepository.GetByIdAsync(downloadId);
 }

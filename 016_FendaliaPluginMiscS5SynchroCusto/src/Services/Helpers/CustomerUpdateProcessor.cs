@@ -1,6 +1,7 @@
 using System.Data;
 using System.Diagnostics;
 using System.Text;
+using System.Transactions;
 using Fendalia.Plugin.Misc.S5SynchroCustomer.DTOs;
 using Fendalia.Plugin.Misc.S5SynchroCustomer.Domain;
 using Microsoft.Data.SqlClient;
@@ -108,8 +109,8 @@ public sealed class CustomerUpdateProcessor
 
     /// <summary>
     /// The steps run in order and share a single try block. If the extender update throws, the
-    /// address mappings are not deleted. If the delete succeeds but UpdateAddresses fails, the
-    /// customer is left with no address mappings.
+    /// address mappings are not deleted. The delete and UpdateAddresses share one transaction, so
+    /// if UpdateAddresses fails, the customer keeps its address mappings.
     /// </summary>
     private async Task UpdateCustomer(CustomerExtender extender, CustomerDTO dto)
     {
@@ -121,9 +122,13 @@ public sealed class CustomerUpdateProcessor
 
             // Every address mapping for the customer is removed first, so UpdateAddresses rebuilds
             // the full set from the DTO.
-            await _customerAddressMapper.DeleteAsync(ca => ca.CustomerId == extender.NOPCCustomerID);
+            using (var transaction = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
+            {
+                await _customerAddressMapper.DeleteAsync(ca => ca.CustomerId == extender.NOPCCustomerID);
 
-            await _addressHelper.UpdateAddresses(extender.NOPCCustomerID, dto, _stringBuilder);
+                await _addressHelper.UpdateAddresses(extender.NOPCCustomerID, dto, _stringBuilder);
+                transaction.Complete();
+            }
         }
         catch (Exception ex)
         {

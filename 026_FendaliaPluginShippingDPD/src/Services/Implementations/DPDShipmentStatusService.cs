@@ -76,8 +76,8 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
             var sw = Stopwatch.StartNew();
             int updatedCount = 0;
 
-            // One try block covers the whole loop. An exception from any shipment ends the run for
-            // all the shipments after it, and is only logged, never rethrown.
+            // A failed tracking call skips only its shipment; any other exception ends the run and
+            // is only logged, never rethrown.
             try 
             {
                 // Get shipments that are still trackable
@@ -92,8 +92,17 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                 {
                     // Makes one API call per shipment, one after another, so run time grows with
                     // the number of open shipments.
-                    var latest = await _dpdApiService.FetchShipmentStatusFromApiAsync(
-                        dpdShipment.CarrierShipmentId);
+                    DPDSingleParcelTrackingResponse latest;
+                    try
+                    {
+                        latest = await _dpdApiService.FetchShipmentStatusFromApiAsync(
+                            dpdShipment.CarrierShipmentId);
+                    }
+                    catch (Exception ex)
+                    {
+                        await _logger.ErrorAsync($"{nameof(DPDShipmentStatusService)}: Error fetching tracking of shipment {dpdShipment.CarrierShipmentId}.", ex);
+                        continue;
+                    }
 
                     var parcelNumber = latest.ParcelInfo?.ParcelNumber;
                     if (string.IsNullOrEmpty(parcelNumber)) continue;
@@ -112,7 +121,6 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                     // with the last stored event below.
                     string newStatusCode = latestEvent.Status?.StatusCode ?? string.Empty;
                     string newDesc = latestEvent.Status?.Description ?? string.Empty;
-                    string oldStatus = shipment.Status.ToString();
 
                     // Matches on the DPDShipment's local Id, because events store that value in
                     // CarrierShipmentId. The query runs synchronously inside the async loop.
@@ -139,7 +147,9 @@ namespace Fendalia.Plugin.Shipping.DPD.Services.Implementations
                         await AddDPDShipmentEventAsync(newEvent);
                     }
                         
-                    if (newStatusCode != oldStatus)
+                    // The carrier's codes map to no stored status, so a shipment counts as updated
+                    // when its carrier status code changes.
+                    if (newStatusCode != lastLoggedEvent.StatusCode)
                     {
                         await _dpdShipmentRepository.UpdateAsync(shipment);
                         updatedCount++;

@@ -138,7 +138,16 @@ public class PPLShipmentStatusService : IPPLShipmentStatusService, ICarrierShipm
                         continue;
                     }
 
-                    var response = await _pplApiService.GetShipmentTrackingAsync(pplShipment.CarrierShipmentId);
+                    PPLShipmentTrackingResponse response;
+                    try
+                    {
+                        response = await _pplApiService.GetShipmentTrackingAsync(pplShipment.CarrierShipmentId);
+                    }
+                    catch (Exception ex)
+                    {
+                        await _logger.ErrorAsync($"PPL: Error fetching tracking info for packet {pplShipment.CarrierShipmentId}", ex);
+                        continue;
+                    }
 
                     if (response == null)
                     {

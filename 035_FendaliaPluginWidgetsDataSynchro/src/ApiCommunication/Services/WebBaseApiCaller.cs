@@ -34,19 +34,19 @@ namespace Fendalia.Plugin.Widgets.DataSynchronization.ApiCommunication.Services
             // the UTF-8 text.
             request.ContentLength = 0;
 
-            if (objectToSend != null)
-            {
-                string json = JsonConvert.SerializeObject(objectToSend);
-                byte[] objToPostArray = Encoding.UTF8.GetBytes(json);
-                // ContentLength must be set before the request stream is opened.
-                request.ContentLength = objToPostArray.Length;
-                request.GetRequestStream().Write(objToPostArray, 0, objToPostArray.Length);
-            };
-
             var responseText = string.Empty;
             T returnObj = default;
             try
             {
+                if (objectToSend != null)
+                {
+                    string json = JsonConvert.SerializeObject(objectToSend);
+                    byte[] objToPostArray = Encoding.UTF8.GetBytes(json);
+                    // ContentLength must be set before the request stream is opened.
+                    request.ContentLength = objToPostArray.Length;
+                    request.GetRequestStream().Write(objToPostArray, 0, objToPostArray.Length);
+                };
+
                 using (var response = request.GetResponse())
                 using (var streamReader = new System.IO.StreamReader(response.GetResponseStream()))
                 {

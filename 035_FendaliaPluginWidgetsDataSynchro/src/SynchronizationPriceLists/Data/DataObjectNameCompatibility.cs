@@ -14,13 +14,13 @@ public sealed class DataObjectNameCompatibility : INameCompatibility
     /// </summary>
     public Dictionary<Type, string> TableNames => new()
     {
-        { typeof(Domain.PriceLevel), DataSynchronizationDefaults.PriceLevelCustomName },
-        { typeof(Domain.PriceLevelCustomerMapping), DataSynchronizationDefaults.PriceLevelCustomerMappingCustomName },
-        { typeof(Domain.PriceLevelPriceListMapping), DataSynchronizationDefaults.PriceLevelListMappingOptionCustomName },
-        { typeof(Domain.PriceLevelPriceListPriceMapping), DataSynchronizationDefaults.PriceLevelPriceListPriceMappingCustomName },
-        { typeof(Domain.PriceList), DataSynchronizationDefaults.PriceListCustomName },
-        { typeof(Domain.PriceListCustomerMapping), DataSynchronizationDefaults.PriceListCustomerMappingCustomName },
-        { typeof(Domain.PriceListPrice), DataSynchronizationDefaults.PriceListPriceCustomName }
+        { typeof(Core.Domain.PriceLevel), DataSynchronizationDefaults.PriceLevelCustomName },
+        { typeof(Core.Domain.PriceLevelCustomerMapping), DataSynchronizationDefaults.PriceLevelCustomerMappingCustomName },
+        { typeof(Core.Domain.PriceLevelPriceListMapping), DataSynchronizationDefaults.PriceLevelListMappingOptionCustomName },
+        { typeof(Core.Domain.PriceLevelPriceListPriceMapping), DataSynchronizationDefaults.PriceLevelPriceListPriceMappingCustomName },
+        { typeof(Core.Domain.PriceList), DataSynchronizationDefaults.PriceListCustomName },
+        { typeof(Core.Domain.PriceListCustomerMapping), DataSynchronizationDefaults.PriceListCustomerMappingCustomName },
+        { typeof(Core.Domain.PriceListPrice), DataSynchronizationDefaults.PriceListPriceCustomName }
     };
 
     /// <summary>

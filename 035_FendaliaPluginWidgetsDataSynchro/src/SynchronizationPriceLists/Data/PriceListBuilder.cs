@@ -1,6 +1,6 @@
 using System.Data;
 using FluentMigrator.Builders.Create.Table;
-using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Domain;
+using Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationPriceLists.Core.Domain;
 using Nop.Data.Extensions;
 using Nop.Data.Mapping.Builders;
 
@@ -55,7 +55,7 @@ public class PriceListPriceBuilder : NopEntityBuilder<PriceListPrice>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table.WithColumn(nameof(PriceListPrice.PriceListId)).AsInt32().ForeignKey<PriceList>(onDelete: Rule.Cascade);
-        table.WithColumn(nameof(PriceListPrice.ProductId)).AsInt32().ForeignKey<Nop.Core.Domain.Catalog.Product>(onDelete: Rule.Cascade);
+        table.WithColumn(nameof(PriceListPrice.ProductId)).AsInt32().ForeignKey<global::Nop.Core.Domain.Catalog.Product>(onDelete: Rule.Cascade);
     }
 }
 
@@ -73,7 +73,7 @@ public class PriceListCustomerMappingBuilder : NopEntityBuilder<PriceListCustome
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table.WithColumn(nameof(PriceListCustomerMapping.PriceListId)).AsInt32().ForeignKey<PriceList>(onDelete: Rule.Cascade);
-        table.WithColumn(nameof(PriceListCustomerMapping.CustomerId)).AsInt32().ForeignKey<Nop.Core.Domain.Customers.Customer>(onDelete: Rule.Cascade);
+        table.WithColumn(nameof(PriceListCustomerMapping.CustomerId)).AsInt32().ForeignKey<global::Nop.Core.Domain.Customers.Customer>(onDelete: Rule.Cascade);
         // Order is declared without NotNullable, so whether it accepts null depends on the builder
         // defaults.
         table.WithColumn(nameof(PriceListCustomerMapping.Order)).AsInt32();
@@ -89,7 +89,7 @@ public class PriceLevelCustomerMappingBuilder : NopEntityBuilder<PriceLevelCusto
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table.WithColumn(nameof(PriceLevelCustomerMapping.PriceLevelId)).AsInt32().ForeignKey<PriceLevel>(onDelete: Rule.Cascade);
-        table.WithColumn(nameof(PriceLevelCustomerMapping.CustomerId)).AsInt32().ForeignKey<Nop.Core.Domain.Customers.Customer>(onDelete: Rule.Cascade);
+        table.WithColumn(nameof(PriceLevelCustomerMapping.CustomerId)).AsInt32().ForeignKey<global::Nop.Core.Domain.Customers.Customer>(onDelete: Rule.Cascade);
         table.WithColumn(nameof(PriceLevelCustomerMapping.Order)).AsInt32();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the shop host's picture entities.
+// Stand-in for the shop host's picture and download entities.
 namespace Nop.Core.Domain.Media;
 
 public partial class Picture : BaseEntity
@@ -14,4 +14,12 @@ public partial class PictureBinary : BaseEntity
 {
     public int PictureId { get; set; }
     public byte[] BinaryData { get; set; }
+}
+
+public partial class Download : BaseEntity
+{
+    public byte[] DownloadBinary { get; set; }
+    public string ContentType { get; set; }
+    public string Filename { get; set; }
+    public string Extension { get; set; }
 }

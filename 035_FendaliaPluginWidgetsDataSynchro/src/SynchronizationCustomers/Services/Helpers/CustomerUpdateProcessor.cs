@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Text;
+using System.Transactions;
 
 namespace Fendalia.Plugin.Widgets.DataSynchronization.SynchronizationCustomers.Services.Helpers;
 
@@ -104,10 +105,14 @@ internal sealed class CustomerUpdateProcessor
         {
             await UpdateCustomerExtender(extender, dto);
             // Existing address links are removed before the new ones are written, so the customer
-            // ends up with exactly the addresses in the DTO. If UpdateAddresses then fails, the
-            // customer is left with no linked addresses.
-            await _customerAddressMapper.DeleteAsync(ca => ca.CustomerId == extender.NOPCCustomerID);
-            await _addressHelper.UpdateAddresses(extender.NOPCCustomerID, dto, _stringBuilder);
+            // ends up with exactly the addresses in the DTO. Both run in one transaction, so a
+            // failing UpdateAddresses leaves the old links in place.
+            using (var transaction = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
+            {
+                await _customerAddressMapper.DeleteAsync(ca => ca.CustomerId == extender.NOPCCustomerID);
+                await _addressHelper.UpdateAddresses(extender.NOPCCustomerID, dto, _stringBuilder);
+                transaction.Complete();
+            }
             // The raw-SQL step runs last, so the ERP link and the addresses are written even when
             // it fails; its error still reaches the caller, which counts the customer as an error.
             await UpdateCustomerBasicInfo(extender.NOPCCustomerID, dto);

@@ -24,8 +24,7 @@ public abstract class ExternalApiClient<TObject> : IExternalApiClient<TObject>
     }
 
     /// <summary>
-    /// Returns a status on every failure and never throws, but serializing and writing the body
-    /// happen before the try block, so errors there do throw.
+    /// Returns a status on every failure and never throws, writing the body included.
     /// </summary>
     protected RequestStatus<T> CreateWebRequest<T>(string url, SendingMethods method, object? objectToSend)
     {
@@ -39,16 +38,16 @@ public abstract class ExternalApiClient<TObject> : IExternalApiClient<TObject>
         // character count, when a body is sent.
         request.ContentLength = 0;
 
-        if (objectToSend != null)
-        {
-            string objectAsJson = JsonConvert.SerializeObject(objectToSend);
-            var data = System.Text.Encoding.UTF8.GetBytes(objectAsJson);
-            request.ContentLength = data.Length;
-            request.GetRequestStream().Write(data, 0, data.Length);
-        }
         var response = string.Empty;
         try
         {
+            if (objectToSend != null)
+            {
+                string objectAsJson = JsonConvert.SerializeObject(objectToSend);
+                var data = System.Text.Encoding.UTF8.GetBytes(objectAsJson);
+                request.ContentLength = data.Length;
+                request.GetRequestStream().Write(data, 0, data.Length);
+            }
             using var webResponse = (HttpWebResponse)request.GetResponse();
             var responseHeader = webResponse.Headers;
             using var responseReder = new StreamReader(webResponse.GetResponseStream());
